@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ArmourData : BaseEquipmentData
+{
+	public ArmourData()
+	{
+		
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CastleObjectReadyGameEventData : GameEventData
+{
+	public CastleObject castleObject;
+
+	public CastleObjectReadyGameEventData(CastleObject pCastleObject)
+	{
+		castleObject = pCastleObject;
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Part4Step23TutorialPanel : TutorialPanel
+{
+    [Header("Step Specific")]
+    public Vector3 placementLocation;
+    public string buttonLinkName;
+    public bool setTutorialObjectTrackers;
+    private Button button;
+    private MapEditorInterface mapEditorInterface;
+
+    protected override void StepStarting() {
+        this.mapEditorInterface.onItemPlacementConfirm += OnItemPlacementConfirm;
+        this.mapEditorInterface.onItemPlacementCancel += OnItemPlacementCancel;
+        this.button.enabled = true;
+        this.button.interactable = true;
+        WorldTutorialObjectTracker[] componentsInChildren = GetComponentsInChildren<WorldTutorialObjectTracker>();
+        foreach (WorldTutorialObjectTracker worldTutorialObjectTracker in componentsInChildren) {
+            worldTutorialObjectTracker.SetTarget(this.placementLocation);
+        }
+        TutorialObjectTracker[] componentsInChildren2 = GetComponentsInChildren<TutorialObjectTracker>();
+        foreach (TutorialObjectTracker tutorialObjectTracker in componentsInChildren2) {
+            tutorialObjectTracker.targetGameObject = this.button.gameObject;
+        }
+    }
+    
+    protected override void StepEnding() {
+        this.mapEditorInterface.onItemPlacementConfirm -= OnItemPlacementConfirm;
+        this.mapEditorInterface.onItemPlacementCancel -= OnItemPlacementCancel;
+        this.button.enabled = false;
+    }
+    
+    protected override bool CanStartStep() {
+        this.button = TutorialManager.FindTutorialLinkComponent<Button>(this.linkedPanel, this.buttonLinkName);
+        if (this.button == null) {
+            return false;
+        }
+        this.mapEditorInterface = FindObjectOfType<MapEditorInterface>();
+        if (this.mapEditorInterface == null) {
+            return false;
+        }
+        return true;
+    }
+    
+    private void OnItemPlacementConfirm(CastleObject castleObject, ref bool allowConfirm) {
+        if (!castleObject.CanBePlaced || (castleObject.transform.localPosition - placementLocation).magnitude > 1f) {
+            allowConfirm = false;
+        } else {
+            this.EndStep();
+        }
+    }
+    
+    private void OnItemPlacementCancel(CastleObject castleObject, ref bool allowCancel) {
+        allowCancel = false;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ReconnectWindow : Panel
+{
+	public void BtnAction_RetryConnection()
+	{
+		Singleton<MenuManager>.Instance.BtnAction_RetryNetConnection();
+	}
+}
