@@ -116,7 +116,7 @@ private bool _isBannerShowing;
 
 	// BANNER ADS ******* ******************************************************** *******
 
-	public void ShowBanner(bool pBannerOnBottom)
+	public void ShowBanner(bool pBannerOnBottom = true)
 	{
         if(IS_ADS_ACTIVE == false)
         {

@@ -11,7 +11,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using P31RestKit;
 
 public class AssetBundleLoader
 {

@@ -49,6 +49,7 @@ public class AssetBundleManager : MonoBehaviour {
 		__uriBuilder 			= new UriBuilder();
 		__uriBuilder.Scheme 	= "https";
 		__uriBuilder.Host 		= "bundles.example";
+		if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") != null) { __uriBuilder = new UriBuilder(Environment.GetEnvironmentVariable("GAME_SERVER_URL")); }
 		downloadProgress = 0;
 		__localAssetBundleDictionary = new Dictionary<string, GameObject>();
 		if (localAssetBundlesForTesting.Length > 0) {

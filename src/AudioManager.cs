@@ -116,7 +116,7 @@ public class AudioManager : Singleton<AudioManager> {
 	}
 	
 
-	public void PlaySFXClip( AudioClip pAudioClip, AudioPriority pPriority, float pPitchRange, bool pIsLooping ) {
+	public void PlaySFXClip( AudioClip pAudioClip, AudioPriority pPriority, float pPitchRange, bool pIsLooping = false ) {
 		PlaySFXClip(pAudioClip, pPriority, pPitchRange, pIsLooping, 1.0f);
 	}
 	

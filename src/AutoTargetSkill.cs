@@ -101,7 +101,7 @@ public class AutoTargetSkill : BaseSkill
 		Activate();
 
 		// Get the skill targets
-		layerInt = owner.team == Team.Team1 ? 
+		layerInt = owner.team == Team.Player ? 
 			LayerMask.NameToLayer(GlobalGUIValues.LAYER_ENEMY) : LayerMask.NameToLayer(GlobalGUIValues.LAYER_PLAYER);
 		myLayerMask = layerInt;
 		Collider[] targets = Physics.OverlapSphere(owner.transform.position, pSkillData.range / 2, 1 << layerInt);

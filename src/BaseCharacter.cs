@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Holoville.HOTween;
  
@@ -941,7 +940,7 @@ public class BaseCharacter : Actor {
 								}
 							}
 							
-							LayerUtils.SetLayerRecursively(equip, pCharModel.gameObject.layer);
+							GameManager.SetLayerRecursively(equip, pCharModel.gameObject.layer);
 
 							if(destroyOldEquip && oldEquip != null) {
 								yield return new WaitForEndOfFrame();

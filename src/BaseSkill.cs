@@ -38,7 +38,7 @@ public class BaseSkill : MonoBehaviour
 		if(myRigidBody == null)
 			myRigidBody = GetComponent<Rigidbody>();
 		owner = pOwner;
-		if(owner.team == Team.Team1)
+		if(owner.team == Team.Player)
 			GameManager.SetLayerRecursively(gameObject, LayerMask.NameToLayer("PlayerProjectile"));
 		else
 			GameManager.SetLayerRecursively(gameObject, LayerMask.NameToLayer("EnemyProjectile"));

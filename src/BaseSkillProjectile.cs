@@ -88,7 +88,7 @@ public class BaseSkillProjectile : MonoBehaviour
 		owner = pOwner;
 		ownerTeam = pOwner.team;
 		Activate();
-		if(ownerTeam == Team.Team1)
+		if(ownerTeam == Team.Player)
 			GameManager.SetLayerRecursively(gameObject, LayerMask.NameToLayer("PlayerProjectile"));
 		else
 			GameManager.SetLayerRecursively(gameObject, LayerMask.NameToLayer("EnemyProjectile"));

@@ -37,7 +37,7 @@ public class CameraContainer : MonoBehaviour {
         uiWorldCam.orthographicSize = pSize;
     }
 
-    public void ScreenShake(float pDuration, float pStrength, int pVibrato, float pRandomness) {
+    public void ScreenShake(float pDuration, float pStrength, int pVibrato = 10, float pRandomness = 90f) {
         gameWorldCam.transform.DOKill();
         gameWorldCam.transform.DOShakePosition(pDuration, pStrength, pVibrato, pRandomness).OnComplete(ResetPosition);
     }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Com.Prime31;
 
 public class CastleLoader : MonoBehaviour
 {
@@ -122,6 +121,8 @@ public class CastleLoader : MonoBehaviour
 		                                  pOnSpawnComplete, pOldUpgradedObject));
 	}
 	
+	public void SpawnCastleHeart(Transform pHeartSpawnPoint, int pCastleHeartLevel, bool shouldValidate, System.Action<CastleHeart> pCallback) { SpawnCastleHeart(pHeartSpawnPoint, pCastleHeartLevel, "N/A", shouldValidate, pCallback); }
+
 	public IEnumerator __SpawnCastleHeart(Transform pHeartSpawnPoint, int pCastleHeartLevel, string pUpgradeTime, bool pSpawnAsDragonNest,System.Action<CastleHeart> pOnSpawnComplete, CastleHeart pOldUpgradedObject = null)
 	{
 		int tempPlaceableObjectID = 2;
@@ -496,7 +497,7 @@ public class CastleLoader : MonoBehaviour
 			}       
 		}
 		
-		if (pActorData.actorType == ActorType.PC)
+		if (pActorData.actorType == ActorType.Hero)
 		{
 			PlayerCharacter thePlayer = (PlayerCharacter) actorClass;
 			GameObject selectObj = GameManager.FindRecursively(pObject, "SelectSprite");
@@ -510,7 +511,7 @@ public class CastleLoader : MonoBehaviour
 	
 	#region Room Grid Stuff
 	
-	public void CreateRoomSnapGrid(float pGridUnitSize, GameObject pTilePrefab, bool pCreateColliders)
+	public void CreateRoomSnapGrid(float pGridUnitSize, GameObject pTilePrefab, bool pCreateColliders = true)
 	{
 		roomGridUnitSize = pGridUnitSize;
 		

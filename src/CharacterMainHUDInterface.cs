@@ -5,7 +5,6 @@ using DG.Tweening;
 using ExtensionMethods;
 
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
 
 public class CharacterMainHUDInterface : Panel
 {

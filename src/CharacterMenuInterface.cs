@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins;
 
 public class CharacterMenuInterface : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
 using TMPro;
 using UnityEngine;

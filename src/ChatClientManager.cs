@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
 
 public class ChatClientManager : MonoBehaviour, IChatClientListener 

@@ -38,7 +38,7 @@ public class CityInfoInterface : Panel
 		lblRewardWoodValue.text = string.Empty + levelDetails.woodReward;
 		lblRewardIronValue.text = string.Empty + levelDetails.ironReward;
 		lblRewardElixirValue.text = string.Empty + levelDetails.elixirReward;
-		if (levelDetails.requiredClass == CharacterType.None)
+		if (levelDetails.requiredClass == ClassType.None)
 		{
 			requiredClassGO.SetActive(false);
 		}

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 public class DamageIndicatorManager : MonoBehaviour {
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Utilities;
 
@@ -486,7 +485,7 @@ public class DevCastleBuilder : CastleLoader
         _isCalculatingPath = false;
     }
 
-    public void CancelMoveObject(bool pShouldUnselect)
+    public void CancelMoveObject(bool pShouldUnselect = true)
     {
         _curPlaceItem.placeableHandleObj.transform.localScale = _curPlaceItemHandleScale;
         CastleObject tempItem = _curPlaceItem;
@@ -646,7 +645,7 @@ public class DevCastleBuilder : CastleLoader
     /// Initializes a CastleLayout fetched from the server into the scene using world space coordinates. Overrides the base variant so that the CastleLayout is loaded from the start if it exists.
     /// </summary>
     /// <param name="pCastleLayout">The CastleLayout to render and initialize all castle objects from.</param>
-    public override Coroutine LoadCastleLayout(CastleLayout pCastleLayout, bool pIsValidating)
+    public override Coroutine LoadCastleLayout(CastleLayout pCastleLayout, bool pIsValidating = false)
     {
         _isCastleLoaded = false;
         _currentLayout = pCastleLayout;

@@ -1,5 +1,4 @@
 using System;
-using P31;
 
 [Serializable]
 public class EnemyData

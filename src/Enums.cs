@@ -61,6 +61,10 @@ public enum AchievementActionType
 	KillDragon,		
 	FlawlessBattle,		
 	WinPVPBattle,	
+	BuyElixer,
+	FinishWhileAttacked,
+	SetPowerstones,
+	SPStarEarned,
 };
 
 public enum AchievementOptionalValueTreatment
@@ -124,7 +128,9 @@ public enum CastleEditModeType
 	ObjectPlacement,
 	RoomPlacement,
 	ObjectAndRoomPlacement,
-	SkinEdit
+	SkinEdit,
+	NONE,
+	CastleValidation
 };
 
 public enum CinematicEventType
@@ -168,7 +174,8 @@ public enum EquipableItemType
 	Head,
 	Top,
 	Bottom,
-	Pet
+	Pet,
+	None
 };
 
 public enum ExpEvent

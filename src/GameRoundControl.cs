@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameData;
 using DG.Tweening;
 
 public class GameRoundControl : MonoBehaviour
@@ -2125,7 +2124,7 @@ public class GameRoundControl : MonoBehaviour
             _allPlayers[i].ApplyDefenceBoost( defMatrix[i][1], ElementType.Ice );
             _allPlayers[i].ApplyDefenceBoost( defMatrix[i][2], ElementType.Physical );
             _allPlayers[i].ApplyDefenceBoost( defMatrix[i][3], ElementType.Poison );
-            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_ShieldEffect, _allPlayers[i].transform, followTarget: true, layer: UnityEngine.LayerMask.NameToLayer( "Player" ) ) as GenericLoopingParticleEffect;
+            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_ShieldEffect, _allPlayers[i].transform, true, UnityEngine.LayerMask.NameToLayer( "Player" ) ) as GenericLoopingParticleEffect;
         }
 
         while ( _tmrShieldLength >= 0f )
@@ -2217,7 +2216,7 @@ public class GameRoundControl : MonoBehaviour
 
         for ( int i = 0; i < _allPlayers.Count; ++i )
         {
-            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_RageEffect, _allPlayers[i].transform, followTarget: true, layer: UnityEngine.LayerMask.NameToLayer( "Player" ) ) as BaseParticleEffect;
+            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_RageEffect, _allPlayers[i].transform, true, UnityEngine.LayerMask.NameToLayer( "Player" ) ) as BaseParticleEffect;
         }
 
         while ( _tmrRageLength >= 0f )

@@ -1,7 +1,4 @@
 using System;
-using P31;
-using p31common;
-using P31.MelnoTix.ServiceResponses;
 
 [Serializable]
 public class GameRoundData

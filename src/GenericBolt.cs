@@ -45,7 +45,7 @@ public class GenericBolt : BaseSkillProjectile
 		speed = pSkillData.speed;
 		range = pSkillData.range;
 		
-		if(pMoveType != MovementType.STATIC)
+		if(pMoveType != MovementType.Stationary)
 		{
 			StopCoroutine("__LifeCounter");
 			StartCoroutine("__RangeCounter");

@@ -34,6 +34,7 @@ public class GlobalGUIValues
     public static string LAYER_UI_ADDITIVE_4 = "UIAdditive_4";
     public static string LAYER_UI_GAMEROUND = "GameRoundUI";
     public static string LAYER_SCREEN_SWIPER = "SreenSwiper";
+    public const int GUI_LAYER_BASE = 0;
 
     public static string TAG_ENVIRONMENT = "Environment";
     public static string TAG_CASTLE_HEART = "CastleHeart";

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using ExtensionMethods;
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
 using DG.Tweening;
 
 public class HeroMenuInterface : Panel {
@@ -367,11 +366,11 @@ public class HeroMenuInterface : Panel {
 
 	public List<CharacterData> SortCharacterList(List<CharacterData> pCharList) {
 		
-		List<CharacterData> playedHiredChars = pCharList.FindAll(element => element.charState != RecruitState.LockedState && element.charState != RecruitState.Unlocked && element.curLastPlayTime != default(DateTime));
+		List<CharacterData> playedHiredChars = pCharList.FindAll(element => element.charState != RecruitState.Locked && element.charState != RecruitState.Unlocked && element.curLastPlayTime != default(DateTime));
 		playedHiredChars.Sort(delegate(CharacterData p1, CharacterData p2) { return p1.curLastPlayTime.CompareTo(p2.curLastPlayTime); });
 		playedHiredChars.Reverse();
 		
-		List<CharacterData> unPlayedHiredChars = pCharList.FindAll(element => element.charState != RecruitState.LockedState && element.charState != RecruitState.Unlocked && element.curLastPlayTime == default(DateTime) && !playedHiredChars.Contains(element));
+		List<CharacterData> unPlayedHiredChars = pCharList.FindAll(element => element.charState != RecruitState.Locked && element.charState != RecruitState.Unlocked && element.curLastPlayTime == default(DateTime) && !playedHiredChars.Contains(element));
 		unPlayedHiredChars.Sort(delegate(CharacterData p1, CharacterData p2) { return p1.unlockLvl.CompareTo(p2.unlockLvl); });
 		unPlayedHiredChars.Reverse();
 		
@@ -379,7 +378,7 @@ public class HeroMenuInterface : Panel {
 		unlockedChars.Sort(delegate(CharacterData p1, CharacterData p2) { return p1.unlockLvl.CompareTo(p2.unlockLvl); });
 		unlockedChars.Reverse();
 		
-		List<CharacterData> lockedChars = pCharList.FindAll(element => element.charState == RecruitState.LockedState && !unlockedChars.Contains(element) && !unPlayedHiredChars.Contains(element) && !playedHiredChars.Contains(element));
+		List<CharacterData> lockedChars = pCharList.FindAll(element => element.charState == RecruitState.Locked && !unlockedChars.Contains(element) && !unPlayedHiredChars.Contains(element) && !playedHiredChars.Contains(element));
 		lockedChars.Sort(delegate(CharacterData p1, CharacterData p2) { return p1.unlockLvl.CompareTo(p2.unlockLvl); });
 		
 		List<CharacterData> sortedChars = new List<CharacterData>(0);
@@ -513,7 +512,7 @@ public class HeroMenuInterface : Panel {
 	}
 
 	public void SetActiveButtons(CharacterData pCharData) {
-		if (pCharData.charState == RecruitState.LockedState && Singleton<GameManager>.Instance.playerData.PlayerLevel < pCharData.unlockLvl) {//Locked
+		if (pCharData.charState == RecruitState.Locked && Singleton<GameManager>.Instance.playerData.PlayerLevel < pCharData.unlockLvl) {//Locked
 			btnExLockedModel.gameObject.SetActive(true);
 			btnRecruit.gameObject.SetActive(true);
 			btnRecruit.interactable = false;
@@ -770,7 +769,7 @@ public class HeroMenuInterface : Panel {
 		for (int loopCount = 0; loopCount < heroMugshots.Count; loopCount++) {
 			heroMugshots[loopCount].RemoveFromParty();
 			
-			if (heroMugshots[loopCount].myCharacterData.charState != RecruitState.LockedState) {
+			if (heroMugshots[loopCount].myCharacterData.charState != RecruitState.Locked) {
 				heroMugshots[loopCount].Unlock();
 				
 				if(Singleton<GameManager>.Instance.playerData.IsPartyMember(heroMugshots[loopCount].myCharacterData.id)) {
@@ -783,7 +782,7 @@ public class HeroMenuInterface : Panel {
 	}
 	
 	public void DoUnlockCheck(CharacterData pCharData) {
-		if (pCharData.charState == RecruitState.LockedState && Singleton<GameManager>.Instance.playerData.PlayerLevel >= pCharData.unlockLvl) {
+		if (pCharData.charState == RecruitState.Locked && Singleton<GameManager>.Instance.playerData.PlayerLevel >= pCharData.unlockLvl) {
 			int charIndex = heroMugshots.FindIndex(element => element.myCharacterData.id == pCharData.id);
 			if (charIndex > -1) {
 				Log.Instance.Error("ERROR DISPLAYING: " + pCharData.displayName);

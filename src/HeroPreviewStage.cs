@@ -1,13 +1,9 @@
 using System;
 using DG.Tweening;
-using P31;
-using Unity.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Utilities;
 using Object = UnityEngine.Object;
-using p31common;
 
 public class HeroPreviewStage : MonoBehaviour
 {
@@ -32,7 +28,7 @@ public class HeroPreviewStage : MonoBehaviour
     private Vector2 __defaultPillarPosition;
     private Vector2 __inventoryPillarPosition;
 
-    public void Initialize(bool pShowEmbers)
+    public void Initialize(bool pShowEmbers = true)
     {
         defaultCharacterSelectPosition = characterSelectPosition.position;
 
@@ -76,7 +72,7 @@ public class HeroPreviewStage : MonoBehaviour
     {
         hero = (PlayerCharacter) pHero;
     }
-    public void ActivateFloatingEmber(bool pActivate)
+    public void ActivateFloatingEmber(bool pActivate = true)
     {
         floatingEmber.gameObject.SetActive(pActivate);
     }

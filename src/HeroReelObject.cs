@@ -79,7 +79,7 @@ public class HeroReelObject : MonoBehaviour
 		ShowRequired(false);
 	}
 
-	public void UpdateState(ClassType classToShowArrow = ClassType.Backline)
+	public void UpdateState(ClassType classToShowArrow = ClassType.None)
 	{
 		// Every marker is first reset to the plain, full-colour look so that the switch below only
 		// has to add its own state.

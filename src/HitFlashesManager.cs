@@ -41,7 +41,7 @@ public class HitFlashesManager : MonoBehaviour {
     }
     #endregion
 
-    public Animator GetFlash(Vector3 pPosition, float pScale, Vector3 pRotation = default(Vector3)) {
+    public Animator GetFlash(Vector3 pPosition, float pScale = 1f, Vector3 pRotation = default(Vector3)) {
         Animator anim = null;
 
         bool hasFound = false;

@@ -388,7 +388,7 @@ public class InventoryInterface : Panel
         for(int i = 0; i < InventoryManager.Instance.petsOwned.Count; i++)
         {
             if(InventoryManager.Instance.petsOwned[i].classRequired == _curPCData.classType
-                || InventoryManager.Instance.petsOwned[i].classRequired == HeroClass.NoClass)
+                || InventoryManager.Instance.petsOwned[i].classRequired == ClassType.None)
             {
                 if((InventoryManager.Instance.IsEquipmentEquipped(InventoryManager.Instance.petsOwned[i]) == false)
                     || _curPCData.IsEquipmentEquipped(InventoryManager.Instance.petsOwned[i]))
@@ -405,7 +405,7 @@ public class InventoryInterface : Panel
         {
             if(Singleton<GameManager>.Instance.PetDataList[i].unlockLvl >= 0)
             if(Singleton<GameManager>.Instance.PetDataList[i].classRequired == _curPCData.classType
-                || Singleton<GameManager>.Instance.PetDataList[i].classRequired == HeroClass.NoClass)
+                || Singleton<GameManager>.Instance.PetDataList[i].classRequired == ClassType.None)
             if(InventoryManager.Instance.DoesOwnItem(Singleton<GameManager>.Instance.PetDataList[i], false) == false)
             {
                 if((InventoryManager.Instance.IsEquipmentEquipped(Singleton<GameManager>.Instance.PetDataList[i]) == false)
@@ -546,7 +546,7 @@ public class InventoryInterface : Panel
         for(int i = 0; i < InventoryManager.Instance.petsOwned.Count; i++)
         {
             if(InventoryManager.Instance.petsOwned[i].classRequired == _curPCData.classType
-                || InventoryManager.Instance.petsOwned[i].classRequired == HeroClass.NoClass)
+                || InventoryManager.Instance.petsOwned[i].classRequired == ClassType.None)
             {
                 if((InventoryManager.Instance.IsEquipmentEquipped(InventoryManager.Instance.petsOwned[i]) == false)
                     || _curPCData.IsEquipmentEquipped(InventoryManager.Instance.petsOwned[i]))

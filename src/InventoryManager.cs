@@ -518,7 +518,7 @@ public class InventoryManager : MonoBehaviour {
 			{
 				// Pets also match any class when their classRequired is CharacterClass.All; the
 				// other slots need an exact class match.
-				if( petsOwned[i].classRequired == pCharacter.classType || petsOwned[i].classRequired == CharacterClass.All )
+				if( petsOwned[i].classRequired == pCharacter.classType || petsOwned[i].classRequired == ClassType.None )
 				{
 					returnList.Add(petsOwned[i]);
 				}

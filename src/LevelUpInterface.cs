@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using DR;
-using MyExtensions;
 
 public class LevelUpInterface : Panel
 {

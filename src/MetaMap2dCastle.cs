@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using P31RestKit;
 
 public class MetaMap2dCastle : MonoBehaviour
 {

@@ -50,7 +50,7 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
 
     public static string S3URI
     {
-        get { return S3_REMOTE_URI; }
+        get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? S3_REMOTE_URI; }
     }
 
     public static string CinematicsURI
@@ -65,7 +65,7 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
 
     public static string EC2URI
     {
-        get { return EC2_REMOTE_URI_LIVE; }
+        get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? EC2_REMOTE_URI_LIVE; }
     }
 
     public static string DataURI

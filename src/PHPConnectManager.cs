@@ -72,8 +72,8 @@ public class PHPConnectManager : MonoBehaviour {
     };
 
     private static readonly Comparison<PlayerData> ByPartyLeader = delegate (PlayerData p1, PlayerData p2) {
-        string p1CharName = Singleton<DataManager>.Instance.GetCharacterData(p1.PlayerPartyMembersID[0])._refName;
-        string p2CharName = Singleton<DataManager>.Instance.GetCharacterData(p2.PlayerPartyMembersID[0])._refName;
+        string p1CharName = Singleton<DataManager>.Instance.GetPlayerCharacterData(p1.PlayerPartyMembersID[0]).internalName;
+        string p2CharName = Singleton<DataManager>.Instance.GetPlayerCharacterData(p2.PlayerPartyMembersID[0]).internalName;
 
         int p1CharOrder = sortOrderByCharName[p1CharName];
         int p2CharOrder = sortOrderByCharName[p2CharName];
@@ -113,6 +113,7 @@ public class PHPConnectManager : MonoBehaviour {
         DontDestroyOnLoad(gameObject);
 
         _isInited = false;
+        if(php == null) { php = GetComponent<PHPHandler>() ?? gameObject.AddComponent<PHPHandler>(); }
         php.Initialize();
         php.onConnectCallback += OnConnectEvent;
     }

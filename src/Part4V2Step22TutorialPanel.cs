@@ -71,7 +71,7 @@ public class Part4V2Step22TutorialPanel : TutorialPanel
 
 		PlaceableRoom placeableRoom = castleObject as PlaceableRoom;
 		if( placeableRoom == null
-			|| placeableRoom.roomData.rotIteration == RotationIteration.Deg0
+			|| placeableRoom.roomData.rotIteration == RotationIteration.None
 			|| placeableRoom.roomData.rotIteration == RotationIteration.Deg180
 			)
 		{

@@ -241,7 +241,7 @@ public class ParticleManager : Singleton<ParticleManager>
         StartParticleEffect(pEffectType, pTransform, -1);
     }
 
-    public void StartParticleEffect(ParticleEffectType pEffectType, Transform pTransform, int pLayer)
+    public void StartParticleEffect(ParticleEffectType pEffectType, Transform pTransform, int pLayer = -1)
     {
         StartParticleEffect(pEffectType, pTransform, pLayer, 0f);
     }
@@ -252,7 +252,7 @@ public class ParticleManager : Singleton<ParticleManager>
     }
 
 
-    public void StartParticleEffect(ParticleEffectType pEffectType, Vector3 pPosition, int pLayer, float pStartDelay)
+    public void StartParticleEffect(ParticleEffectType pEffectType, Vector3 pPosition, int pLayer, float pStartDelay = 0f)
     {
         StartCoroutine(__StartParticleEffect(pEffectType, pPosition, pLayer, pStartDelay));
     }
@@ -273,7 +273,7 @@ public class ParticleManager : Singleton<ParticleManager>
         yield return new WaitForEndOfFrame();
     }    
 
-    public BaseParticleEffect LoadParticleFromResources(string pParticleName, Vector3 pPosition, int pLayer, float pStartDelay)
+    public BaseParticleEffect LoadParticleFromResources(string pParticleName, Vector3 pPosition, int pLayer, float pStartDelay = 0f)
     {
         GameObject retObject = Instantiate(Resources.Load("Particles/" + pParticleName)) as GameObject;
         BaseParticleEffect retEffect = retObject.gameObject.GetComponent<BaseParticleEffect>();

@@ -1764,8 +1764,8 @@ public class PlayerData {
 		int tempShotPowerRank = pUpgradeRanks[(int)UpgradeType.ShotPower];
 		int tempRangeRank = pUpgradeRanks[(int)UpgradeType.Range];
 		int tempReloadSpeedRank = pUpgradeRanks[(int)UpgradeType.ReloadSpeed];
-		int tempAoeDotDurationRank = pUpgradeRanks[(int)UpgradeType.AoeDotDuration];
-		int tempAoeRadiusRank = pUpgradeRanks[(int)UpgradeType.AoeRadius];
+		int tempAoeDotDurationRank = pUpgradeRanks[(int)UpgradeType.AOEDOTDuration];
+		int tempAoeRadiusRank = pUpgradeRanks[(int)UpgradeType.AOERadius];
 		int tempBlitzPowerRank = pUpgradeRanks[(int)UpgradeType.BlitzPower];
 		
 		CharUpgradesData retChar = new CharUpgradesData();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using NetworkUtilities;
 
 [System.Serializable]
 public class RevGenData : ActorData, IComparable<RevGenData>

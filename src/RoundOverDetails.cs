@@ -1,6 +1,4 @@
 using System;
-using P31;
-using p31common;
 
 [Serializable]
 public class RoundOverDetails

@@ -116,7 +116,7 @@ public class SphereAreaAffectSkill : BaseSkill
 			tmrEffectLifetime -= Time.deltaTime;
 			
 			int layerInt;
-			if (owner.team == Actor.Teams.Player) 
+			if (owner.team == Team.Player) 
 				layerInt = LayerMask.NameToLayer(GlobalGUIValues.LAYER_ENEMY);
 			else
 				layerInt = LayerMask.NameToLayer(GlobalGUIValues.LAYER_PLAYER);

@@ -17,7 +17,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 	[HideInInspector] public bool lastGameLoss = false;
 	private TutorialPanel[] currentTutorialPrefabs;
 	private bool isTutorialActive = false;
-	private TutorialType currentTutorialType = TutorialType.None;
+	private TutorialType currentTutorialType = TutorialType.none;
 	private int currentStepNumber = 0;
 	private TutorialPanel currentTutorialPanel = null;
 	private bool isWaitingForTransition = false;

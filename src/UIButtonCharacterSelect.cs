@@ -1,6 +1,4 @@
 using UnityEngine;
-using CustomExtensions;
-using Utilities.UI;
 
 public class UIButtonCharacterSelect : MonoBehaviour 
 {

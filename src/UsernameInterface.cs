@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using DarkTonic.MasterAudio;
 using UnityEngine.UI;
 using TMPro;
 

@@ -8,7 +8,6 @@ using System.Timers;
 
 using Holoville.HOTween;
 using DG.Tweening;
-using Holoville.HOTween.Core;
 
 public class ValidationWin : Panel {
 

@@ -1,0 +1,1413 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+using TMPro;
+
+/// <summary>
+/// Shows every screen of the game. Screens are Panels on a navigation stack: a pushed screen hides the screens it covers
+/// and a pop shows them again; a modal screen is presented over the screens below it, which only lose focus.
+/// Navigation calls made during a transition wait their turn. Also holds the scene-wide UI helpers.
+/// </summary>
+public class MenuManager : Singleton<MenuManager>
+{
+	public const int SORTING_ORDER_BASE = 10;
+	public const int SORTING_ORDER_STEP = 10;
+	public const string FLOATING_LABEL_FOLDER = "InterfaceObjects_New/";
+	public const string CONFIRM_WINDOW_NAME = "Panel_ConfirmWindow";
+
+	public CloudScreenSwiper screenSwipper;
+	public HeroPreviewStage heroPreviewStage;
+	public string heroPreviewStagePrefabName = "InterfaceObjects_New/HeroPreviewStage";
+	public Panel curUIHUD;
+	public GameObject uiPanelSpawnRoot;
+	public Image backgroundObject;
+	public Color projectGoldColor = new Color(1f, 0.78f, 0.2f);
+
+	// True while a navigation operation runs (or waits); button handlers ignore input meanwhile.
+	public bool __isInNavigationStackTransition;
+
+	class StackEntry
+	{
+		public Panel panel;
+		public bool isModal;
+		public bool usedScreenSwiper;
+	}
+
+	readonly List<StackEntry> __stack = new List<StackEntry>();
+	int __nextTicket;
+	int __servingTicket;
+	Panel __storeLoadingScreen;
+
+	#region LIFECYCLE
+
+	void Awake()
+	{
+		if (transform.parent == null)
+			DontDestroyOnLoad(gameObject);
+
+		if (uiPanelSpawnRoot == null)
+			uiPanelSpawnRoot = gameObject;
+
+		if (screenSwipper != null)
+			screenSwipper.IsOutroAllowed = true;
+	}
+
+	#endregion
+
+	#region NAVIGATION STACK
+
+	public Panel TopMostScreen
+	{
+		get
+		{
+			__RemoveDestroyedEntries();
+			return __stack.Count > 0 ? __stack[__stack.Count - 1].panel : null;
+		}
+	}
+
+	public Coroutine PushToScreenWithScreenName(string pScreenName, bool pUseScreenSwiper = false, Action<Panel> pOnLoaded = null)
+	{
+		Panel panel = Panel.LoadPanel(pScreenName);
+		if (panel == null)
+			return null;
+		if (pOnLoaded != null)
+			pOnLoaded(panel);
+		return PushToScreen(panel, pUseScreenSwiper);
+	}
+
+	public Coroutine PresentModalScreenWithScreenName(string pScreenName, Action<Panel> pOnLoaded = null)
+	{
+		Panel panel = Panel.LoadPanel(pScreenName);
+		if (panel == null)
+			return null;
+		if (pOnLoaded != null)
+			pOnLoaded(panel);
+		return PresentModalScreen(panel);
+	}
+
+	public Coroutine PushToScreenWithPrefab(Panel pScreenPrefab)
+	{
+		return PushToScreen(__InstantiatePrefab(pScreenPrefab), false);
+	}
+
+	public Coroutine PresentModalScreenWithPrefab(Panel pScreenPrefab)
+	{
+		return PresentModalScreen(__InstantiatePrefab(pScreenPrefab));
+	}
+
+	public Coroutine PushToScreen(Panel pPanel, bool pUseScreenSwiper = false)
+	{
+		if (pPanel == null)
+			return null;
+		return __Enqueue(__Push(pPanel, false, pUseScreenSwiper), null);
+	}
+
+	public Coroutine PresentModalScreen(Panel pPanel)
+	{
+		if (pPanel == null)
+			return null;
+		return __Enqueue(__Push(pPanel, true, false), null);
+	}
+
+	/// <summary>
+	/// Pops the top screen; pOnComplete runs once the pop is over and TopMostScreen is the revealed screen.
+	/// </summary>
+	public Coroutine PopScreen(Action pOnComplete = null, bool pAnimated = true)
+	{
+		return __Enqueue(__PopAbove(__PopTargetTop, pAnimated, false), pOnComplete);
+	}
+
+	public Coroutine PopScreen(bool pAnimated)
+	{
+		return PopScreen(null, pAnimated);
+	}
+
+	/// <summary>
+	/// Pops the stack down to and including pPanel (nothing when it is not on the stack).
+	/// </summary>
+	public Coroutine PopScreen(Panel pPanel)
+	{
+		return __Enqueue(__PopAbove(() => __IndexOf(pPanel), true, false), null);
+	}
+
+	/// <summary>
+	/// Pops every screen above the top-most screen of that type.
+	/// </summary>
+	public Coroutine PopToScreen(Type pScreenType, bool pAnimated, bool pUseScreenSwiper)
+	{
+		return __Enqueue(__PopAbove(() =>
+		{
+			int index = __LastIndexWhere(e => pScreenType.IsInstanceOfType(e.panel));
+			if (index < 0)
+				Debug.LogError("MenuManager.PopToScreen: no " + pScreenType.Name + " on the stack");
+			return index < 0 ? -1 : index + 1;
+		}, pAnimated, pUseScreenSwiper), null);
+	}
+
+	Coroutine __Enqueue(IEnumerator pOperation, Action pOnComplete)
+	{
+		return StartCoroutine(__RunInTurn(__nextTicket++, pOperation, pOnComplete));
+	}
+
+	IEnumerator __RunInTurn(int pTicket, IEnumerator pOperation, Action pOnComplete)
+	{
+		__isInNavigationStackTransition = true;
+		while (pTicket != __servingTicket)
+			yield return null;
+
+		yield return StartCoroutine(__Run(pOperation));
+
+		__servingTicket++;
+		__isInNavigationStackTransition = __servingTicket != __nextTicket;
+
+		if (pOnComplete != null)
+			pOnComplete();
+	}
+
+	// Steps a routine and the routines it yields, logging an exception instead of stalling the navigation queue.
+	IEnumerator __Run(IEnumerator pRoutine)
+	{
+		while (true)
+		{
+			object current;
+			try
+			{
+				if (pRoutine == null || !pRoutine.MoveNext())
+					yield break;
+				current = pRoutine.Current;
+			}
+			catch (Exception e)
+			{
+				Debug.LogError(e);
+				yield break;
+			}
+
+			if (current is IEnumerator)
+				yield return StartCoroutine(__Run((IEnumerator)current));
+			else
+				yield return current;
+		}
+	}
+
+	IEnumerator __Push(Panel pPanel, bool pIsModal, bool pUseScreenSwiper)
+	{
+		__RemoveDestroyedEntries();
+		if (pPanel == null || __IndexOf(pPanel) >= 0)
+			yield break;
+		if (pPanel is GameRoundHUD || pPanel is CharacterMainHUDInterface)
+			curUIHUD = pPanel;
+
+		bool closedSwiper = false;
+		if (pUseScreenSwiper && screenSwipper != null && !screenSwipper.isClosed)
+		{
+			closedSwiper = true;
+			yield return screenSwipper.PlayCloseSequence();
+		}
+
+		if (__stack.Count > 0)
+		{
+			yield return __stack[__stack.Count - 1].panel.ScreenLostFocus();
+
+			if (!pIsModal)
+			{
+				for (int i = __stack.Count - 1; i >= __VisibleGroupStart(); --i)
+				{
+					Panel covered = __stack[i].panel;
+					yield return covered.ScreenWillDisappear();
+					yield return covered.ScreenDidDisappear();
+					covered.Hide(true);
+				}
+			}
+		}
+
+		pPanel.transform.SetParent(uiPanelSpawnRoot.transform, false);
+		pPanel.transform.SetAsLastSibling();
+
+		StackEntry entry = new StackEntry();
+		entry.panel = pPanel;
+		entry.isModal = pIsModal;
+		entry.usedScreenSwiper = pUseScreenSwiper;
+		__stack.Add(entry);
+
+		yield return __Appear(__stack.Count - 1, false);
+		__BroadcastTopMostScreenChanged();
+		yield return __GainFocus();
+
+		if (closedSwiper)
+			screenSwipper.PlayOpenSequence();
+	}
+
+	// Pops every entry from the top down to the index pFirstPoppedIndex() gives when the operation runs (none if < 0).
+	IEnumerator __PopAbove(Func<int> pFirstPoppedIndex, bool pAnimated, bool pUseScreenSwiper)
+	{
+		__RemoveDestroyedEntries();
+		int firstPopped = pFirstPoppedIndex();
+		if (firstPopped < 0 || firstPopped >= __stack.Count)
+			yield break;
+
+		bool useSwiper = pUseScreenSwiper;
+		for (int i = firstPopped; i < __stack.Count; ++i)
+			useSwiper |= pAnimated && __stack[i].usedScreenSwiper;
+
+		bool closedSwiper = false;
+		if (useSwiper && screenSwipper != null && !screenSwipper.isClosed)
+		{
+			closedSwiper = true;
+			yield return screenSwipper.PlayCloseSequence();
+		}
+
+		bool revealsScreens = false;
+		bool isFirst = true;
+		while (__stack.Count > firstPopped)
+		{
+			StackEntry entry = __stack[__stack.Count - 1];
+			if (!entry.isModal)
+				revealsScreens = true;
+
+			yield return entry.panel.ScreenLostFocus();
+			yield return entry.panel.ScreenWillDisappear();
+			yield return entry.panel.ScreenDidDisappear();
+			entry.panel.Hide(!(pAnimated && isFirst));
+			__stack.Remove(entry);
+			Destroy(entry.panel.gameObject);
+			isFirst = false;
+		}
+
+		if (__stack.Count > 0)
+		{
+			if (revealsScreens)
+			{
+				for (int i = __VisibleGroupStart(); i < __stack.Count; ++i)
+					yield return __Appear(i, true);
+			}
+			__BroadcastTopMostScreenChanged();
+			yield return __GainFocus();
+		}
+		else
+		{
+			__BroadcastTopMostScreenChanged();
+		}
+
+		if (closedSwiper)
+			screenSwipper.PlayOpenSequence();
+	}
+
+	IEnumerator __Appear(int pIndex, bool pImmediate)
+	{
+		Panel panel = __stack[pIndex].panel;
+		panel.Show(pImmediate, SORTING_ORDER_BASE + pIndex * SORTING_ORDER_STEP);
+		yield return panel.ScreenWillAppear();
+		yield return panel.ScreenDidAppear();
+	}
+
+	IEnumerator __GainFocus()
+	{
+		Panel top = __stack[__stack.Count - 1].panel;
+		yield return top.ScreenWillGainFocus();
+		yield return top.ScreenDidGainFocus();
+	}
+
+	// Index of the bottom of the visible group: the nearest non-modal screen under the top (0 if none).
+	int __VisibleGroupStart()
+	{
+		int index = __LastIndexWhere(e => !e.isModal);
+		return index < 0 ? 0 : index;
+	}
+
+	int __PopTargetTop()
+	{
+		return __stack.Count - 1;
+	}
+
+	int __IndexOf(Panel pPanel)
+	{
+		return __LastIndexWhere(e => e.panel == pPanel);
+	}
+
+	int __LastIndexWhere(Predicate<StackEntry> pMatch)
+	{
+		for (int i = __stack.Count - 1; i >= 0; --i)
+		{
+			if (pMatch(__stack[i]))
+				return i;
+		}
+		return -1;
+	}
+
+	void __RemoveDestroyedEntries()
+	{
+		__stack.RemoveAll(e => e.panel == null);
+	}
+
+	void __BroadcastTopMostScreenChanged()
+	{
+		if (Singleton<GameEventManager>.Instance != null)
+			Singleton<GameEventManager>.Instance.Broadcast(GameEventType.TopMostScreenChanged);
+	}
+
+	Panel __InstantiatePrefab(Panel pScreenPrefab)
+	{
+		if (pScreenPrefab == null)
+			return null;
+		GameObject go = Instantiate(pScreenPrefab.gameObject) as GameObject;
+		go.transform.SetParent(uiPanelSpawnRoot.transform, false);
+		Panel panel = go.GetComponent<Panel>();
+		panel.Initialize();
+		return panel;
+	}
+
+	// Loads a panel and gives it as T; logs and destroys it when the prefab holds no T.
+	T __Load<T>(string pPanelName) where T : Panel
+	{
+		Panel panel = Panel.LoadPanel(pPanelName);
+		if (panel == null)
+			return null;
+		T window = panel as T;
+		if (window == null)
+		{
+			Debug.LogError("MenuManager: " + pPanelName + " holds no " + typeof(T).Name);
+			Destroy(panel.gameObject);
+		}
+		return window;
+	}
+
+	#endregion
+
+	#region WINDOW LAUNCHERS
+
+	public void DisplayAchievementsWindow()
+	{
+		PresentModalScreenWithScreenName("Panel_AchievementsWindow");
+	}
+
+	public void DisplayBadgeListWindow()
+	{
+		PresentModalScreen(__Load<PVPBadgesWindow>("Panel_PVPBadgesWindow"));
+	}
+
+	public void DisplayBattleReview(PlayerData pAttacker, BattleLogEntry pBattleLog)
+	{
+		BattleReviewInterface window = __Load<BattleReviewInterface>("Panel_BattleReview");
+		if (window == null)
+			return;
+		window.Initialize(Singleton<GameManager>.Instance.playerData, pAttacker, pBattleLog);
+		PushToScreen(window, true);
+	}
+
+	public void DisplayBattleReviewItemWindow(CastleObject pCastleObject)
+	{
+		BattleReviewItemWindow window = __Load<BattleReviewItemWindow>("Panel_BattleReviewItemWindow");
+		if (window == null)
+			return;
+		window.Initialize(pCastleObject);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayBattleReviewNotAvailable()
+	{
+		__DisplayMessage("Battle Review", "The review of this battle is no longer available.");
+	}
+
+	public Coroutine DisplayBattleStartInterface(PlayerData pOpponent, BattleLogEntry pRevengeLog, bool pShowNextButton)
+	{
+		BattleStartInterface window = __Load<BattleStartInterface>("Panel_BattleStart");
+		if (window == null)
+			return null;
+		window.Initialize(pOpponent, pRevengeLog, pShowNextButton);
+		return PushToScreen(window, true);
+	}
+
+	public void DisplayBonusSpinIslandScreen()
+	{
+		PushToScreenWithScreenName("Panel_BonusSpinIsland", true, null);
+	}
+
+	public void DisplayBuildAllPopup(List<PlaceableObject> pUpgradeObjects, int pUpgradeLimit, Action pBuyCallback)
+	{
+		ConfirmBuildAllPopup window = __Load<ConfirmBuildAllPopup>("Panel_ConfirmBuildAllPopup");
+		if (window == null)
+			return;
+		window.Initialize(pUpgradeObjects, pUpgradeLimit, pBuyCallback);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayBuyBuildersWindow()
+	{
+		PresentModalScreen(__Load<BuilderBuyWindow>("Panel_BuilderBuyWindow"));
+	}
+
+	public void DisplayCasinoLockWindow()
+	{
+		CasinoLockInterface window = __Load<CasinoLockInterface>("Panel_CasinoLock");
+		if (window == null)
+			return;
+		window.InitializeAsLocked();
+		PresentModalScreen(window);
+	}
+
+	public void DisplayCasinoUnlock()
+	{
+		CasinoLockInterface window = __Load<CasinoLockInterface>("Panel_CasinoLock");
+		if (window == null)
+			return;
+		window.InitializeAsUnlocked();
+		PopToScreen(typeof(MetaMap2dInterface), true, true);
+		PresentModalScreen(window);
+	}
+
+	/// <summary>
+	/// The castle builder is the root screen: it is popped back to when on the stack, otherwise it replaces the stack.
+	/// </summary>
+	public Coroutine DisplayCastleBuilder(bool pUseScreenSwiper, bool pCanShowGameStartPopups)
+	{
+		if (__LastIndexWhere(e => e.panel is MapEditorInterface) >= 0)
+			return PopToScreen(typeof(MapEditorInterface), pUseScreenSwiper, pUseScreenSwiper);
+
+		MapEditorInterface window = __Load<MapEditorInterface>("Panel_CastleBuilder");
+		if (window == null)
+			return null;
+		window.Initialize(null, false, pCanShowGameStartPopups);
+		return __Enqueue(__ReplaceStack(window, pUseScreenSwiper), null);
+	}
+
+	IEnumerator __ReplaceStack(Panel pRootPanel, bool pUseScreenSwiper)
+	{
+		bool closedSwiper = false;
+		if (pUseScreenSwiper && screenSwipper != null && !screenSwipper.isClosed)
+		{
+			closedSwiper = true;
+			yield return screenSwipper.PlayCloseSequence();
+		}
+
+		yield return __PopAbove(() => 0, false, false);
+		yield return __Push(pRootPanel, false, false);
+
+		if (closedSwiper)
+			screenSwipper.PlayOpenSequence();
+	}
+
+	public void DisplayCastleBuilderLockWindow()
+	{
+		CastleBuilderLockInterface window = __Load<CastleBuilderLockInterface>("Panel_CastleBuilderLock");
+		if (window == null)
+			return;
+		window.InitializeAsLocked();
+		PresentModalScreen(window);
+	}
+
+	public void DisplayCastleBuilderUnlockWindow()
+	{
+		CastleBuilderLockInterface window = __Load<CastleBuilderLockInterface>("Panel_CastleBuilderLock");
+		if (window == null)
+			return;
+		window.InitializeAsUnlocked();
+		PopToScreen(typeof(MetaMap2dInterface), true, true);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayCityInfoPopup(LevelDetails pLevelDetails)
+	{
+		CityInfoInterface window = __Load<CityInfoInterface>("Panel_CityInfoPopup");
+		if (window == null)
+			return;
+		window.Initialize(pLevelDetails);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayClaimPrizeWindow(CashType pPrizeType, int pAmount)
+	{
+		ClaimPrizeInterace window = __Load<ClaimPrizeInterace>("Panel_ClaimPrizeWindow");
+		if (window == null)
+			return;
+		window.SetPrize(pPrizeType, pAmount);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayConfirmCastleBuilderExitWindow(bool pIsCastleValid, bool pFlag)
+	{
+		if (pIsCastleValid)
+		{
+			PushToScreenWithScreenName("Panel_MetaMap2D", true, null);
+			return;
+		}
+		__DisplayMessage("Invalid Castle", "Your castle has no valid path to its Castle Heart. Fix it before you leave, or your changes will not be saved.");
+	}
+
+	public void DisplayConfirmSellMapEditorObjectWindow(ActorData pData)
+	{
+		UIConfirmWindowControl window = __DisplayMessage("Sell " + pData.displayName + "?", "Do you want to sell this item?", delegate(object pUserData)
+		{
+			MapEditorInterface mapEditor = FindObjectOfType<MapEditorInterface>();
+			if (mapEditor != null)
+				mapEditor.RemoveSelectedObject();
+		}, true);
+		if (window != null)
+		{
+			window.SetCashType(CashType.SoftCash.ToString());
+			window.SetCashCost(pData.sellValue);
+		}
+	}
+
+	public void DisplayCurrencyShopWindow(ResourceType pResourceType)
+	{
+		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
+		if (window == null)
+			return;
+		window.InitializeCurrencyShop(pResourceType, false);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayEnemyInfoPopup(CharacterData pCharData)
+	{
+		UIEnemyInfoPopupInterface window = __Load<UIEnemyInfoPopupInterface>("Panel_EnemyInfoPopup");
+		if (window == null)
+			return;
+		window.Initialize(pCharData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayEquipmentInfoWindow(BaseEquipmentData pData)
+	{
+		EquipmentInfoWindow window;
+		if (pData.equipType == EquipableItemType.Weapon)
+			window = __Load<WeaponInfoWindow>("Panel_WeaponInfoWindow");
+		else if (pData.equipType == EquipableItemType.Pet)
+			window = __Load<PetInfoWindow>("Panel_PetInfoWindow");
+		else
+			window = __Load<ArmorInfoWindow>("Panel_ArmorInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pData, (SkillData)null);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayEquipmentUpgradeWindow(BaseEquipmentData pData, Action<BaseEquipmentData, Action<BaseEquipmentData>> pOnUpgrade)
+	{
+		if (pData.equipType == EquipableItemType.Weapon)
+		{
+			WeaponUpgradeWindow window = __Load<WeaponUpgradeWindow>("Panel_WeaponUpgradeWindow");
+			if (window == null)
+				return;
+			window.Initialize(pData, (SkillData)null, pOnUpgrade);
+			PresentModalScreen(window);
+		}
+		else
+		{
+			ArmorUpgradeWindow window = __Load<ArmorUpgradeWindow>("Panel_ArmorUpgradeWindow");
+			if (window == null)
+				return;
+			window.Initialize(pData, __PreviewHeroSkillFor(pData.equipType), pOnUpgrade);
+			PresentModalScreen(window);
+		}
+	}
+
+	// The skill an armour slot carries on the hero shown on the preview stage (as InventoryStore picks it).
+	SkillData __PreviewHeroSkillFor(EquipableItemType pType)
+	{
+		PlayerCharacter hero = heroPreviewStage != null ? heroPreviewStage.GetPreviewHero() : null;
+		if (hero == null)
+			return null;
+		if (pType == EquipableItemType.Head)
+			return hero.SkillData3;
+		if (pType == EquipableItemType.Top)
+			return hero.SkillData2;
+		if (pType == EquipableItemType.Bottom)
+			return hero.SkillData1;
+		return null;
+	}
+
+	/// <summary>
+	/// Called back by the expansion download (an Action&lt;bool&gt;): the legacy done window, or a failure message.
+	/// </summary>
+	public void DisplayExpansionDownloadDoneWindow(bool pSuccess)
+	{
+		if (!pSuccess)
+		{
+			__DisplayMessage("Download Failed", "The download could not be completed. Please try again later.");
+			return;
+		}
+
+		GameObject prefab = Resources.Load("InterfaceObjects_New/ExpansionDownloadDoneWindow") as GameObject;
+		GameObject go = prefab != null ? Instantiate(prefab) as GameObject : null;
+		ExpansionDownloadDoneWindow window = go != null ? go.GetComponent<ExpansionDownloadDoneWindow>() : null;
+		if (window == null)
+		{
+			Debug.LogError("MenuManager: no ExpansionDownloadDoneWindow prefab");
+			if (go != null)
+				Destroy(go);
+			return;
+		}
+		go.transform.SetParent(uiPanelSpawnRoot.transform, false);
+		window.Initialize();
+	}
+
+	public void DisplayExpansionDownloadNotificationWindow()
+	{
+		__DisplayMessage("Download Started", "The download has started. You will be told when it is done.");
+	}
+
+	public void DisplayGameCenterFailWindow()
+	{
+		__DisplayMessage("Game Center", "Could not sign in to Game Center.");
+	}
+
+	public void DisplayGamePauseScreen(LevelDetails pLevelDetails, CharacterData[] pDeadPlayers)
+	{
+		GamePauseScreen window = __Load<GamePauseScreen>("Panel_GamePauseScreen");
+		if (window == null)
+			return;
+		window.Initialize(pLevelDetails, pDeadPlayers);
+		PresentModalScreen(window);
+	}
+
+	/// <summary>
+	/// Back to the round's HUD: pops every modal above the nearest full screen.
+	/// </summary>
+	public void DisplayGameRoundGUI()
+	{
+		__Enqueue(__PopAbove(() => __VisibleGroupStart() + 1, false, false), delegate ()
+		{
+			if (TopMostScreen != null)
+				curUIHUD = TopMostScreen;
+		});
+	}
+
+	public void DisplayHeroInfoPopUp(CharacterData pCharData, bool pOnlyShowStats, Func<CharacterData> pSelectNext, Func<CharacterData> pSelectPrevious)
+	{
+		UIHeroInfoPopupInterface window = __Load<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup");
+		if (window == null)
+			return;
+		window.OnSelectNextHero = pSelectNext;
+		window.OnSelectPreviousHero = pSelectPrevious;
+		window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, pOnlyShowStats);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayHeroInfoPopUpRecruit(CharacterData pCharData, Action<CharacterData> pOnHeroRecruited)
+	{
+		UIHeroInfoPopupInterface window = __Load<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup");
+		if (window == null)
+			return;
+		window.OnHeroRecruited = pOnHeroRecruited;
+		window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, false);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayHeroMenu(int pCharacterID = -1)
+	{
+		PushToScreenWithScreenName("Panel_HeroInterface", true, delegate(Panel pLoadedPanel)
+		{
+			HeroInterface heroInterface = pLoadedPanel as HeroInterface;
+			if (heroInterface != null)
+				heroInterface.initialCharacterIDToSelect = pCharacterID;
+		});
+	}
+
+	public Panel DisplayIAPValidatingWindow()
+	{
+		MessageScreen screen = MessageScreen.Instance;
+		if (screen != null)
+			screen.ShowMessageScreen("Validating purchase...");
+		return screen;
+	}
+
+	public void DisplayIAPWin_ConfirmCashFinal(string pCashName, int pAmount, Action pOnClose)
+	{
+		CashConfirmInterface window = __Load<CashConfirmInterface>("Panel_CashConfirmWindow");
+		if (window == null)
+			return;
+		window.Initialize(pCashName, pAmount.ToString(), pOnClose);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayIAPWin_Energy()
+	{
+		PresentModalScreen(__Load<IAPEnergyInterface>("Panel_IAPEnergyWindow"));
+	}
+
+	public void DisplayIAPWin_InstantRecovery(CharacterData pCharData)
+	{
+		InstantRecoveryInterface window = __Load<InstantRecoveryInterface>("Panel_InstantRecoveryWindow");
+		if (window == null)
+			return;
+		window.Initialize(pCharData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayIAPWin_InstantRecruit(CharacterData pCharData)
+	{
+		IAPInstantRecruitInterface window = __Load<IAPInstantRecruitInterface>("Panel_InstantRecruitWindow");
+		if (window == null)
+			return;
+		window.Initialize(pCharData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayInventoryItemUnlockConfirmWindow(string pMessage, string pCashTypeName, int pCost, UIConfirmWindowControl.ConfirmWindowCallback pOnAccept)
+	{
+		DisplayUnlockConfirmWindow(pMessage, pCashTypeName, pCost, pOnAccept);
+	}
+
+	public void DisplayLevelEditorDataSendWindow()
+	{
+		__DisplayMessage("Send Level", "Upload this castle layout as the level's layout?", delegate(object pUserData)
+		{
+			MapEditorInterface mapEditor = FindObjectOfType<MapEditorInterface>();
+			if (mapEditor != null && mapEditor.castleBuilderScript != null)
+				Singleton<XMLLayoutManager>.Instance.StartCoroutine(Singleton<XMLLayoutManager>.Instance.__SaveCastleLayout(mapEditor.castleBuilderScript.CurrentLayout, Singleton<GameManager>.Instance.playerData.PlayerPassword));
+		}, true);
+	}
+
+	public void DisplayLevelEditorLevelSelectWindow()
+	{
+		PresentModalScreen(__Load<LevelEditorLevelSelectWindow>("Panel_LevelEditorLevelSelectWindow"));
+	}
+
+	public Coroutine DisplayLevelStartWindow(LevelDetails pLevelDetails, bool pIsLocked = false)
+	{
+		LevelStartWindow window = __Load<LevelStartWindow>("Panel_LevelStartWindow");
+		if (window == null)
+			return null;
+		window.Initialize(pLevelDetails, pIsLocked);
+		return PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorCastleHeartInfoWindow(ActorData pData)
+	{
+		CastleHeartInfoWindow window = __Load<CastleHeartInfoWindow>("Panel_CastleHeartInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pData);
+		PresentModalScreen(window);
+	}
+
+	/// <summary>
+	/// Shows the upgrade to the next Castle Heart level; false when the heart is at its last level.
+	/// </summary>
+	public bool DisplayMapEditorCastleHeartUpgradeWindow()
+	{
+		int level = Singleton<GameManager>.Instance.playerData.CastleHeartLevel;
+		ActorData nextData = Singleton<DataManager>.Instance.GetCastleHeartData(level + 1);
+		if (nextData == null)
+			return false;
+
+		CastleHeartUpgrade window = __Load<CastleHeartUpgrade>("Panel_CastleHeartUpgradeWindow");
+		if (window != null)
+		{
+			window.Initialize(nextData, Singleton<DataManager>.Instance.GetCastleHeartData(level));
+			PresentModalScreen(window);
+		}
+		return true;
+	}
+
+	public void DisplayMapEditorDefenseInfoWindow(ActorData pData)
+	{
+		MapEditorDefenseInfoWindow window = __Load<MapEditorDefenseInfoWindow>("Panel_DefenseInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorDefenseUpgradeWindow(ActorData pCurrent)
+	{
+		ActorData nextData = Singleton<DataManager>.Instance.GetDefenseData(pCurrent.id, pCurrent.upgradeLvl + 1);
+		if (nextData == null)
+			return;
+		MapEditorDefenseUpgradeWindow window = __Load<MapEditorDefenseUpgradeWindow>("Panel_DefenseUpgradeWindow");
+		if (window == null)
+			return;
+		window.Initialize(nextData, pCurrent);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorObjectInstantUpgradeWindow(PlaceableData pObjectData)
+	{
+		MapEditorObjectInstantUpgrade window = __Load<MapEditorObjectInstantUpgrade>("Panel_InstantUpgradeWindow");
+		if (window == null)
+			return;
+		window.Initialize(pObjectData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorRevGenInfoWindow(RevGenData pData)
+	{
+		MapEditorRevGenInfoWindow window = __Load<MapEditorRevGenInfoWindow>("Panel_RevGenInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorRevGenUpgradeWindow(RevGenData pCurrent)
+	{
+		RevGenData nextData = Singleton<DataManager>.Instance.GetRevGenData(pCurrent.id, pCurrent.upgradeLvl + 1);
+		if (nextData == null)
+			return;
+		MapEditorRevGenUpgradeWindow window = __Load<MapEditorRevGenUpgradeWindow>("Panel_RevGenUpgradeWindow");
+		if (window == null)
+			return;
+		window.Initialize(nextData, pCurrent);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMapEditorShopWindow(MapEditorInterface pMapEditorInterface)
+	{
+		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
+		if (window == null)
+			return;
+		window.InitializeMapEditorShop(pMapEditorInterface);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayMetaMap()
+	{
+		PushToScreenWithScreenName("Panel_MetaMap2D", true, null);
+	}
+
+	/// <summary>
+	/// The world map at a zone (its current zone when pMetaMapZoneId is negative).
+	/// </summary>
+	public void DisplayMetaMapMenu(int pMetaMapZoneId = -1)
+	{
+		WorldControlInterface world = FindObjectOfType<WorldControlInterface>();
+		if (world == null)
+		{
+			DisplayMetaMap();
+		}
+		else if (pMetaMapZoneId < 0)
+		{
+			world.LoadMapZone();
+		}
+		else
+		{
+			world.LoadMapZone(pMetaMapZoneId);
+		}
+	}
+
+	public void DisplayMultiplayerMapMenu()
+	{
+		WorldControlInterface world = FindObjectOfType<WorldControlInterface>();
+		if (world != null)
+			world.LoadBattleZone();
+		else
+			PushToScreenWithScreenName("Panel_MultiplayerMap", true, null);
+	}
+
+	public void DisplayMultiplayerRoundWinLoseWindow(RoundOverDetails pRoundOverDetails, bool pDidWin)
+	{
+		MultiplayerRoundWinLoseWindow window = __Load<MultiplayerRoundWinLoseWindow>("Panel_MultiplayerRoundWinLoseWindow");
+		if (window == null)
+			return;
+		window.Initialize(pRoundOverDetails, pDidWin);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayNewPVPRotationPopup()
+	{
+		PresentModalScreen(__Load<BadgeAwardInterface>("Panel_BadgeAward"));
+	}
+
+	/// <summary>
+	/// Finds the next opponent, leaves the round and shows the opponent's castle (the battle cost is paid by the caller).
+	/// </summary>
+	public void DisplayNextBattleStartInterface()
+	{
+		Singleton<GameManager>.Instance.GetRandomPlayerForMultiplayer(delegate(PlayerData pPlayerData)
+		{
+			if (pPlayerData == null)
+			{
+				AlertText.Show("There are no warriors around to battle you, Brave one.", 2f);
+				Singleton<GameManager>.Instance.ExitBattlefield(Panel.PanelNames.MultiplayerMap, 0, false, true);
+				return;
+			}
+			Singleton<GameManager>.Instance.playerData._shieldEndTime = DateTime.MinValue;
+			StartCoroutine(__DisplayNextBattleStartInterface(pPlayerData));
+		});
+	}
+
+	IEnumerator __DisplayNextBattleStartInterface(PlayerData pOpponent)
+	{
+		if (screenSwipper != null)
+			yield return screenSwipper.PlayCloseSequence();
+
+		// Leave the round to the castle builder, then show the next castle over it.
+		Singleton<GameManager>.Instance.ExitBattlefield(Panel.PanelNames.CastleBuilder, 0, false, true);
+		while (!(TopMostScreen is MapEditorInterface) || __isInNavigationStackTransition)
+			yield return null;
+
+		yield return DisplayBattleStartInterface(pOpponent, null, Singleton<DataManager>.Instance.numMatchedOpponents > 1);
+
+		if (screenSwipper != null)
+			yield return screenSwipper.PlayOpenSequence();
+	}
+
+	public void DisplayNoVideosAvailableWindow()
+	{
+		__DisplayMessage("No Videos", "There are no videos available right now. Please try again later.");
+	}
+
+	public void DisplayOptionsWindow()
+	{
+		PresentModalScreenWithScreenName("Panel_OptionsWindow");
+	}
+
+	public void DisplayOutOfCashWindow(ResourceType pResourceType, bool pUseScreenSwiper)
+	{
+		OutOfCashInterface window = __Load<OutOfCashInterface>("Panel_OutOfCashWindow");
+		if (window == null)
+			return;
+		window.Initialize(pResourceType);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayPVPBoardsWindow(PVPBoardsWindow.SelectedPanel pSelectedPanel)
+	{
+		PVPBoardsWindow window = __Load<PVPBoardsWindow>("Panel_PVPBoardsWindow");
+		if (window == null)
+			return;
+		window.Initialize(pSelectedPanel);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayPartyConflictWindow(CharacterData pRequiredHero, LevelStartWindow pLevelStartWindow)
+	{
+		RequiredClassNotInPartyWindow window = __Load<RequiredClassNotInPartyWindow>("Panel_PartyConflictWindow");
+		if (window == null)
+			return;
+		window.Initialize(pRequiredHero, pLevelStartWindow);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayRequiredClassNotInPartyWindow(CharacterData pRequiredHero, LevelStartWindow pLevelStartWindow)
+	{
+		RequiredClassNotInPartyWindow window = __Load<RequiredClassNotInPartyWindow>("Panel_RequiredClassNotInPartyWindow");
+		if (window == null)
+			return;
+		window.Initialize(pRequiredHero, pLevelStartWindow);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayRevengNotAvailablePopup()
+	{
+		__DisplayMessage("Revenge", "This warrior is online or shielded right now. Try your revenge later.");
+	}
+
+	public void DisplayRoomInfoWindow(ActorData pData)
+	{
+		RoomInfoWindow window = __Load<RoomInfoWindow>("Panel_RoomInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayRoomSellWarningWindow()
+	{
+		__DisplayMessage("Room Not Empty", "Remove everything from this room before you sell it.");
+	}
+
+	public void DisplayRoomSkinShopWindow(MapEditorInterface pMapEditorInterface)
+	{
+		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
+		if (window == null)
+			return;
+		window.InitializeRoomSkinShop(pMapEditorInterface);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayRoundLoseWindow(LevelDetails pLevelDetails, CharacterData[] pDeadPlayers)
+	{
+		RoundLoseWindow window = __Load<RoundLoseWindow>("Panel_RoundLoseWindow");
+		if (window == null)
+			return;
+		window.Initialize(pLevelDetails, pDeadPlayers);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayShieldShopWindow()
+	{
+		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
+		if (window == null)
+			return;
+		window.InitializeCurrencyShop(ResourceType.Gem, true);
+		PresentModalScreen(window);
+	}
+
+	public ShieldWarningPopup DisplayShieldWarningPopup()
+	{
+		ShieldWarningPopup window = __Load<ShieldWarningPopup>("Panel_ShieldWarningPopup");
+		PresentModalScreen(window);
+		return window;
+	}
+
+	public void DisplaySkillInfoWindow(SkillData pSkillData)
+	{
+		SkillInfoWindow window = __Load<SkillInfoWindow>("Panel_SkillInfoWindow");
+		if (window == null)
+			return;
+		window.Initialize(pSkillData);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayUnlockConfirmWindow(string pMessage, string pCashTypeName, int pCost, UIConfirmWindowControl.ConfirmWindowCallback pOnAccept)
+	{
+		UIConfirmWindowControl window = __Load<UIConfirmWindowControl>(CONFIRM_WINDOW_NAME);
+		if (window == null)
+			return;
+		window.SetMessageText(pMessage);
+		window.SetCashType(pCashTypeName);
+		window.SetCashCost(pCost);
+		window.SetCallbackFunctions(pOnAccept, null, null, null);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayValidationLoseWindow(Gameplay pGameplay)
+	{
+		ValidationLose window = __Load<ValidationLose>("Panel_ValidationLoseWindow");
+		if (window == null)
+			return;
+		window.Initialize(pGameplay);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayValidationPauseScreen()
+	{
+		PresentModalScreen(__Load<ValidationPauseScreen>("Panel_ValidationPauseScreen"));
+	}
+
+	public void DisplayValidationWinWindow(RoundOverDetails pRoundOverDetails)
+	{
+		ValidationWin window = __Load<ValidationWin>("Panel_ValidationWinWindow");
+		if (window == null)
+			return;
+		window.Initialize(pRoundOverDetails);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayWrongUsernameWindow()
+	{
+		PresentModalScreen(__Load<WrongUsernameWindow>("Panel_WrongUsernameWindow"));
+	}
+
+	public void DisplayZoneInfoPopup(ZoneDetails pZoneDetails)
+	{
+		ZoneInfoPopup window = __Load<ZoneInfoPopup>("Panel_ZoneInfoPopup");
+		if (window == null)
+			return;
+		window.Initialize(pZoneDetails);
+		PresentModalScreen(window);
+	}
+
+	public void DisplayiTunesLoadingScreen()
+	{
+		if (__storeLoadingScreen != null)
+			return;
+		MessageScreen screen = MessageScreen.Instance;
+		if (screen != null)
+			screen.ShowMessageScreen("Connecting to the store...");
+		__storeLoadingScreen = screen;
+	}
+
+	public void HideiTunesLoadingScreen()
+	{
+		if (__storeLoadingScreen == null)
+			return;
+		PopScreen(__storeLoadingScreen);
+		__storeLoadingScreen = null;
+	}
+
+	public void HideLoadingScreen()
+	{
+		LoadingScreenInterface[] screens = FindObjectsOfType<LoadingScreenInterface>();
+		for (int i = 0; i < screens.Length; ++i)
+			Destroy(screens[i].gameObject);
+	}
+
+	public void HideReconnectWindow()
+	{
+		int index = __LastIndexWhere(e => e.panel is ReconnectWindow);
+		if (index >= 0)
+			PopScreen(__stack[index].panel);
+	}
+
+	/// <summary>
+	/// Closes the top window: pops the top screen when it is a modal (when the call's turn comes).
+	/// </summary>
+	public void HideLastWindow()
+	{
+		__Enqueue(__PopAbove(() => (__stack.Count > 0 && __stack[__stack.Count - 1].isModal) ? __stack.Count - 1 : -1, true, false), null);
+	}
+
+	public void BtnAction_CloseWindow()
+	{
+		HideLastWindow();
+	}
+
+	// A confirm window showing a message; with an accept callback it asks, otherwise it informs.
+	UIConfirmWindowControl __DisplayMessage(string pTitle, string pMessage, UIConfirmWindowControl.ConfirmWindowCallback pOnAccept = null, bool pShowAcceptButton = false)
+	{
+		UIConfirmWindowControl window = __Load<UIConfirmWindowControl>(CONFIRM_WINDOW_NAME);
+		if (window == null)
+			return null;
+		window.SetTitleText(pTitle);
+		window.SetMessageText(pMessage);
+		window.SetCashType(string.Empty);
+		window.SetCashCost(0);
+		window.SetCallbackFunctions(pOnAccept, null, null, null, pShowAcceptButton);
+		PresentModalScreen(window);
+		return window;
+	}
+
+	#endregion
+
+	#region BUTTON RELAYS
+
+	public void BtnAction_IAP_BuyCurrencyItem(IAPPurchaseData pData)
+	{
+		Singleton<IAPManager>.Instance.PurchaseCurrency(pData);
+	}
+
+	public void BtnAction_IAP_ConfirmCurrencyDeal(float[] pParams)
+	{
+		Singleton<IAPManager>.Instance.PurchaseCurrencyDeal();
+	}
+
+	public void BtnAction_RealMoneyEnergyRefill(float[] pParams)
+	{
+		Singleton<IAPManager>.Instance.PurchaseEnergy(1);
+	}
+
+	public void BtnAction_RetryNetConnection()
+	{
+		PHPConnectManager.Instance.Connect();
+	}
+
+	#endregion
+
+	#region HERO PREVIEW STAGE
+
+	public bool IsCharPreviewStageShowing
+	{
+		get { return heroPreviewStage != null && heroPreviewStage.gameObject.activeInHierarchy; }
+	}
+
+	/// <summary>
+	/// Loads the hero preview stage (at once) if it is not loaded and shows it.
+	/// </summary>
+	public void LoadHeroPreviewStage(bool pShowEmbers = true)
+	{
+		if (heroPreviewStage == null)
+		{
+			GameObject prefab = Resources.Load(heroPreviewStagePrefabName) as GameObject;
+			GameObject go = prefab != null ? Instantiate(prefab) as GameObject : null;
+			heroPreviewStage = go != null ? go.GetComponent<HeroPreviewStage>() : null;
+			if (heroPreviewStage == null)
+			{
+				Debug.LogError("MenuManager: no HeroPreviewStage prefab at " + heroPreviewStagePrefabName);
+				if (go != null)
+					Destroy(go);
+				return;
+			}
+			go.transform.SetParent(transform, false);
+			heroPreviewStage.Initialize(pShowEmbers);
+		}
+		else
+		{
+			heroPreviewStage.gameObject.SetActive(true);
+			heroPreviewStage.ActivateFloatingEmber(pShowEmbers);
+		}
+	}
+
+	public void UnloadHeroPreviewStage()
+	{
+		if (heroPreviewStage == null)
+			return;
+		if (heroPreviewStage.hero != null)
+			Destroy(heroPreviewStage.hero.gameObject);
+		Destroy(heroPreviewStage.gameObject);
+		heroPreviewStage = null;
+	}
+
+	/// <summary>
+	/// Spawns a hero on the preview stage; pOnLoaded gets it once it is the stage's hero.
+	/// </summary>
+	public void LoadPreviewCharacter(PlayerData pPlayerData, CharacterData pCharData, Quaternion pRotation, Vector3 pScale, Action<BaseCharacter> pOnLoaded)
+	{
+		if (heroPreviewStage == null)
+			LoadHeroPreviewStage(false);
+		if (heroPreviewStage == null)
+			return;
+
+		Singleton<GameManager>.Instance.SpawnCharacterForMenu(pPlayerData, pCharData, heroPreviewStage.heroSpawnPoint, pRotation, pScale, delegate(BaseCharacter pCharacter)
+		{
+			if (heroPreviewStage != null)
+				heroPreviewStage.SetNewHero(pCharacter);
+			if (pOnLoaded != null)
+				pOnLoaded(pCharacter);
+		});
+	}
+
+	/// <summary>
+	/// Plays a state of the background's animator and waits for it.
+	/// </summary>
+	public IEnumerator AnimateBackground(string pStateName)
+	{
+		Animator animator = backgroundObject != null ? backgroundObject.GetComponent<Animator>() : null;
+		if (animator == null)
+			yield break;
+
+		animator.Play(pStateName, 0, 0f);
+		yield return null;
+
+		AnimatorClipInfo[] clipInfo = animator.GetCurrentAnimatorClipInfo(0);
+		float time = 0f;
+		for (int i = 0; i < clipInfo.Length; ++i)
+			time = Mathf.Max(time, clipInfo[i].clip.length);
+		yield return new WaitForSeconds(time);
+	}
+
+	#endregion
+
+	#region SCENE IDENTIFIER
+
+	// The identifier lives in the loaded scene, so a level load forgets it.
+	SceneIdentifier __GetSceneIdentifier(bool pCreate)
+	{
+		SceneIdentifier identifier = FindObjectOfType<SceneIdentifier>();
+		if (identifier == null && pCreate)
+			identifier = new GameObject("SceneIdentifier").AddComponent<SceneIdentifier>();
+		return identifier;
+	}
+
+	public void SetSceneIdentifier(string pIdString)
+	{
+		SceneIdentifier identifier = __GetSceneIdentifier(true);
+		identifier.idString = pIdString;
+		identifier.panel = null;
+	}
+
+	public void SetSceneIdentifier(Panel pPanel)
+	{
+		SceneIdentifier identifier = __GetSceneIdentifier(true);
+		identifier.panel = pPanel;
+		identifier.idString = string.Empty;
+	}
+
+	public bool IsCurrentSceneIdentifier(string pIdString)
+	{
+		SceneIdentifier identifier = __GetSceneIdentifier(false);
+		return identifier != null && identifier.idString == pIdString;
+	}
+
+	public bool IsCurrentSceneIdentifier(Panel pPanel)
+	{
+		SceneIdentifier identifier = __GetSceneIdentifier(false);
+		return identifier != null && identifier.panel != null && identifier.panel == pPanel;
+	}
+
+	#endregion
+
+	#region FLOATING LABELS & EFFECTS
+
+	/// <summary>
+	/// Scale "pop" of a UI object.
+	/// </summary>
+	public void BloopObject(GameObject pTarget, float pScale = 1.15f)
+	{
+		if (pTarget == null)
+			return;
+		Transform target = pTarget.transform;
+		target.DOKill(true);
+		target.DOScale(target.localScale * pScale, 0.1f).SetLoops(2, LoopType.Yoyo).SetUpdate(true);
+	}
+
+	public void DisplayFloatingLabel(string pPrefabName, Vector3 pWorldPosition, int pLayer, float duration = 1f, string overrideLabel = null)
+	{
+		__SpawnFloatingLabel(pPrefabName, pWorldPosition, pLayer, duration, overrideLabel, Color.white, 1f, false);
+	}
+
+	public void DisplayFloatingLabel(FloatingLabelType pType, GameObject pTarget, SkillData pSkillData = null, int pSkillNumber = 0)
+	{
+		if (pTarget == null)
+			return;
+		string text = pSkillData != null ? pSkillData.displayName : null;
+		__SpawnFloatingLabel(pType.ToString() + "FloatingTextLabel", pTarget.transform.position, pTarget.layer, 1f, text, Color.white, 1f, false);
+	}
+
+	public void DisplayGenericFloatingLabel(int pAmount, Color pColor, Vector3 pWorldPosition, float pScale, float pDuration, LayerMask pLayer)
+	{
+		__SpawnFloatingLabel("GenericFloatingTextLabel", pWorldPosition, pLayer.value, pDuration, "+" + pAmount, pColor, pScale, true);
+	}
+
+	void __SpawnFloatingLabel(string pPrefabName, Vector3 pWorldPosition, int pLayer, float pDuration, string pText, Color pColor, float pScale, bool pSetColor)
+	{
+		GameObject prefab = Resources.Load(FLOATING_LABEL_FOLDER + pPrefabName) as GameObject;
+		if (prefab == null)
+		{
+			Debug.LogError("MenuManager: no floating label " + pPrefabName);
+			return;
+		}
+
+		GameObject go = Instantiate(prefab, pWorldPosition, Quaternion.identity) as GameObject;
+		go.transform.localScale = go.transform.localScale * pScale;
+		__SetLayerRecursively(go.transform, pLayer);
+
+		TextMeshProUGUI label = go.GetComponentInChildren<TextMeshProUGUI>(true);
+		if (label != null)
+		{
+			if (pText != null)
+				label.text = pText;
+			if (pSetColor)
+				label.color = pColor;
+		}
+
+		FloatingTextLabel floatingLabel = go.GetComponent<FloatingTextLabel>();
+		if (floatingLabel != null)
+			floatingLabel.PlayAnimation();
+		else
+			StartCoroutine(__DestroyAfter(go, pDuration));
+	}
+
+	IEnumerator __DestroyAfter(GameObject pObject, float pDelay)
+	{
+		yield return new WaitForSeconds(pDelay);
+		if (pObject != null)
+			Destroy(pObject);
+	}
+
+	static void __SetLayerRecursively(Transform pTransform, int pLayer)
+	{
+		pTransform.gameObject.layer = pLayer;
+		for (int i = 0; i < pTransform.childCount; ++i)
+			__SetLayerRecursively(pTransform.GetChild(i), pLayer);
+	}
+
+	#endregion
+
+	#region LEGACY TUTORIAL
+
+	/// <summary>
+	/// Loads a legacy tutorial step panel under the UI spawn root.
+	/// </summary>
+	public Panel LoadUITutorialStep(string pPanelName)
+	{
+		GameObject prefab = Resources.Load("TutorialObjects/" + pPanelName) as GameObject;
+		if (prefab == null)
+		{
+			Debug.LogError("MenuManager: no tutorial step " + pPanelName);
+			return null;
+		}
+		GameObject go = Instantiate(prefab) as GameObject;
+		go.transform.SetParent(uiPanelSpawnRoot.transform, false);
+		Panel panel = go.GetComponent<Panel>();
+		if (panel != null)
+			panel.Initialize();
+		return panel;
+	}
+
+	#endregion
+}

@@ -1,0 +1,32 @@
+// Stands in for the Unity engine: SystemInfo, QualitySettings, Handheld and the immediate-mode GUI (nothing is drawn).
+using System;
+
+namespace UnityEngine
+{
+    public static class SystemInfo
+    {
+        public static string deviceName { get { return Environment.MachineName; } }
+        public static string deviceModel { get { return "Stand-in"; } }
+        public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8"); } }
+        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+    }
+
+    public static class QualitySettings
+    {
+        public static int masterTextureLimit { get; set; }
+    }
+
+    public static class Handheld
+    {
+        public static void StartActivityIndicator() { }
+        public static void StopActivityIndicator() { }
+        public static void Vibrate() { }
+    }
+
+    public static class GUI
+    {
+        public static Color color { get; set; } = Color.white;
+        public static int depth { get; set; }
+        public static void DrawTexture(Rect position, Texture image) { }
+    }
+}

@@ -1,0 +1,104 @@
+// Stands in for the Unity engine: Resources (TextAssets from the build output's Resources folder, blank placeholders for the rest) and TextAsset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        internal byte[] m_Bytes = new byte[0];
+        public TextAsset() { }
+        public byte[] bytes { get { return m_Bytes; } }
+        public string text
+        {
+            get
+            {
+                using (var r = new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true)) return r.ReadToEnd();
+            }
+        }
+        public override string ToString() { return text; }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
+        static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+        // The file of a Resources path, whatever its extension; the path's folders and name match regardless of case, as in Unity.
+        static string FindFile(string path)
+        {
+            string dir = Root;
+            string[] parts = path.Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || !Directory.Exists(dir)) return null;
+            for (int i = 0; i < parts.Length - 1; i++)
+            {
+                dir = Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), parts[i], StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            string name = parts[parts.Length - 1];
+            return Directory.GetFiles(dir).Where(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
+        }
+
+        static TextAsset ReadText(string file)
+        {
+            return new TextAsset { name = Path.GetFileNameWithoutExtension(file), m_Bytes = File.ReadAllBytes(file) };
+        }
+
+        // A blank placeholder of the requested asset type named after its path; a GameObject is a template not in the scene.
+        internal static Object Placeholder(string path, Type type)
+        {
+            string name = path.Replace('\\', '/').Split('/').Last();
+            if (type == typeof(GameObject) || type == typeof(Object)) return GameObject.CreateTemplate(name);
+            if (typeof(Component).IsAssignableFrom(type)) return GameObject.CreateTemplate(name).AddComponent(type);
+            if (type.IsAbstract) return null;
+            var o = (Object)Activator.CreateInstance(type, true);
+            o.name = name;
+            return o;
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            var key = (path.ToLowerInvariant(), systemTypeInstance);
+            Object cached;
+            if (s_Cache.TryGetValue(key, out cached) && Object.IsAlive(cached)) return cached;
+            Object asset;
+            string file = FindFile(path);
+            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && file != null) asset = ReadText(file);
+            else if (systemTypeInstance == typeof(TextAsset)) return null;
+            else asset = Placeholder(path, systemTypeInstance);
+            s_Cache[key] = asset;
+            return asset;
+        }
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+        public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { asset = Load(path, type), m_Done = true }; }
+
+        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+        public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return new Object[0];
+            string dir = Path.Combine(Root, path);
+            if (!Directory.Exists(dir)) return new Object[0];
+            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => Load(Path.GetRelativePath(Root, Path.Combine(Path.GetDirectoryName(f), Path.GetFileNameWithoutExtension(f))), typeof(TextAsset)))
+                .Where(a => a != null).ToArray();
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Done = true }; }
+        public static void UnloadAsset(Object assetToUnload) { }
+        internal static void ResetCache() { s_Cache.Clear(); }
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the Unity engine: Shader (a named placeholder; nothing is rendered).
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
+        public static int PropertyToID(string name) { return name.GetHashCode(); }
+        public bool isSupported { get { return true; } }
+    }
+}
