@@ -28,6 +28,7 @@ namespace Utilities
 		void Awake()
 		{
 			Instance = this;
+			DontDestroyOnLoad(gameObject);	// the cameras stay when "Main" loads, as the other managers do
 		}
 
 		void OnDestroy()

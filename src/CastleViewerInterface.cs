@@ -58,6 +58,15 @@ public class CastleViewerInterface : Panel
 	/// </summary>
 	public override IEnumerator ScreenWillAppear()
 	{
+		// a revenge target comes from the defence log without its castle (the opponent search loads a match's)
+		if (!playerData.IsRoomsDataLoaded || !playerData.IsPlaceableDataLoaded)
+		{
+			PHPConnectManager.Instance.SendRequest_GetAllRoomsData(playerData.PlayerID);
+			PHPRequest placeables = PHPConnectManager.Instance.SendRequest_GetAllPlaceablesData(playerData.PlayerID);
+			while (placeables != null && !placeables.isHandled)
+				yield return null;
+		}
+
 		if (!Singleton<MenuManager>.Instance.IsCurrentSceneIdentifier(this))
 		{
 			Application.LoadLevel("Main");
@@ -180,7 +189,13 @@ public class CastleViewerInterface : Panel
 	{
 		yield return Singleton<MenuManager>.Instance.screenSwipper.PlayCloseSequence();
 
-		if (!Singleton<GameManager>.Instance.LoadDungeon(pLevelDetails, null, false, pPlayerData.MyCastleLayout))
+		// a battle with a log is a PvP battle (Gameplay.IsPVP): the round fills in the attacker, loot and healths and sends it
+		BattleLogEntry battleLog = new BattleLogEntry();
+		battleLog.defenderID = pPlayerData.PlayerID;
+		battleLog.defenderName = pPlayerData.PlayerName;
+		battleLog.defendingChars = pPlayerData.PlayerPartyMembersID;
+		battleLog.details = new BattleLogDetails();
+		if (!Singleton<GameManager>.Instance.LoadDungeon(pLevelDetails, battleLog, false, pPlayerData.MyCastleLayout))
 		{
 			isTransitioning = false;
 			yield return Singleton<MenuManager>.Instance.screenSwipper.PlayOpenSequence();

@@ -30,7 +30,7 @@ public class GameManager : UnityMathLib.Collection
 	public static float RAIN_OF_FIRE_TIME = 21f;		// as long as the other sabotages (GameRoundControl)
 	public static TimeSpan ENERGY_REGEN_DELAY = new TimeSpan(0, 10, 0);
 	public static List<int> BINARY_INCLUDED_BATTLEFIELD_IDS = new List<int>() { 1, 2 };
-	public static string SQL_DATE_FORMAT = "yyyy-MM-dd HH:mm:ss";
+	private static string SQL_DATE_FORMAT = "yyyy-MM-dd HH:mm:ss";
 
 	public static event System.Action OnGameDataLoaded;
 
@@ -56,6 +56,7 @@ public class GameManager : UnityMathLib.Collection
 	public bool IsDevLevelEditorActive { get; set; }
 	public bool IsUsernameSelected { get; set; }
 	public bool IsUserNameValid { get; set; }
+	public bool IsAskingForUsername { get; private set; }	// the username window waits for its OK button
 
 	[SerializeField]
 	private int _masterTextureLimit = 0;
@@ -197,8 +198,10 @@ public class GameManager : UnityMathLib.Collection
 		while (!IsUserNameValid)
 		{
 			IsUsernameSelected = false;
+			IsAskingForUsername = true;
 			while (!IsUsernameSelected)
 				yield return new WaitForEndOfFrame();
+			IsAskingForUsername = false;
 
 			Log.Instance.Add("GameManager: checking username " + playerData.PlayerName);
 			yield return StartCoroutine(__WaitForRequest(PHPConnectManager.Instance.SendRequest_CheckLoginNameAvailability(playerData.PlayerName)));
@@ -214,8 +217,8 @@ public class GameManager : UnityMathLib.Collection
 			usernameWindow.DisplayNewPlayerConfirm(playerData.UID, playerData.PlayerName);
 			while (!usernameWindow.IsNewPlayerConfirmed)
 				yield return new WaitForEndOfFrame();
+			yield return Singleton<MenuManager>.Instance.PopScreen();
 		}
-		yield return Singleton<MenuManager>.Instance.PopScreen();
 	}
 
 	private IEnumerator __LoadPlayerData()
@@ -226,6 +229,7 @@ public class GameManager : UnityMathLib.Collection
 		Log.Instance.Add("GameManager: loading the player's data");
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetAllUserData(playerID)));
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetAllUserAchievementData(playerID)));
+		playerData.LoadCityStarMasteryFromPrefsAndDeleteKey();	// one slot per level; the server's list fills the leading ones
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetAllCityStarMasteryData(playerID)));
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetUserOwnedItemData(playerID)));
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetAllCharacterData(playerID)));
@@ -467,6 +471,7 @@ public class GameManager : UnityMathLib.Collection
 		Singleton<GameCenterManager>.Instance.ReportScore(pLeaderboardID, pBalance);
 		if (pClaimable)
 			Singleton<AchievementManager>.Instance.TrackAction(pAction, pAmount);
+		playerData.SavePlayerDataRemotely();
 	}
 
 	public bool SpendSoftCash(int pAmount, bool pShowOutOfCash = true)
@@ -950,8 +955,12 @@ public class GameManager : UnityMathLib.Collection
 		PHPConnectManager phpConnectManager = PHPConnectManager.Instance;
 		yield return StartCoroutine(__WaitForRequest(phpConnectManager.SendRequest_GetNextMatchingOpponentData(playerData)));
 
-		// PutMatchingOpponentData inserts the matches at the front
-		PlayerData opponent = (Singleton<DataManager>.Instance.numMatchedOpponents > 0 && OtherPlayerData.Count > 0) ? OtherPlayerData[0] : null;
+		// PutMatchingOpponentData inserts a new match at the front but refreshes a known one in place: the match is the one loaded last
+		PlayerData opponent = null;
+		if (Singleton<DataManager>.Instance.numMatchedOpponents > 0)
+			foreach (PlayerData other in OtherPlayerData)
+				if (opponent == null || other._lastTimeLoaded > opponent._lastTimeLoaded)
+					opponent = other;
 
 		if (opponent != null)
 		{

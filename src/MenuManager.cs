@@ -55,6 +55,17 @@ public class MenuManager : Singleton<MenuManager>
 			screenSwipper.IsOutroAllowed = true;
 	}
 
+	// The title screen is placed in the Root scene: the first screen, it waits there for GameManager.OnGameDataLoaded.
+	void Start()
+	{
+		GameTitleInterface title = FindObjectOfType<GameTitleInterface>();
+		if (title != null)
+		{
+			title.Initialize();
+			PushToScreen(title);
+		}
+	}
+
 	#endregion
 
 	#region NAVIGATION STACK
@@ -1125,6 +1136,12 @@ public class MenuManager : Singleton<MenuManager>
 		LoadingScreenInterface[] screens = FindObjectsOfType<LoadingScreenInterface>();
 		for (int i = 0; i < screens.Length; ++i)
 			Destroy(screens[i].gameObject);
+	}
+
+	public void DisplayReconnectWindow()
+	{
+		if (__LastIndexWhere(e => e.panel is ReconnectWindow) < 0)
+			PresentModalScreen(__Load<ReconnectWindow>("Panel_ReconnectWindow"));
 	}
 
 	public void HideReconnectWindow()

@@ -86,6 +86,7 @@ public class PHPHandler : MonoBehaviour {
     public void Connect() {
         Enqueue(CONNECTION_SERVICE, "Connect", (data) => {
             if(onConnectCallback != null) { onConnectCallback(data == "Success" ? "Success" : (data == string.Empty ? "Fail" : data)); }
+            if(data != "Success") { ShowReconnectWindow(); }
         });
     }
 
@@ -116,6 +117,13 @@ public class PHPHandler : MonoBehaviour {
         _requestQueue.Clear();
         foreach(PHPRequest request in dropped) { Handle(request, string.Empty); }
         if(onConnectCallback != null) { onConnectCallback("Timeout"); }
+        ShowReconnectWindow();
+    }
+
+    // The connection is lost: the player retries from the reconnect window (MenuManager.BtnAction_RetryNetConnection).
+    private void ShowReconnectWindow() {
+        MenuManager menuManager = FindObjectOfType<MenuManager>();
+        if(menuManager != null) { menuManager.DisplayReconnectWindow(); }
     }
 
     private PHPRequest Enqueue(string pClassName, string pMethodName, Callback pCallback) {

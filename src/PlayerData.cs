@@ -1249,6 +1249,7 @@ public class PlayerData {
 		{
 			PlayerPrefs.SetInt(PP_ACHIEVEMENT_COMPLETE + ctr.ToString(), _achievementsComplete[ctr]);
 		}
+		PHPConnectManager.Instance.SendRequest_PutAllUserAchievementData(this);
 	}
 	
 	public void SaveTimedAchievementsTime(int pAchievementID, DateTime pTimeStarted)

@@ -94,6 +94,7 @@ public class SpinMachine : MonoBehaviour
                         {
                             parentInterface.ResumeNarrator();
                             ResetMachine();
+                            parentInterface.spinMachines.ForEach(m => m.spinButton.interactable = true);
                         }
                         break;
                     }

@@ -205,6 +205,9 @@ namespace GameServer
             u["date_castle_modified"] = Now();
             foreach (string k in Names(COUNTERS)) u[k] = "0";
             foreach (string k in Names(ITEMS + ",achievements_completed,city_star_mastery_bit_list")) u[k] = string.Empty;
+            byte[] achievements = _server.ReadDataFile("AchievementData.csv");	// one NotStarted per achievement id, the index the client reads
+            int count = achievements == null ? 0 : Encoding.UTF8.GetString(achievements).Split('\n').Skip(1).Select(l => l.Split(',')[0].Trim()).Where(c => c.Length > 0).Select(c => int.Parse(c) + 1).DefaultIfEmpty(0).Max();
+            u["achievements_completed"] = string.Join(":", Enumerable.Repeat("0", count));
             _users.Add(u);
             SeedRoom(u, "CastleHeartRoom", 45);
             SeedRoom(u, "Dock", 44);

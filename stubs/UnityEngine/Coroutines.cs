@@ -23,18 +23,6 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_Until; } }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -42,8 +30,6 @@ namespace UnityEngine
         internal float m_Progress;
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : m_Progress; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     internal enum CoroutinePhase { Start, Update, Fixed, EndOfFrame }
@@ -58,6 +44,7 @@ namespace UnityEngine
         int m_WaitFrame;
         float m_WaitUntil;
         internal bool m_Done;
+        List<Coroutine> m_Waiters;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
@@ -65,6 +52,12 @@ namespace UnityEngine
             m_Stack.Push(routine);
         }
         internal void Stop() { m_Done = true; }
+        // A coroutine waiting on this one resumes as soon as it ends, in the same frame.
+        void Finish()
+        {
+            m_Done = true;
+            if (m_Waiters != null) foreach (Coroutine w in m_Waiters) if (w.m_Wait == this) w.Step(CoroutinePhase.Start);
+        }
 
         bool Ready(CoroutinePhase phase)
         {
@@ -97,13 +90,14 @@ namespace UnityEngine
                 if (!moved)
                 {
                     m_Stack.Pop();
-                    if (m_Stack.Count == 0) { m_Done = true; return; }
+                    if (m_Stack.Count == 0) { Finish(); return; }
                     continue;
                 }
                 object y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { m_Stack.Push(nested); continue; }
                 m_Wait = y;
                 m_WaitFrame = Time.frameCount;
+                if (y is Coroutine awaited && !awaited.m_Done) (awaited.m_Waiters ?? (awaited.m_Waiters = new List<Coroutine>())).Add(this);
                 if (y is WaitForSeconds ws) m_WaitUntil = Time.time + ws.m_Seconds;
                 return;
             }

@@ -30,7 +30,6 @@ namespace UnityEngine
         internal static void Unregister(GameObject go) { s_Objects.Remove(go); }
         internal static List<GameObject> AllObjects() { return s_Objects; }
         internal static bool Suspended { get { return s_Suspend > 0; } }
-        internal static bool InFrame { get { return s_InFrame; } }
 
         static IEnumerable<Behaviour> Behaviours()
         {
@@ -56,7 +55,6 @@ namespace UnityEngine
                 for (int n = 0; Time.fixedDeltaTime > 0 && s_FixedAccum >= Time.fixedDeltaTime && n < 10; n++)
                 {
                     s_FixedAccum -= Time.fixedDeltaTime;
-                    Time.fixedTime += Time.fixedDeltaTime;
                     Time.deltaTime = Time.fixedDeltaTime;
                     SendToLive("FixedUpdate");
                     StepCoroutines(CoroutinePhase.Fixed);
@@ -112,7 +110,7 @@ namespace UnityEngine
         internal static void Broadcast(string message, object arg)
         {
             foreach (Behaviour b in Behaviours())
-                if (b.m_Live && Object.IsAlive(b) && Messages.Find(b.GetType(), message, 1) != null) Messages.CallWith(b, message, arg);
+                if (b.m_Live && Object.IsAlive(b) && Messages.Find(b.GetType(), message, -1) != null) Messages.CallWith(b, message, arg);
         }
 
         // Scenes
@@ -168,7 +166,6 @@ namespace UnityEngine
             s_Invokes.Add(new InvokeEntry { mb = mb, name = name, due = Time.time + time, rate = rate });
         }
         internal static void CancelInvokes(MonoBehaviour mb, string name) { s_Invokes.RemoveAll(i => i.mb == (object)mb && (name == null || i.name == name)); }
-        internal static bool IsInvoking(MonoBehaviour mb, string name) { return s_Invokes.Any(i => i.mb == (object)mb && (name == null || i.name == name)); }
         static void RunInvokes()
         {
             s_Invokes.RemoveAll(i => !Object.IsAlive(i.mb));

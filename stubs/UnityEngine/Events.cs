@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
         public void RemoveAllListeners() { m_Listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         protected void AddDelegate(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void RemoveDelegate(Delegate d) { int i = m_Listeners.LastIndexOf(d); if (i >= 0) m_Listeners.RemoveAt(i); }
     }

@@ -7,7 +7,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
     public sealed class GameObject : Object
     {
@@ -35,7 +34,6 @@ namespace UnityEngine
         public Transform transform { get { return (Transform)m_Components[0]; } }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public bool activeInHierarchy
@@ -49,7 +47,6 @@ namespace UnityEngine
         }
         // Active ignoring the template flag: what GetComponent*/SendMessage look through.
         internal bool ActiveChain { get { return m_ActiveSelf && (transform.m_Parent == null || transform.m_Parent.gameObject.ActiveChain); } }
-        public GameObject scene { get { return null; } }
         public bool CompareTag(string tag) { return m_Tag == tag; }
 
         public void SetActive(bool value)
@@ -187,13 +184,6 @@ namespace UnityEngine
             }
             return EngineLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return EngineLoop.AllObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
-        }
-        public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 
         // Messages
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -212,15 +202,6 @@ namespace UnityEngine
             bool any = false;
             foreach (Transform t in transform.SelfAndDescendants().ToList()) any |= t.gameObject.Deliver(methodName, parameter);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            for (Transform t = transform; t != null; t = t.m_Parent) any |= t.gameObject.Deliver(methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
         }
         internal bool Deliver(string methodName, object value)
         {

@@ -6,9 +6,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceModel { get { return "Stand-in"; } }
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8"); } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
     }
 
     public static class QualitySettings
@@ -18,9 +15,7 @@ namespace UnityEngine
 
     public static class Handheld
     {
-        public static void StartActivityIndicator() { }
         public static void StopActivityIndicator() { }
-        public static void Vibrate() { }
     }
 
     public static class GUI

@@ -7,11 +7,9 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) { Debug.Log(message); }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return StartRoutine(routine, null); }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartRoutine(routine, null); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
         public Coroutine StartCoroutine(string methodName, object value)
         {
@@ -49,7 +47,5 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { EngineLoop.CancelInvokes(this, null); }
         public void CancelInvoke(string methodName) { EngineLoop.CancelInvokes(this, methodName); }
-        public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
     }
 }

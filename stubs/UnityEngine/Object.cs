@@ -7,8 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int s_NextId;
@@ -17,7 +15,6 @@ namespace UnityEngine
         string m_Name = "";
 
         public virtual string name { get { return m_Name; } set { m_Name = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return m_InstanceID; }
         public override int GetHashCode() { return m_InstanceID; }
         public override bool Equals(object other)
@@ -50,8 +47,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (IsAlive(obj)) obj.DestroyNow(); }
-        public static void DestroyObject(Object obj) { Destroy(obj); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         internal virtual void DestroyNow() { m_Destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)
@@ -97,8 +92,9 @@ namespace UnityEngine
             GameObject goCopy = Cloner.CloneHierarchy(srcGo, map);
             goCopy.name = srcGo.name + "(Clone)";
             Transform t = goCopy.transform;
-            if (setPose) { t.SetParent(parent, false); t.position = position; t.rotation = rotation; }
-            else if (parent != null) { t.SetParent(parent, worldStays); }
+            if (!setPose && (parent == null || worldStays)) { position = srcGo.transform.position; rotation = srcGo.transform.rotation; setPose = true; }
+            t.SetParent(parent, false);
+            if (setPose) { t.position = position; t.rotation = rotation; }
             goCopy.ActivateTree();
             return original is Component ? map[original] : goCopy;
         }
@@ -119,7 +115,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-        public static Object[] FindObjectsOfTypeAll(Type type) { return FindObjectsOfType(type); }
     }
 
     // Deep copy of a GameObject hierarchy: components' serialized fields copied, references inside the copy pointed at the copy.
@@ -201,7 +196,7 @@ namespace UnityEngine
             }
             if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
                 return Activator.CreateInstance(t, v);
-            if (t.IsValueType || (t.Attributes & TypeAttributes.Serializable) == 0 || t.Assembly == typeof(object).Assembly) return v;
+            if (t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return v;
             object copy;
             try { copy = Activator.CreateInstance(t, true); } catch { return v; }
             CopyFields(v, copy, map, depth + 1);

@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random s_Rng = new System.Random();
-        public static int seed { set { s_Rng = new System.Random(value); } }
         public static float value { get { return (float)s_Rng.NextDouble(); } }
         // min inclusive, max inclusive (floats); max exclusive (ints), as Unity.
         public static float Range(float min, float max) { return min + (float)s_Rng.NextDouble() * (max - min); }
@@ -13,11 +12,5 @@ namespace UnityEngine
         {
             get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; }
         }
-        public static Vector2 insideUnitCircle
-        {
-            get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; }
-        }
-        public static Vector3 onUnitSphere { get { return insideUnitSphere.normalized; } }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 }

@@ -22,10 +22,6 @@ namespace UnityEngine
         public override string ToString() { return text; }
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
 
     public static class Resources
     {
@@ -57,7 +53,7 @@ namespace UnityEngine
         internal static Object Placeholder(string path, Type type)
         {
             string name = path.Replace('\\', '/').Split('/').Last();
-            if (type == typeof(GameObject) || type == typeof(Object)) return GameObject.CreateTemplate(name);
+            if (type == typeof(GameObject)) return GameObject.CreateTemplate(name);
             if (typeof(Component).IsAssignableFrom(type)) return GameObject.CreateTemplate(name).AddComponent(type);
             if (type.IsAbstract) return null;
             var o = (Object)Activator.CreateInstance(type, true);
@@ -70,20 +66,17 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
-            var key = (path.ToLowerInvariant(), systemTypeInstance);
-            Object cached;
-            if (s_Cache.TryGetValue(key, out cached) && Object.IsAlive(cached)) return cached;
-            Object asset;
             string file = FindFile(path);
-            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && file != null) asset = ReadText(file);
-            else if (systemTypeInstance == typeof(TextAsset)) return null;
-            else asset = Placeholder(path, systemTypeInstance);
+            bool text = file != null && systemTypeInstance.IsAssignableFrom(typeof(TextAsset));
+            if (!text && systemTypeInstance == typeof(TextAsset)) return null;
+            Type kind = text ? typeof(TextAsset) : systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance;
+            var key = (path.ToLowerInvariant(), kind);
+            Object asset;
+            if (s_Cache.TryGetValue(key, out asset) && Object.IsAlive(asset)) return asset;
+            asset = text ? ReadText(file) : Placeholder(path, kind);
             s_Cache[key] = asset;
             return asset;
         }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { asset = Load(path, type), m_Done = true }; }
 
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
@@ -98,7 +91,6 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Done = true }; }
-        public static void UnloadAsset(Object assetToUnload) { }
         internal static void ResetCache() { s_Cache.Clear(); }
     }
 }

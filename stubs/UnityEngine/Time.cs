@@ -11,20 +11,14 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedTime { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
-        internal static float s_LevelLoadTime;
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static int captureFramerate { get; set; }
         public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = s_LevelLoadTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
             fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0;
         }
     }

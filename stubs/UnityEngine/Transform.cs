@@ -15,13 +15,12 @@ namespace UnityEngine
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
 
-        public bool hasChanged { get; set; }
         internal void CopyLocal(Transform o) { m_LocalPosition = o.m_LocalPosition; m_LocalRotation = o.m_LocalRotation; m_LocalScale = o.m_LocalScale; CopyExtra(o); }
         internal virtual void CopyExtra(Transform o) { }
 
-        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
@@ -73,7 +72,7 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x == 0 ? scale.x : scale.x / ps.x, ps.y == 0 ? scale.y : scale.y / ps.y, ps.z == 0 ? scale.z : scale.z / ps.z);
             }
-            hasChanged = true;
+           
         }
         internal void SetParentRaw(Transform p)
         {
@@ -81,7 +80,6 @@ namespace UnityEngine
             m_Parent = p;
             p?.m_Children.Add(this);
         }
-        public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform p)
         {
             for (Transform t = this; t != null; t = t.m_Parent) if (t == (object)p) return true;
@@ -98,7 +96,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string name) { return Find(name); }
         internal IEnumerable<Transform> SelfAndDescendants()
         {
             yield return this;
@@ -123,11 +120,6 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
         // Moving
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-        public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-        public void Translate(Vector3 translation, Transform relativeTo) { position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation; }
         public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles, Space.Self); }
         public void Rotate(Vector3 eulerAngles, Space relativeTo)
         {
@@ -164,16 +156,10 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-        public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-        public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
     }
 
     public class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100f, 100f);
 
         internal override void CopyExtra(Transform o)
@@ -199,11 +185,6 @@ namespace UnityEngine
         {
             get { return (Vector2)m_LocalPosition - AnchorReference; }
             set { Vector2 p = AnchorReference + value; localPosition = new Vector3(p.x, p.y, m_LocalPosition.z); }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(m_LocalPosition.x, m_LocalPosition.y, value.z); }
         }
         public Rect rect
         {
@@ -233,38 +214,6 @@ namespace UnityEngine
                 m_SizeDelta += d;
                 anchoredPosition += Vector2.Scale(d, m_Pivot);
             }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect pr = ParentRect;
-            int i = (int)axis;
-            Vector2 sd = m_SizeDelta;
-            sd[i] = size - (i == 0 ? pr.width : pr.height) * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = sd;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            Vector2 amin = m_AnchorMin, amax = m_AnchorMax;
-            amin[axis] = amax[axis] = end ? 1 : 0;
-            Vector2 ap = anchoredPosition;
-            m_AnchorMin = amin; m_AnchorMax = amax;
-            Vector2 sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-            ap[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            anchoredPosition = ap;
-        }
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin); fourCornersArray[1] = new Vector3(r.xMin, r.yMax);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax); fourCornersArray[3] = new Vector3(r.xMax, r.yMin);
-        }
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            Matrix4x4 m = localToWorldMatrix;
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
         }
     }
 }

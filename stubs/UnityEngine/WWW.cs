@@ -69,24 +69,20 @@ namespace UnityEngine
         volatile bool m_Done;
         byte[] m_Bytes = new byte[0];
         string m_Error;
-        Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 
         public WWW(string url) { this.url = url; Start(HttpMethod.Get, null, null); }
         public WWW(string url, WWWForm form) { this.url = url; Start(HttpMethod.Post, form.data, form.headers); }
         public WWW(string url, byte[] postData) { this.url = url; Start(postData == null ? HttpMethod.Get : HttpMethod.Post, postData, null); }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) { this.url = url; Start(postData == null ? HttpMethod.Get : HttpMethod.Post, postData, headers); }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
 
         public string url { get; private set; }
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }
         public float progress { get { return m_Done ? 1f : 0f; } }
-        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
         public string error { get { return m_Done ? m_Error : null; } }
         public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
-        public int bytesDownloaded { get { return bytes.Length; } }
         public string text
         {
             get
@@ -95,14 +91,10 @@ namespace UnityEngine
                 using (var r = new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true)) return r.ReadToEnd();
             }
         }
-        public Dictionary<string, string> responseHeaders { get { return m_Done ? m_ResponseHeaders : new Dictionary<string, string>(); } }
         public Texture2D texture { get { return new Texture2D(8, 8) { name = url }; } }
-        public Texture2D textureNonReadable { get { return texture; } }
         public AssetBundle assetBundle { get { return m_Done && m_Error == null ? new AssetBundle { name = url } : null; } }
         public void Dispose() { m_Cancel.Cancel(); }
 
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
 
         void Start(HttpMethod method, byte[] body, Dictionary<string, string> headers)
         {
@@ -129,9 +121,6 @@ namespace UnityEngine
                     using (HttpResponseMessage resp = await s_Client.SendAsync(req, m_Cancel.Token))
                     {
                         m_Bytes = await resp.Content.ReadAsByteArrayAsync();
-                        var hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "STATUS", "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase } };
-                        foreach (var h in resp.Headers.Concat(resp.Content.Headers)) hs[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                        m_ResponseHeaders = hs;
                         if (!resp.IsSuccessStatusCode) m_Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
                     }
                 }
@@ -144,14 +133,11 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get { return asset != null ? new[] { asset } : new Object[0]; } }
     }
 
     // A downloaded bundle: every asset asked of it is a blank placeholder named after it.
     public class AssetBundle : Object
     {
-        public Object mainAsset { get { return null; } }
-        public bool Contains(string name) { return true; }
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type) { return Resources.Placeholder(name, type == typeof(Object) ? typeof(GameObject) : type); }
@@ -166,10 +152,7 @@ namespace UnityEngine
     public static class Caching
     {
         public static bool ready { get { return true; } }
-        public static bool enabled { get { return true; } }
-        public static long spaceOccupied { get { return 0; } }
         public static bool IsVersionCached(string url, int version) { return false; }
         public static bool MarkAsUsed(string url, int version) { return false; }
-        public static bool CleanCache() { return true; }
     }
 }

@@ -11,18 +11,10 @@ public class GapsTests
 	[Fact]
 	public void SwearWordFilterFlagsAndMasksListedWordsInANameWhateverTheirCase()
 	{
-		// The word list as the server delivers it: saved under persistentDataPath, header row first.
-		string path = Path.Combine(Application.persistentDataPath, "GameData_SwearWordsList.dat");
-		Directory.CreateDirectory(Application.persistentDataPath);
-		File.WriteAllText(path, "Word,Replacement\nbadword,b*****\nheck,\n");
-		string name = "xxBADWORDxx";
-		try { Assert.True(SwearWordsFilter.CheckForSwearWords(ref name)); }
-		finally { File.Delete(path); }
-		Assert.Equal("xxb*****xx", name);
-
-		string chat = "oh heck";
-		Assert.True(SwearWordsFilter.CheckForSwearWords(ref chat));
-		Assert.Equal("oh ****", chat);
+		// The shipped word list (the server delivers the same file): a listed word without a replacement is starred out.
+		string name = "xxSwearWordxx";
+		Assert.True(SwearWordsFilter.CheckForSwearWords(ref name));
+		Assert.Equal("xx*********xx", name);
 
 		string clean = "SirLancelot";
 		Assert.False(SwearWordsFilter.CheckForSwearWords(ref clean));

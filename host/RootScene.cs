@@ -1,0 +1,146 @@
+// The Root scene as the game's inspector would have set it up: the managers the code finds with FindObjectOfType,
+// in the order they wake, with the fields their start-up dereferences. Prefabs are blank templates under an inactive holder.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class RootScene
+{
+	public static void Register()
+	{
+		EngineLoop.RegisterScene("Root", Build);
+		EngineLoop.RegisterScene("Empty", () => { });
+	}
+
+	public static void Build()
+	{
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+
+		GameObject managers = new GameObject("Managers");
+		managers.AddComponent<Log>();
+		managers.AddComponent<GameEventManager>();
+		managers.AddComponent<DataManager>();
+		managers.AddComponent<PHPConnectManager>();
+		managers.AddComponent<NetworkUpdateManager>();
+		managers.AddComponent<AssetBundleManager>();
+		AudioManager audio = managers.AddComponent<AudioManager>();
+		audio.sourceAmbient = managers.AddComponent<AudioSource>();
+		audio.sourceSFXList = new List<AudioSource>();
+		for (int i = 0; i < 4; i++) audio.sourceSFXList.Add(managers.AddComponent<AudioSource>());
+		ParticleManager particles = managers.AddComponent<ParticleManager>();
+		particles.particlePoolParent = new GameObject("ParticlePool");
+		particles.particlePoolParent.transform.SetParent(managers.transform);
+		particles.starPowerPrefab = Prefab<StarPowerStarShower>(prefabs);
+		particles.levelUpDiamondPrefab = Prefab<DiamondVortexExplosion>(prefabs);
+		particles.energyConsumePrefab = Prefab<EnergyConsume>(prefabs);
+		particles.gemConsumePrefab = Prefab<GemConsume>(prefabs);
+		particles.buttonGlitterPrefab = Prefab<ButtonGlitter>(prefabs);
+		particles.starExplosionSmallPrefab = Prefab<StarExplosion>(prefabs);
+		particles.starExplosionMediumPrefab = Prefab<StarExplosion>(prefabs);
+		particles.starExplosionLargePrefab = Prefab<StarExplosion>(prefabs);
+		particles.dragonDeathSmokePrefab = Prefab<DragonDeathSmoke>(prefabs);
+		particles.playerDeathSmokePrefab = Prefab<DragonDeathSmoke>(prefabs);
+		particles.dizzySparklesPrefab = Prefab<DizzySparkles>(prefabs);
+		particles.boostShieldEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
+		particles.boostRageEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
+		particles.frozenEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
+		particles.cityUpgradePrefab = Prefab<GenericParticleEffect>(prefabs);
+		particles.starMasteryPrefab = Prefab<GenericParticleEffect>(prefabs);
+		ImageEffectManager imageEffects = managers.AddComponent<ImageEffectManager>();
+		imageEffects.uiRootImageEffects = Child<Transform>(managers, "UIRootImageEffects").gameObject;
+		imageEffects.imageEffectSpawnRoot = Child<Transform>(imageEffects.uiRootImageEffects, "ImageEffectSpawnRoot").gameObject;
+		imageEffects.imageEffectCam = Child<Camera>(imageEffects.uiRootImageEffects, "ImageEffectCamera");
+		managers.AddComponent<XMLLayoutManager>();
+		managers.AddComponent<CraftingManager>();
+		managers.AddComponent<ExpansionPackManager>();
+		managers.AddComponent<AchievementManager>();
+		managers.AddComponent<AdManager>();
+		managers.AddComponent<IAPManager>();
+		managers.AddComponent<GameCenterManager>();
+		managers.AddComponent<FacebookComboManager>();
+		managers.AddComponent<TutorialManager>();
+		InventoryManager inventory = managers.AddComponent<InventoryManager>();
+		inventory.weaponsOwned = new List<WeaponData>();
+		inventory.headArmoursOwned = new List<ArmourData>();
+		inventory.topArmoursOwned = new List<ArmourData>();
+		inventory.bottomArmoursOwned = new List<ArmourData>();
+		inventory.petsOwned = new List<PetData>();
+		managers.AddComponent<ChatClientManager>();
+		managers.AddComponent<NotificationManager>();
+		managers.AddComponent<SpriteUtils>();
+		managers.AddComponent<SpriteContainer>();
+		managers.AddComponent<InputUtils>();
+		managers.AddComponent<FlurryManager>();
+		managers.AddComponent<EtceteraComboManager>();
+		managers.AddComponent<GameManager>().sfxContainer = new SFXContainer { audioClipList = new List<AudioClip>() };
+
+		Utilities.CameraManager cameras = new GameObject("Cameras").AddComponent<Utilities.CameraManager>();
+		cameras.gameCamera = NewCamera(cameras, "GameCamera", 0);
+		cameras.gameCamera.tag = "MainCamera";
+		cameras.uiCamera = NewCamera(cameras, "UICamera", 10);
+		cameras.tutorialCamera = NewCamera(cameras, "TutorialCamera", 20);
+		cameras.bgCamera = NewCamera(cameras, "BackgroundCamera", -10);
+		managers.GetComponent<ImageEffectManager>().imageEffectCam = NewCamera(cameras, "ImageEffectCamera", 30);
+
+		new GameObject("EventSystem").AddComponent<EventSystem>();
+
+		MenuManager menu = new GameObject("MenuManager").AddComponent<MenuManager>();
+		menu.gameObject.AddComponent<Canvas>();
+		CloudScreenSwiper swiper = new GameObject("ScreenSwiper").AddComponent<CloudScreenSwiper>();
+		swiper.transform.SetParent(menu.transform);
+		swiper.transparentBackground = Child<Image>(swiper.gameObject, "TransparentBackground");
+		swiper.loadingImage = Child<CanvasGroup>(swiper.gameObject, "LoadingImage");
+		swiper.whiteBackground = Child<CanvasGroup>(swiper.gameObject, "WhiteBackground");
+		swiper.loadingGroup = Child<CanvasGroup>(swiper.gameObject, "LoadingGroup");
+		menu.screenSwipper = swiper;
+		menu.backgroundObject = Child<Image>(menu.gameObject, "Background");
+		menu.backgroundObject.gameObject.AddComponent<Animator>();
+
+		GameTitleInterface title = Child<GameTitleInterface>(menu.gameObject, "Panel_GameTitle");
+		title.gameObject.AddComponent<Canvas>();
+		title.splashHolder1 = Child<Image>(title.gameObject, "SplashHolder1").gameObject;
+		title.splashHolder1.AddComponent<CanvasGroup>();
+		title.splashHolder2 = Child<Image>(title.gameObject, "SplashHolder2").gameObject;
+		title.splashHolder2.AddComponent<CanvasGroup>();
+		title.spriteList = new List<Sprite>();
+	}
+
+	// The username window's OK button (the window is a blank placeholder here): the name typed, then UsernameInterface.BtnAction_NewPlayer.
+	public static void AnswerUsername(string pName)
+	{
+		UsernameInterface window = new GameObject("Panel_UsernameWindow").AddComponent<UsernameInterface>();
+		window.inputFieldName = window.gameObject.AddComponent<InputField>();
+		window.btnNewPlayer = window.gameObject.AddComponent<Button>();
+		window.loadingIcon = window.gameObject.AddComponent<Image>();
+		window.inputFieldName.text = pName;
+		window.BtnAction_NewPlayer();
+		Object.Destroy(window.gameObject);
+	}
+
+	static T Child<T>(GameObject pParent, string pName) where T : Component
+	{
+		GameObject go = new GameObject(pName);
+		go.transform.SetParent(pParent.transform);
+		return go.AddComponent<T>();
+	}
+
+	static Camera NewCamera(Component pParent, string pName, float pDepth)
+	{
+		Camera cam = Child<Camera>(pParent.gameObject, pName);
+		cam.depth = pDepth;
+		return cam;
+	}
+
+	// A particle prefab: the effect with its emitters/systems/labels as the prefab's own components.
+	static GameObject Prefab<T>(GameObject pHolder) where T : BaseParticleEffect
+	{
+		T effect = Child<T>(pHolder, typeof(T).Name);
+		foreach (FieldInfo field in typeof(T).GetFields())
+			if (typeof(Component).IsAssignableFrom(field.FieldType) && field.GetValue(effect) == null)
+				field.SetValue(effect, effect.gameObject.AddComponent(field.FieldType));
+		return effect.gameObject;
+	}
+}
