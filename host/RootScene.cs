@@ -1,5 +1,5 @@
 // The Root scene as the game's inspector would have set it up: the managers the code finds with FindObjectOfType,
-// in the order they wake, with the fields their start-up dereferences. Prefabs are blank templates under an inactive holder.
+// in the order they wake, with the fields their start-up dereferences. Prefabs are templates under an inactive holder.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -16,10 +16,10 @@ public static class RootScene
 
 	public static void Build()
 	{
-		GameObject prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-
+		// GameManager keeps this root (DontDestroyOnLoad); the cameras and the prefab holder go with it
 		GameObject managers = new GameObject("Managers");
+		GameObject prefabs = Child<Transform>(managers, "Prefabs").gameObject;
+		prefabs.SetActive(false);
 		managers.AddComponent<Log>();
 		managers.AddComponent<GameEventManager>();
 		managers.AddComponent<DataManager>();
@@ -49,10 +49,7 @@ public static class RootScene
 		particles.frozenEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
 		particles.cityUpgradePrefab = Prefab<GenericParticleEffect>(prefabs);
 		particles.starMasteryPrefab = Prefab<GenericParticleEffect>(prefabs);
-		ImageEffectManager imageEffects = managers.AddComponent<ImageEffectManager>();
-		imageEffects.uiRootImageEffects = Child<Transform>(managers, "UIRootImageEffects").gameObject;
-		imageEffects.imageEffectSpawnRoot = Child<Transform>(imageEffects.uiRootImageEffects, "ImageEffectSpawnRoot").gameObject;
-		imageEffects.imageEffectCam = Child<Camera>(imageEffects.uiRootImageEffects, "ImageEffectCamera");
+		managers.AddComponent<ImageEffectManager>();
 		managers.AddComponent<XMLLayoutManager>();
 		managers.AddComponent<CraftingManager>();
 		managers.AddComponent<ExpansionPackManager>();
@@ -77,7 +74,7 @@ public static class RootScene
 		managers.AddComponent<EtceteraComboManager>();
 		managers.AddComponent<GameManager>().sfxContainer = new SFXContainer { audioClipList = new List<AudioClip>() };
 
-		Utilities.CameraManager cameras = new GameObject("Cameras").AddComponent<Utilities.CameraManager>();
+		Utilities.CameraManager cameras = Child<Utilities.CameraManager>(managers, "Cameras");
 		cameras.gameCamera = NewCamera(cameras, "GameCamera", 0);
 		cameras.gameCamera.tag = "MainCamera";
 		cameras.uiCamera = NewCamera(cameras, "UICamera", 10);
@@ -85,10 +82,9 @@ public static class RootScene
 		cameras.bgCamera = NewCamera(cameras, "BackgroundCamera", -10);
 		managers.GetComponent<ImageEffectManager>().imageEffectCam = NewCamera(cameras, "ImageEffectCamera", 30);
 
-		new GameObject("EventSystem").AddComponent<EventSystem>();
-
 		MenuManager menu = new GameObject("MenuManager").AddComponent<MenuManager>();
 		menu.gameObject.AddComponent<Canvas>();
+		Child<EventSystem>(menu.gameObject, "EventSystem");
 		CloudScreenSwiper swiper = new GameObject("ScreenSwiper").AddComponent<CloudScreenSwiper>();
 		swiper.transform.SetParent(menu.transform);
 		swiper.transparentBackground = Child<Image>(swiper.gameObject, "TransparentBackground");

@@ -569,7 +569,8 @@ public class IAPManager : Singleton<IAPManager> {
 		}
 		
 		string cashType = "Gems";
-		Singleton<MenuManager>.Instance.DisplayIAPWin_ConfirmCashFinal(cashType, curIAPData.rewardCashValue, _onPurchaseCompleteCallback);
+		if (!isEnergyRefill)
+			Singleton<MenuManager>.Instance.DisplayIAPWin_ConfirmCashFinal(cashType, curIAPData.rewardCashValue, _onPurchaseCompleteCallback);
 		
 		Log.Instance.Add("PURCHASE MADE");
 		
