@@ -110,7 +110,7 @@ public class HeroReelObject : MonoBehaviour
 		}
 		SetPartyState(GameManager.Instance.playerData.GetHeroPartyState(myCharacterData.id));
 		// The arrow appears only on heroes whose class equals the argument, which defaults to
-		// Backline.
+		// None.
 		if (myCharacterData.classType == classToShowArrow)
 		{
 			ShowRequired(true);
