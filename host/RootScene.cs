@@ -11,7 +11,7 @@ public static class RootScene
 	public static void Register()
 	{
 		EngineLoop.RegisterScene("Root", Build);
-		EngineLoop.RegisterScene("Empty", () => { });
+		EngineLoop.RegisterScene("Empty", () => { }); // the blank scene of the soft restart
 	}
 
 	public static void Build()

@@ -5,9 +5,9 @@ namespace Utilities
 {
 	/// <summary>
 	/// Holds the game, UI, tutorial and background cameras and runs the game camera per screen: in
-	/// the RTS (world map) and BattleReview modes it pans, glides and pinch-zooms the game camera
-	/// itself, kept inside zoneBoundsCollider, unless cameraManagerInputBlocked; the other screens
-	/// move the camera themselves.
+	/// the RTS (world map) mode it pans, glides and pinch-zooms the game camera itself, kept inside
+	/// zoneBoundsCollider, unless cameraManagerInputBlocked; the other screens (CastleViewerInterface
+	/// in the BattleReview mode) move the camera themselves.
 	/// </summary>
 	public class CameraManager : MonoBehaviour
 	{
@@ -61,7 +61,7 @@ namespace Utilities
 
 		void Update()
 		{
-			if (cameraManagerInputBlocked || gameCamera == null || (_cameraMode != GameCameraMode.RTS && _cameraMode != GameCameraMode.BattleReview))
+			if (cameraManagerInputBlocked || gameCamera == null || _cameraMode != GameCameraMode.RTS)
 				return;
 
 			if (CamMovementUtils.IsInertiaPanning)

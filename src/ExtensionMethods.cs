@@ -10,7 +10,7 @@ namespace ExtensionMethods
 		/// <summary>An amount with thousands separators, e.g. 1234567 as "1,234,567".</summary>
 		public static string ToCurrencyString(this int pValue)
 		{
-			return pValue.ToString("#,0", CultureInfo.InvariantCulture);
+			return UnityMathLib.Collection.ToCurrencyString(pValue);
 		}
 
 		/// <summary>As for int, keeping up to two decimals (prices such as 4.99).</summary>

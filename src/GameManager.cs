@@ -301,54 +301,18 @@ public class GameManager : UnityMathLib.Collection
 
 	#region Static helpers
 
-	// true: the server's "yyyy-MM-dd HH:mm:ss" is tried first, false: the colon format. Both are
-	// accepted, since the server echoes some fields in the format the client sent them. Empty,
-	// "N/A" and unreadable strings give DateTime.MinValue.
+	// The server's "yyyy-MM-dd HH:mm:ss" or the colon format (the server echoes some fields in the
+	// format the client sent them, so both are accepted either way). Empty, "N/A" and unreadable
+	// strings give DateTime.MinValue.
 	public static DateTime StringToDateTime(string pDateString, bool pIsSQLFormat)
 	{
+		DateTime result;
 		if (string.IsNullOrEmpty(pDateString) || pDateString == "N/A")
 			return DateTime.MinValue;
-
-		DateTime result;
-		if (pIsSQLFormat && TryParseSQLDate(pDateString, out result))
+		if (DateTime.TryParseExact(pDateString, SQL_DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
 			return result;
-		if (TryParseColonDate(pDateString, out result))
-			return result;
-		if (!pIsSQLFormat && TryParseSQLDate(pDateString, out result))
-			return result;
-
-		return DateTime.MinValue;
-	}
-
-	private static bool TryParseSQLDate(string pDateString, out DateTime pResult)
-	{
-		return DateTime.TryParseExact(pDateString, SQL_DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out pResult);
-	}
-
-	private static bool TryParseColonDate(string pDateString, out DateTime pResult)
-	{
-		pResult = DateTime.MinValue;
-		string[] parts = pDateString.Split(':');
-		int[] values = new int[6];
-
-		if (parts.Length < 6)
-			return false;
-
-		for (int i = 0; i < 6; i++)
-		{
-			if (!int.TryParse(parts[i], NumberStyles.Integer, CultureInfo.InvariantCulture, out values[i]))
-				return false;
-		}
-
-		try
-		{
-			pResult = new DateTime(values[0], values[1], values[2], values[3], values[4], values[5]);
-			return true;
-		}
-		catch (ArgumentOutOfRangeException)
-		{
-			return false;
-		}
+		try { return StringToDateTime(pDateString); }
+		catch (Exception) { return DateTime.MinValue; }
 	}
 
 	// The inverse of TimeSpanToString ("hh:mm:ss"); hours may pass 23 and a fourth leading part is days.
@@ -574,32 +538,19 @@ public class GameManager : UnityMathLib.Collection
 	{
 		switch (pType)
 		{
-			case ResourceType.Gold:
-				Singleton<GameEventManager>.Instance.Broadcast(GameEventType.SoftCashUpdate, new ResourceGameEventData(false));
-				Singleton<GameCenterManager>.Instance.ReportScore(GameCenterManager.LEADERBOARD_SOFTCASH, playerData.SoftCash);
-				Singleton<AchievementManager>.Instance.TrackAction(AchievementActionType.SpendSC, pAmount);
-				break;
-			case ResourceType.Gem:
-				Singleton<GameEventManager>.Instance.Broadcast(GameEventType.HardCashUpdate, new ResourceGameEventData(false));
-				Singleton<GameCenterManager>.Instance.ReportScore(GameCenterManager.LEADERBOARD_HARDCASH, playerData.HardCash);
-				Singleton<AchievementManager>.Instance.TrackAction(AchievementActionType.SpendHC, pAmount);
-				break;
-			case ResourceType.Wood:
-				Singleton<GameEventManager>.Instance.Broadcast(GameEventType.WoodResourceUpdate, new ResourceGameEventData(false));
-				Singleton<GameCenterManager>.Instance.ReportScore(GameCenterManager.LEADERBOARD_WOOD, playerData.Wood);
-				Singleton<AchievementManager>.Instance.TrackAction(AchievementActionType.SpendWood, pAmount);
-				break;
-			case ResourceType.Iron:
-				Singleton<GameEventManager>.Instance.Broadcast(GameEventType.IronResourceUpdate, new ResourceGameEventData(false));
-				Singleton<GameCenterManager>.Instance.ReportScore(GameCenterManager.LEADERBOARD_IRON, playerData.Iron);
-				Singleton<AchievementManager>.Instance.TrackAction(AchievementActionType.SpendIron, pAmount);
-				break;
-			case ResourceType.Elixir:
-				Singleton<GameEventManager>.Instance.Broadcast(GameEventType.ElixirResourceUpdate, new ResourceGameEventData(false));
-				Singleton<GameCenterManager>.Instance.ReportScore(GameCenterManager.LEADERBOARD_ELIXIR, playerData.Elixir);
-				Singleton<AchievementManager>.Instance.TrackAction(AchievementActionType.SpendElixir, pAmount);
-				break;
+			case ResourceType.Gold: OnResourceSpent(GameEventType.SoftCashUpdate, AchievementActionType.SpendSC, GameCenterManager.LEADERBOARD_SOFTCASH, playerData.SoftCash, pAmount); break;
+			case ResourceType.Gem: OnResourceSpent(GameEventType.HardCashUpdate, AchievementActionType.SpendHC, GameCenterManager.LEADERBOARD_HARDCASH, playerData.HardCash, pAmount); break;
+			case ResourceType.Wood: OnResourceSpent(GameEventType.WoodResourceUpdate, AchievementActionType.SpendWood, GameCenterManager.LEADERBOARD_WOOD, playerData.Wood, pAmount); break;
+			case ResourceType.Iron: OnResourceSpent(GameEventType.IronResourceUpdate, AchievementActionType.SpendIron, GameCenterManager.LEADERBOARD_IRON, playerData.Iron, pAmount); break;
+			case ResourceType.Elixir: OnResourceSpent(GameEventType.ElixirResourceUpdate, AchievementActionType.SpendElixir, GameCenterManager.LEADERBOARD_ELIXIR, playerData.Elixir, pAmount); break;
 		}
+	}
+
+	private void OnResourceSpent(GameEventType pEventType, AchievementActionType pAction, string pLeaderboardID, int pBalance, int pAmount)
+	{
+		Singleton<GameEventManager>.Instance.Broadcast(pEventType, new ResourceGameEventData(false));
+		Singleton<GameCenterManager>.Instance.ReportScore(pLeaderboardID, pBalance);
+		Singleton<AchievementManager>.Instance.TrackAction(pAction, pAmount);
 	}
 
 	public bool SpendEnergy(int pAmount)

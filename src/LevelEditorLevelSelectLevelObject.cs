@@ -4,13 +4,10 @@ using UnityEngine.UI;
 /// <summary>A row of the dev level editor's level list: the level's id and name.</summary>
 public class LevelEditorLevelSelectLevelObject : MonoBehaviour
 {
-	public LevelDetails myLevelDetails;
-
 	public Text textLevelName;
 
 	public void Initialize(LevelDetails pLevelDetails)
 	{
-		myLevelDetails = pLevelDetails;
 		if (textLevelName != null)
 			textLevelName.text = pLevelDetails.levelID + ": " + pLevelDetails.levelName;
 	}

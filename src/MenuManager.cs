@@ -128,7 +128,7 @@ public class MenuManager : Singleton<MenuManager>
 	/// </summary>
 	public Coroutine PopScreen(Action pOnComplete = null, bool pAnimated = true)
 	{
-		return __Enqueue(__PopAbove(__PopTargetTop, pAnimated, false), pOnComplete);
+		return __Enqueue(__PopAbove(() => __stack.Count - 1, pAnimated, false), pOnComplete);
 	}
 
 	public Coroutine PopScreen(bool pAnimated)
@@ -169,38 +169,13 @@ public class MenuManager : Singleton<MenuManager>
 		while (pTicket != __servingTicket)
 			yield return null;
 
-		yield return StartCoroutine(__Run(pOperation));
+		yield return StartCoroutine(pOperation);
 
 		__servingTicket++;
 		__isInNavigationStackTransition = __servingTicket != __nextTicket;
 
 		if (pOnComplete != null)
 			pOnComplete();
-	}
-
-	// Steps a routine and the routines it yields, logging an exception instead of stalling the navigation queue.
-	IEnumerator __Run(IEnumerator pRoutine)
-	{
-		while (true)
-		{
-			object current;
-			try
-			{
-				if (pRoutine == null || !pRoutine.MoveNext())
-					yield break;
-				current = pRoutine.Current;
-			}
-			catch (Exception e)
-			{
-				Debug.LogError(e);
-				yield break;
-			}
-
-			if (current is IEnumerator)
-				yield return StartCoroutine(__Run((IEnumerator)current));
-			else
-				yield return current;
-		}
 	}
 
 	IEnumerator __Push(Panel pPanel, bool pIsModal, bool pUseScreenSwiper)
@@ -328,11 +303,6 @@ public class MenuManager : Singleton<MenuManager>
 		return index < 0 ? 0 : index;
 	}
 
-	int __PopTargetTop()
-	{
-		return __stack.Count - 1;
-	}
-
 	int __IndexOf(Panel pPanel)
 	{
 		return __LastIndexWhere(e => e.panel == pPanel);
@@ -385,6 +355,16 @@ public class MenuManager : Singleton<MenuManager>
 		return window;
 	}
 
+	// Loads a window, sets it up with pSetUp and presents it as a modal (nothing when the prefab holds no T).
+	void __PresentModal<T>(string pPanelName, Action<T> pSetUp) where T : Panel
+	{
+		T window = __Load<T>(pPanelName);
+		if (window == null)
+			return;
+		pSetUp(window);
+		PresentModalScreen(window);
+	}
+
 	#endregion
 
 	#region WINDOW LAUNCHERS
@@ -410,11 +390,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayBattleReviewItemWindow(CastleObject pCastleObject)
 	{
-		BattleReviewItemWindow window = __Load<BattleReviewItemWindow>("Panel_BattleReviewItemWindow");
-		if (window == null)
-			return;
-		window.Initialize(pCastleObject);
-		PresentModalScreen(window);
+		__PresentModal<BattleReviewItemWindow>("Panel_BattleReviewItemWindow", window => window.Initialize(pCastleObject));
 	}
 
 	public void DisplayBattleReviewNotAvailable()
@@ -438,11 +414,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayBuildAllPopup(List<PlaceableObject> pUpgradeObjects, int pUpgradeLimit, Action pBuyCallback)
 	{
-		ConfirmBuildAllPopup window = __Load<ConfirmBuildAllPopup>("Panel_ConfirmBuildAllPopup");
-		if (window == null)
-			return;
-		window.Initialize(pUpgradeObjects, pUpgradeLimit, pBuyCallback);
-		PresentModalScreen(window);
+		__PresentModal<ConfirmBuildAllPopup>("Panel_ConfirmBuildAllPopup", window => window.Initialize(pUpgradeObjects, pUpgradeLimit, pBuyCallback));
 	}
 
 	public void DisplayBuyBuildersWindow()
@@ -452,11 +424,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayCasinoLockWindow()
 	{
-		CasinoLockInterface window = __Load<CasinoLockInterface>("Panel_CasinoLock");
-		if (window == null)
-			return;
-		window.InitializeAsLocked();
-		PresentModalScreen(window);
+		__PresentModal<CasinoLockInterface>("Panel_CasinoLock", window => window.InitializeAsLocked());
 	}
 
 	public void DisplayCasinoUnlock()
@@ -502,11 +470,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayCastleBuilderLockWindow()
 	{
-		CastleBuilderLockInterface window = __Load<CastleBuilderLockInterface>("Panel_CastleBuilderLock");
-		if (window == null)
-			return;
-		window.InitializeAsLocked();
-		PresentModalScreen(window);
+		__PresentModal<CastleBuilderLockInterface>("Panel_CastleBuilderLock", window => window.InitializeAsLocked());
 	}
 
 	public void DisplayCastleBuilderUnlockWindow()
@@ -521,20 +485,12 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayCityInfoPopup(LevelDetails pLevelDetails)
 	{
-		CityInfoInterface window = __Load<CityInfoInterface>("Panel_CityInfoPopup");
-		if (window == null)
-			return;
-		window.Initialize(pLevelDetails);
-		PresentModalScreen(window);
+		__PresentModal<CityInfoInterface>("Panel_CityInfoPopup", window => window.Initialize(pLevelDetails));
 	}
 
 	public void DisplayClaimPrizeWindow(CashType pPrizeType, int pAmount)
 	{
-		ClaimPrizeInterace window = __Load<ClaimPrizeInterace>("Panel_ClaimPrizeWindow");
-		if (window == null)
-			return;
-		window.SetPrize(pPrizeType, pAmount);
-		PresentModalScreen(window);
+		__PresentModal<ClaimPrizeInterace>("Panel_ClaimPrizeWindow", window => window.SetPrize(pPrizeType, pAmount));
 	}
 
 	public void DisplayConfirmCastleBuilderExitWindow(bool pIsCastleValid, bool pFlag)
@@ -564,20 +520,12 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayCurrencyShopWindow(ResourceType pResourceType)
 	{
-		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
-		if (window == null)
-			return;
-		window.InitializeCurrencyShop(pResourceType, false);
-		PresentModalScreen(window);
+		__PresentModal<UniversalShopInterface>("Panel_UniversalShop", window => window.InitializeCurrencyShop(pResourceType, false));
 	}
 
 	public void DisplayEnemyInfoPopup(CharacterData pCharData)
 	{
-		UIEnemyInfoPopupInterface window = __Load<UIEnemyInfoPopupInterface>("Panel_EnemyInfoPopup");
-		if (window == null)
-			return;
-		window.Initialize(pCharData);
-		PresentModalScreen(window);
+		__PresentModal<UIEnemyInfoPopupInterface>("Panel_EnemyInfoPopup", window => window.Initialize(pCharData));
 	}
 
 	public void DisplayEquipmentInfoWindow(BaseEquipmentData pData)
@@ -667,11 +615,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayGamePauseScreen(LevelDetails pLevelDetails, CharacterData[] pDeadPlayers)
 	{
-		GamePauseScreen window = __Load<GamePauseScreen>("Panel_GamePauseScreen");
-		if (window == null)
-			return;
-		window.Initialize(pLevelDetails, pDeadPlayers);
-		PresentModalScreen(window);
+		__PresentModal<GamePauseScreen>("Panel_GamePauseScreen", window => window.Initialize(pLevelDetails, pDeadPlayers));
 	}
 
 	/// <summary>
@@ -688,23 +632,21 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayHeroInfoPopUp(CharacterData pCharData, bool pOnlyShowStats, Func<CharacterData> pSelectNext, Func<CharacterData> pSelectPrevious)
 	{
-		UIHeroInfoPopupInterface window = __Load<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup");
-		if (window == null)
-			return;
-		window.OnSelectNextHero = pSelectNext;
-		window.OnSelectPreviousHero = pSelectPrevious;
-		window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, pOnlyShowStats);
-		PresentModalScreen(window);
+		__PresentModal<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup", delegate(UIHeroInfoPopupInterface window)
+		{
+			window.OnSelectNextHero = pSelectNext;
+			window.OnSelectPreviousHero = pSelectPrevious;
+			window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, pOnlyShowStats);
+		});
 	}
 
 	public void DisplayHeroInfoPopUpRecruit(CharacterData pCharData, Action<CharacterData> pOnHeroRecruited)
 	{
-		UIHeroInfoPopupInterface window = __Load<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup");
-		if (window == null)
-			return;
-		window.OnHeroRecruited = pOnHeroRecruited;
-		window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, false);
-		PresentModalScreen(window);
+		__PresentModal<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup", delegate(UIHeroInfoPopupInterface window)
+		{
+			window.OnHeroRecruited = pOnHeroRecruited;
+			window.Initialize(Singleton<GameManager>.Instance.playerData, pCharData, false);
+		});
 	}
 
 	public void DisplayHeroMenu(int pCharacterID = -1)
@@ -727,11 +669,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayIAPWin_ConfirmCashFinal(string pCashName, int pAmount, Action pOnClose)
 	{
-		CashConfirmInterface window = __Load<CashConfirmInterface>("Panel_CashConfirmWindow");
-		if (window == null)
-			return;
-		window.Initialize(pCashName, pAmount.ToString(), pOnClose);
-		PresentModalScreen(window);
+		__PresentModal<CashConfirmInterface>("Panel_CashConfirmWindow", window => window.Initialize(pCashName, pAmount.ToString(), pOnClose));
 	}
 
 	public void DisplayIAPWin_Energy()
@@ -741,20 +679,12 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayIAPWin_InstantRecovery(CharacterData pCharData)
 	{
-		InstantRecoveryInterface window = __Load<InstantRecoveryInterface>("Panel_InstantRecoveryWindow");
-		if (window == null)
-			return;
-		window.Initialize(pCharData);
-		PresentModalScreen(window);
+		__PresentModal<InstantRecoveryInterface>("Panel_InstantRecoveryWindow", window => window.Initialize(pCharData));
 	}
 
 	public void DisplayIAPWin_InstantRecruit(CharacterData pCharData)
 	{
-		IAPInstantRecruitInterface window = __Load<IAPInstantRecruitInterface>("Panel_InstantRecruitWindow");
-		if (window == null)
-			return;
-		window.Initialize(pCharData);
-		PresentModalScreen(window);
+		__PresentModal<IAPInstantRecruitInterface>("Panel_InstantRecruitWindow", window => window.Initialize(pCharData));
 	}
 
 	public void DisplayInventoryItemUnlockConfirmWindow(string pMessage, string pCashTypeName, int pCost, UIConfirmWindowControl.ConfirmWindowCallback pOnAccept)
@@ -788,11 +718,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayMapEditorCastleHeartInfoWindow(ActorData pData)
 	{
-		CastleHeartInfoWindow window = __Load<CastleHeartInfoWindow>("Panel_CastleHeartInfoWindow");
-		if (window == null)
-			return;
-		window.Initialize(pData);
-		PresentModalScreen(window);
+		__PresentModal<CastleHeartInfoWindow>("Panel_CastleHeartInfoWindow", window => window.Initialize(pData));
 	}
 
 	/// <summary>
@@ -816,11 +742,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayMapEditorDefenseInfoWindow(ActorData pData)
 	{
-		MapEditorDefenseInfoWindow window = __Load<MapEditorDefenseInfoWindow>("Panel_DefenseInfoWindow");
-		if (window == null)
-			return;
-		window.Initialize(pData);
-		PresentModalScreen(window);
+		__PresentModal<MapEditorDefenseInfoWindow>("Panel_DefenseInfoWindow", window => window.Initialize(pData));
 	}
 
 	public void DisplayMapEditorDefenseUpgradeWindow(ActorData pCurrent)
@@ -828,29 +750,17 @@ public class MenuManager : Singleton<MenuManager>
 		ActorData nextData = Singleton<DataManager>.Instance.GetDefenseData(pCurrent.id, pCurrent.upgradeLvl + 1);
 		if (nextData == null)
 			return;
-		MapEditorDefenseUpgradeWindow window = __Load<MapEditorDefenseUpgradeWindow>("Panel_DefenseUpgradeWindow");
-		if (window == null)
-			return;
-		window.Initialize(nextData, pCurrent);
-		PresentModalScreen(window);
+		__PresentModal<MapEditorDefenseUpgradeWindow>("Panel_DefenseUpgradeWindow", window => window.Initialize(nextData, pCurrent));
 	}
 
 	public void DisplayMapEditorObjectInstantUpgradeWindow(PlaceableData pObjectData)
 	{
-		MapEditorObjectInstantUpgrade window = __Load<MapEditorObjectInstantUpgrade>("Panel_InstantUpgradeWindow");
-		if (window == null)
-			return;
-		window.Initialize(pObjectData);
-		PresentModalScreen(window);
+		__PresentModal<MapEditorObjectInstantUpgrade>("Panel_InstantUpgradeWindow", window => window.Initialize(pObjectData));
 	}
 
 	public void DisplayMapEditorRevGenInfoWindow(RevGenData pData)
 	{
-		MapEditorRevGenInfoWindow window = __Load<MapEditorRevGenInfoWindow>("Panel_RevGenInfoWindow");
-		if (window == null)
-			return;
-		window.Initialize(pData);
-		PresentModalScreen(window);
+		__PresentModal<MapEditorRevGenInfoWindow>("Panel_RevGenInfoWindow", window => window.Initialize(pData));
 	}
 
 	public void DisplayMapEditorRevGenUpgradeWindow(RevGenData pCurrent)
@@ -858,20 +768,12 @@ public class MenuManager : Singleton<MenuManager>
 		RevGenData nextData = Singleton<DataManager>.Instance.GetRevGenData(pCurrent.id, pCurrent.upgradeLvl + 1);
 		if (nextData == null)
 			return;
-		MapEditorRevGenUpgradeWindow window = __Load<MapEditorRevGenUpgradeWindow>("Panel_RevGenUpgradeWindow");
-		if (window == null)
-			return;
-		window.Initialize(nextData, pCurrent);
-		PresentModalScreen(window);
+		__PresentModal<MapEditorRevGenUpgradeWindow>("Panel_RevGenUpgradeWindow", window => window.Initialize(nextData, pCurrent));
 	}
 
 	public void DisplayMapEditorShopWindow(MapEditorInterface pMapEditorInterface)
 	{
-		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
-		if (window == null)
-			return;
-		window.InitializeMapEditorShop(pMapEditorInterface);
-		PresentModalScreen(window);
+		__PresentModal<UniversalShopInterface>("Panel_UniversalShop", window => window.InitializeMapEditorShop(pMapEditorInterface));
 	}
 
 	public void DisplayMetaMap()
@@ -910,11 +812,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayMultiplayerRoundWinLoseWindow(RoundOverDetails pRoundOverDetails, bool pDidWin)
 	{
-		MultiplayerRoundWinLoseWindow window = __Load<MultiplayerRoundWinLoseWindow>("Panel_MultiplayerRoundWinLoseWindow");
-		if (window == null)
-			return;
-		window.Initialize(pRoundOverDetails, pDidWin);
-		PresentModalScreen(window);
+		__PresentModal<MultiplayerRoundWinLoseWindow>("Panel_MultiplayerRoundWinLoseWindow", window => window.Initialize(pRoundOverDetails, pDidWin));
 	}
 
 	public void DisplayNewPVPRotationPopup()
@@ -968,38 +866,22 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayOutOfCashWindow(ResourceType pResourceType, bool pUseScreenSwiper)
 	{
-		OutOfCashInterface window = __Load<OutOfCashInterface>("Panel_OutOfCashWindow");
-		if (window == null)
-			return;
-		window.Initialize(pResourceType);
-		PresentModalScreen(window);
+		__PresentModal<OutOfCashInterface>("Panel_OutOfCashWindow", window => window.Initialize(pResourceType));
 	}
 
 	public void DisplayPVPBoardsWindow(PVPBoardsWindow.SelectedPanel pSelectedPanel)
 	{
-		PVPBoardsWindow window = __Load<PVPBoardsWindow>("Panel_PVPBoardsWindow");
-		if (window == null)
-			return;
-		window.Initialize(pSelectedPanel);
-		PresentModalScreen(window);
+		__PresentModal<PVPBoardsWindow>("Panel_PVPBoardsWindow", window => window.Initialize(pSelectedPanel));
 	}
 
 	public void DisplayPartyConflictWindow(CharacterData pRequiredHero, LevelStartWindow pLevelStartWindow)
 	{
-		RequiredClassNotInPartyWindow window = __Load<RequiredClassNotInPartyWindow>("Panel_PartyConflictWindow");
-		if (window == null)
-			return;
-		window.Initialize(pRequiredHero, pLevelStartWindow);
-		PresentModalScreen(window);
+		__PresentModal<RequiredClassNotInPartyWindow>("Panel_PartyConflictWindow", window => window.Initialize(pRequiredHero, pLevelStartWindow));
 	}
 
 	public void DisplayRequiredClassNotInPartyWindow(CharacterData pRequiredHero, LevelStartWindow pLevelStartWindow)
 	{
-		RequiredClassNotInPartyWindow window = __Load<RequiredClassNotInPartyWindow>("Panel_RequiredClassNotInPartyWindow");
-		if (window == null)
-			return;
-		window.Initialize(pRequiredHero, pLevelStartWindow);
-		PresentModalScreen(window);
+		__PresentModal<RequiredClassNotInPartyWindow>("Panel_RequiredClassNotInPartyWindow", window => window.Initialize(pRequiredHero, pLevelStartWindow));
 	}
 
 	public void DisplayRevengNotAvailablePopup()
@@ -1009,11 +891,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayRoomInfoWindow(ActorData pData)
 	{
-		RoomInfoWindow window = __Load<RoomInfoWindow>("Panel_RoomInfoWindow");
-		if (window == null)
-			return;
-		window.Initialize(pData);
-		PresentModalScreen(window);
+		__PresentModal<RoomInfoWindow>("Panel_RoomInfoWindow", window => window.Initialize(pData));
 	}
 
 	public void DisplayRoomSellWarningWindow()
@@ -1023,29 +901,17 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayRoomSkinShopWindow(MapEditorInterface pMapEditorInterface)
 	{
-		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
-		if (window == null)
-			return;
-		window.InitializeRoomSkinShop(pMapEditorInterface);
-		PresentModalScreen(window);
+		__PresentModal<UniversalShopInterface>("Panel_UniversalShop", window => window.InitializeRoomSkinShop(pMapEditorInterface));
 	}
 
 	public void DisplayRoundLoseWindow(LevelDetails pLevelDetails, CharacterData[] pDeadPlayers)
 	{
-		RoundLoseWindow window = __Load<RoundLoseWindow>("Panel_RoundLoseWindow");
-		if (window == null)
-			return;
-		window.Initialize(pLevelDetails, pDeadPlayers);
-		PresentModalScreen(window);
+		__PresentModal<RoundLoseWindow>("Panel_RoundLoseWindow", window => window.Initialize(pLevelDetails, pDeadPlayers));
 	}
 
 	public void DisplayShieldShopWindow()
 	{
-		UniversalShopInterface window = __Load<UniversalShopInterface>("Panel_UniversalShop");
-		if (window == null)
-			return;
-		window.InitializeCurrencyShop(ResourceType.Gem, true);
-		PresentModalScreen(window);
+		__PresentModal<UniversalShopInterface>("Panel_UniversalShop", window => window.InitializeCurrencyShop(ResourceType.Gem, true));
 	}
 
 	public ShieldWarningPopup DisplayShieldWarningPopup()
@@ -1057,32 +923,23 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplaySkillInfoWindow(SkillData pSkillData)
 	{
-		SkillInfoWindow window = __Load<SkillInfoWindow>("Panel_SkillInfoWindow");
-		if (window == null)
-			return;
-		window.Initialize(pSkillData);
-		PresentModalScreen(window);
+		__PresentModal<SkillInfoWindow>("Panel_SkillInfoWindow", window => window.Initialize(pSkillData));
 	}
 
 	public void DisplayUnlockConfirmWindow(string pMessage, string pCashTypeName, int pCost, UIConfirmWindowControl.ConfirmWindowCallback pOnAccept)
 	{
-		UIConfirmWindowControl window = __Load<UIConfirmWindowControl>(CONFIRM_WINDOW_NAME);
-		if (window == null)
-			return;
-		window.SetMessageText(pMessage);
-		window.SetCashType(pCashTypeName);
-		window.SetCashCost(pCost);
-		window.SetCallbackFunctions(pOnAccept, null, null, null);
-		PresentModalScreen(window);
+		__PresentModal<UIConfirmWindowControl>(CONFIRM_WINDOW_NAME, delegate(UIConfirmWindowControl window)
+		{
+			window.SetMessageText(pMessage);
+			window.SetCashType(pCashTypeName);
+			window.SetCashCost(pCost);
+			window.SetCallbackFunctions(pOnAccept, null, null, null);
+		});
 	}
 
 	public void DisplayValidationLoseWindow(Gameplay pGameplay)
 	{
-		ValidationLose window = __Load<ValidationLose>("Panel_ValidationLoseWindow");
-		if (window == null)
-			return;
-		window.Initialize(pGameplay);
-		PresentModalScreen(window);
+		__PresentModal<ValidationLose>("Panel_ValidationLoseWindow", window => window.Initialize(pGameplay));
 	}
 
 	public void DisplayValidationPauseScreen()
@@ -1092,11 +949,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayValidationWinWindow(RoundOverDetails pRoundOverDetails)
 	{
-		ValidationWin window = __Load<ValidationWin>("Panel_ValidationWinWindow");
-		if (window == null)
-			return;
-		window.Initialize(pRoundOverDetails);
-		PresentModalScreen(window);
+		__PresentModal<ValidationWin>("Panel_ValidationWinWindow", window => window.Initialize(pRoundOverDetails));
 	}
 
 	public void DisplayWrongUsernameWindow()
@@ -1106,11 +959,7 @@ public class MenuManager : Singleton<MenuManager>
 
 	public void DisplayZoneInfoPopup(ZoneDetails pZoneDetails)
 	{
-		ZoneInfoPopup window = __Load<ZoneInfoPopup>("Panel_ZoneInfoPopup");
-		if (window == null)
-			return;
-		window.Initialize(pZoneDetails);
-		PresentModalScreen(window);
+		__PresentModal<ZoneInfoPopup>("Panel_ZoneInfoPopup", window => window.Initialize(pZoneDetails));
 	}
 
 	public void DisplayiTunesLoadingScreen()
@@ -1371,7 +1220,7 @@ public class MenuManager : Singleton<MenuManager>
 
 		GameObject go = Instantiate(prefab, pWorldPosition, Quaternion.identity) as GameObject;
 		go.transform.localScale = go.transform.localScale * pScale;
-		__SetLayerRecursively(go.transform, pLayer);
+		GameManager.SetLayerRecursively(go, pLayer);
 
 		TextMeshProUGUI label = go.GetComponentInChildren<TextMeshProUGUI>(true);
 		if (label != null)
@@ -1396,13 +1245,6 @@ public class MenuManager : Singleton<MenuManager>
 			Destroy(pObject);
 	}
 
-	static void __SetLayerRecursively(Transform pTransform, int pLayer)
-	{
-		pTransform.gameObject.layer = pLayer;
-		for (int i = 0; i < pTransform.childCount; ++i)
-			__SetLayerRecursively(pTransform.GetChild(i), pLayer);
-	}
-
 	#endregion
 
 	#region LEGACY TUTORIAL
@@ -1412,18 +1254,7 @@ public class MenuManager : Singleton<MenuManager>
 	/// </summary>
 	public Panel LoadUITutorialStep(string pPanelName)
 	{
-		GameObject prefab = Resources.Load("TutorialObjects/" + pPanelName) as GameObject;
-		if (prefab == null)
-		{
-			Debug.LogError("MenuManager: no tutorial step " + pPanelName);
-			return null;
-		}
-		GameObject go = Instantiate(prefab) as GameObject;
-		go.transform.SetParent(uiPanelSpawnRoot.transform, false);
-		Panel panel = go.GetComponent<Panel>();
-		if (panel != null)
-			panel.Initialize();
-		return panel;
+		return Panel.LoadPanel("TutorialObjects/" + pPanelName);
 	}
 
 	#endregion

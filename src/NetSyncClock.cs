@@ -18,7 +18,7 @@ public class NetSyncClock
 
 	public void OnUTCNowReceive(string pData)
 	{
-		DateTime serverNow = (pData == "Fail") ? DateTime.MinValue : GameManager.StringToDateTime(pData, true);
+		DateTime serverNow = GameManager.StringToDateTime(pData, true);	// "Fail" reads as none
 
 		if (serverNow == DateTime.MinValue)
 		{

@@ -36,16 +36,6 @@ public class PVPBoardsWindow : Panel
 		yield return StartCoroutine(__ShowPanel(_selectedPanel));
 	}
 
-	public void BtnAction_ShowLeaderboard()
-	{
-		StartCoroutine(__ShowPanel(SelectedPanel.LeaderboardOverall));
-	}
-
-	public void BtnAction_ShowBattleLog()
-	{
-		StartCoroutine(__ShowPanel(SelectedPanel.BattleLog));
-	}
-
 	public void BtnAction_CloseWindow()
 	{
 		__ClearEntries();
@@ -55,7 +45,6 @@ public class PVPBoardsWindow : Panel
 
 	private IEnumerator __ShowPanel(SelectedPanel pSelectedPanel)
 	{
-		_selectedPanel = pSelectedPanel;
 		leaderboardPanel.SetActive(pSelectedPanel == SelectedPanel.LeaderboardOverall);
 		battleLogPanel.SetActive(pSelectedPanel == SelectedPanel.BattleLog);
 		__ClearEntries();
@@ -68,9 +57,6 @@ public class PVPBoardsWindow : Panel
 
 		while (request != null && !request.isHandled)
 			yield return null;
-
-		if (_selectedPanel != pSelectedPanel)
-			yield break;
 
 		if (pSelectedPanel == SelectedPanel.LeaderboardOverall)
 			__FillLeaderboard(Singleton<DataManager>.Instance.TopRankedPlayersOverall);

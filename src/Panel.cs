@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class Panel : MonoBehaviour
 {
-	public enum PanelNames { None = 0, GameTitle, HeroMenu, MetaMap, MultiplayerMap, CastleBuilder, SlideShow, GameRound }
+	public enum PanelNames { MetaMap, MultiplayerMap, CastleBuilder, SlideShow }
 
 	public Sprite background;	// shown on MenuManager.backgroundObject by screens that use it
 	public string path = string.Empty;	// the screen's path (shops set theirs)
@@ -69,10 +69,6 @@ public class Panel : MonoBehaviour
 
 	public virtual void Initialize()
 	{
-		if (string.IsNullOrEmpty(path))
-		{
-			path = gameObject.name.Replace("(Clone)", string.Empty);
-		}
 	}
 
 	public virtual void Show(bool pImmediate, int pLayer)

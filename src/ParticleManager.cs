@@ -241,7 +241,7 @@ public class ParticleManager : Singleton<ParticleManager>
         StartParticleEffect(pEffectType, pTransform, -1);
     }
 
-    public void StartParticleEffect(ParticleEffectType pEffectType, Transform pTransform, int pLayer = -1)
+    public void StartParticleEffect(ParticleEffectType pEffectType, Transform pTransform, int pLayer)
     {
         StartParticleEffect(pEffectType, pTransform, pLayer, 0f);
     }

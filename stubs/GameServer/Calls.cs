@@ -153,9 +153,9 @@ namespace GameServer
                 ["CastleLayoutService_PutXMLCastleLayout"] = r => {
                     string name = "XMLCastleLayout_" + r.Int("layout_id") + ".xml";
                     bool passwordOk = string.IsNullOrEmpty(_server.DevPassword) || r["dev_pword"] == _server.DevPassword;
-                    byte[] file;
+                    byte[] file = null;
                     bool saved = passwordOk && r.Files.TryGetValue(r["layout_file"], out file);
-                    if (saved) _layouts[name] = r.Files[r["layout_file"]];
+                    if (saved) _layouts[name] = file;
                     return F(r["connect_id"], name, passwordOk ? 1 : 0, saved ? 1 : 0);
                 },
             };

@@ -80,7 +80,7 @@ namespace GameServer
                 else if (path.Contains("/data/csvs/") || path.Contains("/data/layouts/"))
                 {
                     string name = Path.GetFileName(path);
-                    body = path.Contains("/data/csvs/") ? ReadDataFile(name) : (_calls.UploadedLayout(name) ?? ReadDataFile(name) ?? ReadDataFile(Path.Combine("..", "layouts", name)));
+                    body = path.Contains("/data/csvs/") ? ReadDataFile(name) : (_calls.UploadedLayout(name) ?? ReadDataFile(name));
                     if (body == null) { status = 404; body = new byte[0]; }
                 }
             }

@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: Animator and legacy Animation. Nothing is animated: an animator keeps its parameters and the state last played (clipless, so one second long).
 using System.Collections.Generic;
 namespace UnityEngine {
-public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
+public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms }
 public class AnimationClip : Object {
 	public float length { get; internal set; }
 }
@@ -18,7 +18,7 @@ public struct AnimatorStateInfo {
 	public float normalizedTime { get { return m_NormalizedTime; } }
 }
 public class Animator : Behaviour {
-	Dictionary<int, object> m_Params; int m_ParamsOwner;
+	readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
 	int m_StateHash; float m_StateStart, m_StateOffset;
 	public float speed { get; set; } = 1f;
 	public Avatar avatar { get; set; }
@@ -36,10 +36,8 @@ public class Animator : Behaviour {
 	}
 
 	public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-	public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 	// An empty name replays the current state at the given time.
 	public void Play(string stateName, int layer, float normalizedTime) { Play(string.IsNullOrEmpty(stateName) ? m_StateHash : StringToHash(stateName), layer, normalizedTime); }
-	public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
 	public void Play(int stateNameHash, int layer, float normalizedTime) {
 		m_StateOffset = float.IsNegativeInfinity(normalizedTime) ? (stateNameHash == m_StateHash ? CurrentTime : 0f) : normalizedTime;
 		m_StateHash = stateNameHash; m_StateStart = Time.time;
@@ -53,14 +51,11 @@ public class Animator : Behaviour {
 	public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { m_Hash = m_StateHash, m_NormalizedTime = CurrentTime }; }
 	public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
 
-	// The parameters belong to this animator (a copy made by Instantiate takes its own copy on first use).
-	Dictionary<int, object> Params { get { if (m_ParamsOwner != GetInstanceID()) { m_Params = m_Params == null ? new Dictionary<int, object>() : new Dictionary<int, object>(m_Params); m_ParamsOwner = GetInstanceID(); } return m_Params; } }
-	public void SetFloat(string name, float value) { Params[StringToHash(name)] = value; }
-	public void SetFloat(int id, float value) { Params[id] = value; }
+	public void SetFloat(int id, float value) { m_Params[id] = value; }
 	public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, dampTime > 0f ? Mathf.Lerp(GetFloat(id), value, Mathf.Clamp01(deltaTime / dampTime)) : value); }
-	public float GetFloat(int id) { object v; return Params.TryGetValue(id, out v) && v is float ? (float)v : 0f; }
-	public void SetBool(string name, bool value) { Params[StringToHash(name)] = value; }
-	public bool GetBool(string name) { object v; return Params.TryGetValue(StringToHash(name), out v) && v is bool && (bool)v; }
+	public float GetFloat(int id) { object v; return m_Params.TryGetValue(id, out v) && v is float ? (float)v : 0f; }
+	public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
+	public bool GetBool(string name) { object v; return m_Params.TryGetValue(StringToHash(name), out v) && v is bool && (bool)v; }
 }
 // Legacy animation: states have no clips, so their length is zero.
 public class AnimationState {

@@ -3,11 +3,10 @@ namespace UnityEngine {
 public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 public class AudioClip : Object {
 	public int samples { get; private set; }
-	public int channels { get; private set; }
 	public int frequency { get; private set; }
 	public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 	public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream) {
-		return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+		return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
 	}
 }
 public class AudioSource : Behaviour {

@@ -3,7 +3,6 @@ namespace UnityEngine {
 public class Camera : Behaviour {
 	public float depth { get; set; }
 	public float nearClipPlane { get; set; } = 0.3f;
-	public float farClipPlane { get; set; } = 1000f;
 	public float fieldOfView { get; set; } = 60f;
 	public bool orthographic { get; set; }
 	public float orthographicSize { get; set; } = 5f;

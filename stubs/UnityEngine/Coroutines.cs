@@ -27,9 +27,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_Done;
-        internal float m_Progress;
         public bool isDone { get { return m_Done; } }
-        public float progress { get { return m_Done ? 1f : m_Progress; } }
     }
 
     internal enum CoroutinePhase { Start, Update, Fixed, EndOfFrame }

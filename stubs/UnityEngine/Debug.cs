@@ -3,13 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     public static class Debug
@@ -21,20 +19,13 @@ namespace UnityEngine
             else Console.Error.WriteLine(type + ": " + text);
         }
         public static void Log(object message) { Write(LogType.Log, message, null); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-        public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), context); }
         public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
         public static void LogError(object message) { Write(LogType.Error, message, null); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args), context); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
     }
 }

@@ -22,7 +22,7 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called: the host stops.</summary>
         public static bool QuitRequested { get; internal set; }
         /// <summary>Frame step in seconds before timeScale.</summary>
-        public static float FrameStep { get; set; } = Time.Step;
+        public static float FrameStep { get { return Time.Step; } }
 
         public static void RegisterScene(string name, Action build) { s_Scenes[name] = build; }
 

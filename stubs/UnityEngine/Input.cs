@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: Screen (a fixed size) and Input (no input device: nothing is ever pressed or touched).
 namespace UnityEngine
 {
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+    public enum TouchPhase { Began = 0, Moved = 1 }
 
     public static class Screen
     {
@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: SystemInfo, QualitySettings, Handheld and the immediate-mode GUI (nothing is drawn).
+// Stands in for the Unity engine: SystemInfo, QualitySettings and the immediate-mode GUI (nothing is drawn).
 using System;
 
 namespace UnityEngine
@@ -11,11 +11,6 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static int masterTextureLimit { get; set; }
-    }
-
-    public static class Handheld
-    {
-        public static void StopActivityIndicator() { }
     }
 
     public static class GUI

@@ -1,7 +1,6 @@
 // Stands in for the Unity engine: MonoBehaviour (coroutines, Invoke, print).
 using System;
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {

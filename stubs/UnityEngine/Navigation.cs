@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: navigation (Unity 5.4, namespace UnityEngine). The whole world is walkable: paths are straight
 // and complete, and an agent moves straight to its destination each frame at its speed.
 namespace UnityEngine {
-public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 public class NavMeshPath {
 	internal Vector3[] m_Corners = new Vector3[0];
 	public Vector3[] corners { get { return (Vector3[])m_Corners.Clone(); } }

@@ -19,9 +19,8 @@ namespace UnityEngine
         public override int GetHashCode() { return m_InstanceID; }
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (o == null && other != null && !(other is Object)) return false;
-            return CompareBaseObjects(this, o);
+            if (other != null && !(other is Object)) return false;
+            return CompareBaseObjects(this, other as Object);
         }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -65,16 +64,12 @@ namespace UnityEngine
         {
             return Clone(original, parent, false, true, position, rotation);
         }
-        public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, parent, false); }
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             return Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
         }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 
         static Object Clone(Object original, Transform parent, bool worldStays, bool setPose, Vector3 position, Quaternion rotation)
         {
@@ -132,7 +127,7 @@ namespace UnityEngine
 
         static GameObject CloneGo(GameObject src, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs, Transform parent)
         {
-            var go = new GameObject(src.name, true);
+            var go = new GameObject(src.name);
             go.m_ActiveSelf = src.m_ActiveSelf; go.tag = src.tag; go.layer = src.layer;
             map[src] = go;
             Transform st = src.transform;

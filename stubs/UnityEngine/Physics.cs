@@ -30,7 +30,6 @@ public class BoxCollider : Collider {
 	public Vector3 size { get; set; } = Vector3.one;
 }
 public class SphereCollider : Collider {
-	public Vector3 center { get; set; }
 	public float radius { get; set; } = 0.5f;
 }
 public class CapsuleCollider : Collider {}

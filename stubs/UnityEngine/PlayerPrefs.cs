@@ -7,7 +7,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception { public PlayerPrefsException(string error) : base(error) { } }
 
     public static class PlayerPrefs
     {
@@ -47,7 +46,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static int GetInt(string key) { return Get(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-        public static float GetFloat(string key) { return Get(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
         public static string GetString(string key) { return Get(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }

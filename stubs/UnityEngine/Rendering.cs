@@ -47,7 +47,6 @@ public class Material : Object {
 	public Vector2 mainTextureScale { get { return m_Scales.TryGetValue("_MainTex", out var v) ? v : Vector2.one; } set { m_Scales["_MainTex"] = value; } }
 	public void SetColor(string name, Color value) { if (name == "_Color") color = value; else m_Colors[name] = value; }
 	public void SetFloat(string name, float value) { m_Floats[name] = value; }
-	public float GetFloat(string name) { return m_Floats.TryGetValue(name, out var v) ? v : 0f; }
 	public void SetInt(string name, int value) { m_Floats[name] = value; }
 	public void SetTextureOffset(string name, Vector2 offset) { m_Offsets[name] = offset; }
 	public Vector2 GetTextureOffset(string name) { return m_Offsets.TryGetValue(name, out var v) ? v : Vector2.zero; }
@@ -61,9 +60,7 @@ public class Texture2D : Texture {
 	public Texture2D(int width, int height) { this.width = width; this.height = height; }
 }
 public class Sprite : Object {
-	public Texture2D texture { get; private set; }
-	public Rect rect { get; private set; }
-	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" }; }
+	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture != null ? texture.name : "" }; }
 }
 public class Light : Behaviour {
 	public Color color { get; set; } = Color.white;

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         internal byte[] m_Bytes = new byte[0];
         public TextAsset() { }
-        public byte[] bytes { get { return m_Bytes; } }
         public string text
         {
             get
@@ -76,18 +75,6 @@ namespace UnityEngine
             asset = text ? ReadText(file) : Placeholder(path, kind);
             s_Cache[key] = asset;
             return asset;
-        }
-
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-        public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return new Object[0];
-            string dir = Path.Combine(Root, path);
-            if (!Directory.Exists(dir)) return new Object[0];
-            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Load(Path.GetRelativePath(Root, Path.Combine(Path.GetDirectoryName(f), Path.GetFileNameWithoutExtension(f))), typeof(TextAsset)))
-                .Where(a => a != null).ToArray();
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Done = true }; }

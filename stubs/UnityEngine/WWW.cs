@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Low = 0, Normal = 2 }
 
     public sealed class WWWForm
     {
@@ -21,9 +21,6 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
         public void AddField(string fieldName, string value, Encoding e) { m_Fields.Add((fieldName, e.GetBytes(value ?? ""), null, null)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             m_Multipart = true;
@@ -72,8 +69,6 @@ namespace UnityEngine
 
         public WWW(string url) { this.url = url; Start(HttpMethod.Get, null, null); }
         public WWW(string url, WWWForm form) { this.url = url; Start(HttpMethod.Post, form.data, form.headers); }
-        public WWW(string url, byte[] postData) { this.url = url; Start(postData == null ? HttpMethod.Get : HttpMethod.Post, postData, null); }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) { this.url = url; Start(postData == null ? HttpMethod.Get : HttpMethod.Post, postData, headers); }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 
         public string url { get; private set; }
@@ -138,8 +133,6 @@ namespace UnityEngine
     // A downloaded bundle: every asset asked of it is a blank placeholder named after it.
     public class AssetBundle : Object
     {
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type) { return Resources.Placeholder(name, type == typeof(Object) ? typeof(GameObject) : type); }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(GameObject)); }

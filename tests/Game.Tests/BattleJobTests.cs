@@ -1,37 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 // Jobs J3-J9 and J33 (title, tutorials, map, level start, battle round, round result, cinematic, reconnect and
 // restart) in the game as the program starts it, the server stand-in in-process; then the rules they rest on.
 // Prefab content the jobs read (windows, unlock icons, item drops) is given as a Resources prefab with its script.
-public class BattleJobTests : IDisposable
+public class BattleJobTests : GameTest
 {
-	private readonly GameServer.Server _server = new GameServer.Server();
-	private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "battlejobs-" + Guid.NewGuid().ToString("N"));
 	private GameManager _gm;
 	private MenuManager _menu;
-
-	public BattleJobTests()
-	{
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
-		_server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		_server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
-	}
 
 	// The game as the program starts it (host RootScene), a new player created through the username window,
 	// run until the game data is loaded and the title screen's hand-over is over; then the player at pLevel.
@@ -43,24 +22,10 @@ public class BattleJobTests : IDisposable
 		Prefab<RoundWinHeroUnlock>("InterfaceObjects_New/RoundWinHeroUnlock");
 		Prefab<RoundWinUnlock>("InterfaceObjects_New/RoundWinUnlock");
 		Prefab<HeroReelObject>("InterfaceObjects_New/SmallHeroReelObject").gameObject.AddComponent<UnityEngine.UI.Button>();
-		bool loaded = false;
-		System.Action onLoaded = delegate() { loaded = true; };
-		GameManager.OnGameDataLoaded += onLoaded;
-		RootScene.Register();
-		Application.LoadLevel("Root");
-		Run(() => GameManager.Instance.IsAskingForUsername, 3000);
-		RootScene.AnswerUsername("Hero" + Environment.TickCount);
-		Run(() => loaded, 3000);
-		GameManager.OnGameDataLoaded -= onLoaded;
-		_gm = GameManager.Instance;
+		_gm = StartGame("Hero");
 		_menu = Singleton<MenuManager>.Instance;
 		Run(() => !_menu.screenSwipper.isClosed && !_menu.screenSwipper.IsInProgress, 600);
 		_gm.playerData.PlayerLevel = pLevel;
-	}
-
-	private static void Run(Func<bool> pDone, int pMaxFrames)
-	{
-		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(0); return pDone(); }, pMaxFrames));
 	}
 
 	// As the prefab would: every serialized reference to an object filled with a blank one (the game's own components wired too).

@@ -1,61 +1,26 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 // Jobs J17 (heroes), J18 (inventory and equipment), J20 (energy refill), J21 (builders) and J29 (crafting)
 // through the game's own classes with the server stand-in started in-process; then the rules they rest on.
-public class HeroJobTests : IDisposable
+public class HeroJobTests : GameTest
 {
-	private readonly GameServer.Server _server = new GameServer.Server();
-	private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "herojobs-" + Guid.NewGuid().ToString("N"));
 	private GameManager _gm;
 	private MenuManager _menu;
 	private PHPConnectManager _php;
 	private Panel _home;
 
-	public HeroJobTests()
-	{
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
-		_server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
-	}
-
-	public void Dispose()
-	{
-		GoogleIAB.paid = false;
-		EngineLoop.Reset();
-		_server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
-	}
-
 	// The game started as the program starts it, a new player named in the username window, up to its data loaded.
 	private PlayerData StartGame()
 	{
-		bool loaded = false;
-		Action onLoaded = () => loaded = true;
-		GameManager.OnGameDataLoaded += onLoaded;
-		RootScene.Register();
-		Application.LoadLevel("Root");
-		_gm = GameManager.Instance;
+		_gm = StartGame("Hero");
 		_menu = MenuManager.Instance;
 		_php = PHPConnectManager.Instance;
-		string name = "Hero" + Guid.NewGuid().ToString("N").Substring(0, 8);
-		Run(() => { _gm.playerData.PlayerName = name; _gm.IsUsernameSelected = true; return loaded; });
-		GameManager.OnGameDataLoaded -= onLoaded;
 		_home = _menu.TopMostScreen;
 		return _gm.playerData;
-	}
-
-	private static void Run(Func<bool> pDone)
-	{
-		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(0); return pDone(); }, 3000));
 	}
 
 	private static void Send(PHPRequest pRequest)
@@ -183,6 +148,7 @@ public class HeroJobTests : IDisposable
 		_menu.DisplayIAPWin_Energy();
 		Top<IAPEnergyInterface>().BtnAction_BuyInstantRefill();
 		Run(() => player.PlayerEnergy == PlayerData.MAX_ENERGY);
+		Assert.Equal(string.Empty, Singleton<IAPManager>.Instance._curProductID);	// no cash to confirm: the purchase is complete
 		Flush();
 
 		player.PlayerEnergy = 0;

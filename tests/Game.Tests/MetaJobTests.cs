@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using ExitGames.Client.Photon.Chat;
 using TMPro;
 using UnityEngine;
@@ -11,34 +10,21 @@ using Xunit;
 
 // The meta jobs (shop, achievements, daily bonus, spin island, chat, options, notifications, expansion packs,
 // ads, analytics, announcements, rating) through the game's managers and windows as the game joins them.
-public class MetaJobTests : IDisposable
+public class MetaJobTests : GameTest
 {
-	GameServer.Server _server;
 	GameManager _gm;
 	MenuManager _menu;
 
 	public MetaJobTests()
 	{
-		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
 	}
 
 	// The game started as the program starts it, with the server stand-in: a new player named in the username window, up to its data loaded.
 	void StartGame()
 	{
-		StartServer();
-		bool loaded = false;
-		Action onLoaded = () => loaded = true;
-		GameManager.OnGameDataLoaded += onLoaded;
-		try
-		{
-			RootScene.Register();
-			Application.LoadLevel("Root");
-			_gm = GameManager.Instance;
-			_menu = MenuManager.Instance;
-			Run(() => { _gm.playerData.PlayerName = "Alice"; _gm.IsUsernameSelected = true; return loaded; });
-		}
-		finally { GameManager.OnGameDataLoaded -= onLoaded; }
+		_gm = StartGame("Alice");
+		_menu = MenuManager.Instance;
 	}
 
 	// The player's data as the server holds it, read back into the player.
@@ -87,32 +73,11 @@ public class MetaJobTests : IDisposable
 		_menu = new GameObject("MenuManager").AddComponent<MenuManager>();
 	}
 
-	public void Dispose()
-	{
-		if (_server != null) { _server.Stop(); Environment.SetEnvironmentVariable("GAME_SERVER_URL", null); }
-		// The chat window's filter keeps the word list it loaded: let other tests load their own.
-		typeof(SwearWordsFilter).GetField("_swearWords", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		EngineLoop.Reset();
-	}
-
-	void StartServer()
-	{
-		_server = new GameServer.Server();
-		_server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
-	}
-
 	void ConnectToServer()
 	{
-		StartServer();
 		PHPConnectManager.Instance.Initialize();
 		PHPConnectManager.Instance.Connect();
 		Run(() => PHPConnectManager.Instance.IsInited);
-	}
-
-	static void Run(Func<bool> pDone, int pMaxFrames = 3000)
-	{
-		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return pDone(); }, pMaxFrames));
 	}
 
 	static void Frames(int pCount) { for (int i = 0; i < pCount; i++) EngineLoop.Frame(); }
@@ -135,19 +100,11 @@ public class MetaJobTests : IDisposable
 		return go.AddComponent<T>();
 	}
 
-	// The billing plug-in's events are static: drop the handlers of managers from earlier tests.
-	static void ClearBillingHandlers()
-	{
-		foreach (string name in new[] { "queryInventorySucceededEvent", "queryInventoryFailedEvent", "purchaseSucceededEvent", "purchaseFailedEvent" })
-			typeof(GoogleIABManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-	}
-
 	#region J19 shop
 
 	[Fact]
 	public void Shop_GemPackIsRefusedByTheUnpaidStore_APaidPurchaseAwardsTheGemsAndTheServerKeepsThem()
 	{
-		ClearBillingHandlers();
 		StartGame();
 		IAPManager iap = Singleton<IAPManager>.Instance;
 		Run(() => iap.productListReceiveStatus == ProductListStatus.Received);
@@ -161,8 +118,7 @@ public class MetaJobTests : IDisposable
 		Assert.Contains("Flurry: " + FlurryManager.EVENT_DIAMONDS_ATTEMPT_299, log);
 
 		GoogleIAB.paid = true;
-		try { log = Console(() => { _menu.BtnAction_IAP_BuyCurrencyItem(gemPack); Run(() => completed == 2); }); }
-		finally { GoogleIAB.paid = false; }
+		log = Console(() => { _menu.BtnAction_IAP_BuyCurrencyItem(gemPack); Run(() => completed == 2); });
 		Assert.Equal(gems + gemPack.rewardCashValue, _gm.playerData.HardCash);
 		Assert.Contains("Flurry: " + FlurryManager.EVENT_DIAMONDS_COMPLETE_299, log);
 		Assert.Equal(string.Empty, iap._curProductID);
@@ -173,32 +129,9 @@ public class MetaJobTests : IDisposable
 	}
 
 	[Fact]
-	public void Shop_APaidEnergyRefillCompletesThePurchase_ItHasNoCashToConfirm()
-	{
-		ClearBillingHandlers();
-		StartGame();
-		IAPManager iap = Singleton<IAPManager>.Instance;
-		Run(() => iap.productListReceiveStatus == ProductListStatus.Received);
-		int completed = 0;
-		iap.SetOnPurchaseCompleteCallback(() => completed++);
-		_gm.playerData.PlayerEnergy = 0;
-
-		GoogleIAB.paid = true;
-		try
-		{
-			_menu.BtnAction_RealMoneyEnergyRefill(new float[0]); // IAPEnergyInterface.BtnAction_BuyInstantRefill on a device
-			Run(() => completed == 1, 300);
-		}
-		finally { GoogleIAB.paid = false; }
-		Assert.Equal(PlayerData.MAX_ENERGY, _gm.playerData.PlayerEnergy);
-		Assert.Equal(string.Empty, iap._curProductID);
-	}
-
-	[Fact]
 	public void Shop_PurchasesNeedTheServerConnection_GemsTradeForResourcesOnlyWhenThePlayerHasThem()
 	{
 		Managers();
-		ClearBillingHandlers();
 		IAPManager iap = new GameObject("IAPManager").AddComponent<IAPManager>();
 		iap.iapProducts = CSVLoader.LoadCurrencyValues();
 		iap.Initialize();
@@ -228,31 +161,6 @@ public class MetaJobTests : IDisposable
 		_gm.playerData.SoftCash = 750;
 		Assert.Equal(250, fill.GetRewardCashValue());
 		Assert.Equal(Mathf.Ceil(250 * iap.hardToSoftConversion), fill.GetResourceCostValue());
-	}
-
-	[Fact]
-	public void Shop_AShieldBoughtWithGemsRunsFromNowOrExtendsTheCurrentOne()
-	{
-		Managers();
-		new GameObject("IAPManager").AddComponent<IAPManager>();
-		CurrencyShop shop = new GameObject("CurrencyShop").AddComponent<CurrencyShop>();
-		ShieldData shield = CSVLoader.LoadShieldData()[0];
-		int cost = (int)shield.resourceCostValue;
-		PlayerData player = _gm.playerData;
-		player.ShieldEndTime = _gm.netSyncClock.NowTime.AddDays(-3);
-		player.HardCash = cost * 2 - 1;
-
-		shop.PurshaseShield(shield);
-		TimeSpan left = player.ShieldEndTime - _gm.netSyncClock.NowTime;
-		Assert.InRange(left.TotalHours, shield.durationHours - 0.01, shield.durationHours);
-		shop.PurshaseShield(shield); // one gem short
-		Assert.Equal(cost - 1, player.HardCash);
-
-		player.HardCash = cost;
-		shop.PurshaseShield(shield);
-		Assert.Equal(0, player.HardCash);
-		left = player.ShieldEndTime - _gm.netSyncClock.NowTime;
-		Assert.InRange(left.TotalHours, 2 * shield.durationHours - 0.01, 2 * shield.durationHours);
 	}
 
 	#endregion

@@ -1,19 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 // The castle and PvP jobs (J10-J16, J32) through the game's own classes: the game started from the Root scene against the
 // server stand-in started in-process, its player named in the username window; the other players are made on the server.
-public class PvpJobTests : IDisposable
+public class PvpJobTests : GameTest
 {
-	private readonly GameServer.Server _server = new GameServer.Server();
-	private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "pvpjobs-" + Guid.NewGuid().ToString("N"));
 	private readonly GameManager _game;
 	private readonly DataManager _data;
 	private readonly PHPConnectManager _php;
@@ -21,44 +17,16 @@ public class PvpJobTests : IDisposable
 
 	public PvpJobTests()
 	{
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
-		_server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
-		bool loaded = false;
-		Action onLoaded = () => loaded = true;
-		GameManager.OnGameDataLoaded += onLoaded;
-		try
-		{
-			RootScene.Register();
-			Application.LoadLevel("Root");
-			_game = GameManager.Instance;
-			Run(() => { _game.playerData.PlayerName = "Me"; _game.IsUsernameSelected = true; return loaded; });
-		}
-		finally { GameManager.OnGameDataLoaded -= onLoaded; }
+		_game = StartGame("Me");
 		_data = Singleton<DataManager>.Instance;
 		_php = PHPConnectManager.Instance;
 		_me = _game.playerData;
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		_server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
 	}
 
 	private static IEnumerator Wait(Coroutine pCoroutine, Action pDone)
 	{
 		yield return pCoroutine;
 		pDone();
-	}
-
-	private static void Run(Func<bool> pDone)
-	{
-		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(0); return pDone(); }, 3000));
 	}
 
 	private static void Send(PHPRequest pRequest)
@@ -158,6 +126,8 @@ public class PvpJobTests : IDisposable
 		PlaceableData sold = NewDefense(_me, room, 4);
 		sold.placeableID = builder.PHPSendNewObject(sold);
 		Run(() => sold.placeableID < PHPHandler.FIRST_CONNECT_ID);
+		Assert.InRange(kept.playerRoomID, 1, PHPHandler.FIRST_CONNECT_ID - 1);	// the room's temporary id replaced by the server's
+		Assert.Equal(room.roomData.playerRoomID, kept.playerRoomID);
 
 		kept.currentTileID = 9;
 		builder.PHPPutPlaceableData(kept);
@@ -341,10 +311,13 @@ public class PvpJobTests : IDisposable
 		Assert.Equal(0, _me.HardCash);
 		Assert.InRange(_me.ShieldTimeLeft.TotalHours, shield.durationHours - 0.1, shield.durationHours);
 
-		// not enough gems: nothing bought
+		// not enough gems: nothing bought; a second one bought lengthens the current shield
 		DateTime end = _me.ShieldEndTime;
 		shop.PurshaseShield(shield);
 		Assert.Equal(end, _me.ShieldEndTime);
+		_me.HardCash = (int)shield.resourceCostValue;
+		shop.PurshaseShield(shield);
+		Assert.InRange(_me.ShieldTimeLeft.TotalHours, 2 * shield.durationHours - 0.1, 2 * shield.durationHours);
 		Flush();
 
 		Assert.Null(FindOpponent(NewPlayer("Attacker")));

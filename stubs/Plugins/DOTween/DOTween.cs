@@ -31,9 +31,9 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, OutQuart, OutBack, OutElastic }
+    public enum Ease { Unset, Linear, OutQuad, OutQuart, OutBack, OutElastic }
     public enum LoopType { Restart, Yoyo }
-    public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals }
+    public enum ScrambleMode { None, Numerals }
 
     public static class DOTween
     {
@@ -197,8 +197,6 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
                 case Ease.OutQuart: return 1f - (1f - t) * (1f - t) * (1f - t) * (1f - t);
                 case Ease.OutBack: { const float s = 1.70158f; float u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
                 case Ease.OutElastic:

@@ -67,22 +67,19 @@ namespace DG.Tweening
 
         static readonly System.Random rng = new System.Random();
 
-        // Reveals endValue from the left; the part not yet revealed shows the old text, or scrambled characters.
-        internal static Tweener DOText(object target, DOGetter<string> getter, DOSetter<string> setter, string endValue, float duration, ScrambleMode scrambleMode, string scrambleChars)
+        // Reveals endValue from the left; the part not yet revealed shows the old text, or random digits (Numerals).
+        internal static Tweener DOText(object target, DOGetter<string> getter, DOSetter<string> setter, string endValue, float duration, ScrambleMode scrambleMode)
         {
             string start = string.Empty, end = endValue ?? string.Empty;
             ValueTweener t = new ValueTweener(duration, target, () => start = getter() ?? string.Empty, e =>
             {
                 int n = Math.Max(0, Math.Min(end.Length, (int)Math.Round(end.Length * e)));
                 if (n >= end.Length) { setter(end); return; }
-                string rest;
-                if (scrambleMode == ScrambleMode.None) rest = start.Length > n ? start.Substring(n) : string.Empty;
-                else
+                string rest = start.Length > n ? start.Substring(n) : string.Empty;
+                if (scrambleMode == ScrambleMode.Numerals)
                 {
-                    string chars = scrambleChars ?? (scrambleMode == ScrambleMode.Numerals ? "0123456789" : scrambleMode == ScrambleMode.Uppercase ? "ABCDEFGHIJKLMNOPQRSTUVWXYZ"
-                        : scrambleMode == ScrambleMode.Lowercase ? "abcdefghijklmnopqrstuvwxyz" : "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789");
                     char[] r = new char[end.Length - n];
-                    for (int i = 0; i < r.Length; i++) r[i] = chars[rng.Next(chars.Length)];
+                    for (int i = 0; i < r.Length; i++) r[i] = (char)('0' + rng.Next(10));
                     rest = new string(r);
                 }
                 setter(end.Substring(0, n) + rest);
@@ -114,17 +111,17 @@ namespace DG.Tweening
             return DOTween.Make(() => target.anchoredPosition, x => target.anchoredPosition = x, endValue, duration, TweenMath.Lerp, target);
         }
 
-        public static Tweener DOText(this Text target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null)
+        public static Tweener DOText(this Text target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None)
         {
-            return ShortcutExtensions.DOText(target, () => target.text, x => target.text = x, endValue, duration, scrambleMode, scrambleChars);
+            return ShortcutExtensions.DOText(target, () => target.text, x => target.text = x, endValue, duration, scrambleMode);
         }
     }
 
     public static class ShortcutExtensionsTextMeshPro
     {
-        public static Tweener DOText(this TMPro.TextMeshProUGUI target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null)
+        public static Tweener DOText(this TMPro.TextMeshProUGUI target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None)
         {
-            return ShortcutExtensions.DOText(target, () => target.text, x => target.text = x, endValue, duration, scrambleMode, scrambleChars);
+            return ShortcutExtensions.DOText(target, () => target.text, x => target.text = x, endValue, duration, scrambleMode);
         }
     }
 }

@@ -58,10 +58,7 @@ namespace Holoville.HOTween
         static object Interpolate(object a, object b, float t)
         {
             if (a is float) return TweenMath.Lerp((float)a, Convert.ToSingle(b), t);
-            if (a is int) return (int)Math.Round(TweenMath.Lerp((int)a, Convert.ToSingle(b), t));
             if (a is Vector3) return TweenMath.Lerp((Vector3)a, (Vector3)b, t);
-            if (a is Vector2) return TweenMath.Lerp((Vector2)a, (Vector2)b, t);
-            if (a is Color) return TweenMath.Lerp((Color)a, (Color)b, t);
             if (a is Quaternion) return Quaternion.Slerp((Quaternion)a, (Quaternion)b, t);
             throw new NotSupportedException("HOTween: cannot tween a " + a.GetType().Name);
         }

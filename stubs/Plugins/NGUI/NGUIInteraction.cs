@@ -21,12 +21,10 @@ public class UIAnchor : MonoBehaviour
 
 public class UICamera : MonoBehaviour
 {
-    // The object under the pointer; the engine stand-in has no pointer, so nothing is ever hovered.
-    public static GameObject hoveredObject;
-
+    // The engine stand-in has no pointer: nothing is ever hovered.
     public static bool IsHighlighted(GameObject go)
     {
-        return hoveredObject != null && hoveredObject == go;
+        return false;
     }
 }
 

@@ -16,7 +16,6 @@ namespace ExitGames.Client.Photon.Chat
         readonly Queue<Action> incoming = new Queue<Action>();
         readonly HashSet<string> subscriptions = new HashSet<string>();
         string appId;
-        int status = ChatUserStatus.Offline;
 
         public readonly Dictionary<string, ChatChannel> PublicChannels = new Dictionary<string, ChatChannel>();
         public readonly Dictionary<string, ChatChannel> PrivateChannels = new Dictionary<string, ChatChannel>();
@@ -63,7 +62,6 @@ namespace ExitGames.Client.Photon.Chat
             if (State == ChatState.Uninitialized || State == ChatState.Disconnected || State == ChatState.Disconnecting) return;
             Peers.Remove(this);
             subscriptions.Clear();
-            status = ChatUserStatus.Offline;
             State = ChatState.Disconnecting;
             incoming.Enqueue(() =>
             {
@@ -99,18 +97,6 @@ namespace ExitGames.Client.Photon.Chat
                 object[] messages = h.Messages.GetRange(h.MessageCount - count, count).ToArray();
                 incoming.Enqueue(() => Receive(name, senders, messages));
             }
-            return true;
-        }
-
-        public bool Unsubscribe(string[] channels)
-        {
-            if (!CanChat || channels == null || channels.Length == 0) return false;
-            foreach (string name in channels) subscriptions.Remove(name);
-            incoming.Enqueue(() =>
-            {
-                foreach (string name in channels) PublicChannels.Remove(name);
-                listener.OnUnsubscribed(channels);
-            });
             return true;
         }
 
@@ -161,12 +147,10 @@ namespace ExitGames.Client.Photon.Chat
             return true;
         }
 
-        // Keeps this user's status on the service (status updates go to friends; no friend list is kept).
+        // Status updates go to friends; no friend list is kept, so the status reaches no one.
         public bool SetOnlineStatus(int status, object message = null)
         {
-            if (!CanChat) return false;
-            this.status = status;
-            return true;
+            return CanChat;
         }
 
         public bool TryGetChannel(string channelName, bool isPrivate, out ChatChannel channel)

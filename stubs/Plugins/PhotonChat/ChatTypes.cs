@@ -7,7 +7,6 @@ namespace ExitGames.Client.Photon.Chat
 
     public static class ChatUserStatus
     {
-        public const int Offline = 0;
         public const int Online = 2;
     }
 

@@ -7,6 +7,5 @@ namespace Prime31
     {
         public static void fire(this Action handler) { if (handler != null) handler(); }
         public static void fire<T>(this Action<T> handler, T param) { if (handler != null) handler(param); }
-        public static void fire<T, U>(this Action<T, U> handler, T param1, U param2) { if (handler != null) handler(param1, param2); }
     }
 }

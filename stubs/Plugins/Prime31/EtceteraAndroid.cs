@@ -1,5 +1,4 @@
 // Stands in for Prime31's EtceteraAndroid local notifications: the device's list of scheduled notifications.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -9,8 +8,7 @@ public static class EtceteraAndroid
     {
         public int requestCode;
         public long secondsFromNow;
-        public DateTime fireTimeUtc;
-        public string title, subtitle, tickerText, extraData;
+        public string title;
     }
 
     static readonly List<ScheduledNotification> notifications = new List<ScheduledNotification>();
@@ -23,7 +21,7 @@ public static class EtceteraAndroid
     {
         if (requestCode == -1) requestCode = nextRequestCode++;
         notifications.RemoveAll(n => n.requestCode == requestCode);
-        notifications.Add(new ScheduledNotification { requestCode = requestCode, secondsFromNow = secondsFromNow, fireTimeUtc = DateTime.UtcNow.AddSeconds(secondsFromNow), title = title, subtitle = subtitle, tickerText = tickerText, extraData = extraData });
+        notifications.Add(new ScheduledNotification { requestCode = requestCode, secondsFromNow = secondsFromNow, title = title });
         return requestCode;
     }
 

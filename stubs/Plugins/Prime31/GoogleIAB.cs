@@ -9,7 +9,6 @@ using UnityEngine;
 public class GooglePurchase
 {
     public string productId;
-    public string developerPayload;
 }
 
 public class GoogleSkuInfo
@@ -51,7 +50,7 @@ public static class GoogleIAB
     public static void purchaseProduct(string sku, string developerPayload)
     {
         if (!initialized || !paid) { GoogleIABManager.Raise(() => GoogleIABManager.OnPurchaseFailed("Purchase failed: billing is unavailable for " + sku)); return; }
-        GooglePurchase p = new GooglePurchase { productId = sku, developerPayload = developerPayload };
+        GooglePurchase p = new GooglePurchase { productId = sku };
         owned.Add(p);
         GoogleIABManager.Raise(() => GoogleIABManager.OnPurchaseSucceeded(p));
     }

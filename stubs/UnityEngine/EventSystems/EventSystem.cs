@@ -4,7 +4,7 @@ namespace UnityEngine.EventSystems {
 public class EventSystem : UIBehaviour {
 	static EventSystem s_Current;
 	// The last enabled event system, or the first one found.
-	public static EventSystem current { get { if (!s_Current) s_Current = FindObjectOfType<EventSystem>(); return s_Current; } set { s_Current = value; } }
+	public static EventSystem current { get { if (!s_Current) s_Current = FindObjectOfType<EventSystem>(); return s_Current; } }
 	void OnEnable() { s_Current = this; }
 	// No raycaster finds anything: the results are left empty.
 	public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
@@ -26,18 +26,9 @@ public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(Poin
 public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
 public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 public static class ExecuteEvents {
 	public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 	public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
-	public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
-	public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
-	public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
-	public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
-	public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
-	public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
-	public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
 	// Calls the handler on each active and enabled component of the target that implements it; true when one did.
 	public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
 		if (target == null || !target.activeInHierarchy) return false;

@@ -15,10 +15,10 @@ public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, I
 	protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 	bool m_Interactable = true, m_PointerInside, m_PointerDown;
 	Graphic m_TargetGraphic;
-	public Transition transition { get; set; } = Transition.ColorTint;
+	public Transition transition { get; } = Transition.ColorTint;
 	public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-	public Graphic targetGraphic { get { return m_TargetGraphic ? m_TargetGraphic : (m_TargetGraphic = GetComponent<Graphic>()); } set { m_TargetGraphic = value; } }
-	public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+	public Graphic targetGraphic { get { return m_TargetGraphic ? m_TargetGraphic : (m_TargetGraphic = GetComponent<Graphic>()); } }
+	public Image image { get { return targetGraphic as Image; } }
 	public bool interactable { get { return m_Interactable; } set { if (m_Interactable == value) return; m_Interactable = value; EvaluateAndTransition(); } }
 	// Canvas groups above the selectable can also switch it off.
 	public virtual bool IsInteractable() {
@@ -41,13 +41,13 @@ public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, I
 }
 public class Button : Selectable, IPointerClickHandler {
 	public class ButtonClickedEvent : UnityEvent {}
-	public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+	public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 	public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
 }
 public class Toggle : Selectable, IPointerClickHandler {
 	public class ToggleEvent : UnityEvent<bool> {}
 	bool m_IsOn;
-	public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+	public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 	public bool isOn { get { return m_IsOn; } set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
 	public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
 }
