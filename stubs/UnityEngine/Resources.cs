@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: Resources (TextAssets from the build output's Resources folder, blank placeholders for the rest) and TextAsset.
+// Stands in for the Unity engine: Resources (TextAssets and prefab files from the build output's Resources folder, blank placeholders for the rest) and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,15 +66,16 @@ namespace UnityEngine
         {
             if (path == null) return null;
             string file = FindFile(path);
-            bool text = file != null && systemTypeInstance.IsAssignableFrom(typeof(TextAsset));
+            bool prefab = file != null && systemTypeInstance != typeof(TextAsset) && file.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase);
+            bool text = file != null && !prefab && systemTypeInstance.IsAssignableFrom(typeof(TextAsset));
             if (!text && systemTypeInstance == typeof(TextAsset)) return null;
-            Type kind = text ? typeof(TextAsset) : systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance;
+            Type kind = text ? typeof(TextAsset) : prefab || systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance;
             var key = (path.ToLowerInvariant(), kind);
             Object asset;
             if (s_Cache.TryGetValue(key, out asset) && Object.IsAlive(asset)) return asset;
-            asset = text ? ReadText(file) : Placeholder(path, kind);
+            asset = text ? ReadText(file) : prefab ? PrefabFile.Build(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file)) : Placeholder(path, kind);
             s_Cache[key] = asset;
-            return asset;
+            return prefab && typeof(Component).IsAssignableFrom(systemTypeInstance) ? ((GameObject)asset).GetComponent(systemTypeInstance) : asset;
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Done = true }; }

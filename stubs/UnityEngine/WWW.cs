@@ -87,7 +87,7 @@ namespace UnityEngine
             }
         }
         public Texture2D texture { get { return new Texture2D(8, 8) { name = url }; } }
-        public AssetBundle assetBundle { get { return m_Done && m_Error == null ? new AssetBundle { name = url } : null; } }
+        public AssetBundle assetBundle { get { return m_Done && m_Error == null ? new AssetBundle { name = url, m_Bytes = bytes } : null; } }
         public void Dispose() { m_Cancel.Cancel(); }
 
 
@@ -130,10 +130,17 @@ namespace UnityEngine
         public Object asset { get; internal set; }
     }
 
-    // A downloaded bundle: every asset asked of it is a blank placeholder named after it.
+    // A downloaded bundle: its asset is built from the bytes when they are a prefab file, else a blank placeholder named after it.
     public class AssetBundle : Object
     {
-        public Object LoadAsset(string name, Type type) { return Resources.Placeholder(name, type == typeof(Object) ? typeof(GameObject) : type); }
+        internal byte[] m_Bytes;
+        public Object LoadAsset(string name, Type type)
+        {
+            Type kind = type == typeof(Object) ? typeof(GameObject) : type;
+            if (!PrefabFile.IsPrefabText(m_Bytes)) return Resources.Placeholder(name, kind);
+            GameObject go = PrefabFile.Build(name.Replace('\\', '/').Split('/').Last(), System.Text.Encoding.UTF8.GetString(m_Bytes));
+            return kind == typeof(GameObject) ? go : typeof(Component).IsAssignableFrom(kind) ? go.GetComponent(kind) : Resources.Placeholder(name, kind);
+        }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(GameObject)); }
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }

@@ -356,7 +356,7 @@ public class BattleJobTests : GameTest
 		((ReconnectWindow)_menu.TopMostScreen).BtnAction_RetryConnection();
 		Run(() => GameManager.Instance.IsAskingForUsername, 3000);
 		Assert.True(PHPConnectManager.Instance.IsConnected);
-		Assert.IsType<GameTitleInterface>(_menu.TopMostScreen);
+		Assert.IsType<UsernameInterface>(_menu.TopMostScreen);
 	}
 
 	// J33: the soft restart (after an account restore) empties the world, persistent managers included, and

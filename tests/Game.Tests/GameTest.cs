@@ -48,7 +48,11 @@ public abstract class GameTest : IDisposable
 			Application.LoadLevel("Root");
 			Run(() => GameManager.Instance.IsAskingForUsername);
 			Assert.False(loaded);
-			RootScene.AnswerUsername(pName);
+			UsernameInterface window = Assert.IsType<UsernameInterface>(Singleton<MenuManager>.Instance.TopMostScreen);
+			window.inputFieldName.text = pName;
+			window.BtnAction_NewPlayer();
+			Run(() => window.newPlayerConfirmPanelGO.activeSelf);
+			window.BtnAction_NewPlayerConfirm();
 			Run(() => loaded);
 		}
 		finally { GameManager.OnGameDataLoaded -= onLoaded; }
