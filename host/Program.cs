@@ -17,6 +17,8 @@ for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++)
 		string name = Console.ReadLine();
 		if (name == null) canRead = false; else RootScene.AnswerUsername(name.Trim());
 	}
+	UsernameInterface confirm = UnityEngine.Object.FindObjectOfType<UsernameInterface>();
+	if (confirm != null && confirm.newPlayerConfirmPanelGO.activeSelf && !confirm.IsNewPlayerConfirmed) confirm.BtnAction_NewPlayerConfirm();
 	Thread.Sleep(TimeSpan.FromSeconds(EngineLoop.FrameStep));
 }
 Console.WriteLine("host: stopped after " + Time.frameCount + " frames");

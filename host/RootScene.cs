@@ -104,16 +104,12 @@ public static class RootScene
 		title.spriteList = new List<Sprite>();
 	}
 
-	// The username window's OK button (the window is a blank placeholder here): the name typed, then UsernameInterface.BtnAction_NewPlayer.
+	// The username window's OK button: the name typed into the game's own window (the top-most screen), then UsernameInterface.BtnAction_NewPlayer.
 	public static void AnswerUsername(string pName)
 	{
-		UsernameInterface window = new GameObject("Panel_UsernameWindow").AddComponent<UsernameInterface>();
-		window.inputFieldName = window.gameObject.AddComponent<InputField>();
-		window.btnNewPlayer = window.gameObject.AddComponent<Button>();
-		window.loadingIcon = window.gameObject.AddComponent<Image>();
+		UsernameInterface window = (UsernameInterface)MenuManager.Instance.TopMostScreen;
 		window.inputFieldName.text = pName;
 		window.BtnAction_NewPlayer();
-		Object.Destroy(window.gameObject);
 	}
 
 	static T Child<T>(GameObject pParent, string pName) where T : Component
