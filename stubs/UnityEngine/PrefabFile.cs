@@ -2,7 +2,8 @@
 // for it (see DESIGN.md, "Prefabs"). The first content line lists the root's components; "Path: Components" adds a child
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
-// @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null.
+// @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
+// "[Path.]field[i].member = value" sets a member of entry i of an array (after "field = [N]").
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
 // type named after the field, and null lists and arrays are made empty, as the inspector's defaults would be.
 using System;
@@ -100,6 +101,7 @@ namespace UnityEngine
 
         static void Assign(GameObject root, string left, string value, HashSet<(object, string)> explicitNull)
         {
+            if (left.IndexOf('[') > 0) { AssignEntry(root, left, value); return; }
             int dot = left.LastIndexOf('.');
             GameObject target = dot < 0 ? root : Child(root, left.Substring(0, dot), true);
             string member = dot < 0 ? left : left.Substring(dot + 1);
@@ -125,6 +127,22 @@ namespace UnityEngine
             }
             if (member == "active") { target.m_ActiveSelf = bool.Parse(value); return; }
             throw new FormatException("no field or property " + member + " on " + target.name);
+        }
+
+        // "[Path.]field[i].member = value": a member of entry i of an array or list (of serializable structs or classes).
+        static void AssignEntry(GameObject root, string left, string value)
+        {
+            int open = left.IndexOf('['), close = left.IndexOf("]."), dot = left.LastIndexOf('.', open);
+            GameObject target = dot < 0 ? root : Child(root, left.Substring(0, dot), true);
+            string name = left.Substring(dot + 1, open - dot - 1), member = left.Substring(close + 2);
+            int index = int.Parse(left.Substring(open + 1, close - open - 1), CultureInfo.InvariantCulture);
+            Component owner = target.m_Components.FirstOrDefault(c => FindField(c.GetType(), name) != null);
+            if (owner == null) throw new FormatException("no field " + name + " on " + target.name);
+            IList list = (IList)FindField(owner.GetType(), name).GetValue(owner);
+            object entry = list[index];
+            FieldInfo f = FindField(entry.GetType(), member) ?? throw new FormatException("no field " + member + " in " + name);
+            f.SetValue(entry, Parse(root, value, f.FieldType, member));
+            list[index] = entry;	// a struct entry is a copy
         }
 
         static FieldInfo FindField(Type type, string name)

@@ -19,6 +19,7 @@ public class HeroJobTests : GameTest
 		_gm = StartGame("Hero");
 		_menu = MenuManager.Instance;
 		_php = PHPConnectManager.Instance;
+		Run(() => !_menu.screenSwipper.isClosed && !_menu.screenSwipper.IsInProgress, 600);	// the title's hand-over to the map
 		_home = _menu.TopMostScreen;
 		return _gm.playerData;
 	}
@@ -57,6 +58,8 @@ public class HeroJobTests : GameTest
 	private static T Prefab<T>(string pName) where T : Panel
 	{
 		GameObject prefab = Resources.Load<GameObject>(pName);
+		if (prefab.GetComponent<T>() != null)
+			return prefab.GetComponent<T>();	// the game ships it
 		prefab.AddComponent<Canvas>();
 		prefab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 		prefab.AddComponent<Animator>();
@@ -232,7 +235,7 @@ public class HeroJobTests : GameTest
 		Top<IAPInstantRecruitInterface>().BtnAction_InstantRecruit();
 		Settle();
 		Assert.Equal(RecruitState.UnDelivered, hero.charState);
-		Assert.IsType<IAPInstantRecruitInterface>(_menu.TopMostScreen);
+		Assert.IsType<OutOfCashInterface>(_menu.TopMostScreen);	// short of gems: the out-of-cash window over it
 	}
 
 	[Fact]

@@ -151,8 +151,8 @@ public class MenuManagerTests
 		Assert.Same(castle, menu.curUIHUD);
 		Assert.True(levelSelect == null);
 
-		// A launcher whose prefab holds no window leaves the stack as it is.
-		Assert.Null(menu.DisplayLevelStartWindow(new LevelDetails()));
+		// A screen name with no prefab leaves the stack as it is.
+		menu.PresentModalScreenWithScreenName("Panel_NoSuchWindow");
 		Settle(menu);
 		Assert.Same(castle, menu.TopMostScreen);
 	}

@@ -25,6 +25,7 @@ public class MetaJobTests : GameTest
 	{
 		_gm = StartGame("Alice");
 		_menu = MenuManager.Instance;
+		Run(() => !_menu.screenSwipper.isClosed && !_menu.screenSwipper.IsInProgress, 600);	// the title's hand-over to the map
 	}
 
 	// The player's data as the server holds it, read back into the player.
