@@ -1,4 +1,4 @@
-// Stands in for the Unity engine's player loop. The stand-in's own API (not Unity's): scenes, frames, reset.
+// Stands in for the Unity engine's player loop (each fixed step: FixedUpdate, then physics). The stand-in's own API (not Unity's): scenes, frames, reset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,6 +57,7 @@ namespace UnityEngine
                     s_FixedAccum -= Time.fixedDeltaTime;
                     Time.deltaTime = Time.fixedDeltaTime;
                     SendToLive("FixedUpdate");
+                    Physics.Step(Time.fixedDeltaTime);
                     StepCoroutines(CoroutinePhase.Fixed);
                 }
                 if (s_FixedAccum >= Time.fixedDeltaTime) s_FixedAccum = 0;
@@ -99,6 +100,7 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.ResetCache();
             Resources.ResetCache();
+            Physics.Reset();
             Application.ResetState();
         }
 
