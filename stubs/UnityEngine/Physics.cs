@@ -33,9 +33,11 @@ namespace UnityEngine
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
         public void WakeUp() { }
 
+        // An enabled NavMeshAgent on the object places it instead, as the agent does in Unity.
         internal void Move(float dt)
         {
-            if (isKinematic) return;
+            NavMeshAgent agent = GetComponent<NavMeshAgent>();
+            if (isKinematic || (Object.IsAlive(agent) && agent.isActiveAndEnabled)) return;
             if (useGravity) velocity += Physics.s_Gravity * dt;
             transform.position += velocity * dt;
         }
@@ -254,11 +256,12 @@ namespace UnityEngine
             var owners = new Rigidbody[colliders.Count];
             for (int i = 0; i < colliders.Count; i++) { shapes[i] = colliders[i].GetShape(); owners[i] = colliders[i].Body; }
             var now = new Dictionary<(int, int), (Collider a, Collider b, bool trigger)>();
+            // Each pair once, from a side with a body.
             for (int i = 0; i < colliders.Count; i++)
-                for (int j = i + 1; j < colliders.Count; j++)
+                for (int j = 0; j < colliders.Count && owners[i] != null; j++)
                 {
                     Rigidbody ra = owners[i], rb = owners[j];
-                    if ((ra == null && rb == null) || ra == (object)rb || !shapes[i].Overlaps(shapes[j])) continue;
+                    if ((rb != null && j <= i) || ReferenceEquals(ra, rb) || !shapes[i].Overlaps(shapes[j])) continue;
                     bool trigger = colliders[i].isTrigger || colliders[j].isTrigger;
                     if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
                     int ia = colliders[i].GetInstanceID(), ib = colliders[j].GetInstanceID();
