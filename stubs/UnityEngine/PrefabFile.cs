@@ -2,9 +2,10 @@
 // for it (see DESIGN.md, "Prefabs"). The first content line lists the root's components; "Path: Components" adds a child
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
-// @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null.
+// @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
+// "field[i].member = value" sets a field of entry i of an array or list of serializable objects or structs.
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
-// type named after the field, and null lists and arrays are made empty, as the inspector's defaults would be.
+// type named after the field (a serializable object's under a child named after its own field and index), and null lists and arrays are made empty, as the inspector's defaults would be.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,6 +101,8 @@ namespace UnityEngine
 
         static void Assign(GameObject root, string left, string value, HashSet<(object, string)> explicitNull)
         {
+            int entry = left.LastIndexOf("].", StringComparison.Ordinal);
+            if (entry > 0) { AssignEntry(root, left.Substring(0, entry + 1), left.Substring(entry + 2), value, explicitNull); return; }
             int dot = left.LastIndexOf('.');
             GameObject target = dot < 0 ? root : Child(root, left.Substring(0, dot), true);
             string member = dot < 0 ? left : left.Substring(dot + 1);
@@ -125,6 +128,26 @@ namespace UnityEngine
             }
             if (member == "active") { target.m_ActiveSelf = bool.Parse(value); return; }
             throw new FormatException("no field or property " + member + " on " + target.name);
+        }
+
+        // "list[i].member = value": a field of entry i of an array or list of serializable objects or structs.
+        static void AssignEntry(GameObject root, string list, string member, string value, HashSet<(object, string)> explicitNull)
+        {
+            int open = list.LastIndexOf('['), dot = list.LastIndexOf('.', open);
+            GameObject target = dot < 0 ? root : Child(root, list.Substring(0, dot), true);
+            string name = list.Substring(dot + 1, open - dot - 1);
+            int index = int.Parse(list.Substring(open + 1, list.Length - open - 2), CultureInfo.InvariantCulture);
+            foreach (Component c in target.m_Components.Where(c => !(c is Transform)))
+            {
+                FieldInfo f = FindField(c.GetType(), name);
+                if (f == null || !(f.GetValue(c) is IList entries)) continue;
+                object e = entries[index];
+                FieldInfo g = e.GetType().GetField(member, Fields) ?? throw new FormatException("no field " + member + " on " + e.GetType().Name);
+                g.SetValue(e, Parse(root, value, g.FieldType, g.Name));
+                entries[index] = e;	// a struct entry is a copy
+                return;
+            }
+            throw new FormatException("no array or list " + name + " on " + target.name);
         }
 
         static FieldInfo FindField(Type type, string name)
@@ -240,11 +263,11 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
-        // The inspector's defaults for one game component (or serializable object) on the prefab.
-        static void WireObject(object obj, HashSet<(object, string)> explicitNull, int depth)
+        // The inspector's defaults for one game component (or serializable object) on the prefab. A serializable object's
+        // engine references go under a child named after its field (and index) on its holder's object.
+        static void WireObject(object obj, HashSet<(object, string)> explicitNull, int depth, Func<GameObject> owner = null)
         {
-            if (obj is Component comp && IsEngineType(comp.GetType())) return;
-            GameObject owner = (obj as Component)?.gameObject;
+            if (obj is Component comp) { if (IsEngineType(comp.GetType())) return; owner = () => comp.gameObject; }
             for (Type t = obj.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
                 {
@@ -256,9 +279,10 @@ namespace UnityEngine
                         if (depth >= 3) continue;
                         if (ElementType(type) != null)
                         {
-                            foreach (object e in (IEnumerable)v) if (e != null && IsSerializableClass(e.GetType())) WireObject(e, explicitNull, depth + 1);
+                            int i = 0;
+                            foreach (object e in (IEnumerable)v) { string entry = f.Name + i++; if (e != null && IsSerializableClass(e.GetType())) WireObject(e, explicitNull, depth + 1, Holder(owner, entry)); }
                         }
-                        else if (IsSerializableClass(type)) WireObject(v, explicitNull, depth + 1);
+                        else if (IsSerializableClass(type)) WireObject(v, explicitNull, depth + 1, Holder(owner, f.Name));
                         continue;
                     }
                     if (ElementType(type) != null)
@@ -267,18 +291,24 @@ namespace UnityEngine
                     {
                         object inner = Activator.CreateInstance(type, true);
                         f.SetValue(obj, inner);
-                        WireObject(inner, explicitNull, depth + 1);
+                        WireObject(inner, explicitNull, depth + 1, Holder(owner, f.Name));
                     }
                     else if (typeof(Events.UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract)
                         f.SetValue(obj, Activator.CreateInstance(type, true));
                     else if (owner != null && (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && IsEngineType(type) && !type.IsAbstract)))
                     {
-                        GameObject child = owner.transform.m_Children.Select(c => c.gameObject).FirstOrDefault(g => g.name == f.Name) ?? NewChild(owner.transform, f.Name);
+                        GameObject child = Holder(owner, f.Name)();
                         object wired = AsType(child, type);
                         if (wired is UI.Selectable && child.GetComponent<UI.Graphic>() == null) child.AddComponent<UI.Image>();	// its target graphic
                         f.SetValue(obj, wired);
                     }
                 }
+        }
+
+        static Func<GameObject> Holder(Func<GameObject> owner, string name)
+        {
+            if (owner == null) return null;
+            return () => { GameObject o = owner(); return o.transform.m_Children.Select(c => c.gameObject).FirstOrDefault(g => g.name == name) ?? NewChild(o.transform, name); };
         }
 
         static bool IsSerializableClass(Type t)

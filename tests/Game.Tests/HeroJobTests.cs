@@ -19,6 +19,7 @@ public class HeroJobTests : GameTest
 		_gm = StartGame("Hero");
 		_menu = MenuManager.Instance;
 		_php = PHPConnectManager.Instance;
+		Run(() => !(_menu.TopMostScreen is GameTitleInterface) && !_menu.__isInNavigationStackTransition);	// the title screen's hand-over
 		_home = _menu.TopMostScreen;
 		return _gm.playerData;
 	}
@@ -57,6 +58,8 @@ public class HeroJobTests : GameTest
 	private static T Prefab<T>(string pName) where T : Panel
 	{
 		GameObject prefab = Resources.Load<GameObject>(pName);
+		if (prefab.GetComponent<T>() != null)
+			return prefab.GetComponent<T>();	// the game ships this window
 		prefab.AddComponent<Canvas>();
 		prefab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 		prefab.AddComponent<Animator>();
@@ -321,15 +324,9 @@ public class HeroJobTests : GameTest
 		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(2));
 	}
 
-	// HeroInterface as its prefab holds it, with the hero reel's and the inventory cells' prefabs.
+	// HeroInterface from the game's prefab, with the hero reel's and the inventory cells' prefabs.
 	private HeroInterface OpenHeroMenu()
 	{
-		GameObject cell = Resources.Load<GameObject>("InterfaceObjects_New/InventoryObject");
-		Prefab<HeroInterface>("Panel_HeroInterface").inventoryStore.cellPrefab = Wire(cell.AddComponent<InventoryObject>()).gameObject;
-		GameObject mugshot = Resources.Load<GameObject>("InterfaceObjects_New/HeroReelObject");
-		mugshot.AddComponent<UnityEngine.UI.Button>();
-		mugshot.AddComponent<UnityEngine.UI.LayoutElement>();
-		Wire(mugshot.AddComponent<HeroReelObject>());
 		Prefab<AlertText>("Panel_TextLabel");
 		_menu.DisplayHeroMenu();	// MetaMap2dInterface.BtnAction_OpenHeroMenu
 		return Top<HeroInterface>();

@@ -63,6 +63,7 @@ public class MetaJobTests : GameTest
 		root.AddComponent<AudioManager>();
 		root.AddComponent<SpriteUtils>();
 		root.AddComponent<NetworkUpdateManager>();
+		root.AddComponent<Utilities.CameraManager>();	// the hero preview stage's pillar canvas takes its camera
 		root.AddComponent<ExpansionPackManager>().Initialize();
 		_gm = root.AddComponent<GameManager>();
 		_gm.enabled = false; // its start-up is not under test here
