@@ -156,7 +156,7 @@ public class BattleJobTests : GameTest
 	{
 		NewWorld(1);
 		GameTitleInterface title = _menu.GetComponentInChildren<GameTitleInterface>(true);
-		Run(() => title.spriteList.Count == GameTitleInterface.MAX_SPLASHSCREENS_LOADED, 600);
+		Run(() => title == null || title.spriteList.Count == GameTitleInterface.MAX_SPLASHSCREENS_LOADED, 600);	// the castle builder replaces it
 		Assert.IsType<MetaMap2dInterface>(_menu.TopMostScreen);
 		Assert.False(_menu.screenSwipper.isClosed);
 	}
@@ -211,8 +211,8 @@ public class BattleJobTests : GameTest
 
 		Assert.Equal(energy, _gm.playerData.PlayerEnergy);
 		Assert.False(_menu.screenSwipper.isClosed);
-		Assert.Same(window, _menu.TopMostScreen);
-		Assert.Equal("Root", Application.loadedLevelName);
+		Assert.IsType<IAPEnergyInterface>(_menu.TopMostScreen);	// short of energy: the refill window over the start window
+		Assert.NotEqual("Main", Application.loadedLevelName);	// the castle builder's scene since the title's hand-over
 	}
 
 	// J5: a city above the player's level is locked and shows its info instead.

@@ -261,6 +261,7 @@ public class MetaJobTests : GameTest
 	public void DailyBonus_TheNextDaysLoginRaisesTheRank_TheWindowAwardsThatDaysCashOnce_TheServerKeepsBoth()
 	{
 		StartGame();
+		Run(() => !(_menu.TopMostScreen is GameTitleInterface) && !_menu.__isInNavigationStackTransition);	// the title screen's hand-over
 		PlayerData player = _gm.playerData;
 		player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-1);
 		player.LoginBonusRank = 2;
@@ -271,10 +272,8 @@ public class MetaJobTests : GameTest
 		Assert.Equal(3, player.LoginBonusRank);
 		Assert.False(_gm.UnawardedDailyLoginBonus());
 
-		// Panel_DailyBonusWindow is a prefab: the window is set up as the check's callback does.
-		DailyBonusInterface window = NewDailyBonusWindow();
-		_menu.PresentModalScreen(window);
-		window.Initialize(3, _gm.dailyBonusCashTypes[2], _gm.dailyBonusCashValues[2], _gm.dailyBonusCashTypes, _gm.dailyBonusCashValues);
+		// the window the check opened from Panel_DailyBonusWindow, set up by the check's callback
+		DailyBonusInterface window = UnityEngine.Object.FindObjectOfType<DailyBonusInterface>();
 		Assert.False(window.btnOk.interactable);
 		Run(() => window.btnOk.interactable);
 		Assert.Equal(gold + _gm.dailyBonusCashValues[2], player.SoftCash);
