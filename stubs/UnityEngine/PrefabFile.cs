@@ -102,7 +102,7 @@ namespace UnityEngine
         static void Assign(GameObject root, string left, string value, HashSet<(object, string)> explicitNull)
         {
             int entry = left.LastIndexOf("].", StringComparison.Ordinal);
-            if (entry > 0) { AssignEntry(root, left.Substring(0, entry + 1), left.Substring(entry + 2), value, explicitNull); return; }
+            if (entry > 0) { AssignEntry(root, left.Substring(0, entry + 1), left.Substring(entry + 2), value); return; }
             int dot = left.LastIndexOf('.');
             GameObject target = dot < 0 ? root : Child(root, left.Substring(0, dot), true);
             string member = dot < 0 ? left : left.Substring(dot + 1);
@@ -131,7 +131,7 @@ namespace UnityEngine
         }
 
         // "list[i].member = value": a field of entry i of an array or list of serializable objects or structs.
-        static void AssignEntry(GameObject root, string list, string member, string value, HashSet<(object, string)> explicitNull)
+        static void AssignEntry(GameObject root, string list, string member, string value)
         {
             int open = list.LastIndexOf('['), dot = list.LastIndexOf('.', open);
             GameObject target = dot < 0 ? root : Child(root, list.Substring(0, dot), true);
