@@ -235,7 +235,7 @@ public class HeroJobTests : GameTest
 		Top<IAPInstantRecruitInterface>().BtnAction_InstantRecruit();
 		Settle();
 		Assert.Equal(RecruitState.UnDelivered, hero.charState);
-		Assert.IsType<IAPInstantRecruitInterface>(_menu.TopMostScreen);
+		Assert.IsType<OutOfCashInterface>(_menu.TopMostScreen);	// short of gems: the out-of-cash window over it
 	}
 
 	[Fact]
