@@ -12,6 +12,9 @@ public static class RootScene
 	{
 		EngineLoop.RegisterScene("Root", Build);
 		EngineLoop.RegisterScene("Empty", () => { }); // the blank scene of the soft restart
+		EngineLoop.RegisterScene("Main", GameScenes.BuildMain);
+		EngineLoop.RegisterScene("CastleBuilder", GameScenes.BuildCastleBuilder<PlayerCastleBuilder>);
+		EngineLoop.RegisterScene("DevCastleBuilder", GameScenes.BuildCastleBuilder<DevCastleBuilder>);
 	}
 
 	public static void Build()
@@ -77,6 +80,7 @@ public static class RootScene
 		Utilities.CameraManager cameras = Child<Utilities.CameraManager>(managers, "Cameras");
 		cameras.gameCamera = NewCamera(cameras, "GameCamera", 0);
 		cameras.gameCamera.tag = "MainCamera";
+		cameras.gameCamera.transform.localEulerAngles = new Vector3(47.4f, 45, 0);	// looks down at the castle (the builder divides by forward.y)
 		cameras.uiCamera = NewCamera(cameras, "UICamera", 10);
 		cameras.tutorialCamera = NewCamera(cameras, "TutorialCamera", 20);
 		cameras.bgCamera = NewCamera(cameras, "BackgroundCamera", -10);

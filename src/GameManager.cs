@@ -750,7 +750,8 @@ public class GameManager : UnityMathLib.Collection
 		Log.Instance.Add("GameManager: loading dungeon " + pLevelDetails.levelID);
 		gameRoundData.curLevelDetails = pLevelDetails;
 
-		if (Application.loadedLevelName != "Main")
+		// a screen that staged "Main" (its scene identifier: castle viewer, hero screens) left its castle there: the battle gets a fresh scene
+		if (Application.loadedLevelName != "Main" || FindObjectOfType<SceneIdentifier>() != null)
 		{
 			Application.LoadLevel("Main");
 			while (Application.isLoadingLevel)
@@ -766,6 +767,7 @@ public class GameManager : UnityMathLib.Collection
 		}
 
 		GameplayCastleLoader castleLoader = gameplay.GetComponent<GameplayCastleLoader>();
+		castleLoader.Initialize(pLevelDetails);
 		castleLoader.LoadCastleLayout(pCastleLayout, pIsValidationRound);
 		while (!castleLoader.IsCastleLoaded)
 			yield return new WaitForEndOfFrame();
@@ -779,8 +781,7 @@ public class GameManager : UnityMathLib.Collection
 		gameplay.Initialize(pLevelDetails, pBattleLog, gameRoundHUD, pCastleLayout, pIsValidationRound);
 		gameState = GameState.RoundRunning;
 
-		gameplay.StartGameRound(true);
-		gameplay.StartGameplay();
+		gameplay.StartGameRound(true);	// Gameplay's StartGameRound is its StartGameplay
 		PlayRandomBattleTrack();
 		yield return Singleton<MenuManager>.Instance.screenSwipper.PlayOpenSequence();
 	}
