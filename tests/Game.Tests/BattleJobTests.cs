@@ -185,7 +185,7 @@ public class BattleJobTests : GameTest
 		Assert.Equal(energy - level.energyCost, _gm.playerData.PlayerEnergy);
 		Assert.Contains(Singleton<XMLLayoutManager>.Instance.allXMLLayouts, l => l.castleID == 1);
 		Assert.Same(level, _gm.gameRoundData.curLevelDetails);
-		Assert.False(_menu.screenSwipper.isClosed);	// no battle in the blank "Main": the swiper reopens
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<Gameplay>());	// the battle scene, which goes on to load the castle
 	}
 
 	// J6 rules: Play with an empty party, or with less energy than the level costs, launches nothing.
