@@ -1,4 +1,5 @@
-// Stands in for the game's PHP web server: HTTP on 127.0.0.1, the call handler, the CSVs, the castle layouts, and empty art.
+// Stands in for the game's PHP web server: HTTP on 127.0.0.1, the call handler, the CSVs, the castle layouts, the model
+// placeholders of the asset bundles (prefab files from Models/), and empty art.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,11 +18,21 @@ namespace GameServer
 
         public string Url { get; private set; }
         public string DataFolder { get; private set; }
+        public string ModelsFolder { get; private set; }
+
+        // The asset bundles' first folder (AssetBundleManager: <prefix>/assetbundles/<platform>/<folder>/.../<name>_v<version>.unity3d)
+        // and the model file each kind is served from; map zones have a file per zone, named after the bundle.
+        private static readonly Dictionary<string, string> ModelFiles = new Dictionary<string, string>
+        {
+            ["characters"] = "Hero", ["monsters"] = "Monster", ["castlehearts"] = "CastleHeart",
+            ["defenses"] = "Defense", ["revgens"] = "RevGen", ["decors"] = "Decor",
+        };
         public string DevPassword = Environment.GetEnvironmentVariable("GAME_SERVER_DEV_PASSWORD");
 
         public Server(string pDataFolder = null)
         {
             DataFolder = pDataFolder ?? FindDataFolder();
+            ModelsFolder = FindFolder("Models", "stubs/GameServer/Models");
             _calls = new Calls(this);
         }
 
@@ -56,6 +67,27 @@ namespace GameServer
             return null;
         }
 
+        private static string FindFolder(string pBeside, string pInTree)
+        {
+            if (Directory.Exists(Path.Combine(AppContext.BaseDirectory, pBeside))) return Path.Combine(AppContext.BaseDirectory, pBeside);
+            for (DirectoryInfo dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, pInTree))) return Path.Combine(dir.FullName, pInTree);
+            return null;
+        }
+
+        // The model placeholder for an asset bundle's path, or an empty body (room skins, equipment and other art).
+        private byte[] ReadModel(string pPath)
+        {
+            string[] parts = pPath.ToLowerInvariant().Split('/', StringSplitOptions.RemoveEmptyEntries);
+            int at = Array.IndexOf(parts, "assetbundles");
+            if (ModelsFolder == null || at < 0 || parts.Length < at + 4) return new byte[0];
+            string file;
+            if (parts[at + 2] == "mapzones") file = Regex.Replace(parts[parts.Length - 1], @"_v\d+\.unity3d$", string.Empty);
+            else if (!ModelFiles.TryGetValue(parts[at + 2], out file)) return new byte[0];
+            string full = Path.Combine(ModelsFolder, file + ".prefab");
+            return File.Exists(full) ? File.ReadAllBytes(full) : new byte[0];
+        }
+
         private void Listen()
         {
             HttpListener listener = _listener;
@@ -83,6 +115,8 @@ namespace GameServer
                     body = path.Contains("/data/csvs/") ? ReadDataFile(name) : (_calls.UploadedLayout(name) ?? ReadDataFile(name));
                     if (body == null) { status = 404; body = new byte[0]; }
                 }
+                else if (path.Contains("/assetbundles/"))
+                    body = ReadModel(path);
             }
             catch (Exception ex)
             {
