@@ -1,7 +1,6 @@
 // The Root scene as the game's inspector would have set it up: the managers the code finds with FindObjectOfType,
-// in the order they wake, with the fields their start-up dereferences. Prefabs are templates under an inactive holder.
+// in the order they wake, with the fields their start-up dereferences. Prefab references come from the prefab files.
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -16,10 +15,8 @@ public static class RootScene
 
 	public static void Build()
 	{
-		// GameManager keeps this root (DontDestroyOnLoad); the cameras and the prefab holder go with it
+		// GameManager keeps this root (DontDestroyOnLoad); the cameras go with it
 		GameObject managers = new GameObject("Managers");
-		GameObject prefabs = Child<Transform>(managers, "Prefabs").gameObject;
-		prefabs.SetActive(false);
 		managers.AddComponent<Log>();
 		managers.AddComponent<GameEventManager>();
 		managers.AddComponent<DataManager>();
@@ -33,22 +30,22 @@ public static class RootScene
 		ParticleManager particles = managers.AddComponent<ParticleManager>();
 		particles.particlePoolParent = new GameObject("ParticlePool");
 		particles.particlePoolParent.transform.SetParent(managers.transform);
-		particles.starPowerPrefab = Prefab<StarPowerStarShower>(prefabs);
-		particles.levelUpDiamondPrefab = Prefab<DiamondVortexExplosion>(prefabs);
-		particles.energyConsumePrefab = Prefab<EnergyConsume>(prefabs);
-		particles.gemConsumePrefab = Prefab<GemConsume>(prefabs);
-		particles.buttonGlitterPrefab = Prefab<ButtonGlitter>(prefabs);
-		particles.starExplosionSmallPrefab = Prefab<StarExplosion>(prefabs);
-		particles.starExplosionMediumPrefab = Prefab<StarExplosion>(prefabs);
-		particles.starExplosionLargePrefab = Prefab<StarExplosion>(prefabs);
-		particles.dragonDeathSmokePrefab = Prefab<DragonDeathSmoke>(prefabs);
-		particles.playerDeathSmokePrefab = Prefab<DragonDeathSmoke>(prefabs);
-		particles.dizzySparklesPrefab = Prefab<DizzySparkles>(prefabs);
-		particles.boostShieldEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
-		particles.boostRageEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
-		particles.frozenEffectPrefab = Prefab<GenericLoopingParticleEffect>(prefabs);
-		particles.cityUpgradePrefab = Prefab<GenericParticleEffect>(prefabs);
-		particles.starMasteryPrefab = Prefab<GenericParticleEffect>(prefabs);
+		particles.starPowerPrefab = Resources.Load<GameObject>("ParticleManager/StarPower");
+		particles.levelUpDiamondPrefab = Resources.Load<GameObject>("ParticleManager/LevelUpDiamond");
+		particles.energyConsumePrefab = Resources.Load<GameObject>("ParticleManager/EnergyConsume");
+		particles.gemConsumePrefab = Resources.Load<GameObject>("ParticleManager/GemConsume");
+		particles.buttonGlitterPrefab = Resources.Load<GameObject>("ParticleManager/ButtonGlitter");
+		particles.starExplosionSmallPrefab = Resources.Load<GameObject>("ParticleManager/StarExplosionSmall");
+		particles.starExplosionMediumPrefab = Resources.Load<GameObject>("ParticleManager/StarExplosionMedium");
+		particles.starExplosionLargePrefab = Resources.Load<GameObject>("ParticleManager/StarExplosionLarge");
+		particles.dragonDeathSmokePrefab = Resources.Load<GameObject>("ParticleManager/DragonDeathSmoke");
+		particles.playerDeathSmokePrefab = Resources.Load<GameObject>("ParticleManager/PlayerDeathSmoke");
+		particles.dizzySparklesPrefab = Resources.Load<GameObject>("ParticleManager/DizzySparkles");
+		particles.boostShieldEffectPrefab = Resources.Load<GameObject>("ParticleManager/BoostShieldEffect");
+		particles.boostRageEffectPrefab = Resources.Load<GameObject>("ParticleManager/BoostRageEffect");
+		particles.frozenEffectPrefab = Resources.Load<GameObject>("ParticleManager/FrozenEffect");
+		particles.cityUpgradePrefab = Resources.Load<GameObject>("ParticleManager/CityUpgrade");
+		particles.starMasteryPrefab = Resources.Load<GameObject>("ParticleManager/StarMastery");
 		managers.AddComponent<ImageEffectManager>();
 		managers.AddComponent<XMLLayoutManager>();
 		managers.AddComponent<CraftingManager>();
@@ -72,7 +69,9 @@ public static class RootScene
 		managers.AddComponent<InputUtils>();
 		managers.AddComponent<FlurryManager>();
 		managers.AddComponent<EtceteraComboManager>();
-		managers.AddComponent<GameManager>().sfxContainer = new SFXContainer { audioClipList = new List<AudioClip>() };
+		GameManager game = managers.AddComponent<GameManager>();
+		game.sfxContainer = new SFXContainer { audioClipList = new List<AudioClip>() };
+		game.ratingURL = "https://play.google.com/store/apps/details?id=com.example.comic";	// the store page the title screen links to
 
 		Utilities.CameraManager cameras = Child<Utilities.CameraManager>(managers, "Cameras");
 		cameras.gameCamera = NewCamera(cameras, "GameCamera", 0);
@@ -83,6 +82,7 @@ public static class RootScene
 		managers.GetComponent<ImageEffectManager>().imageEffectCam = NewCamera(cameras, "ImageEffectCamera", 30);
 
 		MenuManager menu = new GameObject("MenuManager").AddComponent<MenuManager>();
+		menu.heroPreviewStagePrefabName = "InterfaceObjects_New/HeroPreviewStage";
 		menu.gameObject.AddComponent<Canvas>();
 		Child<EventSystem>(menu.gameObject, "EventSystem");
 		CloudScreenSwiper swiper = new GameObject("ScreenSwiper").AddComponent<CloudScreenSwiper>();
@@ -104,14 +104,6 @@ public static class RootScene
 		title.spriteList = new List<Sprite>();
 	}
 
-	// The username window's OK button: the name typed into the game's own window (the top-most screen), then UsernameInterface.BtnAction_NewPlayer.
-	public static void AnswerUsername(string pName)
-	{
-		UsernameInterface window = (UsernameInterface)MenuManager.Instance.TopMostScreen;
-		window.inputFieldName.text = pName;
-		window.BtnAction_NewPlayer();
-	}
-
 	static T Child<T>(GameObject pParent, string pName) where T : Component
 	{
 		GameObject go = new GameObject(pName);
@@ -124,15 +116,5 @@ public static class RootScene
 		Camera cam = Child<Camera>(pParent.gameObject, pName);
 		cam.depth = pDepth;
 		return cam;
-	}
-
-	// A particle prefab: the effect with its emitters/systems/labels as the prefab's own components.
-	static GameObject Prefab<T>(GameObject pHolder) where T : BaseParticleEffect
-	{
-		T effect = Child<T>(pHolder, typeof(T).Name);
-		foreach (FieldInfo field in typeof(T).GetFields())
-			if (typeof(Component).IsAssignableFrom(field.FieldType) && field.GetValue(effect) == null)
-				field.SetValue(effect, effect.gameObject.AddComponent(field.FieldType));
-		return effect.gameObject;
 	}
 }

@@ -47,6 +47,7 @@ namespace UnityEngine
                 float dt = FrameStep * Time.timeScale;
                 Time.deltaTime = dt; Time.time += dt;
                 Time.unscaledDeltaTime = FrameStep; Time.unscaledTime += FrameStep;
+                Input.NextFrame();
 
                 foreach (Behaviour b in Behaviours())
                     if (b.m_Live && !b.m_Started && Object.IsAlive(b) && b.m_Enabled) { b.m_Started = true; Messages.Call(b, "Start", null, false); }
@@ -97,6 +98,7 @@ namespace UnityEngine
             s_FixedAccum = 0; s_Suspend = 0; s_PendingLoad = null; s_InFrame = s_InLoad = false;
             QuitRequested = false;
             Time.Reset();
+            Input.Reset();
             PlayerPrefs.ResetCache();
             Resources.ResetCache();
             Application.ResetState();

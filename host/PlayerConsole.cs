@@ -1,0 +1,214 @@
+// The player's finger on the console. When the top-most screen changes it prints its name and its buttons (the screen's public
+// BtnAction_* methods). Typed lines, read on a thread of their own, are carried out one at a time between frames:
+// "Method [argument]" on the top-most screen and "Object Method [argument]" on the active object of that name, as SendMessage
+// does; "[Object] field = text" types into that InputField; "tap Object" and "drag Object Other" touch the world through the
+// engine stand-in's Finger at the objects' screen points, over a few frames, so that the game's own touch code handles them.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PlayerConsole
+{
+	const int DRAG_FRAMES = 8;	// a drag moves the finger from one point to the other over this many frames
+	const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
+	MenuManager _menu;
+	Panel _shownScreen;
+	IEnumerator<bool> _touch;	// a tap or drag under way: one step after each frame
+
+	/// <summary>Reads the console's lines on a thread of their own: the frames go on while nobody types.</summary>
+	public void ReadConsole()
+	{
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+				_lines.Enqueue(line);
+		});
+		reader.IsBackground = true;
+		reader.Start();
+	}
+
+	/// <summary>After each frame: prints a new top-most screen, then moves the finger of a touch under way or carries out the next line.</summary>
+	public void AfterFrame()
+	{
+		if (_menu == null)
+			_menu = UnityEngine.Object.FindObjectOfType<MenuManager>();
+		Panel top = _menu != null ? _menu.TopMostScreen : null;
+		if (top != _shownScreen)
+		{
+			_shownScreen = top;
+			if (top != null)
+				Show(top);
+		}
+		if (_touch != null)
+		{
+			if (!_touch.MoveNext())
+				_touch = null;
+			return;
+		}
+		string line;
+		if (_lines.TryDequeue(out line) && line.Trim().Length > 0)
+		{
+			try { Do(line.Trim(), top); }
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
+			{
+				Console.WriteLine("host: " + e.Message);
+			}
+		}
+	}
+
+	static void Show(Panel pScreen)
+	{
+		Console.WriteLine("screen " + pScreen.name + " (" + pScreen.GetType().Name + ")");
+		IEnumerable<string> buttons = pScreen.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
+			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">").Distinct();
+		Console.WriteLine("  buttons: " + string.Join(", ", buttons));
+		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
+		if (fields.Any())
+			Console.WriteLine("  fields: " + string.Join(", ", fields));
+	}
+
+	void Do(string pLine, Panel pTop)
+	{
+		int eq = pLine.IndexOf('=');
+		string[] left = eq > 0 ? Words(pLine.Substring(0, eq), 3) : null;
+		if (left != null && left.Length <= 2)
+		{
+			TypeInto(left.Length == 1 ? (pTop != null ? pTop.gameObject : null) : Find(left[0]), left[left.Length - 1], pLine.Substring(eq + 1).Trim());
+			return;
+		}
+		string[] words = Words(pLine, 3);
+		if ((words[0] == "tap" && words.Length == 2) || (words[0] == "drag" && words.Length == 3))
+		{
+			_touch = Touch(words[1], words[words.Length - 1]);
+			if (!_touch.MoveNext())
+				_touch = null;
+			return;
+		}
+		if (pTop != null && FindMethod(pTop.gameObject, words[0]) != null)
+		{
+			Send(pTop.gameObject, words[0], Words(pLine, 2).ElementAtOrDefault(1));
+			return;
+		}
+		GameObject target = Find(words[0]);
+		if (target != null && words.Length > 1)
+			Send(target, words[1], words.ElementAtOrDefault(2));
+		else if (target != null)
+			Console.WriteLine("host: which method of " + words[0] + "?");
+	}
+
+	static string[] Words(string pText, int pCount)
+	{
+		return pText.Trim().Split((char[])null, pCount, StringSplitOptions.RemoveEmptyEntries);
+	}
+
+	static GameObject Find(string pName)
+	{
+		GameObject go = GameObject.Find(pName);
+		if (go == null)
+			Console.WriteLine("host: no button or active object " + pName);
+		return go;
+	}
+
+	// A method that SendMessage would call: of one of the object's scripts, with at most one parameter.
+	static MethodInfo FindMethod(GameObject pTarget, string pName)
+	{
+		return pTarget.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetMethods(Members))
+			.FirstOrDefault(m => m.Name == pName && m.GetParameters().Length <= 1);
+	}
+
+	// The argument's text as the method's parameter: a number, true/false, an enum name, text, or an object by its name.
+	static void Send(GameObject pTarget, string pMethod, string pArgument)
+	{
+		MethodInfo method = FindMethod(pTarget, pMethod);
+		if (method == null)
+		{
+			Console.WriteLine("host: " + pTarget.name + " has no " + pMethod);
+			return;
+		}
+		object value = null;
+		Type type = method.GetParameters().Select(p => p.ParameterType).FirstOrDefault();
+		if (type != null && pArgument != null)
+		{
+			if (type.IsEnum)
+				value = Enum.Parse(type, pArgument, true);
+			else if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+			{
+				GameObject go = Find(pArgument);
+				value = go == null || type == typeof(GameObject) ? (object)go : go.GetComponent(type);
+			}
+			else
+				value = Convert.ChangeType(pArgument, type, CultureInfo.InvariantCulture);
+		}
+		pTarget.SendMessage(pMethod, value, SendMessageOptions.RequireReceiver);
+	}
+
+	static void TypeInto(GameObject pHolder, string pField, string pText)
+	{
+		if (pHolder == null)
+			return;
+		foreach (MonoBehaviour script in pHolder.GetComponents<MonoBehaviour>())
+		{
+			FieldInfo field = script.GetType().GetField(pField, Members);
+			InputField input = field != null ? field.GetValue(script) as InputField : null;
+			if (input != null)
+			{
+				input.text = pText;
+				return;
+			}
+		}
+		Console.WriteLine("host: " + pHolder.name + " has no input field " + pField);
+	}
+
+	// The finger goes down on the first object's point, moves to the other's over a few frames (none for a tap) and is lifted.
+	IEnumerator<bool> Touch(string pFrom, string pTo)
+	{
+		GameObject from = Find(pFrom), to = pTo == pFrom ? from : Find(pTo);
+		Vector3? start = from != null ? ScreenPoint(from) : null, end = to != null ? ScreenPoint(to) : null;
+		if (start == null || end == null)
+			yield break;
+		Finger.Press(start.Value);
+		yield return true;
+		for (int i = 1; i <= DRAG_FRAMES && end.Value != start.Value; i++)
+		{
+			Finger.MoveTo(Vector3.Lerp(start.Value, end.Value, (float)i / DRAG_FRAMES));
+			yield return true;
+		}
+		Finger.Release();
+		yield return true;
+	}
+
+	// The object's point on the screen through the camera that sees it: the first camera (the main one, then by depth) whose
+	// ray through that point hits the object's collider, else the first that has the point in front of it and on the screen.
+	static Vector3? ScreenPoint(GameObject pObject)
+	{
+		Collider collider = pObject.GetComponentInChildren<Collider>();
+		Transform at = collider != null ? collider.transform : pObject.transform;
+		Vector3 point = collider is BoxCollider ? at.TransformPoint(((BoxCollider)collider).center) : at.position;
+		Camera main = Camera.main;
+		Vector3? seen = null;
+		foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderByDescending(c => c == main).ThenByDescending(c => c.depth))
+		{
+			Vector3 screen = cam.WorldToScreenPoint(point);
+			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+				continue;
+			RaycastHit hit;
+			if (collider != null && Physics.Raycast(cam.ScreenPointToRay(screen), out hit) && hit.collider.transform.IsChildOf(pObject.transform))
+				return screen;
+			if (seen == null)
+				seen = screen;
+		}
+		if (seen == null)
+			Console.WriteLine("host: no camera sees " + pObject.name);
+		return seen;
+	}
+}
