@@ -63,7 +63,7 @@ namespace GameServer
                 ["ConnectionService_Ping"] = r => { Rec u = User(r); if (u != null) u["_last_seen"] = Now(); return "Success"; },
                 ["TimeService_RequestUTCNowTime"] = r => F(r["connect_id"], Now()),
                 ["AssetService_RequestCSVVersionCode"] = r => F(r["connect_id"], CSVVersions()),
-                ["AssetService_RequestAssetVersionCode"] = r => F(r["connect_id"], "{}"),
+                ["AssetService_RequestAssetVersionCode"] = r => F(r["connect_id"], AssetVersions()),
                 ["LoginService_RequestLoginNameAvailability"] = r => F(r["connect_id"], r["login_name"], ByName(r["login_name"]) != null ? 1 : 0),
                 ["LoginService_RequestLoginAuth"] = LoginAuth,
                 ["UserService_RequestNewUserCreation"] = NewUser,
@@ -368,6 +368,21 @@ namespace GameServer
             if (_server.DataFolder == null) return "{}";
             return Json(Directory.GetFiles(_server.DataFolder, "*.csv").OrderBy(f => f).ToDictionary(f => Path.GetFileNameWithoutExtension(f),
                 f => (object)(long)(File.GetLastWriteTimeUtc(f) - new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMinutes));
+        }
+
+        // The equipment bundles' versions (type "Equipment_<Kind>s", the items' internal names, version 1; the bundles are blank
+        // art): with none, the game skips a hero's equipment and so the weapon's projectile. Other bundles need no entry.
+        private string AssetVersions()
+        {
+            if (_server.DataFolder == null) return "{}";
+            var types = new Dictionary<string, object>();
+            foreach (string file in Directory.GetFiles(_server.DataFolder, "EquipmentData_*.csv").OrderBy(f => f))
+            {
+                string kind = Path.GetFileNameWithoutExtension(file).Substring("EquipmentData_".Length).TrimEnd('s');
+                types["Equipment_" + kind + "s"] = File.ReadAllLines(file).Skip(1).Select(l => l.Split(',')).Where(c => c.Length > 1 && c[1].Length > 0)
+                    .Select(c => c[1]).Distinct().ToDictionary(n => n, n => (object)1);
+            }
+            return Json(types);
         }
 
         // --- Helpers ---
