@@ -111,9 +111,13 @@ public class PlayerConsole
 		return pText.Trim().Split((char[])null, pCount, StringSplitOptions.RemoveEmptyEntries);
 	}
 
+	// The active object of that name; "Name#N" is the N-th of the active objects of that name (reel entries, grid tiles).
 	static GameObject Find(string pName)
 	{
-		GameObject go = GameObject.Find(pName);
+		int hash = pName.LastIndexOf('#'), n;
+		GameObject go = hash > 0 && int.TryParse(pName.Substring(hash + 1), out n)
+			? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == pName.Substring(0, hash)).ElementAtOrDefault(n - 1)
+			: GameObject.Find(pName);
 		if (go == null)
 			Console.WriteLine("host: no button or active object " + pName);
 		return go;
