@@ -236,7 +236,7 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) return false;
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;	// [HideInInspector] only hides a field: it is serialized
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
