@@ -259,7 +259,7 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;	// [HideInInspector] only hides a field: it is serialized
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
