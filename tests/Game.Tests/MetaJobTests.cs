@@ -25,6 +25,7 @@ public class MetaJobTests : GameTest
 	{
 		_gm = StartGame("Alice");
 		_menu = MenuManager.Instance;
+		Run(() => !_menu.screenSwipper.isClosed && !_menu.screenSwipper.IsInProgress, 600);	// the title's hand-over to the map
 	}
 
 	// The player's data as the server holds it, read back into the player.
@@ -261,6 +262,7 @@ public class MetaJobTests : GameTest
 	public void DailyBonus_TheNextDaysLoginRaisesTheRank_TheWindowAwardsThatDaysCashOnce_TheServerKeepsBoth()
 	{
 		StartGame();
+		Run(() => !(_menu.TopMostScreen is GameTitleInterface) && !_menu.__isInNavigationStackTransition);	// the title screen's hand-over
 		PlayerData player = _gm.playerData;
 		player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-1);
 		player.LoginBonusRank = 2;
@@ -271,10 +273,8 @@ public class MetaJobTests : GameTest
 		Assert.Equal(3, player.LoginBonusRank);
 		Assert.False(_gm.UnawardedDailyLoginBonus());
 
-		// Panel_DailyBonusWindow is a prefab: the window is set up as the check's callback does.
-		DailyBonusInterface window = NewDailyBonusWindow();
-		_menu.PresentModalScreen(window);
-		window.Initialize(3, _gm.dailyBonusCashTypes[2], _gm.dailyBonusCashValues[2], _gm.dailyBonusCashTypes, _gm.dailyBonusCashValues);
+		// the window the check opened from Panel_DailyBonusWindow, set up by the check's callback
+		DailyBonusInterface window = UnityEngine.Object.FindObjectOfType<DailyBonusInterface>();
 		Assert.False(window.btnOk.interactable);
 		Run(() => window.btnOk.interactable);
 		Assert.Equal(gold + _gm.dailyBonusCashValues[2], player.SoftCash);
