@@ -36,6 +36,15 @@ public class PlayerConsole
 		reader.Start();
 	}
 
+	/// <summary>A line as if typed on the console.</summary>
+	public void Type(string pLine)
+	{
+		_lines.Enqueue(pLine);
+	}
+
+	/// <summary>No typed line waits and no touch is under way.</summary>
+	public bool IsIdle { get { return _lines.IsEmpty && _touch == null; } }
+
 	/// <summary>After each frame: prints a new top-most screen, then moves the finger of a touch under way or carries out the next line.</summary>
 	public void AfterFrame()
 	{

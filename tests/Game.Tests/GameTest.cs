@@ -36,8 +36,12 @@ public abstract class GameTest : IDisposable
 		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
 	}
 
-	// The Root scene loaded as the program loads it, pName typed into the username window, run until the game data is loaded.
-	protected static GameManager StartGame(string pName)
+	// The player's finger: lines typed as on the console, carried out between frames as the program does.
+	protected readonly PlayerConsole _console = new PlayerConsole();
+
+	// The Root scene loaded as the program loads it; pName typed into the username window and its buttons pressed from the
+	// console; run until the game data is loaded and the title screen has handed over to the castle builder and the map.
+	protected GameManager StartGame(string pName)
 	{
 		bool loaded = false;
 		Action onLoaded = () => loaded = true;
@@ -48,19 +52,29 @@ public abstract class GameTest : IDisposable
 			Application.LoadLevel("Root");
 			Run(() => GameManager.Instance.IsAskingForUsername);
 			Assert.False(loaded);
-			UsernameInterface window = Assert.IsType<UsernameInterface>(Singleton<MenuManager>.Instance.TopMostScreen);
-			window.inputFieldName.text = pName;
-			window.BtnAction_NewPlayer();
+			Type("inputFieldName = " + pName);
+			Type("BtnAction_NewPlayer");
+			UsernameInterface window = Assert.IsType<UsernameInterface>(MenuManager.Instance.TopMostScreen);
 			Run(() => window.newPlayerConfirmPanelGO.activeSelf);
-			window.BtnAction_NewPlayerConfirm();
+			Type("BtnAction_NewPlayerConfirm");
 			Run(() => loaded);
 		}
 		finally { GameManager.OnGameDataLoaded -= onLoaded; }
+		MenuManager menu = MenuManager.Instance;
+		Run(() => !(menu.TopMostScreen is GameTitleInterface) && !menu.__isInNavigationStackTransition && !menu.screenSwipper.IsInProgress);
 		return GameManager.Instance;
 	}
 
-	protected static void Run(Func<bool> pDone, int pMaxFrames = 3000)
+	// A line typed on the console, carried out; then frames until pDone holds (if given).
+	protected void Type(string pLine, Func<bool> pDone = null, int pMaxFrames = 3000)
 	{
-		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return pDone(); }, pMaxFrames));
+		_console.Type(pLine);
+		Run(() => _console.IsIdle && (pDone == null || pDone()), pMaxFrames);
+	}
+
+	// Frames, each followed by the console's turn, until pDone holds.
+	protected void Run(Func<bool> pDone, int pMaxFrames = 3000)
+	{
+		Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); _console.AfterFrame(); return pDone(); }, pMaxFrames));
 	}
 }

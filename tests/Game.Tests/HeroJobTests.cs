@@ -24,7 +24,7 @@ public class HeroJobTests : GameTest
 		return _gm.playerData;
 	}
 
-	private static void Send(PHPRequest pRequest)
+	private void Send(PHPRequest pRequest)
 	{
 		Run(() => pRequest.isHandled);
 	}

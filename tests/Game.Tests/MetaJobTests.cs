@@ -34,7 +34,7 @@ public class MetaJobTests : GameTest
 		Send(PHPConnectManager.Instance.SendRequest_GetAllUserData(_gm.playerData.PlayerID));
 	}
 
-	static void Send(PHPRequest pRequest)
+	void Send(PHPRequest pRequest)
 	{
 		Assert.NotNull(pRequest);
 		Run(() => pRequest.isHandled);

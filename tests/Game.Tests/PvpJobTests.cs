@@ -29,7 +29,7 @@ public class PvpJobTests : GameTest
 		pDone();
 	}
 
-	private static void Send(PHPRequest pRequest)
+	private void Send(PHPRequest pRequest)
 	{
 		Assert.NotNull(pRequest);
 		Run(() => pRequest.isHandled);
