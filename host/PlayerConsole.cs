@@ -71,7 +71,7 @@ public class PlayerConsole
 		IEnumerable<string> buttons = pScreen.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
 			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">").Distinct();
-		Console.WriteLine("  buttons: " + string.Join(", ", buttons));
+		Console.WriteLine("  buttons: " + (buttons.Any() ? string.Join(", ", buttons) : "none"));
 		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
 		if (fields.Any())
 			Console.WriteLine("  fields: " + string.Join(", ", fields));
