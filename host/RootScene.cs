@@ -58,7 +58,25 @@ public static class RootScene
 		managers.AddComponent<IAPManager>();
 		managers.AddComponent<GameCenterManager>();
 		managers.AddComponent<FacebookComboManager>();
-		managers.AddComponent<TutorialManager>();
+		// the tutorial steps, as the inspector lists them: prefab files under TutorialObjects/, in the order they run
+		TutorialManager tutorials = managers.AddComponent<TutorialManager>();
+		System.Func<string[], TutorialPanel[]> steps = pPaths => System.Array.ConvertAll(pPaths, p => ((GameObject)Resources.Load("TutorialObjects/" + p)).GetComponent<TutorialPanel>());
+		tutorials.singlePlayerTutorialPrefabs = steps(new[] { "SinglePlayer/Part2Step1", "SinglePlayer/Part2Step2", "SinglePlayer/Part2Step3", "SinglePlayer/Part2Step4",
+			"SinglePlayer/Part2Step5", "SinglePlayer/Part2Step6", "SinglePlayer/Part2Step7", "SinglePlayer/Part2Step8",
+			"SinglePlayer/Part2Step9", "SinglePlayer/Part3Step1", "SinglePlayer/Part3V2Step5" });
+		tutorials.inventoryTutorialPrefabs = steps(new[] { "Inventory/Part1Step1", "Inventory/Part1Step2", "Inventory/Part1Step3", "Inventory/Part1Step4", "Inventory/Part1Step5" });
+		tutorials.mapEditorTutorialPrefabs = steps(new[] {
+			"MapEditor/Part3V2Step1", "MapEditor/Part3V2Step2", "MapEditor/Part3V2Step3", "MapEditor/Part4Step1",
+			"MapEditor/Part4Step2", "MapEditor/Part4Step3", "MapEditor/Part4V2Step5", "MapEditor/Part4Step6",
+			"MapEditor/Part4Step7", "MapEditor/Part4V2Step8", "MapEditor/Part4Step9", "MapEditor/Part4Step9_2",
+			"MapEditor/Part4Step10", "MapEditor/Part4Step11", "MapEditor/Part4Step12", "MapEditor/Part4Step18",
+			"MapEditor/Part4Step19", "MapEditor/Part4Step20", "MapEditor/Part4Step20_2", "MapEditor/Part4V2Step21",
+			"MapEditor/Part4V2Step21_2", "MapEditor/Part4V2Step21_3", "MapEditor/Part4V2Step22", "MapEditor/Part4Step22_2",
+			"MapEditor/Part4Step22_3", "MapEditor/Part4Step23", "MapEditor/Part4V2Step23", "MapEditor/Part4V2Step23_2",
+			"MapEditor/Part4Step26", "MapEditor/Part4Step27", "MapEditor/Part4Step28", "MapEditor/Part4Step29",
+			"MapEditor/Part4V2Step25", "MapEditor/Part4V2Step26", "MapEditor/Part4End" });
+		tutorials.healingMapEditorToolTipPrefabs = steps(new[] { "HealingMapEditor/Step1", "HealingMapEditor/Step2", "HealingMapEditor/Step3", "HealingMapEditor/Step4" });
+		tutorials.healingMetaMapToolTipPrefabs = steps(new[] { "HealingMetaMap/Step1", "HealingMetaMap/Step2", "HealingMetaMap/Step3", "HealingMetaMap/Step4" });
 		InventoryManager inventory = managers.AddComponent<InventoryManager>();
 		inventory.weaponsOwned = new List<WeaponData>();
 		inventory.headArmoursOwned = new List<ArmourData>();

@@ -191,7 +191,7 @@ namespace UnityEngine
             }
             if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
                 return Activator.CreateInstance(t, v);
-            if (t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return v;
+            if ((t.IsValueType && t.Assembly == typeof(Object).Assembly) || !t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return v;	// a game's serializable struct is copied field by field below
             object copy;
             try { copy = Activator.CreateInstance(t, true); } catch { return v; }
             CopyFields(v, copy, map, depth + 1);
