@@ -150,6 +150,8 @@ public class GameManager : UnityMathLib.Collection
 
 		bool isNewPlayer = playerData.Initialize(Singleton<DataManager>.Instance._levelDetailsList.Count);
 		Log.Instance.Add("GameManager: player data initialized, new player: " + isNewPlayer);
+		if (isNewPlayer)
+			Singleton<TutorialManager>.Instance.ResetTutorialCompletion();	// a new player's tutorials are still ahead (else Initialize finds no version and marks them all done)
 		Singleton<TutorialManager>.Instance.Initialize();
 
 		if (isNewPlayer)
