@@ -3,7 +3,6 @@
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
 // @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null.
-// "field[i].member = value" (or "Path.field[i].member") sets a field of one entry of an array or list, a struct's too.
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
 // type named after the field, and null lists and arrays are made empty, as the inspector's defaults would be.
 using System;
@@ -101,25 +100,6 @@ namespace UnityEngine
 
         static void Assign(GameObject root, string left, string value, HashSet<(object, string)> explicitNull)
         {
-            int open = left.IndexOf('['), close = left.IndexOf("].");
-            if (open > 0 && close > open)
-            {
-                string head = left.Substring(0, open), entryMember = left.Substring(close + 2);
-                int index = int.Parse(left.Substring(open + 1, close - open - 1), CultureInfo.InvariantCulture), hd = head.LastIndexOf('.');
-                GameObject owner = hd < 0 ? root : Child(root, head.Substring(0, hd), true);
-                string listName = hd < 0 ? head : head.Substring(hd + 1);
-                foreach (Component c in owner.m_Components.Where(c => !(c is Transform)))
-                {
-                    FieldInfo lf = FindField(c.GetType(), listName);
-                    if (lf == null || !(lf.GetValue(c) is IList list)) continue;
-                    object entry = list[index];
-                    FieldInfo ef = entry.GetType().GetField(entryMember, Fields) ?? throw new FormatException("no field " + entryMember + " in " + listName);
-                    ef.SetValue(entry, Parse(root, value, ef.FieldType, entryMember));
-                    list[index] = entry;	// a struct entry is written back
-                    return;
-                }
-                throw new FormatException("no list " + listName + " on " + owner.name);
-            }
             int dot = left.LastIndexOf('.');
             GameObject target = dot < 0 ? root : Child(root, left.Substring(0, dot), true);
             string member = dot < 0 ? left : left.Substring(dot + 1);
