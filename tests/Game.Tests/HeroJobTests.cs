@@ -19,7 +19,7 @@ public class HeroJobTests : GameTest
 		_gm = StartGame("Hero");
 		_menu = MenuManager.Instance;
 		_php = PHPConnectManager.Instance;
-		Run(() => !(_menu.TopMostScreen is GameTitleInterface) && !_menu.__isInNavigationStackTransition);	// the title screen's hand-over
+		Run(() => !_menu.screenSwipper.isClosed && !_menu.screenSwipper.IsInProgress, 600);	// the title's hand-over to the map
 		_home = _menu.TopMostScreen;
 		return _gm.playerData;
 	}
@@ -59,7 +59,7 @@ public class HeroJobTests : GameTest
 	{
 		GameObject prefab = Resources.Load<GameObject>(pName);
 		if (prefab.GetComponent<T>() != null)
-			return prefab.GetComponent<T>();	// the game ships this window
+			return prefab.GetComponent<T>();	// the game ships it
 		prefab.AddComponent<Canvas>();
 		prefab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 		prefab.AddComponent<Animator>();
@@ -235,7 +235,7 @@ public class HeroJobTests : GameTest
 		Top<IAPInstantRecruitInterface>().BtnAction_InstantRecruit();
 		Settle();
 		Assert.Equal(RecruitState.UnDelivered, hero.charState);
-		Assert.IsType<IAPInstantRecruitInterface>(_menu.TopMostScreen);
+		Assert.IsType<OutOfCashInterface>(_menu.TopMostScreen);	// short of gems: the out-of-cash window over it
 	}
 
 	[Fact]
