@@ -1,4 +1,4 @@
-// Stands in for the Unity engine's player loop. The stand-in's own API (not Unity's): scenes, frames, reset.
+// Stands in for the Unity engine's player loop (each fixed step: FixedUpdate, then physics). The stand-in's own API (not Unity's): scenes, frames, reset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,6 +47,7 @@ namespace UnityEngine
                 float dt = FrameStep * Time.timeScale;
                 Time.deltaTime = dt; Time.time += dt;
                 Time.unscaledDeltaTime = FrameStep; Time.unscaledTime += FrameStep;
+                Input.NextFrame();
 
                 foreach (Behaviour b in Behaviours())
                     if (b.m_Live && !b.m_Started && Object.IsAlive(b) && b.m_Enabled) { b.m_Started = true; Messages.Call(b, "Start", null, false); }
@@ -57,6 +58,7 @@ namespace UnityEngine
                     s_FixedAccum -= Time.fixedDeltaTime;
                     Time.deltaTime = Time.fixedDeltaTime;
                     SendToLive("FixedUpdate");
+                    Physics.Step(Time.fixedDeltaTime);
                     StepCoroutines(CoroutinePhase.Fixed);
                 }
                 if (s_FixedAccum >= Time.fixedDeltaTime) s_FixedAccum = 0;
@@ -97,8 +99,10 @@ namespace UnityEngine
             s_FixedAccum = 0; s_Suspend = 0; s_PendingLoad = null; s_InFrame = s_InLoad = false;
             QuitRequested = false;
             Time.Reset();
+            Input.Reset();
             PlayerPrefs.ResetCache();
             Resources.ResetCache();
+            Physics.Reset();
             Application.ResetState();
         }
 
