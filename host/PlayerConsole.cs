@@ -103,6 +103,15 @@ public class PlayerConsole
 				_touch = null;
 			return;
 		}
+		Button button = words.Length == 1 && pTop != null ? WiredButton(pTop, words[0]) : null;
+		if (button != null)
+		{
+			if (button.IsInteractable())
+				button.OnPointerClick(null);
+			else
+				Console.WriteLine("host: " + button.name + " is not interactable");
+			return;
+		}
 		if (pTop != null && FindMethod(pTop.gameObject, words[0]) != null)
 		{
 			Send(pTop.gameObject, words[0], Words(pLine, 2).ElementAtOrDefault(1));
@@ -130,6 +139,13 @@ public class PlayerConsole
 		if (go == null)
 			Console.WriteLine("host: no button or active object " + pName);
 		return go;
+	}
+
+	// The screen's active button whose inspector call is that method: pressing it lets all that listens to it (a tutorial step) hear it.
+	static Button WiredButton(Panel pTop, string pMethod)
+	{
+		return pTop.GetComponentsInChildren<Button>().FirstOrDefault(b =>
+			Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Any(i => b.onClick.GetPersistentMethodName(i) == pMethod));
 	}
 
 	// A method that SendMessage would call: of one of the object's scripts, with at most one parameter.

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: UnityEngine.Events (UnityAction, UnityEvent with runtime listeners).
+// Stands in for the Unity engine: UnityEngine.Events (UnityAction, UnityEvent with the inspector's persistent calls and runtime listeners).
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,16 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+        // The inspector's calls (a prefab file's "onClick = Method"): a method of a script, by name; Instantiate keeps them.
+        internal readonly List<KeyValuePair<Component, string>> m_Persistent = new List<KeyValuePair<Component, string>>();
+        public int GetPersistentEventCount() { return m_Persistent.Count; }
+        public Object GetPersistentTarget(int index) { return m_Persistent[index].Key; }
+        public string GetPersistentMethodName(int index) { return m_Persistent[index].Value; }
+        protected void InvokePersistent()
+        {
+            foreach (var call in m_Persistent.ToArray())
+                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, Type.EmptyTypes)?.Invoke(call.Key, null);
+        }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
         protected void AddDelegate(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void RemoveDelegate(Delegate d) { int i = m_Listeners.LastIndexOf(d); if (i >= 0) m_Listeners.RemoveAt(i); }
@@ -21,7 +31,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { AddDelegate(call); }
         public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
-        public void Invoke() { foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction)d)(); }
+        public void Invoke() { InvokePersistent(); foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction)d)(); }
     }
     [Serializable]
     public abstract class UnityEvent<T0> : UnityEventBase

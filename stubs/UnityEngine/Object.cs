@@ -174,7 +174,13 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object o) { Object m; return map.TryGetValue(o, out m) ? m : o; }
-            if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType(), true);
+            if (v is Events.UnityEventBase ev)
+            {
+                var copyEvent = (Events.UnityEventBase)Activator.CreateInstance(v.GetType(), true);
+                foreach (var call in ev.m_Persistent)
+                    copyEvent.m_Persistent.Add(new KeyValuePair<Component, string>(map.TryGetValue(call.Key, out Object m) ? (Component)m : call.Key, call.Value));
+                return copyEvent;
+            }
             Type t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || depth > 7) return v;
             if (v is Array a)

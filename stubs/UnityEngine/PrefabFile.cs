@@ -3,6 +3,7 @@
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
 // @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
+// "Path.onClick = Method" is a button's inspector call of that method of the root's scripts;
 // "field[i].member = value" sets a field of entry i of an array or list of serializable objects or structs.
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
 // type named after the field (a serializable object's under a child named after its own field and index), and null lists and arrays are made empty, as the inspector's defaults would be.
@@ -120,6 +121,14 @@ namespace UnityEngine
             foreach (object o in target.m_Components.Where(c => !(c is Transform)).Concat(new object[] { target.transform, target }))
             {
                 PropertyInfo p = o.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
+                if (p != null && typeof(Events.UnityEventBase).IsAssignableFrom(p.PropertyType))
+                {
+                    // "onClick = Method": the inspector's call of a method of the root's scripts (a screen's button)
+                    Component script = root.m_Components.FirstOrDefault(c => c.GetType().GetMethod(value, Type.EmptyTypes) != null)
+                        ?? throw new FormatException("no script on the root has " + value + "()");
+                    ((Events.UnityEventBase)p.GetValue(o)).m_Persistent.Add(new KeyValuePair<Component, string>(script, value));
+                    return;
+                }
                 if (p == null || !p.CanWrite) continue;
                 if (o is GameObject && member == "layer" && !char.IsDigit(value[0]) && value[0] != '-')
                     { target.layer = LayerMask.NameToLayer(value); return; }
