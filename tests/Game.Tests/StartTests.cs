@@ -1,31 +1,186 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-// The start as the host program runs it: the Root scene built by RootScene, loaded, and frames run.
+// Jobs J1 (boot), J2 (new player, login, account restore), J3 (title screen and launch) and J33 (reconnect, soft restart),
+// from the program's start with the server stand-in; the player's finger is the console.
 public class StartTests : GameTest
 {
-	[Fact]
-	public void NewDeviceCreatesThePlayerFromTheUsername_SecondRunLogsThatPlayerIn()
-	{
-		PlayerData player = StartGame("Alice").playerData;
-		Assert.Equal("Alice", player.PlayerName);
-		Assert.True(player.PlayerID > 0 && player.IsPlayerLoggedIn && player.IsPlayerDataLoaded);
-		Assert.NotEmpty(Singleton<DataManager>.Instance._levelDetailsList);
-		Assert.NotEmpty(GameManager.Instance.PlayerCharDataList);
-		Assert.True(File.Exists(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), "GameData_LevelData.dat")));
+	MenuManager Menu { get { return Singleton<MenuManager>.Instance; } }
 
-		int playerID = player.PlayerID;
+	// A call to the server stand-in as the game posts it; the answer's text.
+	string Server(string pCall, params string[] pNameValues)
+	{
+		string[] names = pCall.Split(new[] { '_' }, 2);
+		Dictionary<string, string> form = new Dictionary<string, string> { { "connect_id", "1" }, { "class_name", names[0] }, { "method_name", names[1] } };
+		for (int i = 0; i < pNameValues.Length; i += 2)
+			form[pNameValues[i]] = pNameValues[i + 1];
+		using (HttpClient http = new HttpClient())
+			return http.PostAsync(_server.Url + "/MultiCallHandler.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+	}
+
+	// The server's answer to "is this name taken?": 1 when it holds a player of that name.
+	bool NameTaken(string pName)
+	{
+		return Server("LoginService_RequestLoginNameAvailability", "login_name", pName).EndsWith(";1");
+	}
+
+	// pAction, then frames until the game (re)started by it has loaded the game data.
+	void UntilLoaded(Action pAction)
+	{
 		bool loaded = false;
 		Action onLoaded = () => loaded = true;
 		GameManager.OnGameDataLoaded += onLoaded;
+		try
+		{
+			pAction();
+			Run(() => loaded);
+		}
+		finally { GameManager.OnGameDataLoaded -= onLoaded; }
+	}
+
+	// The Root scene loaded again as the program loads it (the device's files kept).
+	void Restart()
+	{
 		EngineLoop.Reset();
 		RootScene.Register();
 		Application.LoadLevel("Root");
-		Run(() => loaded, 2000);
-		GameManager.OnGameDataLoaded -= onLoaded;
+	}
+
+	// Frames until the title screen's hand-over is over (no transition, the swiper open).
+	void Settle()
+	{
+		Run(() => Menu.TopMostScreen != null && !(Menu.TopMostScreen is GameTitleInterface) && !Menu.__isInNavigationStackTransition
+			&& !Menu.screenSwipper.IsInProgress && !Menu.screenSwipper.isClosed);
+	}
+
+	// J1: with no server the start shows the reconnect window and waits; once the server answers and the window's retry is
+	// pressed, the start downloads the server's CSVs into the device's cache and loads the tables from them.
+	[Fact]
+	public void J1_Boot_NoConnectionShowsTheReconnectWindow_ThenTheServersCSVsFillTheTables()
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+		RootScene.Register();
+		Application.LoadLevel("Root");
+		Run(() => Menu.TopMostScreen is ReconnectWindow);
+		EngineLoop.RunUntil(() => false, 60);
+		Assert.IsType<ReconnectWindow>(Menu.TopMostScreen);
+		Assert.False(PHPConnectManager.Instance.IsConnected);
+		Assert.False(GameManager.Instance.IsAskingForUsername);
+		Assert.Null(Singleton<DataManager>.Instance._levelDetailsList);
+
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
+		Type("BtnAction_RetryConnection");
+		Run(() => GameManager.Instance.IsAskingForUsername);
+		Assert.True(PHPConnectManager.Instance.IsConnected);
+		Assert.IsType<UsernameInterface>(Menu.TopMostScreen);
+
+		DataManager data = Singleton<DataManager>.Instance;
+		string cached = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), "GameData_LevelData.dat");
+		Assert.Equal(File.ReadAllText(Path.Combine(_server.DataFolder, "LevelData.csv")), File.ReadAllText(cached));
+		Assert.Equal(File.ReadAllLines(Path.Combine(_server.DataFolder, "LevelData.csv")).Length - 1, data._levelDetailsList.Count);
+		Assert.Equal(GameManager.MAX_LEVELS, data._levelDetailsList.Count);
+		Assert.NotEmpty(data._playerCharDataList);
+		Assert.NotEmpty(data.BadgeList);
+		Assert.InRange(GameManager.Instance.netSyncClock.NowTime, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+	}
+
+	// J2: a listed swear word and a name the server already holds are refused with the wrong-username window; a free name
+	// creates the player on the server. On that device the options' account recovery, given another player's name and
+	// support key, restores that account and restarts the game, logged in as that player.
+	[Fact]
+	public void J2_BadAndTakenNamesRefused_NewPlayerCreated_RestoredAccountRestartsAsThatPlayer()
+	{
+		PlayerData alice = StartGame("Alice").playerData;
+		int aliceID = alice.PlayerID;
+		string aliceKey = alice.UID;
+		Assert.True(NameTaken("Alice"));
+		Assert.True(alice.IsPlayerLoggedIn);
+
+		// another device
+		PlayerPrefs.DeleteAll();
+		Restart();
+		Run(() => GameManager.Instance.IsAskingForUsername);
+		Type("inputFieldName = xxSwearWordxx");
+		Type("BtnAction_NewPlayer", () => Menu.TopMostScreen is WrongUsernameWindow);
+		Type("BtnAction_Close", () => Menu.TopMostScreen is UsernameInterface);
+		Type("inputFieldName = Alice");
+		Type("BtnAction_NewPlayer", () => Menu.TopMostScreen is WrongUsernameWindow);
+		Type("BtnAction_Close", () => Menu.TopMostScreen is UsernameInterface && GameManager.Instance.IsAskingForUsername);
+		Assert.False(NameTaken("xxSwearWordxx"));
+		Type("inputFieldName = Bob");
+		Type("BtnAction_NewPlayer", () => ((UsernameInterface)Menu.TopMostScreen).newPlayerConfirmPanelGO.activeSelf);
+		UntilLoaded(() => Type("BtnAction_NewPlayerConfirm"));
+		Settle();
+		PlayerData bob = GameManager.Instance.playerData;
+		Assert.Equal("Bob", bob.PlayerName);
+		Assert.NotEqual(aliceID, bob.PlayerID);
+		Assert.True(NameTaken("Bob"));
+		Assert.True(bob.IsPlayerLoggedIn);
+
+		Type("BtnAction_OpenOptions", () => Menu.TopMostScreen is OptionsWindow);
+		Type("BtnAction_RecoverAccount", () => Menu.TopMostScreen is UsernameInterface);
+		// the fields' change events, as the keyboard raises them
+		Type("inputFieldName = Alice");
+		Type("OnChangeName Alice");
+		Type("inputFieldUniqueKey = " + aliceKey);
+		Type("OnChangePlayerUniqueKey " + aliceKey);
+		GameManager bobsGame = GameManager.Instance;
+		UntilLoaded(() => Type("BtnAction_ExistingPlayerRestoreAccountConfirm"));
+		Assert.True(bobsGame == null);
+		Assert.Equal(aliceID, GameManager.Instance.playerData.PlayerID);
+		Assert.Equal("Alice", GameManager.Instance.playerData.PlayerName);
+		Assert.True(GameManager.Instance.playerData.IsPlayerLoggedIn);
+		Assert.True(Singleton<TutorialManager>.Instance.HasCompletedTutorial(TutorialType.SinglePlayer));
+	}
+
+	// J3: the title screen waits for the game data, then a level-1 player is handed over to the map, the castle builder
+	// beneath it; a player at the castle builder's level goes straight to the castle builder.
+	[Fact]
+	public void J3_TitleLaunchesToTheMapOverTheCastleBuilder_OrAtItsLevelToTheCastleBuilder()
+	{
+		GameManager game = StartGame("Alice");
+		Settle();
+		Assert.IsType<MetaMap2dInterface>(Menu.TopMostScreen);
+		Assert.Equal("CastleBuilder", Application.loadedLevelName);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<PlayerCastleBuilder>());
+
+		game.playerData.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL;
+		game.playerData.SavePlayerDataRemotely();
+		Run(() => Server("UserService_GetAllUserData", "player_id", game.playerData.PlayerID.ToString()).Split(';')[6] == GameManager.CASTLE_EDITOR_UNLOCK_LEVEL.ToString());
+		UntilLoaded(Restart);
+		Settle();
+		Assert.IsType<MapEditorInterface>(Menu.TopMostScreen);
+		Assert.Equal("CastleBuilder", Application.loadedLevelName);
+	}
+
+	// J33: the connection lost in play (the ping fails) brings up the reconnect window; its retry, the server back,
+	// connects and takes it down. The soft restart then rebuilds the game from scratch and logs the same player in.
+	[Fact]
+	public void J33_LostConnectionRetried_SoftRestartRebuildsTheGameWithTheSamePlayer()
+	{
+		GameManager game = StartGame("Alice");
+		Settle();
+		int playerID = game.playerData.PlayerID;
+		int port = new Uri(_server.Url).Port;
+		_server.Stop();
+		Run(() => Menu.TopMostScreen is ReconnectWindow, (int)(PHPHandler.PING_INTERVAL * 30) + 600);
+		Assert.False(PHPConnectManager.Instance.IsConnected);
+
+		_server.Start(port);
+		Type("BtnAction_RetryConnection", () => !(Menu.TopMostScreen is ReconnectWindow));
+		Assert.True(PHPConnectManager.Instance.IsConnected);
+		Assert.IsType<MetaMap2dInterface>(Menu.TopMostScreen);
+
+		MenuManager oldMenu = Menu;
+		UntilLoaded(() => game.RestartApplication(null));
+		Assert.True(game == null && oldMenu == null);
 		Assert.Equal(playerID, GameManager.Instance.playerData.PlayerID);
 		Assert.True(GameManager.Instance.playerData.IsPlayerLoggedIn);
+		Settle();
+		Assert.IsType<MetaMap2dInterface>(Menu.TopMostScreen);
 	}
 }
