@@ -6,62 +6,44 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The shipped data files (src/Resources/TextAssets) through CSVLoader, DataManager and the XML layout loader/writer.
-public class DataTests
+// The shipped data files as the game loads them at its start: the server stand-in serves src/Resources/TextAssets, the
+// game downloads them into its cache and DataManager fills its tables; then the XML layout loader and writer on them.
+public class DataTests : GameTest
 {
-	// The table loads of DataManager.__Initialize, in its order, on the shipped Resources files; returns the console log.
+	// The program's start up to the username window (the tables are loaded by then); returns the console output.
 	static DataManager LoadAll(out string log)
-	{
-		EngineLoop.Reset();
-		DataManager dm = new GameObject("DataManager").AddComponent<DataManager>();
-		dm.gameObject.AddComponent<CraftingManager>();
-		log = Capture(() => {
-			dm._loadingPlayTips = CSVLoader.LoadAllLoadingTips();
-			dm._playerCharDataList = CSVLoader.LoadPlayerCharacterData();
-			dm._monsterCharDataList = CSVLoader.LoadMonsterCharacterData();
-			dm._levelDetailsList = CSVLoader.LoadAllLevelDetails();
-			dm._zoneDetailsList = CSVLoader.LoadAllZoneDetails();
-			dm._achievementsList = CSVLoader.LoadAllAchievementData();
-			dm._shieldList = CSVLoader.LoadShieldData();
-			dm._decorDataList = CSVLoader.LoadAllDecorData();
-			dm._headArmourList = CSVLoader.LoadArmourData(ArmourType.Head);
-			dm._topsArmourList = CSVLoader.LoadArmourData(ArmourType.Top);
-			dm._bottomsArmourList = CSVLoader.LoadArmourData(ArmourType.Bottom);
-			dm._weaponDataList = CSVLoader.LoadWeaponData();
-			dm._petsDataList = CSVLoader.LoadAllPetData();
-			CraftingManager.Instance.weaponBlueprints = CSVLoader.LoadBlueprintData();
-			dm._castleHeartDataList = CSVLoader.LoadAllCastleHeartData();
-			dm._roomsDataList = CSVLoader.LoadAllRoomsData();
-			dm._defensesDataList = CSVLoader.LoadAllDefensesData();
-			dm._revGensDataList = CSVLoader.LoadAllRevGensData();
-			dm.ReloadSkillData();
-			dm._skinsDataList = CSVLoader.LoadAllSkinsData();
-			dm._slotDataList = CSVLoader.LoadAllSlotsData();
-			dm._curAnnouncement = CSVLoader.LoadAnnouncements();
-		});
-		return dm;
-	}
-
-	// Runs the loads on the shipped Resources files (not a downloaded GameData_*.dat) and returns what was logged.
-	static string Capture(Action load)
 	{
 		TextWriter oldOut = Console.Out, oldErr = Console.Error;
 		StringWriter sw = new StringWriter();
 		Console.SetOut(sw); Console.SetError(sw);
-		bool oldFlag = CSVLoader.LOAD_CSVS_FROM_RESOURCES;
-		CSVLoader.LOAD_CSVS_FROM_RESOURCES = true;
-		try { load(); }
-		finally {
-			CSVLoader.LOAD_CSVS_FROM_RESOURCES = oldFlag;
-			Console.SetOut(oldOut); Console.SetError(oldErr);
+		try
+		{
+			RootScene.Register();
+			Application.LoadLevel("Root");
+			Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.IsAskingForUsername, 3000));
 		}
+		finally { Console.SetOut(oldOut); Console.SetError(oldErr); }
+		log = sw.ToString();
+		return Singleton<DataManager>.Instance;
+	}
+
+	// What the loader pLoad logs when it reads its table again.
+	static string Capture(Action pLoad)
+	{
+		TextWriter oldOut = Console.Out, oldErr = Console.Error;
+		StringWriter sw = new StringWriter();
+		Console.SetOut(sw); Console.SetError(sw);
+		try { pLoad(); }
+		finally { Console.SetOut(oldOut); Console.SetError(oldErr); }
 		return sw.ToString();
 	}
+
 	[Fact]
 	public void EveryTableLoadsItsRowsWithoutErrors()
 	{
 		DataManager dm = LoadAll(out string log);
 		Assert.DoesNotContain("Error:", log);
+		Assert.DoesNotContain("Exception", log);
 		int[] counts = { dm._loadingPlayTips.Length, dm._playerCharDataList.Count, dm._monsterCharDataList.Count, dm._levelDetailsList.Count,
 			dm._zoneDetailsList.Count, dm._achievementsList.Count, dm._shieldList.Count, dm._decorDataList.Count, dm._headArmourList.Count,
 			dm._topsArmourList.Count, dm._bottomsArmourList.Count, dm._weaponDataList.Count, dm._petsDataList.Count, CraftingManager.Instance.weaponBlueprints.Count,

@@ -1,111 +1,59 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-// Records the game events it is subscribed to (GameEventManager needs a MonoBehaviour listener).
+// Records the game events it is subscribed to (GameEventManager needs a MonoBehaviour listener); other job tests use it.
 public class GameEventRecorder : MonoBehaviour
 {
 	public List<GameEventData> received = new List<GameEventData>();
 	public void OnGameEvent(GameEventData pData) { received.Add(pData); }
 }
 
-public class GameManagerTests
+// GameManager's rules that the shop, builder, hero and battle jobs rest on, in the game as the program starts it.
+public class GameManagerTests : GameTest
 {
-	// The managers the economy and recruiting touch, without GameManager's start-up (no frame runs).
-	private static GameManager NewGameManager(out GameEventRecorder pRecorder)
+	// The player's row as the server stand-in keeps it (UserService_GetAllUserData; field 0 is the call's id).
+	string[] ServerUser(int pPlayerID)
 	{
-		EngineLoop.Reset();
-		GameObject root = new GameObject("Root");
-		root.AddComponent<Log>();
-		root.AddComponent<GameEventManager>();
-		DataManager data = root.AddComponent<DataManager>();
-		data._achievementsList = new List<AchievementData>();
-		data._playerCharDataList = new List<CharacterData>();
-		data._monsterCharDataList = new List<CharacterData>();
-		data._weaponDataList = new List<WeaponData>();
-		data._headArmourList = new List<ArmourData>();
-		data._topsArmourList = new List<ArmourData>();
-		data._bottomsArmourList = new List<ArmourData>();
-		data._petsDataList = new List<PetData>();
-		root.AddComponent<AchievementManager>();
-		root.AddComponent<GameCenterManager>();
-		root.AddComponent<PHPConnectManager>();
-		root.AddComponent<InventoryManager>();
-		GameManager gm = root.AddComponent<GameManager>();
-		gm.playerData.PlayerLevel = 1;
-
-		pRecorder = root.AddComponent<GameEventRecorder>();
-		foreach (GameEventType type in new[] { GameEventType.SoftCashUpdate, GameEventType.HardCashUpdate, GameEventType.WoodResourceUpdate, GameEventType.EnergyUpdate, GameEventType.HeroStateChanged })
-			Singleton<GameEventManager>.Instance.Subscribe(type, pRecorder.OnGameEvent);
-		return gm;
+		Dictionary<string, string> form = new Dictionary<string, string> { { "connect_id", "1" }, { "class_name", "UserService" },
+			{ "method_name", "GetAllUserData" }, { "player_id", pPlayerID.ToString() } };
+		using (HttpClient http = new HttpClient())
+			return http.PostAsync(_server.Url + "/MultiCallHandler.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result.Split(';');
 	}
 
-	private static CharacterData NewHero(int pID, int pCostSC, float pDeliverMinutes)
-	{
-		CharacterData hero = new CharacterData();
-		hero.id = pID;
-		hero.displayName = "Hero" + pID;
-		hero.costSC = pCostSC;
-		hero.deliverTime = pDeliverMinutes;
-		hero.startingEquipIDs = new int[5];
-		Singleton<DataManager>.Instance._playerCharDataList.Add(hero);
-		return hero;
-	}
-
+	// A spend short of any one resource is refused whole and opens the out-of-cash window for that resource; a spend the
+	// player can afford takes every resource and the server keeps the balance. Energy short: the energy window; energy
+	// comes back one per delay, catching up after an absence.
 	[Fact]
-	public void Economy_SpendIsRefusedWhenShort_AwardAndSpendChangeTheBalanceAndRaiseTheirEvents()
+	public void Economy_ShortSpendRefusedWhole_AffordableSpendSaved_EnergyCatchesUp()
 	{
-		GameEventRecorder recorder;
-		GameManager gm = NewGameManager(out recorder);
+		GameManager gm = StartGame("Alice");
+		MenuManager menu = MenuManager.Instance;
 		PlayerData player = gm.playerData;
-		player.SoftCash = 50;
-
-		Assert.False(gm.SpendSoftCash(100, false));
-		Assert.False(gm.SpendHardCash(1, false));
-		Assert.Equal(50, player.SoftCash);
-		Assert.Empty(recorder.received);
-
-		gm.AwardSoftCash(100, true);
-		Assert.Equal(150, player.SoftCash);
-		ResourceGameEventData awarded = Assert.IsType<ResourceGameEventData>(recorder.received[0]);
-		Assert.Equal(GameEventType.SoftCashUpdate, awarded.gameEventType);
-		Assert.True(awarded.playAudioAndParticleEffect);
-
-		Assert.True(gm.SpendSoftCash(120, false));
-		Assert.Equal(30, player.SoftCash);
-		Assert.Equal(GameEventType.SoftCashUpdate, recorder.received[1].gameEventType);
-
+		gm.AwardSoftCash(100);
 		gm.AwardWood(5);
-		Assert.False(gm.CheckIfEnoughResources(0, 0, 6, 0, 0, false));
-		Assert.True(gm.HasEnoughResource(ResourceType.Wood, 5));
-		Assert.True(gm.SpendResources(30, 0, 5, 0, 0, "test"));
-		Assert.Equal(0, player.SoftCash);
+		int gold = player.SoftCash, wood = player.Wood;
+
+		Assert.False(gm.SpendResources(10, 0, wood + 1, 0, 0, "test"));
+		Run(() => menu.TopMostScreen is OutOfCashInterface && !menu.__isInNavigationStackTransition);
+		Assert.Equal(gold, player.SoftCash);
+		Assert.Equal(wood, player.Wood);
+		Type("MenuManager BtnAction_CloseWindow", () => !(menu.TopMostScreen is OutOfCashInterface));
+
+		Assert.True(gm.SpendResources(10, 0, wood, 0, 0, "test"));
+		Assert.Equal(gold - 10, player.SoftCash);
 		Assert.Equal(0, player.Wood);
-	}
+		Run(() => ServerUser(player.PlayerID)[10] == (gold - 10).ToString());
 
-	[Fact]
-	public void Energy_SpendAndRegenerateOneEnergyPerDelay()
-	{
-		GameEventRecorder recorder;
-		GameManager gm = NewGameManager(out recorder);
-		PlayerData player = gm.playerData;
-		player.PlayerEnergy = PlayerData.MAX_ENERGY;
-
-		Assert.True(gm.SpendEnergy(3));
-		Assert.Equal(PlayerData.MAX_ENERGY - 3, player.PlayerEnergy);
-		Assert.Equal(GameEventType.EnergyUpdate, recorder.received[0].gameEventType);
-
-		// 2.5 delays ago: two energies now, the third due in half a delay
-		player.IsPlayerDataLoaded = true;
 		player.PlayerEnergy = 0;
+		Assert.False(gm.SpendEnergy(1));
+		Run(() => menu.TopMostScreen is IAPEnergyInterface);
 		player.LastEnergyTickUTC = gm.netSyncClock.NowTime - GameManager.ENERGY_REGEN_DELAY - GameManager.ENERGY_REGEN_DELAY - new TimeSpan(GameManager.ENERGY_REGEN_DELAY.Ticks / 2);
-		gm.gameObject.SendMessage("Update");
+		EngineLoop.Frame();
 		Assert.Equal(2, player.PlayerEnergy);
 		Assert.InRange(player.PlayerTimeToNextEnergy.TotalSeconds, GameManager.ENERGY_REGEN_DELAY.TotalSeconds / 2 - 5, GameManager.ENERGY_REGEN_DELAY.TotalSeconds / 2);
-
-		gm.RefillEnergy();
-		Assert.Equal(PlayerData.MAX_ENERGY, player.PlayerEnergy);
 	}
 
 	[Fact]
@@ -127,32 +75,5 @@ public class GameManagerTests
 		Assert.InRange(clock.NowTime, date, date.AddSeconds(5));
 		clock.OnUTCNowReceive("Fail");
 		Assert.InRange(clock.NowTime, date, date.AddSeconds(5));
-	}
-
-	[Fact]
-	public void Heroes_RecruitChargesTheCostAndRecruitStatesFollowTheClockAndLevel()
-	{
-		GameEventRecorder recorder;
-		GameManager gm = NewGameManager(out recorder);
-		gm.playerData.SoftCash = 600;
-		CharacterData instant = NewHero(1, 500, 0f);
-		CharacterData delivered = NewHero(2, 0, 30f);
-		CharacterData locked = NewHero(3, 0, 0f);
-		locked.unlockLvl = 2;
-
-		Assert.True(gm.RecruitCharacter(instant));
-		Assert.Equal(RecruitState.Recruited, instant.charState);
-		Assert.Equal(100, gm.playerData.SoftCash);
-
-		Assert.True(gm.RecruitCharacter(delivered, false));
-		Assert.Equal(RecruitState.UnDelivered, delivered.charState);
-		Assert.Equal(RecruitState.Locked, locked.charState);
-
-		delivered.curDeliveryTime = gm.netSyncClock.NowTime.AddSeconds(-1);
-		gm.playerData.PlayerLevel = 2;
-		gm.UpdateHeroRecruitStates();
-		Assert.Equal(RecruitState.Recruited, delivered.charState);
-		Assert.Equal(RecruitState.Unlocked, locked.charState);
-		Assert.Contains(recorder.received, e => e.gameEventType == GameEventType.HeroStateChanged);
 	}
 }

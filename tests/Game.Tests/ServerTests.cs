@@ -1,28 +1,24 @@
-using System.Collections.Generic;
-using UnityEngine;
 using Xunit;
 
-// PHPHandler's error path: a request to a server that does not answer ends handled, as failed.
+// PHPHandler's error path in the started game: a request to a server that does not answer ends handled, as failed,
+// leaving the player's data as it was (the game's waits on requests go on); the next request, the server back, is answered.
 public class ServerTests : GameTest
 {
     [Fact]
-    public void UnreachableServerEndsRequestAsFailedAndHandled()
+    public void UnansweredRequestEndsHandledAsFailed_TheQueueGoesOnWhenTheServerIsBack()
     {
+        PlayerData player = StartGame("Alice").playerData;
+        int gold = player.SoftCash;
+        int port = new System.Uri(_server.Url).Port;
         _server.Stop();
-        GameObject managers = new GameObject("Managers");
-        managers.AddComponent<Log>();
-        managers.AddComponent<GameEventManager>();
-        managers.AddComponent<GameManager>().enabled = false; // its start-up flow is not under test
-        managers.AddComponent<DataManager>()._skinsDataList = new List<SkinData>();
-        PHPConnectManager php = managers.AddComponent<PHPConnectManager>();
-        php.Initialize();
-        php.Connect();
-        Run(() => php.IsInited);
-        Assert.False(php.IsConnected);
-
-        string answer = null;
-        PHPRequest request = php.SendRequest_LoadBadgeData(data => answer = data);
+        player.SoftCash = gold + 1;
+        PHPRequest request = PHPConnectManager.Instance.SendRequest_GetAllUserData(player.PlayerID);
         Run(() => request.isHandled);
-        Assert.Equal(string.Empty, answer);
+        Assert.Equal(gold + 1, player.SoftCash);
+
+        _server.Start(port);
+        request = PHPConnectManager.Instance.SendRequest_GetAllUserData(player.PlayerID);
+        Run(() => request.isHandled);
+        Assert.Equal(gold, player.SoftCash);
     }
 }
