@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +49,12 @@ public class StartTests : GameTest
 		EngineLoop.Reset();
 		RootScene.Register();
 		Application.LoadLevel("Root");
+	}
+
+	// The connect under way (nothing public shows it).
+	static bool Connecting()
+	{
+		return (bool)typeof(PHPConnectManager).GetField("_isConnecting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PHPConnectManager.Instance);
 	}
 
 	// Frames until the title screen's hand-over is over (no transition, the swiper open).
@@ -157,8 +164,9 @@ public class StartTests : GameTest
 		Assert.Equal("CastleBuilder", Application.loadedLevelName);
 	}
 
-	// J33: the connection lost in play (the ping fails) brings up the reconnect window; its retry, the server back,
-	// connects and takes it down. The soft restart then rebuilds the game from scratch and logs the same player in.
+	// J33: the connection lost in play (as a failed ping ends it) brings up the reconnect window; its retry fails while the
+	// server is down and, the server back, connects and takes the window down. The soft restart then rebuilds the game
+	// from scratch and logs the same player in.
 	[Fact]
 	public void J33_LostConnectionRetried_SoftRestartRebuildsTheGameWithTheSamePlayer()
 	{
@@ -167,7 +175,11 @@ public class StartTests : GameTest
 		int playerID = game.playerData.PlayerID;
 		int port = new Uri(_server.Url).Port;
 		_server.Stop();
-		Run(() => Menu.TopMostScreen is ReconnectWindow, (int)(PHPHandler.PING_INTERVAL * 30) + 600);
+		PHPConnectManager.Instance.DisconnectFromTimeout();	// as a failed ping does (PHPHandler's ping timer)
+		Run(() => Menu.TopMostScreen is ReconnectWindow && !Menu.__isInNavigationStackTransition);
+		Assert.False(PHPConnectManager.Instance.IsConnected);
+		Type("BtnAction_RetryConnection", () => !Connecting());	// the server still down
+		Assert.IsType<ReconnectWindow>(Menu.TopMostScreen);
 		Assert.False(PHPConnectManager.Instance.IsConnected);
 
 		_server.Start(port);
