@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -49,12 +48,6 @@ public class StartTests : GameTest
 		EngineLoop.Reset();
 		RootScene.Register();
 		Application.LoadLevel("Root");
-	}
-
-	// The connect under way (nothing public shows it).
-	static bool Connecting()
-	{
-		return (bool)typeof(PHPConnectManager).GetField("_isConnecting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PHPConnectManager.Instance);
 	}
 
 	// Frames until the title screen's hand-over is over (no transition, the swiper open).
@@ -178,7 +171,7 @@ public class StartTests : GameTest
 		PHPConnectManager.Instance.DisconnectFromTimeout();	// as a failed ping does (PHPHandler's ping timer)
 		Run(() => Menu.TopMostScreen is ReconnectWindow && !Menu.__isInNavigationStackTransition);
 		Assert.False(PHPConnectManager.Instance.IsConnected);
-		Type("BtnAction_RetryConnection", () => !Connecting());	// the server still down
+		Type("BtnAction_RetryConnection", () => !PHPConnectManager.Instance._isConnecting);	// the server still down
 		Assert.IsType<ReconnectWindow>(Menu.TopMostScreen);
 		Assert.False(PHPConnectManager.Instance.IsConnected);
 
