@@ -59,7 +59,7 @@ public class HeroJobTests : GameTest
 	{
 		GameObject prefab = Resources.Load<GameObject>(pName);
 		if (prefab.GetComponent<T>() != null)
-			return prefab.GetComponent<T>();	// the game ships this window
+			return prefab.GetComponent<T>();	// the game ships it
 		prefab.AddComponent<Canvas>();
 		prefab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 		prefab.AddComponent<Animator>();
