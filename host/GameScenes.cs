@@ -28,6 +28,7 @@ public static class GameScenes
 		cameraRig.gameWorldCam.transform.localEulerAngles = CAMERA_ANGLES;
 		cameraRig.uiWorldCam = Child<Camera>(cameraRig.camerasParent.gameObject, "UIWorldCamera");
 		cameraRig.uiWorldCam.transform.localEulerAngles = CAMERA_ANGLES;
+		cameraRig.bounds = castleLoader.zonesBounds;	// the battle camera's zoom and pan stay inside the castle's bounds
 
 		Gameplay gameplay = battle.AddComponent<Gameplay>();
 		gameplay.gameWorldCamContainer = cameraRig;

@@ -75,6 +75,9 @@ namespace GameServer
             return null;
         }
 
+        // Each cinematic (cinematics/Level_NN/Level_NN_<Start|Win>_Image_MM.jpg) is this many blank slides; the next answers 404.
+        public const int CINEMATIC_IMAGES = 3;
+
         // The model placeholder for an asset bundle's path, or an empty body (room skins, equipment and other art).
         private byte[] ReadModel(string pPath)
         {
@@ -117,6 +120,8 @@ namespace GameServer
                 }
                 else if (path.Contains("/assetbundles/"))
                     body = ReadModel(path);
+                else if (path.Contains("/cinematics/") && int.Parse("0" + Regex.Match(path, @"_Image_(\d+)\.jpg$").Groups[1].Value) > CINEMATIC_IMAGES)
+                    status = 404;  // past a cinematic's last slide
             }
             catch (Exception ex)
             {

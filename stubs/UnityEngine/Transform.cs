@@ -18,7 +18,17 @@ namespace UnityEngine
         internal void CopyLocal(Transform o) { m_LocalPosition = o.m_LocalPosition; m_LocalRotation = o.m_LocalRotation; m_LocalScale = o.m_LocalScale; CopyExtra(o); }
         internal virtual void CopyExtra(Transform o) { }
 
-        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
+        public Vector3 localPosition
+        {
+            get { return m_LocalPosition; }
+            set
+            {
+                if (float.IsNaN(value.x) || float.IsNaN(value.y) || float.IsNaN(value.z))  // refused, as Unity refuses it
+                    Debug.LogError("transform.localPosition assign attempt for '" + name + "' is not valid. Input localPosition is " + value + ".");
+                else
+                    m_LocalPosition = value;
+            }
+        }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }

@@ -1,37 +1,194 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// Jobs J5, J6, J8 and J9 (map, level start, round result, cinematic) in the game as the program starts it, the server
+// stand-in in-process, the player's taps typed on the console; then the rules they rest on.
 public class BattleJobTests : GameTest
 {
-	private readonly ITestOutputHelper _out;
-	public BattleJobTests(ITestOutputHelper pOut) { _out = pOut; }
+	private GameManager _gm;
+	private MenuManager _menu;
 
-	private string Top() { Panel p = MenuManager.Instance.TopMostScreen; return p == null ? "null" : p.name; }
-
-	[Fact]
-	public void Explore()
+	// A new player from the username window to the map.
+	private PlayerData NewPlayer()
 	{
-		var sw = System.Diagnostics.Stopwatch.StartNew();
-		GameManager gm = StartGame("Hero");
-		_out.WriteLine("start " + sw.ElapsedMilliseconds);
-		MenuManager menu = MenuManager.Instance;
-		_out.WriteLine("top " + Top() + " level " + gm.playerData.PlayerLevel + " energy " + gm.playerData.PlayerEnergy);
-		Type("Kingdom01-Citiy-01 BtnAction_SelectCity", () => menu.TopMostScreen is LevelStartWindow && !menu.__isInNavigationStackTransition);
-		_out.WriteLine("top " + Top());
-		LevelStartWindow lsw = (LevelStartWindow)menu.TopMostScreen;
-		_out.WriteLine("party " + string.Join(",", gm.playerData.PlayerPartyMembersID) + " loaded " + lsw.AllHeroesLoaded);
-		foreach (HeroReelObject h in lsw.heroMugshots) _out.WriteLine(h.name + " " + h.myCharacterData.id + " " + h.myCharacterData.charState + " " + h.gameObject.activeInHierarchy);
+		_gm = StartGame("Hero");
+		_menu = MenuManager.Instance;
+		return _gm.playerData;
+	}
+
+	// The screens' navigation has settled.
+	private bool Settled()
+	{
+		return !_menu.__isInNavigationStackTransition && !_menu.screenSwipper.IsInProgress;
+	}
+
+	private T Top<T>() where T : Panel
+	{
+		Run(() => _menu.TopMostScreen is T && Settled());
+		return (T)_menu.TopMostScreen;
+	}
+
+	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots.
+	private LevelStartWindow LevelOneWithItsHero()
+	{
+		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
+		Top<LevelStartWindow>();
+		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1");
+		Top<UIHeroInfoPopupInterface>();
+		Type("BtnAction_Recruit");
+		return Top<LevelStartWindow>();
+	}
+
+	// The battle started: the round's loop running with the party spawned.
+	private Gameplay Battle()
+	{
+		Run(() => _gm.currentGameplay is Gameplay && ((Gameplay)_gm.currentGameplay).IsGameLoopRunning);
+		return (Gameplay)_gm.currentGameplay;
+	}
+
+	// What the server stand-in keeps of the player: a field of its user row.
+	private string ServerUser(string pField)
+	{
+		object calls = typeof(GameServer.Server).GetField("_calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
+		IEnumerable users = (IEnumerable)calls.GetType().GetField("_users", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls);
+		IDictionary<string, string> user = users.Cast<IDictionary<string, string>>().Single(u => u["player_id"] == _gm.playerData.PlayerID.ToString());
+		string value;
+		return user.TryGetValue(pField, out value) ? value : string.Empty;
+	}
+
+	// Lets the requests already queued reach the server (PHPHandler sends them in order).
+	private void Flush()
+	{
+		PHPRequest request = PHPConnectManager.Instance.SendRequest_GetUserOwnedItemData(_gm.playerData.PlayerID);
+		Run(() => request.isHandled);
+	}
+
+	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
+	[Fact]
+	public void J5_Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
+	{
+		NewPlayer();
+		Type("Kingdom01-Citiy-02 BtnAction_SelectCity");
+		Top<CityInfoInterface>();
+		Assert.Equal(2, _gm.gameRoundData.curLevelDetails.levelID);
+
+		_menu.PopScreen();	// the popup's close
+		Top<MetaMap2dInterface>();
+		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
+		Top<LevelStartWindow>();
+		Assert.Equal(1, _gm.gameRoundData.curLevelDetails.levelID);
+	}
+
+	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the
+	// level's energy, downloads the castle layout and loads the battle scene, where the party spawns and the round runs.
+	[Fact]
+	public void J6_LevelStart_PartySet_PlaySpendsEnergy_LoadsTheLayoutAndTheBattle()
+	{
+		PlayerData player = NewPlayer();
+		player.SetCinematicAsViewed(1, CinematicEventType.Start);	// seen on an earlier play (J9)
+		LevelStartWindow window = LevelOneWithItsHero();
+		Assert.Equal(new[] { 1, 0, 0 }, player.PlayerPartyMembersID);
+		int energy = player.PlayerEnergy, cost = _gm.GetLevelDetails(1).energyCost;
+		Assert.True(cost > 0);
+
 		Type("BtnAction_PlaySelectedLevel");
-		for (int i = 0; i < 8; i++)
+		Gameplay battle = Battle();
+		Assert.Equal("Main", Application.loadedLevelName);
+		Assert.Equal(energy - cost, player.PlayerEnergy);
+		Assert.Contains(XMLLayoutManager.Instance.allXMLLayouts, l => l.castleID == 1);
+		Assert.Equal(1, battle.CurrentLevelDetails.levelID);
+		Assert.Equal("Velma", Assert.Single(battle.AllPlayers).myActorData.displayName);
+		Assert.NotNull(battle.castleHeart);
+
+		Flush();
+		Assert.Equal((energy - cost).ToString(), ServerUser("energy"));
+		Assert.StartsWith("1", ServerUser("current_chars"));
+	}
+
+	// J6 rules: Play with an empty party launches nothing; with less energy than the level costs the energy window comes up.
+	[Fact]
+	public void J6_PlayIsRefusedWithAnEmptyPartyOrTooLittleEnergy()
+	{
+		PlayerData player = NewPlayer();
+		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
+		LevelStartWindow window = Top<LevelStartWindow>();
+		int energy = player.PlayerEnergy;
+		Type("BtnAction_PlaySelectedLevel");
+		Run(() => Settled());
+		Assert.Same(window, _menu.TopMostScreen);
+		Assert.Equal(energy, player.PlayerEnergy);
+
+		LevelOneWithItsHero();
+		player.PlayerEnergy = energy = _gm.GetLevelDetails(1).energyCost - 1;
+		Type("BtnAction_PlaySelectedLevel");
+		Top<IAPEnergyInterface>();
+		Assert.Equal(energy, player.PlayerEnergy);
+		Assert.NotEqual("Main", Application.loadedLevelName);
+	}
+
+	// J9: a first play of a level shows its start cinematic: the slides (the server's) stepped by Next, the last one
+	// closes it, marked seen, and the level's battle loads.
+	[Fact]
+	public void J9_StartCinematic_SlidesSteppedByNext_MarkedSeen_ThenTheBattle()
+	{
+		PlayerData player = NewPlayer();
+		LevelOneWithItsHero();
+		Type("BtnAction_PlaySelectedLevel");
+		SlideshowInterface slideshow = Top<SlideshowInterface>();
+		Assert.False(player.HasCinematicBeenViewed(1, CinematicEventType.Start));
+		int next = 0;
+		while (_menu.TopMostScreen == slideshow)
 		{
-			EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); _console.AfterFrame(); return false; }, 100);
-			Gameplay g = gm.currentGameplay as Gameplay;
-			if (menu.TopMostScreen is SlideshowInterface && ((SlideshowInterface)menu.TopMostScreen).btnNext.interactable) _console.Type("BtnAction_NextImage");
-			_out.WriteLine(sw.ElapsedMilliseconds + " " + i + " top " + Top() + " scene " + Application.loadedLevelName + " energy " + gm.playerData.PlayerEnergy + " gp " + (g != null) + (g != null ? " running " + g.IsGameLoopRunning + " t " + Time.time + " auto " + g.IsAutoPlaying + " players " + g.AllPlayers.Length + " heart " + (g.castleHeart != null && g.castleHeart.myActor != null ? g.castleHeart.myActor.myActorData.health.ToString() : "-") : ""));
+			Run(() => _menu.TopMostScreen != slideshow || slideshow.btnNext.interactable);
+			if (_menu.TopMostScreen != slideshow)
+				break;
+			Assert.NotNull(slideshow.cinematicHolder1.GetComponent<UnityEngine.UI.Image>().sprite ?? slideshow.cinematicHolder2.GetComponent<UnityEngine.UI.Image>().sprite);
+			Type("BtnAction_NextImage", () => _menu.TopMostScreen != slideshow || !slideshow.btnNext.interactable);
+			next++;
 		}
+		Assert.Equal(GameServer.Server.CINEMATIC_IMAGES, next);
+		Assert.True(player.HasCinematicBeenViewed(1, CinematicEventType.Start));
+		Assert.Equal(1, Battle().CurrentLevelDetails.levelID);
+	}
+
+	private static RoundOverDetails Result(int pLevelID, bool pHeart, bool pDefenses, bool pTime)
+	{
+		RoundOverDetails result = new RoundOverDetails();
+		result.levelID = pLevelID;
+		result.didWin = true;
+		result.cityStarLevel = new CityStarLevel(false, pHeart, pDefenses, pTime);
+		result.charactersInRound = new PlayerCharacter[0];
+		return result;
+	}
+
+	// J8 rules: a first win of the highest level unlocks the next one, keeps its stars and pays the level-up cash and
+	// the round's rewards; a replay of a won level keeps the better stars and neither levels up nor pays the level-up cash.
+	[Fact]
+	public void J8_FirstWinLevelsUpAndPays_ReplayMergesStarsWithoutLevelUp()
+	{
+		PlayerData player = NewPlayer();
+		int hardCash = player.HardCash, softCash = player.SoftCash;
+		RoundOverDetails result = Result(1, true, false, true);
+		result.rewardSoftCash = 100;
+		result.pickupGold = 7;
+		_gm.OnLevelWin(result);
+		RoundWinWindow window = Top<RoundWinWindow>();
+		Run(() => window.btnNext.interactable);
+		Assert.Equal(2, player.PlayerLevel);
+		Assert.Equal(hardCash + GameManager.LEVEL_UP_REWARD_HARD_CASH, player.HardCash);
+		Assert.Equal(softCash + 107, player.SoftCash);
+		Assert.Equal(1 + 2 + 8, player.GetCityStarLevel(1).GetBitFlags());
+		Assert.True(player.GetCityStarLevel(2).unlocked);
+
+		hardCash = player.HardCash;
+		_gm.OnLevelWin(Result(1, true, true, false));
+		Assert.Equal(2, player.PlayerLevel);
+		Assert.Equal(hardCash, player.HardCash);
+		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
 	}
 }
