@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs J5, J6, J8 and J9 (map, level start, round result, cinematic) in the game as the program starts it, the server
+// Jobs J4, J5, J6, J8 and J9 (tutorials, map, level start, round result, cinematic) in the game as the program starts it, the server
 // stand-in in-process, the player's taps typed on the console; then the rules they rest on.
 public class BattleJobTests : GameTest
 {
@@ -66,6 +66,50 @@ public class BattleJobTests : GameTest
 	{
 		PHPRequest request = PHPConnectManager.Instance.SendRequest_GetUserOwnedItemData(_gm.playerData.PlayerID);
 		Run(() => request.isHandled);
+	}
+
+	// The active object's console name: "Name", or "Name#N" when other active objects share its name.
+	private static string ConsoleName(GameObject pObject)
+	{
+		List<GameObject> same = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == pObject.name).ToList();
+		return same.Count == 1 ? pObject.name : pObject.name + "#" + (same.IndexOf(pObject) + 1);
+	}
+
+	// J4: the heroes screen, opened the first time, runs the inventory tutorial: each step shown over the screen, stepped
+	// by the button it points at (the inventory button, the weapons tab, the free Long Bow, then its continue buttons);
+	// at its end the bow is the player's and the tutorial is saved as completed and does not start again.
+	[Fact]
+	public void J4_InventoryTutorial_StepsShownAndSteppedByTheirButtons_CompletedAndSaved()
+	{
+		PlayerData player = NewPlayer();
+		LevelOneWithItsHero();	// the tutorial dresses the archer
+		Type("BtnAction_Close");
+		Top<MetaMap2dInterface>();
+		Assert.False(player.InventoryTutorialComplete);
+		Type("BtnAction_OpenHeroMenu");
+		HeroInterface heroes = Top<HeroInterface>();
+		TutorialManager tutorials = TutorialManager.Instance;
+
+		string[] steps = { "Part1Step1", "Part1Step2", "Part1Step3", "Part1Step4", "Part1Step5" };
+		foreach (string name in steps)
+		{
+			TutorialPanel step = null;
+			Run(() => (step = UnityEngine.Object.FindObjectOfType<TutorialPanel>()) != null && step.name.StartsWith(name));
+			Assert.True(tutorials.IsTutorialActive(TutorialType.Inventory));
+			Assert.Same(heroes, _menu.TopMostScreen);
+			TutorialObjectTracker arrow = step.GetComponentInChildren<TutorialObjectTracker>();
+			if (name == "Part1Step2")
+				Type("BtnAction_SwitchToWeaponInventoryStore");	// the weapons tab: its toggle is switched on by the screen
+			else if (step.transform.Find("ContinueButton") != null)
+				Type("ContinueButton OnPointerClick");
+			else
+				Type(ConsoleName(arrow.targetGameObject) + " OnPointerClick");
+		}
+		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);	// the last step dismissed
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));	// the Long Bow, free
+		Assert.True(player.InventoryTutorialComplete);	// kept in PlayerPrefs
+		tutorials.StartTutorial(TutorialType.Inventory);
+		Assert.False(tutorials.IsTutorialActive());
 	}
 
 	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
