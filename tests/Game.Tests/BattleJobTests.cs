@@ -235,4 +235,34 @@ public class BattleJobTests : GameTest
 		Assert.Equal(hardCash, player.HardCash);
 		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
 	}
+
+	// J8 rules: a story round lost shows the lose window over the paused battle; Revive is refused without the hard cash,
+	// and with it charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
+	[Fact]
+	public void J8_LostRound_ReviveChargesItsCostOrIsRefused()
+	{
+		PlayerData player = NewPlayer();
+		player.SetCinematicAsViewed(1, CinematicEventType.Start);
+		player.SinglePlayerTutorialComplete = true;
+		LevelOneWithItsHero();
+		Type("BtnAction_PlaySelectedLevel");
+		Gameplay battle = Battle();
+		battle.EndGameRound(false);	// as when the party has fallen
+		RoundLoseWindow window = Top<RoundLoseWindow>();
+		Assert.True(battle.IsPaused);
+
+		player.HardCash = GameManager.SINGLEPLAYER_REVIVE_COST - 1;
+		Type("BtnAction_Revive");
+		Run(() => Settled());
+		Assert.Same(window, _menu.TopMostScreen);
+		Assert.Equal(GameManager.SINGLEPLAYER_REVIVE_COST - 1, player.HardCash);
+
+		player.HardCash = GameManager.SINGLEPLAYER_REVIVE_COST + 2;
+		Type("BtnAction_Revive");
+		Top<GameRoundHUD>();
+		Assert.Equal(2, player.HardCash);
+		Assert.False(battle.IsPaused);
+		Flush();
+		Assert.Equal("2", ServerUser("hard_cash"));
+	}
 }
