@@ -135,7 +135,7 @@ public class BattleJobTests : GameTest
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);	// seen on an earlier play (J9)
-		LevelStartWindow window = LevelOneWithItsHero();
+		LevelOneWithItsHero();
 		Assert.Equal(new[] { 1, 0, 0 }, player.PlayerPartyMembersID);
 		int energy = player.PlayerEnergy, cost = _gm.GetLevelDetails(1).energyCost;
 		Assert.True(cost > 0);
