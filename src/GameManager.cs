@@ -311,8 +311,14 @@ public class GameManager : UnityMathLib.Collection
 			return DateTime.MinValue;
 		if (DateTime.TryParseExact(pDateString, SQL_DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
 			return result;
-		try { return StringToDateTime(pDateString); }
+		try { return UnityMathLib.Collection.StringToDateTime(pDateString); }
 		catch (Exception) { return DateTime.MinValue; }
+	}
+
+	// A castle object's times as the server keeps them: "N/A" (never upgraded) is no time, as in the form above.
+	public static new DateTime StringToDateTime(string pDateString)
+	{
+		return StringToDateTime(pDateString, false);
 	}
 
 	// The inverse of TimeSpanToString ("hh:mm:ss"); hours may pass 23 and a fourth leading part is days.
