@@ -107,4 +107,77 @@ public class PvpJobTests : GameTest
 		Assert.Equal(gold + data.sellValue, Me.SoftCash);
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
 	}
+
+	// J13: the map's battle button pays the attack and finds another player's castle (a new player's, validated from the
+	// start) with its rooms on the battle start screen; the player's shield is dropped. A new player has no party: the
+	// attack is refused while the countdown runs.
+	[Fact]
+	public void J13_Pvp_BattleButtonPaysFindsTheOtherPlayersCastle_AttackWithoutPartyRefused()
+	{
+		int defender = StartOtherPlayer("Defender");
+		StartGame("Me");
+		int gold = Me.SoftCash;
+		int cost = GameManager.Instance.GetBattleCost();
+		Type("BtnAction_StartPVPBattle");
+		Settle(() => Menu.TopMostScreen is BattleStartInterface || Menu.TopMostScreen is ShieldWarningPopup);
+		if (Menu.TopMostScreen is ShieldWarningPopup)
+		{
+			Type("BtnAction_Continue");
+			Settle(() => Menu.TopMostScreen is BattleStartInterface);
+		}
+		Assert.Equal(gold - cost, Me.SoftCash);
+		PlayerData opponent = GameManager.Instance.OtherPlayerData[0];
+		Assert.Equal(defender, opponent.PlayerID);
+		Assert.Equal(DateTime.MinValue, Me.ShieldEndTime);
+		Assert.True(opponent.IsPlaceableDataLoaded);
+		Assert.Equal(defender, opponent.MyCastleLayout.heartRoomLayout.roomData.playerID);
+		Type("BtnAction_Attack");
+		Settle();
+		Assert.IsType<BattleStartInterface>(Menu.TopMostScreen);
+	}
+
+	// J16: the shield bought in the gem store's shield tab is paid in gems and stored on the server; it hides the castle
+	// from another player's battle button, which then finds no one.
+	[Fact]
+	public void J16_Shield_BoughtIsPaidStoredAndHidesTheCastleFromAttackers()
+	{
+		StartGame("Me");
+		int me = Me.PlayerID;
+		ShieldData shield = Singleton<DataManager>.Instance._shieldList[0];
+		int gems = Me.HardCash;
+		Type("BtnAction_GemStore");
+		Settle(() => Menu.TopMostScreen is UniversalShopInterface);
+		Type("BtnAction_TabSelected 2");
+		Settle(() => UnityEngine.Object.FindObjectOfType<ShieldShopObject>() != null);
+		Type(UnityEngine.Object.FindObjectOfType<ShieldShopObject>().name + " BtnAction_Buy");
+		Assert.Equal(gems - (int)shield.resourceCostValue, Me.HardCash);
+		Assert.InRange(Me.ShieldTimeLeft.TotalHours, shield.durationHours - 0.1, shield.durationHours);
+		Run(() => ServerUser(me)["shield_end_time"].StartsWith(DateTime.UtcNow.AddHours(shield.durationHours).ToString("yyyy-MM-dd HH")), 300);
+
+		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
+		StartGame("Attacker");
+		Type("BtnAction_StartPVPBattle");
+		int frames = 0;
+		Run(() => ++frames > 100 || Menu.TopMostScreen is BattleStartInterface);
+		Settle();
+		Assert.IsNotType<BattleStartInterface>(Menu.TopMostScreen);
+		Assert.DoesNotContain(GameManager.Instance.OtherPlayerData, p => p.PlayerID == me);
+	}
+
+	// J15: the castle builder's rank button opens the overall leaderboard, the players from the server by rank points.
+	[Fact]
+	public void J15_Ranks_RankButtonShowsTheLeaderboardByPoints()
+	{
+		int other = StartOtherPlayer("Other");
+		StartGame("Me");
+		OpenBuilder();
+		Type("BtnAction_RankClicked");
+		Settle(() => Menu.TopMostScreen is PVPBoardsWindow);
+		List<PlayerData> top = Singleton<DataManager>.Instance.TopRankedPlayersOverall;
+		Assert.Contains(top, p => p.PlayerID == other);
+		Assert.Contains(top, p => p.PlayerID == Me.PlayerID);
+		Assert.Equal(top.OrderByDescending(p => p.MPRanking).Select(p => p.PlayerID), top.Select(p => p.PlayerID));
+		Assert.Equal(Me.MPRanking.ToString(), ServerUser(Me.PlayerID)["mp_ranking"]);
+	}
 }
