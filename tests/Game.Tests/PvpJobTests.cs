@@ -108,6 +108,22 @@ public class PvpJobTests : GameTest
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
 	}
 
+	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
+	// the builder's play button without a party sends the player to the heroes screen instead of the validation round.
+	[Fact]
+	public void J11_Validation_PathCheckKeepsTheCastleValidatedOnTheServer_PlayWithoutPartyOpensTheHeroes()
+	{
+		StartGame("Me");
+		MapEditorInterface builder = OpenBuilder();
+		BuyAndPlace(builder, "Cannon-01(Clone)", 44);
+		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
+		Assert.True(Me.IsCastleValidated);
+		Assert.Equal("1", ServerUser(Me.PlayerID)["is_castle_validated"]);
+
+		Type("BtnAction_Play");
+		Settle(() => Menu.TopMostScreen is HeroInterface);
+	}
+
 	// J13: the map's battle button pays the attack and finds another player's castle (a new player's, validated from the
 	// start) with its rooms on the battle start screen; the player's shield is dropped. A new player has no party: the
 	// attack is refused while the countdown runs.
