@@ -80,7 +80,7 @@ public class PlayerConsole
 		IEnumerable<string> buttons = pScreen.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
 			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">").Distinct();
-		Console.WriteLine("  buttons: " + string.Join(", ", buttons));
+		Console.WriteLine("  buttons: " + (buttons.Any() ? string.Join(", ", buttons) : "none"));
 		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
 		if (fields.Any())
 			Console.WriteLine("  fields: " + string.Join(", ", fields));
@@ -101,6 +101,15 @@ public class PlayerConsole
 			_touch = Touch(words[1], words[words.Length - 1]);
 			if (!_touch.MoveNext())
 				_touch = null;
+			return;
+		}
+		Button button = words.Length == 1 && pTop != null ? WiredButton(pTop, words[0]) : null;
+		if (button != null)
+		{
+			if (button.IsInteractable())
+				button.OnPointerClick(null);
+			else
+				Console.WriteLine("host: " + button.name + " is not interactable");
 			return;
 		}
 		if (pTop != null && FindMethod(pTop.gameObject, words[0]) != null)
@@ -130,6 +139,13 @@ public class PlayerConsole
 		if (go == null)
 			Console.WriteLine("host: no button or active object " + pName);
 		return go;
+	}
+
+	// The screen's active button whose inspector call is that method: pressing it lets all that listens to it (a tutorial step) hear it.
+	static Button WiredButton(Panel pTop, string pMethod)
+	{
+		return pTop.GetComponentsInChildren<Button>().FirstOrDefault(b =>
+			Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Any(i => b.onClick.GetPersistentMethodName(i) == pMethod));
 	}
 
 	// A method that SendMessage would call: of one of the object's scripts, with at most one parameter.

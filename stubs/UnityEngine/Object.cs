@@ -174,7 +174,13 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object o) { Object m; return map.TryGetValue(o, out m) ? m : o; }
-            if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType(), true);
+            if (v is Events.UnityEventBase ev)
+            {
+                var copyEvent = (Events.UnityEventBase)Activator.CreateInstance(v.GetType(), true);
+                foreach (var call in ev.m_Persistent)
+                    copyEvent.m_Persistent.Add(new KeyValuePair<Component, string>(map.TryGetValue(call.Key, out Object m) ? (Component)m : call.Key, call.Value));
+                return copyEvent;
+            }
             Type t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || depth > 7) return v;
             if (v is Array a)
@@ -191,7 +197,7 @@ namespace UnityEngine
             }
             if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
                 return Activator.CreateInstance(t, v);
-            if (t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return v;
+            if ((t.IsValueType && t.Assembly == typeof(Object).Assembly) || !t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return v;	// a game's serializable struct is copied field by field below
             object copy;
             try { copy = Activator.CreateInstance(t, true); } catch { return v; }
             CopyFields(v, copy, map, depth + 1);
