@@ -196,4 +196,34 @@ public class PvpJobTests : GameTest
 		Assert.Equal(top.OrderByDescending(p => p.MPRanking).Select(p => p.PlayerID), top.Select(p => p.PlayerID));
 		Assert.Equal(Me.MPRanking.ToString(), ServerUser(Me.PlayerID)["mp_ranking"]);
 	}
+
+	// J32: the options' level editor opens a level in the developer castle builder; a cannon placed there and the builder's
+	// done button upload the level's layout to the server.
+	[Fact]
+	public void J32_LevelEditor_PlacedCannonIsInTheLayoutUploadedToTheServer()
+	{
+		StartGame("Me");
+		Type("BtnAction_OpenOptions");
+		Settle(() => Menu.TopMostScreen is OptionsWindow);
+		Type("BtnAction_LevelEditor");
+		Settle(() => UnityEngine.Object.FindObjectOfType<LevelEditorLevelSelectLevelObject>() != null);
+		Type(UnityEngine.Object.FindObjectOfType<LevelEditorLevelSelectLevelObject>().name + " BtnAction_SelectLevel");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface && UnityEngine.Object.FindObjectOfType<DevCastleBuilder>() != null);
+		MapEditorInterface builder = (MapEditorInterface)Menu.TopMostScreen;
+		Assert.IsNotType<PlayerCastleBuilder>(builder.castleBuilderScript);
+		int before = builder.castleBuilderScript.CurrentLayout.heartRoomLayout.roomObjects.Count;
+		PlaceableObject cannon = BuyAndPlace(builder, "Cannon-01(Clone)", 44);
+		Assert.Equal(before + 1, builder.castleBuilderScript.CurrentLayout.heartRoomLayout.roomObjects.Count);
+		Type("BtnAction_Done");
+		Settle(() => Menu.TopMostScreen is UIConfirmWindowControl);
+		Type("BtnAction_Accept");
+		object calls = typeof(GameServer.Server).GetField("_calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
+		MethodInfo uploaded = calls.GetType().GetMethod("UploadedLayout");
+		Run(() => uploaded.Invoke(calls, new object[] { "XMLCastleLayout_1.xml" }) != null, 600);
+		string xml = System.Text.Encoding.UTF8.GetString((byte[])uploaded.Invoke(calls, new object[] { "XMLCastleLayout_1.xml" }));
+		string heartRoom = xml.Substring(xml.IndexOf("<RoomTileID>45</RoomTileID>"));
+		heartRoom = heartRoom.Substring(0, heartRoom.IndexOf("</AllPlaceableObjects>"));
+		Assert.Equal(before + 1, heartRoom.Split("<PlaceableObject>").Length - 1);
+		Assert.Contains("<CurrentTileID>" + cannon.PlaceableObjData.currentTileID + "</CurrentTileID>", heartRoom);
+	}
 }
