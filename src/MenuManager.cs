@@ -1110,6 +1110,8 @@ public class MenuManager : Singleton<MenuManager>
 
 		Singleton<GameManager>.Instance.SpawnCharacterForMenu(pPlayerData, pCharData, heroPreviewStage.heroSpawnPoint, pRotation, pScale, delegate(BaseCharacter pCharacter)
 		{
+			if (pCharacter.GetComponent<RotateThrow>() == null)
+				pCharacter.gameObject.AddComponent<RotateThrow>();	// the preview hero spins under the finger (HeroInterface switches it)
 			if (heroPreviewStage != null)
 				heroPreviewStage.SetNewHero(pCharacter);
 			if (pOnLoaded != null)

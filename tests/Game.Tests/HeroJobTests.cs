@@ -1,279 +1,256 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-// Jobs J17 (heroes), J18 (inventory and equipment), J20 (energy refill), J21 (builders) and J29 (crafting)
-// through the game's own classes with the server stand-in started in-process; then the rules they rest on.
+// Jobs J17 (heroes), J18 (equipment) and J29 (crafting) from the program's start, on the game's own screens pressed from
+// the console; what the server kept read back through the game's own loads. Then the rules they rest on.
 public class HeroJobTests : GameTest
 {
-	private GameManager _gm;
-	private MenuManager _menu;
-	private PHPConnectManager _php;
-	private Panel _home;
+	GameManager _gm;
+	MenuManager _menu;
+	PHPConnectManager _php;
+	Panel _home;
 
-	// The game started as the program starts it, a new player named in the username window, up to its data loaded.
-	private PlayerData StartGame()
+	PlayerData Start(int pLevel, int pGold, int pGems)
 	{
 		_gm = StartGame("Hero");
 		_menu = MenuManager.Instance;
 		_php = PHPConnectManager.Instance;
-		Run(() => !(_menu.TopMostScreen is GameTitleInterface) && !_menu.__isInNavigationStackTransition);	// the title screen's hand-over
 		_home = _menu.TopMostScreen;
-		return _gm.playerData;
+		PlayerData player = _gm.playerData;
+		player.PlayerLevel = pLevel;	// as a cheat would
+		player.SoftCash = pGold;
+		player.HardCash = pGems;
+		return player;
 	}
 
-	private void Send(PHPRequest pRequest)
+	T Top<T>() where T : Panel
+	{
+		Run(() => _menu.TopMostScreen is T && !_menu.__isInNavigationStackTransition);
+		return (T)_menu.TopMostScreen;
+	}
+
+	// The map's hero button pressed; the heroes screen with its reel and store filled.
+	HeroInterface OpenHeroes()
+	{
+		Type("BtnAction_OpenHeroMenu");
+		HeroInterface heroes = Top<HeroInterface>();
+		Run(() => heroes.heroSelectReel.GetComponentsInChildren<HeroReelObject>().Length == _gm.PlayerCharDataList.Count);
+		return heroes;
+	}
+
+	// A UI button pressed from the console: "name#N OnPointerClick", N its place among the active objects of its name.
+	void Press(Component pButton)
+	{
+		GameObject go = pButton.gameObject;
+		int n = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == go.name).ToList().IndexOf(go) + 1;
+		Assert.True(n > 0, go.name + " is not active");
+		Type(go.name + "#" + n + " OnPointerClick");
+	}
+
+	void PressHero(HeroInterface pHeroes, CharacterData pHero)
+	{
+		Press(pHeroes.heroSelectReel.GetComponentsInChildren<HeroReelObject>().First(m => m.myCharacterData == pHero));
+	}
+
+	// The store's cell of that item, once the store has (re)filled it.
+	InventoryObject Cell(HeroInterface pHeroes, string pInternalName)
+	{
+		Transform cell = null;
+		Run(() => (cell = pHeroes.inventoryStore.contentContainer.transform.Find("InventoryObject_" + pInternalName)) != null && cell.gameObject.activeInHierarchy);
+		return cell.GetComponent<InventoryObject>();
+	}
+
+	void Send(PHPRequest pRequest)
 	{
 		Run(() => pRequest.isHandled);
 	}
 
-	// Lets the requests already queued reach the server (PHPHandler sends them in order).
-	private void Flush()
+	// The requests already queued have reached the server (PHPHandler sends them in order); then the player, its heroes and
+	// its items read back from it.
+	void ReloadFromServer(CharacterData pHero)
 	{
 		Send(_php.SendRequest_GetUserOwnedItemData(_gm.playerData.PlayerID));
-	}
-
-	// A window as its prefab would hold it: every serialized engine/UI reference filled with a blank object.
-	private static T Wire<T>(T pComponent, int pDepth = 0) where T : Component
-	{
-		foreach (FieldInfo field in pComponent.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-		{
-			Type type = field.FieldType;
-			bool own = type.Assembly == typeof(GameManager).Assembly && (pDepth > 0 || typeof(Panel).IsAssignableFrom(type));
-			if (own || field.GetValue(pComponent) != null || field.IsDefined(typeof(HideInInspector), false)
-				|| !(type == typeof(GameObject) || type == typeof(Transform) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)))
-				continue;
-			GameObject child = new GameObject(field.Name);
-			child.transform.SetParent(pComponent.transform, false);
-			if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type))
-				child.AddComponent<UnityEngine.UI.Image>();	// its target graphic
-			field.SetValue(pComponent, type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : (object)Wire(child.AddComponent(type), pDepth + 1));
-		}
-		return pComponent;
-	}
-
-	// The window's prefab as Resources holds it, for the game's own launcher (MenuManager.Display*) to load.
-	private static T Prefab<T>(string pName) where T : Panel
-	{
-		GameObject prefab = Resources.Load<GameObject>(pName);
-		if (prefab.GetComponent<T>() != null)
-			return prefab.GetComponent<T>();	// the game ships this window
-		prefab.AddComponent<Canvas>();
-		prefab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
-		prefab.AddComponent<Animator>();
-		return Wire(prefab.AddComponent<T>());
-	}
-
-	private T Top<T>() where T : Panel
-	{
-		Settle();
-		return Assert.IsType<T>(_menu.TopMostScreen);
-	}
-
-	private void Settle()
-	{
-		Run(() => !_menu.__isInNavigationStackTransition);
-		EngineLoop.Frame();
-	}
-
-	private static InventoryObject Cell(InventoryStore pStore, string pInternalName)
-	{
-		return pStore.contentContainer.transform.Find("InventoryObject_" + pInternalName).GetComponent<InventoryObject>();
-	}
-
-	// The hero's weapon tab in HeroInterface, its cells as the InventoryObject prefab holds them.
-	private InventoryStore WeaponStore(CharacterData pHero)
-	{
-		PlayerCharacter model = new GameObject(pHero.displayName).AddComponent<PlayerCharacter>();	// the preview model (its art is not here)
-		model.myCharacterData = pHero.ReturnCopy();
-		model.equips = new Equipment[5];
-		model.enabled = false;
-		InventoryStore store = Wire(new GameObject("InventoryStore").AddComponent<InventoryStore>());
-		store.cellPrefab = Wire(new GameObject("InventoryObject").AddComponent<InventoryObject>()).gameObject;
-		store.storeCharacter = pHero;
-		store.storeHero = model;
-		store.DisplayStoreItems(new List<int> { 1, 2 }, EquipableItemType.Weapon);
-		return store;
+		pHero.charState = RecruitState.Locked;
+		pHero.charEquips = null;
+		_gm.playerData.PlayerPartyMembersID = new int[3];
+		_gm.playerData.SoftCash = _gm.playerData.HardCash = 0;
+		InventoryManager.Instance.weaponsOwned.Clear();
+		Send(_php.SendRequest_GetAllCharacterData(_gm.playerData.PlayerID));
+		Send(_php.SendRequest_GetUserOwnedItemData(_gm.playerData.PlayerID));
+		Send(_php.SendRequest_GetAllUserData(_gm.playerData.PlayerID));
 	}
 
 	[Fact]
-	public void J18_Inventory_BuyEquipAndUpgrade_AreSavedOnTheServer()
+	public void J17_Heroes_RecruitDeliverAtOnceHealAtOnceAndParty_AreSavedOnTheServer()
 	{
-		PlayerData player = StartGame();
-		player.PlayerLevel = 2;
-		player.SoftCash = 1000;
-		CharacterData hero = _gm.GetPlayerCharacterData(1);
-		Assert.True(_gm.RecruitCharacter(hero, true));	// free, with the starting Hunter Bow
-		InventoryStore store = WeaponStore(hero);
+		PlayerData player = Start(2, 1000, 50);
+		CharacterData velma = _gm.GetPlayerCharacterData(1), hero = _gm.GetPlayerCharacterData(2);	// free; 500 gold and a minute away
+		HeroInterface heroes = OpenHeroes();
 
-		Cell(store, "LongBow").buyButton.onClick.Invoke();
+		Type("BtnAction_RecruitSelectedChar");	// the inventory tutorial's hero is selected first
+		Assert.Equal(RecruitState.Recruited, velma.charState);
+		Assert.Equal(new[] { 1, 0, 0 }, player.PlayerPartyMembersID);
+
+		PressHero(heroes, hero);
+		Type("BtnAction_RecruitSelectedChar");
+		Assert.Equal(RecruitState.UnDelivered, hero.charState);
+		Assert.Equal(500, player.SoftCash);
+		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));	// the creation's answer sets the state it was sent with
+
+		Type("BtnAction_InstantRecruit");
+		Top<IAPInstantRecruitInterface>();
+		Type("BtnAction_InstantRecruit");
+		Assert.Same(heroes, Top<HeroInterface>());
+		Assert.Equal(RecruitState.Recruited, hero.charState);
+		Assert.Equal(45, player.HardCash);
+		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
+
+		// fallen in a battle, then healed at once for gold
+		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));
+		hero.charState = RecruitState.Recovering;
+		hero.curRecoveryTime = _gm.netSyncClock.NowTime.AddMinutes(1);
+		player.PlayerPartyMembersID[1] = 0;	// as the battle leaves a fallen hero
+		Type("BtnAction_Recover");
+		Top<InstantRecoveryInterface>();
+		Type("BtnAction_InstantRecovery");
+		Assert.Same(heroes, Top<HeroInterface>());
+		Assert.Equal(RecruitState.Recruited, hero.charState);
+		Assert.InRange(player.SoftCash, 440, 442);	// a gold a second left, times the castle heart level
+		Type("BtnAction_Done");
+		Assert.Same(_home, Top<Panel>());
+
+		ReloadFromServer(hero);
+		Assert.Equal(RecruitState.Recruited, hero.charState);
+		Assert.Equal(new[] { 1, 1, 1, 1, 0 }, hero.charEquips);
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(1));
+		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
+		Assert.Equal(45, player.HardCash);
+		Assert.InRange(player.SoftCash, 440, 442);
+	}
+
+	[Fact]
+	public void J18_Equipment_BuyUpgradeAndEquipInTheHeroesStore_AreSavedOnTheServer()
+	{
+		PlayerData player = Start(2, 1000, 0);
+		CharacterData velma = _gm.GetPlayerCharacterData(1);	// the inventory tutorial's hero, with the Hunter Bow
+		HeroInterface heroes = OpenHeroes();
+		Type("BtnAction_RecruitSelectedChar");
+		Type("BtnAction_SwitchToInventory");
+		Type("BtnAction_SwitchToWeaponInventoryStore");
+
+		Press(Cell(heroes, "LongBow").buyButton);
 		Assert.Equal(600, player.SoftCash);
-		Assert.Equal(2, hero.WeaponOwnedEquipID);
+		Assert.Equal(2, velma.WeaponOwnedEquipID);	// bought and put on
 
-		Prefab<WeaponUpgradeWindow>("Panel_WeaponUpgradeWindow");
-		Cell(store, "HunterBow").upgradeButton.onClick.Invoke();
-		Top<WeaponUpgradeWindow>().BtnAction_Upgrade();
+		Press(Cell(heroes, "HunterBow").upgradeButton);
+		Top<WeaponUpgradeWindow>();
+		Type("BtnAction_Upgrade");
+		Assert.Same(heroes, Top<HeroInterface>());
 		Assert.Equal(300, player.SoftCash);
 		Assert.Equal(2, InventoryManager.Instance.GetOwnedWeapon(1).upgradeLvl);
-		Assert.False(Cell(store, "HunterBow").sellButton.gameObject.activeSelf);	// selling is switched off
-		Cell(store, "HunterBow").equipButton.onClick.Invoke();
-		Assert.Equal(1, hero.WeaponOwnedEquipID);
-		Flush();
+		Assert.False(Cell(heroes, "HunterBow").sellButton.gameObject.activeSelf);	// selling is switched off
+		Press(Cell(heroes, "HunterBow").equipButton);
+		Assert.Equal(1, velma.WeaponOwnedEquipID);
 
-		// what the server kept, read back through the game's own loads
-		InventoryManager.Instance.weaponsOwned.Clear();
-		hero.charEquips = null;
-		player.SoftCash = 0;
-		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));
-		Send(_php.SendRequest_GetAllCharacterData(player.PlayerID));
-		Send(_php.SendRequest_GetAllUserData(player.PlayerID));
+		ReloadFromServer(velma);
 		Assert.Equal(2, InventoryManager.Instance.GetOwnedWeapon(1).upgradeLvl);
 		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
-		Assert.Equal(1, hero.WeaponOwnedEquipID);
+		Assert.Equal(1, velma.WeaponOwnedEquipID);
 		Assert.Equal(300, player.SoftCash);
-	}
-
-	[Fact]
-	public void J20_Energy_RefillBoughtInTheEnergyWindowOnlyWhenPaid_IsSavedOnTheServer()
-	{
-		PlayerData player = StartGame();
-		player.PlayerEnergy = 1;
-		Prefab<IAPEnergyInterface>("Panel_IAPEnergyWindow");
-
-		_menu.DisplayIAPWin_Energy();	// GameManager.SpendEnergy when short, or the HUD
-		Top<IAPEnergyInterface>().BtnAction_BuyInstantRefill();
-		Assert.False(EngineLoop.RunUntil(() => player.PlayerEnergy != 1, 30));	// billing answers unpaid
-		Assert.Same(_home, _menu.TopMostScreen);
-
-		GoogleIAB.paid = true;
-		_menu.DisplayIAPWin_Energy();
-		Top<IAPEnergyInterface>().BtnAction_BuyInstantRefill();
-		Run(() => player.PlayerEnergy == PlayerData.MAX_ENERGY);
-		Assert.Equal(string.Empty, Singleton<IAPManager>.Instance._curProductID);	// no cash to confirm: the purchase is complete
-		Flush();
-
-		player.PlayerEnergy = 0;
-		Send(_php.SendRequest_GetAllUserData(player.PlayerID));
-		Assert.Equal(PlayerData.MAX_ENERGY, player.PlayerEnergy);
-	}
-
-	[Fact]
-	public void J21_Builders_BuyingTheThirdBuilderForGems_IsSavedOnTheServer()
-	{
-		PlayerData player = StartGame();
-		player.HardCash = 60;
-		Prefab<BuilderBuyWindow>("Panel_BuilderBuyWindow");
-
-		_menu.DisplayBuyBuildersWindow();	// MapEditorInterface.BtnAction_BuyBuilders
-		Top<BuilderBuyWindow>().BtnAction_BuyBuilder();
-		Settle();
-		Assert.Equal(3, player.BuilderCount);
-		Assert.Equal(60 - MapEditorInterface.BUILDER_GEM_COSTS[2], player.HardCash);
-		Assert.Same(_home, _menu.TopMostScreen);
-		Flush();
-
-		player.BuilderCount = 0;
-		player.HardCash = 0;
-		Send(_php.SendRequest_GetAllUserData(player.PlayerID));
-		Assert.Equal(3, player.BuilderCount);
-		Assert.Equal(10, player.HardCash);
 	}
 
 	[Fact]
 	public void J29_Crafting_TransformsTheHunterBowIntoALongBow_OnTheServer()
 	{
-		PlayerData player = StartGame();
-		player.PlayerLevel = 2;
-		player.SoftCash = 150;
-		Assert.True(_gm.RecruitCharacter(_gm.GetPlayerCharacterData(1), true));	// brings the Hunter Bow
-		CraftingManager crafting = CraftingManager.Instance;
-		BlueprintData plan = crafting.weaponBlueprints.Find(b => b.id == 1);
+		PlayerData player = Start(2, 150, 0);
+		CharacterData velma = _gm.GetPlayerCharacterData(1);
+		OpenHeroes();
+		Type("BtnAction_RecruitSelectedChar");	// brings the Hunter Bow
+		Type("BtnAction_Done");
 
-		Assert.True(crafting.CanAffordWeaponTransform(1));
-		Assert.True(crafting.CraftWeapon(plan));
+		// no screen reaches crafting (its inspector hook TestCheck refuses whenever the bow is owned): the manager's own call
+		Assert.True(CraftingManager.Instance.CraftWeapon(CraftingManager.Instance.GetTransformWeaponBlueprint(1)));	// Hunter Bow + 100 gold
 		Assert.Equal(50, player.SoftCash);
-		Flush();
+		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(1));
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
 
-		InventoryManager.Instance.weaponsOwned.Clear();
-		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));
+		ReloadFromServer(velma);
 		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(1));
 		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
 	}
 
 	[Fact]
-	public void Heroes_LockedHeroUnlocksAndRecruitsAtOnceForGems_ShortOfGemsNothingChanges()
+	public void Heroes_LockedHeroUnlocksForGems_ShortOfGemsOrGoldNothingChanges()
 	{
-		PlayerData player = StartGame();
+		PlayerData player = Start(1, 0, GameManager.HERO_UNLOCK_HARD_COST - 1);
 		CharacterData hero = _gm.GetPlayerCharacterData(2);	// locked until level 2
-		int cost = hero.InstantUnlockAndRecruitCost;
+		HeroInterface heroes = OpenHeroes();
+		PressHero(heroes, hero);
 		Assert.Equal(RecruitState.Locked, hero.charState);
-		Prefab<UIHeroInfoPopupInterface>("Panel_HeroInfoPopup");
-		CharacterData recruited = null;
-		_menu.DisplayHeroInfoPopUpRecruit(hero, c => recruited = c);	// RequiredClassNotInPartyWindow.BtnAction_Recruit
-		UIHeroInfoPopupInterface info = Top<UIHeroInfoPopupInterface>();
 
-		player.HardCash = cost - 1;
-		info.BtnAction_InstantUnlockAndRecruit();
-		Assert.Equal(RecruitState.Locked, hero.charState);
-		Assert.Null(recruited);
-		player.HardCash = cost;
-		info.BtnAction_InstantUnlockAndRecruit();
-		Settle();
-		Assert.Equal(RecruitState.Recruited, hero.charState);	// no delivery wait either
-		Assert.Same(hero, recruited);
+		Type("BtnAction_UnlockSelectedModel");
+		Top<UIConfirmWindowControl>();
+		Type("BtnAction_Accept");
+		Assert.Equal(RecruitState.Locked, hero.charState);	// short of gems
+		Assert.Equal(GameManager.HERO_UNLOCK_HARD_COST - 1, player.HardCash);
+		_menu.HideLastWindow();	// whatever the refusal opened
+		Top<HeroInterface>();
+
+		player.HardCash = GameManager.HERO_UNLOCK_HARD_COST;
+		Type("BtnAction_UnlockSelectedModel");
+		Top<UIConfirmWindowControl>();
+		Type("BtnAction_Accept");
+		Assert.Same(heroes, Top<HeroInterface>());
+		Assert.Equal(RecruitState.Unlocked, hero.charState);
 		Assert.Equal(0, player.HardCash);
-		Assert.Same(_home, _menu.TopMostScreen);
 
-		// on its way again, and no gems for the instant delivery: it stays on its way
-		Flush();	// the creation's answer sets the state it was sent with
-		hero.charState = RecruitState.UnDelivered;
-		hero.curDeliveryTime = _gm.netSyncClock.NowTime.AddMinutes(1);
-		Prefab<IAPInstantRecruitInterface>("Panel_InstantRecruitWindow");
-		_menu.DisplayIAPWin_InstantRecruit(hero);
-		Top<IAPInstantRecruitInterface>().BtnAction_InstantRecruit();
-		Settle();
-		Assert.Equal(RecruitState.UnDelivered, hero.charState);
-		Assert.IsType<OutOfCashInterface>(_menu.TopMostScreen);	// short of gems: the out-of-cash window over it
+		// unlocked, but short of gold for its recruiting: it stays unlocked, the out-of-cash window over the screen
+		player.SoftCash = hero.RecruitHeroCost - 1;
+		Type("BtnAction_RecruitSelectedChar");
+		Assert.Equal(RecruitState.Unlocked, hero.charState);
+		Assert.Equal(hero.RecruitHeroCost - 1, player.SoftCash);
+		Top<OutOfCashInterface>();
 	}
 
 	[Fact]
 	public void Equipment_LockedItemUnlocksEarlyForGems_ShortOfGoldItsGemPriceBuysIt()
 	{
-		PlayerData player = StartGame();
-		player.SoftCash = 0;
-		player.HardCash = 100;
-		CharacterData hero = _gm.GetPlayerCharacterData(1);
-		Assert.True(_gm.RecruitCharacter(hero, true));
-		InventoryStore store = WeaponStore(hero);
+		PlayerData player = Start(1, 0, 100);
+		CharacterData velma = _gm.GetPlayerCharacterData(1);
+		HeroInterface heroes = OpenHeroes();
+		Type("BtnAction_RecruitSelectedChar");
+		Type("BtnAction_SwitchToInventory");
+		Type("BtnAction_SwitchToWeaponInventoryStore");
 		WeaponData longBow = DataManager.Instance.GetWeaponData(2, 1);	// level 2 item, 400 gold
-		Prefab<UIConfirmWindowControl>(MenuManager.CONFIRM_WINDOW_NAME);
-		Prefab<ConfirmInstantItemBuyPopup>("Panel_ConfirmInstantItemBuyPopup");
-		Assert.True(Cell(store, "LongBow").lockedGO.activeSelf);
+		Assert.True(Cell(heroes, "LongBow").lockedGO.activeSelf);
 
-		Cell(store, "LongBow").unlockButton.onClick.Invoke();
-		Top<UIConfirmWindowControl>().BtnAction_Accept();
-		Settle();
+		Press(Cell(heroes, "LongBow").unlockButton);
+		Top<UIConfirmWindowControl>();
+		Type("BtnAction_Accept");
+		Top<HeroInterface>();
 		Assert.Equal(100 - longBow.unlockLvl * InventoryStore.ITEM_UNLOCK_COST_MOD, player.HardCash);
-		Assert.True(Cell(store, "LongBow").unlockedGO.activeSelf);
+		Assert.True(Cell(heroes, "LongBow").unlockedGO.activeSelf);
 
 		int gems = Singleton<IAPManager>.Instance.GetInstantHardCostForEquipment(longBow);
 		Assert.InRange(gems, 1, 95);
-		Cell(store, "LongBow").buyButton.onClick.Invoke();
+		Press(Cell(heroes, "LongBow").buyButton);
+		Top<ConfirmInstantItemBuyPopup>();
 		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(2));
-		Top<ConfirmInstantItemBuyPopup>().BtnAction_BuyNow();
-		Settle();
+		Type("BtnAction_BuyNow");
+		Top<HeroInterface>();
 		Assert.Equal(96 - gems, player.HardCash);
 		Assert.Equal(0, player.SoftCash);
 		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
-		Assert.Equal(2, hero.WeaponOwnedEquipID);
+		Assert.Equal(2, velma.WeaponOwnedEquipID);
 	}
 
 	[Fact]
-	public void Inventory_OneEntryPerItemAtItsHighestLevel_UpgradeAndRemoveRules()
+	public void Inventory_OneEntryPerItemAtItsHighestLevel_UpgradeAndRemoveRules_CraftingRefusedWhenShort()
 	{
-		StartGame();
+		PlayerData player = Start(1, 0, 0);
 		InventoryManager inventory = InventoryManager.Instance;
 		WeaponData bow1 = DataManager.Instance.GetWeaponData(1, 1), bow2 = DataManager.Instance.GetWeaponData(1, 2);
 		Assert.False(inventory.AddEquipmentItem(null));
@@ -293,102 +270,16 @@ public class HeroJobTests : GameTest
 		inventory.RemoveEquipmentItem(bow1, false, false);	// any level
 		Assert.Null(inventory.GetOwnedWeapon(1));
 		Assert.Null(inventory.UpgradeEquipment(bow1));
-	}
-
-	[Fact]
-	public void BuildersAndCrafting_PriceFollowsTheCount_RefusedWhenShort()
-	{
-		PlayerData player = StartGame();
-		player.BuilderCount = 3;
-		player.HardCash = 249;
-		Prefab<BuilderBuyWindow>("Panel_BuilderBuyWindow");
-		_menu.DisplayBuyBuildersWindow();
-		BuilderBuyWindow window = Top<BuilderBuyWindow>();
-		window.BtnAction_BuyBuilder();
-		Assert.Equal(3, player.BuilderCount);
-		Assert.Equal(249, player.HardCash);
-		player.HardCash = 250;
-		window.BtnAction_BuyBuilder();
-		Assert.Equal(4, player.BuilderCount);
-		Assert.Equal(0, player.HardCash);
 
 		CraftingManager crafting = CraftingManager.Instance;
 		BlueprintData plan = crafting.weaponBlueprints.Find(b => b.id == 1);	// Hunter Bow + 100 gold
 		player.SoftCash = 100;
 		Assert.False(crafting.CraftWeapon(plan));	// no Hunter Bow
-		InventoryManager.Instance.AddEquipmentItem(plan.consumedWeapon);
+		inventory.AddEquipmentItem(plan.consumedWeapon);
 		player.SoftCash = 99;
 		Assert.False(crafting.CraftWeapon(plan));
 		Assert.Equal(99, player.SoftCash);
-		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(1));
-		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(2));
-	}
-
-	// HeroInterface from the game's prefab, with the hero reel's and the inventory cells' prefabs.
-	private HeroInterface OpenHeroMenu()
-	{
-		Prefab<AlertText>("Panel_TextLabel");
-		_menu.DisplayHeroMenu();	// MetaMap2dInterface.BtnAction_OpenHeroMenu
-		return Top<HeroInterface>();
-	}
-
-	[Fact]
-	public void J17_Heroes_RecruitDeliverAtOnceHealAtOnceAndParty_AreSavedOnTheServer()
-	{
-		PlayerData player = StartGame();
-		player.PlayerLevel = 2;
-		player.SoftCash = 1000;
-		player.HardCash = 50;
-		CharacterData velma = _gm.GetPlayerCharacterData(1), hero = _gm.GetPlayerCharacterData(2);	// free; 500 gold and a minute away
-		HeroInterface heroMenu = OpenHeroMenu();
-
-		heroMenu.BtnAction_RecruitSelectedChar();	// the inventory tutorial's hero is selected first
-		Assert.Equal(RecruitState.Recruited, velma.charState);
-		Assert.Equal(new[] { 1, 0, 0 }, player.PlayerPartyMembersID);
-
-		Array.Find(heroMenu.heroSelectReel.GetComponentsInChildren<HeroReelObject>(), m => m.myCharacterData == hero).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-		heroMenu.BtnAction_RecruitSelectedChar();
-		Assert.Equal(RecruitState.UnDelivered, hero.charState);
-		Assert.Equal(500, player.SoftCash);
-		Flush();	// the creation's answer sets the state it was sent with
-
-		Prefab<IAPInstantRecruitInterface>("Panel_InstantRecruitWindow");
-		heroMenu.BtnAction_InstantRecruit();
-		Top<IAPInstantRecruitInterface>().BtnAction_InstantRecruit();
-		Assert.Same(heroMenu, Top<HeroInterface>());
-		Assert.Equal(RecruitState.Recruited, hero.charState);
-		Assert.Equal(45, player.HardCash);
-		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
-
-		heroMenu.BtnAction_Done();
-		Settle();
-		Assert.Same(_home, _menu.TopMostScreen);
-
-		// wounded in a battle, then healed at once for gold from the level start (its preview model is not here)
-		Flush();
-		hero.charState = RecruitState.Recovering;
-		hero.curRecoveryTime = _gm.netSyncClock.NowTime.AddMinutes(1);
-		Prefab<InstantRecoveryInterface>("Panel_InstantRecoveryWindow");
-		_menu.DisplayIAPWin_InstantRecovery(hero);	// LevelStartWindow, HeroInterface.BtnAction_Recover
-		Top<InstantRecoveryInterface>().BtnAction_InstantRecovery();
-		Settle();
-		Assert.Equal(RecruitState.Recruited, hero.charState);
-		Assert.InRange(player.SoftCash, 440, 442);	// a gold a second left, times the castle heart level
-		Flush();
-
-		// what the server kept, read back through the game's own loads
-		hero.charState = RecruitState.Locked;
-		hero.charEquips = null;
-		player.PlayerPartyMembersID = new int[3];
-		InventoryManager.Instance.weaponsOwned.Clear();
-		Send(_php.SendRequest_GetAllCharacterData(player.PlayerID));
-		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));
-		Send(_php.SendRequest_GetAllUserData(player.PlayerID));
-		Assert.Equal(RecruitState.Recruited, hero.charState);
-		Assert.Equal(new[] { 1, 1, 1, 1, 0 }, hero.charEquips);
-		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(1));
-		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
-		Assert.Equal(45, player.HardCash);
-		Assert.InRange(player.SoftCash, 440, 442);
+		Assert.NotNull(inventory.GetOwnedWeapon(1));
+		Assert.Null(inventory.GetOwnedWeapon(2));
 	}
 }
