@@ -146,9 +146,9 @@ public class GameManager : UnityMathLib.Collection
 		ExpansionPackManager expansionPackManager = Singleton<ExpansionPackManager>.Instance;
 		expansionPackManager.BuildHeroContentDataList(Singleton<DataManager>.Instance.HeroDataList);
 		expansionPackManager.BuildZoneContentDataList(Singleton<DataManager>.Instance._levelDetailsList, Singleton<DataManager>.Instance._monsterCharDataList);
-		yield return StartCoroutine(expansionPackManager.__CacheBinaryExpansion(FindObjectOfType<GameTitleInterface>()));
-
 		bool isNewPlayer = playerData.Initialize(Singleton<DataManager>.Instance._levelDetailsList.Count);
+		// after the player's prefs are read: a new device's player clears them all, with the base packs' marks
+		yield return StartCoroutine(expansionPackManager.__CacheBinaryExpansion(FindObjectOfType<GameTitleInterface>()));
 		Log.Instance.Add("GameManager: player data initialized, new player: " + isNewPlayer);
 		Singleton<TutorialManager>.Instance.Initialize();
 

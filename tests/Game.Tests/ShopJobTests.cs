@@ -1,0 +1,317 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon.Chat;
+using UnityEngine;
+using Xunit;
+
+// Jobs J19-J25 and J28 (shop and in-app purchase, energy, builders, achievements, daily bonus, spin island, chat, expansion
+// packs) from the program's start, on the game's own screens pressed from the console; what the server kept read back
+// through the game's own loads. Then the rules they rest on.
+public class ShopJobTests : GameTest
+{
+	GameManager _gm;
+	MenuManager _menu;
+	PlayerData _player;
+
+	public ShopJobTests()
+	{
+		PlayerPrefs.DeleteAll();
+	}
+
+	// The game started; the map on top.
+	PlayerData Start(int pLevel = 1, int pGold = 0, int pGems = 0)
+	{
+		_gm = StartGame("Shopper");
+		_menu = MenuManager.Instance;
+		_player = _gm.playerData;
+		_player.PlayerLevel = pLevel;	// as a cheat would
+		_player.SoftCash = pGold;
+		_player.HardCash = pGems;
+		Top<MetaMap2dInterface>();
+		return _player;
+	}
+
+	T Top<T>() where T : Panel
+	{
+		Run(() => _menu.TopMostScreen is T && !_menu.__isInNavigationStackTransition && !_menu.screenSwipper.IsInProgress);
+		return (T)_menu.TopMostScreen;
+	}
+
+	// "name#N Method": a method of an active object (a list item, a button) typed on the console, N its place among the
+	// active objects of its name.
+	void Call(Component pTarget, string pMethod)
+	{
+		GameObject go = pTarget.gameObject;
+		int n = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == go.name).ToList().IndexOf(go) + 1;
+		Assert.True(n > 0, go.name + " is not active");
+		Type(go.name + "#" + n + " " + pMethod);
+	}
+
+	void Send(PHPRequest pRequest)
+	{
+		Run(() => pRequest.isHandled);
+	}
+
+	// The requests already queued have reached the server (PHPHandler sends them in order); the player read back from it.
+	void ReloadFromServer()
+	{
+		Send(PHPConnectManager.Instance.SendRequest_GetUserOwnedItemData(_player.PlayerID));
+		_player.SoftCash = _player.HardCash = _player.BuilderCount = _player.LoginBonusRank = 0;
+		Send(PHPConnectManager.Instance.SendRequest_GetAllUserData(_player.PlayerID));
+	}
+
+	[Fact]
+	public void J19_Shop_GemPackRefusedUnpaid_PaidGemsAndGemsForGold_AreSavedOnTheServer()
+	{
+		Start();
+		IAPManager iap = Singleton<IAPManager>.Instance;
+		Run(() => iap.productListReceiveStatus == ProductListStatus.Received);
+		Type("BtnAction_GemStore");
+		Top<UniversalShopInterface>();
+		IAPCurrencyObject gemPack = UnityEngine.Object.FindObjectsOfType<IAPCurrencyObject>()
+			.First(o => o.ProductData.resourceCostType == ResourceType.Real && o.ProductData.rewardCashType == ResourceType.Gem);
+
+		Call(gemPack, "BtnAction_Buy");
+		Assert.False(EngineLoop.RunUntil(() => _player.HardCash != 0, 60));	// billing answers unpaid
+
+		GoogleIAB.paid = true;
+		Top<UniversalShopInterface>();
+		Call(gemPack, "BtnAction_Buy");
+		Run(() => _player.HardCash == gemPack.ProductData.rewardCashValue);
+
+		if (_menu.TopMostScreen is CashConfirmInterface)
+			Type("BtnAction_CloseWindow");	// the purchase's confirmation
+		Top<UniversalShopInterface>();
+		Type("BtnAction_TabSelected 1");	// resources
+		IAPCurrencyObject goldSack = UnityEngine.Object.FindObjectsOfType<IAPCurrencyObject>()
+			.First(o => o.ProductData.resourceCostType == ResourceType.Gem && o.ProductData.rewardCashType == ResourceType.Gold && !o.ProductData.fillToMaxCap);
+		int cost = (int)goldSack.ProductData.GetResourceCostValue(), gold = goldSack.ProductData.GetRewardCashValue();
+		Call(goldSack, "BtnAction_Buy");
+		Assert.Equal(gemPack.ProductData.rewardCashValue - cost, _player.HardCash);
+		Assert.Equal(gold, _player.SoftCash);
+
+		ReloadFromServer();
+		Assert.Equal(gemPack.ProductData.rewardCashValue - cost, _player.HardCash);
+		Assert.Equal(gold, _player.SoftCash);
+	}
+
+	[Fact]
+	public void J20_Energy_TicksUpOverTime_RefillInTheEnergyWindowRefusedUnpaid()
+	{
+		Start();
+		_player.PlayerEnergy = 0;
+		_player.LastEnergyTickUTC = _gm.netSyncClock.NowTime.AddSeconds(-_player.PlayerTimeToNextEnergy.TotalSeconds - 1);
+		Run(() => _player.PlayerEnergy == 1);
+
+		_gm.RecruitCharacter(_gm.GetPlayerCharacterData(1), false);	// a party for the first level, as a cheat would
+		_player.PlayerPartyMembersID = new[] { 1, 0, 0 };
+		_player.SetCinematicAsViewed(1, CinematicEventType.Start);
+		MetaMap2dCity city = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>().First(c => c.cityID == 1);
+		_player.PlayerEnergy = 0;
+		Call(city, "BtnAction_SelectCity");
+		Top<LevelStartWindow>();
+		Type("BtnAction_PlaySelectedLevel");	// short of energy: the energy window
+		Top<IAPEnergyInterface>();
+		Type("BtnAction_BuyInstantRefill");
+		Assert.False(EngineLoop.RunUntil(() => _player.PlayerEnergy > 0, 30));	// billing answers unpaid
+
+		ReloadFromServer();
+		Assert.Equal(0, _player.PlayerEnergy);
+	}
+
+	[Fact]
+	public void J21_Builders_TheThirdBuilderBoughtForGems_IsSavedOnTheServer()
+	{
+		Start(1, 0, 60);
+		Type("BtnAction_OpenCastleBuilder");
+		Top<MapEditorInterface>();
+		Type("BtnAction_BuyBuilders");
+		Top<BuilderBuyWindow>();
+		Type("BtnAction_BuyBuilder");
+		Top<MapEditorInterface>();
+		Assert.Equal(3, _player.BuilderCount);
+		Assert.Equal(60 - MapEditorInterface.BUILDER_GEM_COSTS[2], _player.HardCash);
+
+		ReloadFromServer();
+		Assert.Equal(3, _player.BuilderCount);
+		Assert.Equal(60 - MapEditorInterface.BUILDER_GEM_COSTS[2], _player.HardCash);
+	}
+
+	[Fact]
+	public void J22_Achievements_TrackedKillsReadyTheQuest_CollectingPaysOnce_SavedOnTheServer()
+	{
+		Start();
+		AchievementManager achievements = Singleton<AchievementManager>.Instance;
+		AchievementData slayer = Singleton<DataManager>.Instance.GetAchievementData(0);
+		Assert.Equal(AchievementActionType.KillDragon, slayer.action);
+		for (int i = 0; i < slayer.amount; i++)
+			achievements.TrackAction(AchievementActionType.KillDragon);	// as the battle does
+		Assert.Equal(AchievementStatus.ReadyToPassIn, slayer.GetPlayerAchievementStatus());
+
+		Type("BtnAction_OpenQuestsWindow");
+		Top<AchievementsWindow>();
+		UIAchievementButton quest = null;
+		Run(() => (quest = UnityEngine.Object.FindObjectsOfType<UIAchievementButton>().FirstOrDefault(b => b.myAchievementData == slayer)) != null);
+		Call(quest, "BtnAction_Reclaim");
+		Assert.Equal(slayer.rewardHC, _player.HardCash);
+		Assert.Equal(AchievementStatus.Completed, slayer.GetPlayerAchievementStatus());
+		Assert.False(quest.btnCollectReward.gameObject.activeSelf);	// paid once: nothing left to collect
+
+		Send(PHPConnectManager.Instance.SendRequest_GetAllUserAchievementData(_player.PlayerID));
+		achievements.CheckAchievementsStatus();
+		Assert.Equal(AchievementStatus.Completed, slayer.GetPlayerAchievementStatus());
+		ReloadFromServer();
+		Assert.Equal(slayer.rewardHC, _player.HardCash);
+	}
+
+	[Fact]
+	public void J23_DailyBonus_TheNextDaysVisitPaysThatDaysCashOnce_RankSavedOnTheServer()
+	{
+		Start();
+		_player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-1);	// yesterday's bonus taken
+		_player.LoginBonusRank = 2;
+		Singleton<TutorialManager>.Instance.SetAllTutorialsToCompleted();	// a returning player's: the popups wait for the tutorials
+		Type("BtnAction_OpenCastleBuilder");	// the castle builder's game-start popups
+		DailyBonusInterface window = Top<DailyBonusInterface>();
+		Assert.Equal(3, _player.LoginBonusRank);
+		Run(() => window.btnOk.interactable);
+		Assert.Equal(_gm.dailyBonusCashValues[2], _player.SoftCash);
+		Type("BtnAction_CloseWindow");
+		Top<MapEditorInterface>();
+		Assert.False(_gm.UnawardedDailyLoginBonus());
+		_gm.DailyLoginBonusCheck();	// the same day again
+		Assert.Equal(3, _player.LoginBonusRank);
+		Assert.Same(_menu.TopMostScreen, Top<MapEditorInterface>());
+
+		ReloadFromServer();
+		Assert.Equal(3, _player.LoginBonusRank);
+		Assert.False(_gm.UnawardedDailyLoginBonus());
+		Assert.Equal(_gm.dailyBonusCashValues[2], _player.SoftCash);
+	}
+
+	[Fact]
+	public void DailyBonus_AMissedDayStartsOver_TheRankStopsAtTheLastDay()
+	{
+		Start();
+		_player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-2);
+		_player.LoginBonusRank = 3;
+		_gm.DailyLoginBonusCheck();
+		Assert.Equal(1, _player.LoginBonusRank);
+
+		_player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-1);
+		_player.LoginBonusRank = _gm.dailyBonusCashValues.Length;
+		_gm.DailyLoginBonusCheck();
+		Assert.Equal(_gm.dailyBonusCashValues.Length, _player.LoginBonusRank);
+	}
+
+	[Fact]
+	public void J24_SpinIsland_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
+	{
+		Start(GameManager.CASINO_UNLOCK_LEVEL, 1000);
+		Type("BonusSpinIsland BtnAction_OpenSpinGame");
+		BonusSpinIslandInterface island = Top<BonusSpinIslandInterface>();
+		SpinMachine machine = island.spinMachines[0];
+		SlotData slot = Singleton<DataManager>.Instance._slotDataList[0];
+
+		Call(machine, "BtnAction_Spin");
+		Run(() => island.spinMachines[1].spinButton.interactable);
+		int prize = _player.SoftCash - (1000 - slot.betAmount);
+		Assert.InRange(prize, 0, slot.rewards.Max(r => r.maxWinAmount));
+		Assert.True(island.spinTokens[0].crossContainer.activeSelf);
+		Assert.False(island.spinTokens[1].crossContainer.activeSelf);
+	}
+
+	[Fact]
+	public void SpinIsland_AShortBetSpinsNothing_TheFourthSpinMakesTheNextFree()
+	{
+		Start(GameManager.CASINO_UNLOCK_LEVEL);
+		Type("BonusSpinIsland BtnAction_OpenSpinGame");
+		BonusSpinIslandInterface island = Top<BonusSpinIslandInterface>();
+		SpinMachine machine = island.spinMachines[1];
+		int bet = Singleton<DataManager>.Instance._slotDataList[1].betAmount;
+		_player.SoftCash = bet - 1;
+		Call(machine, "BtnAction_Spin");
+		Assert.Equal(bet - 1, _player.SoftCash);
+		Assert.False(island.spinTokens[0].crossContainer.activeSelf);
+		Assert.True(machine.spinButton.interactable);
+
+		_player.SoftCash = 4 * bet;
+		for (int i = 0; i < 4; i++)
+		{
+			Call(machine, "BtnAction_Spin");
+			Run(() => machine.spinButton.interactable);
+		}
+		Assert.True(island.isFreePlay);
+		_player.SoftCash = 0;
+		Call(machine, "BtnAction_Spin");
+		Run(() => machine.spinButton.interactable);
+		Assert.False(island.isFreePlay);	// the free spin used the last token and cleared the row
+		Assert.False(island.spinTokens[0].crossContainer.activeSelf);
+	}
+
+	// Another device's chat: a Photon chat client of its own (no game object), on the same chat service.
+	class OtherPlayer : IChatClientListener
+	{
+		public readonly ChatClient Client;
+		public OtherPlayer(string pName)
+		{
+			Client = new ChatClient(this);
+			string appId = (string)typeof(ChatClientManager).GetField("chatAppId", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ChatClientManager.Instance);
+			Client.Connect(appId, "1.0", pName, null);
+		}
+		public void OnConnected() { Client.Subscribe(new[] { ChatClientManager.CHANNEL_REGION, ChatClientManager.CHANNEL_GLOBAL }, 30); }
+		public void OnDisconnected() { }
+		public void OnChatStateChange(ChatState state) { }
+		public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+		public void OnPrivateMessage(string sender, object message, string channelName) { }
+		public void OnSubscribed(string[] channels, bool[] results) { }
+		public void OnUnsubscribed(string[] channels) { }
+		public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+	}
+
+	[Fact]
+	public void J25_Chat_AMessageFromTheChatWindowReachesAnotherPlayer_APrivateMessageOnlyItsReceiver()
+	{
+		ChatClient.ResetService();
+		Start();	// which connects the player's chat once its data is loaded
+		ChatClientManager chat = ChatClientManager.Instance;
+		OtherPlayer bob = new OtherPlayer("Bob"), carol = new OtherPlayer("Carol");
+		Run(() =>
+		{
+			bob.Client.Service();
+			carol.Client.Service();
+			return chat.CurrentChatClient.CanChat && bob.Client.PublicChannels.Count == 2 && carol.Client.PublicChannels.Count == 2;
+		});
+
+		Type("BtnAction_OpenChatWindow");
+		Top<ChatClientInterface>();
+		Type("lblInputMessage = Hello Bob");
+		Type("BtnAction_SendMessage");
+		ChatChannel bobsGlobal = bob.Client.PublicChannels[ChatClientManager.CHANNEL_GLOBAL];
+		Run(() => { bob.Client.Service(); return bobsGlobal.Messages.Contains("Hello Bob"); });
+		Assert.Equal("Shopper", bobsGlobal.Senders[bobsGlobal.Messages.IndexOf("Hello Bob")]);
+
+		bob.Client.SendPrivateMessage("Shopper", "psst");
+		Run(() => { carol.Client.Service(); return chat.CurrentChatClient.PrivateChannels.Count == 1; });
+		Assert.Contains("psst", chat.CurrentChatClient.PrivateChannels.Values.Single().Messages);
+		Assert.Empty(carol.Client.PrivateChannels);
+	}
+
+	[Fact]
+	public void J28_ExpansionPacks_TheBasePacksHeroBundlesAreCached_TheDoneWindowPaysTheGems()
+	{
+		Start();
+		ExpansionPackManager packs = Singleton<ExpansionPackManager>.Instance;
+		Assert.True(packs.IsExpansionPackDownloaded(ExpansionType.Character, 0));	// the base game's pack, marked at the start
+		Assert.NotEmpty(packs.expansionPackContents_Chars[0]);
+
+		// no screen reaches the packs (ExpansionNotOwnedWindow has no prefab and no caller): the manager's own call
+		packs.UpdateExpansionPackFiles(ExpansionType.Character, 0);
+		Run(() => packs.expansionPackContents_Chars[0].All(packs.IsFileCached));
+
+		_menu.DisplayExpansionDownloadDoneWindow(true);	// the download's callback
+		Type("ExpansionDownloadDoneWindow(Clone) BtnAction_Confirm");
+		Assert.Equal(GameManager.HARD_CASH_AMOUNT_DOWNLOAD, _player.HardCash);
+	}
+}
