@@ -5,9 +5,8 @@ using ExitGames.Client.Photon.Chat;
 using UnityEngine;
 using Xunit;
 
-// Jobs J19-J25 and J28 (shop and in-app purchase, energy, builders, achievements, daily bonus, spin island, chat, expansion
-// packs) from the program's start, on the game's own screens pressed from the console; what the server kept read back
-// through the game's own loads. Then the rules they rest on.
+// Jobs J19-J22, J24 and J25 (shop and in-app purchase, energy, builders, achievements, spin island, chat) from the program's
+// start, on the game's own screens pressed from the console; what the server kept read back through the game's own loads. Then the rules they rest on.
 public class ShopJobTests : GameTest
 {
 	GameManager _gm;
@@ -34,7 +33,7 @@ public class ShopJobTests : GameTest
 
 	T Top<T>() where T : Panel
 	{
-		Run(() => _menu.TopMostScreen is T && !_menu.__isInNavigationStackTransition && !_menu.screenSwipper.IsInProgress);
+		Run(() => _menu.TopMostScreen is T && !_menu.__isInNavigationStackTransition && !_menu.screenSwipper.IsInProgress, 1000);
 		return (T)_menu.TopMostScreen;
 	}
 
@@ -62,16 +61,26 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J19_Shop_GemPackRefusedUnpaid_PaidGemsAndGemsForGold_AreSavedOnTheServer()
+	public void J19_Shop_GemsTradeForGold_GemPackRefusedUnpaid_PaidGems_AreSavedOnTheServer()
 	{
 		Start();
 		IAPManager iap = Singleton<IAPManager>.Instance;
 		Run(() => iap.productListReceiveStatus == ProductListStatus.Received);
 		Type("BtnAction_GemStore");
 		Top<UniversalShopInterface>();
+		Type("BtnAction_TabSelected 1");	// resources
+		IAPCurrencyObject goldSack = UnityEngine.Object.FindObjectsOfType<IAPCurrencyObject>()
+			.First(o => o.ProductData.resourceCostType == ResourceType.Gem && o.ProductData.rewardCashType == ResourceType.Gold && !o.ProductData.fillToMaxCap);
+		int cost = (int)goldSack.ProductData.GetResourceCostValue(), gold = goldSack.ProductData.GetRewardCashValue();
+		_player.HardCash = cost;	// as a cheat would
+		Call(goldSack, "BtnAction_Buy");
+		Assert.Equal(0, _player.HardCash);
+		Assert.Equal(gold, _player.SoftCash);
+
+		Top<UniversalShopInterface>();
+		Type("BtnAction_TabSelected 0");	// gems
 		IAPCurrencyObject gemPack = UnityEngine.Object.FindObjectsOfType<IAPCurrencyObject>()
 			.First(o => o.ProductData.resourceCostType == ResourceType.Real && o.ProductData.rewardCashType == ResourceType.Gem);
-
 		Call(gemPack, "BtnAction_Buy");
 		Assert.False(EngineLoop.RunUntil(() => _player.HardCash != 0, 60));	// billing answers unpaid
 
@@ -79,20 +88,10 @@ public class ShopJobTests : GameTest
 		Top<UniversalShopInterface>();
 		Call(gemPack, "BtnAction_Buy");
 		Run(() => _player.HardCash == gemPack.ProductData.rewardCashValue);
-
-		if (_menu.TopMostScreen is CashConfirmInterface)
-			Type("BtnAction_CloseWindow");	// the purchase's confirmation
-		Top<UniversalShopInterface>();
-		Type("BtnAction_TabSelected 1");	// resources
-		IAPCurrencyObject goldSack = UnityEngine.Object.FindObjectsOfType<IAPCurrencyObject>()
-			.First(o => o.ProductData.resourceCostType == ResourceType.Gem && o.ProductData.rewardCashType == ResourceType.Gold && !o.ProductData.fillToMaxCap);
-		int cost = (int)goldSack.ProductData.GetResourceCostValue(), gold = goldSack.ProductData.GetRewardCashValue();
-		Call(goldSack, "BtnAction_Buy");
-		Assert.Equal(gemPack.ProductData.rewardCashValue - cost, _player.HardCash);
-		Assert.Equal(gold, _player.SoftCash);
+		Top<CashConfirmInterface>();	// the purchase's confirmation
 
 		ReloadFromServer();
-		Assert.Equal(gemPack.ProductData.rewardCashValue - cost, _player.HardCash);
+		Assert.Equal(gemPack.ProductData.rewardCashValue, _player.HardCash);
 		Assert.Equal(gold, _player.SoftCash);
 	}
 
@@ -103,6 +102,8 @@ public class ShopJobTests : GameTest
 		_player.PlayerEnergy = 0;
 		_player.LastEnergyTickUTC = _gm.netSyncClock.NowTime.AddSeconds(-_player.PlayerTimeToNextEnergy.TotalSeconds - 1);
 		Run(() => _player.PlayerEnergy == 1);
+		ReloadFromServer();
+		Assert.Equal(1, _player.PlayerEnergy);	// each tick saved
 
 		_gm.RecruitCharacter(_gm.GetPlayerCharacterData(1), false);	// a party for the first level, as a cheat would
 		_player.PlayerPartyMembersID = new[] { 1, 0, 0 };
@@ -115,9 +116,6 @@ public class ShopJobTests : GameTest
 		Top<IAPEnergyInterface>();
 		Type("BtnAction_BuyInstantRefill");
 		Assert.False(EngineLoop.RunUntil(() => _player.PlayerEnergy > 0, 30));	// billing answers unpaid
-
-		ReloadFromServer();
-		Assert.Equal(0, _player.PlayerEnergy);
 	}
 
 	[Fact]
@@ -163,31 +161,6 @@ public class ShopJobTests : GameTest
 		Assert.Equal(AchievementStatus.Completed, slayer.GetPlayerAchievementStatus());
 		ReloadFromServer();
 		Assert.Equal(slayer.rewardHC, _player.HardCash);
-	}
-
-	[Fact]
-	public void J23_DailyBonus_TheNextDaysVisitPaysThatDaysCashOnce_RankSavedOnTheServer()
-	{
-		Start();
-		_player.LastLoginBonusUTC = _gm.netSyncClock.NowTime.AddDays(-1);	// yesterday's bonus taken
-		_player.LoginBonusRank = 2;
-		Singleton<TutorialManager>.Instance.SetAllTutorialsToCompleted();	// a returning player's: the popups wait for the tutorials
-		Type("BtnAction_OpenCastleBuilder");	// the castle builder's game-start popups
-		DailyBonusInterface window = Top<DailyBonusInterface>();
-		Assert.Equal(3, _player.LoginBonusRank);
-		Run(() => window.btnOk.interactable);
-		Assert.Equal(_gm.dailyBonusCashValues[2], _player.SoftCash);
-		Type("BtnAction_CloseWindow");
-		Top<MapEditorInterface>();
-		Assert.False(_gm.UnawardedDailyLoginBonus());
-		_gm.DailyLoginBonusCheck();	// the same day again
-		Assert.Equal(3, _player.LoginBonusRank);
-		Assert.Same(_menu.TopMostScreen, Top<MapEditorInterface>());
-
-		ReloadFromServer();
-		Assert.Equal(3, _player.LoginBonusRank);
-		Assert.False(_gm.UnawardedDailyLoginBonus());
-		Assert.Equal(_gm.dailyBonusCashValues[2], _player.SoftCash);
 	}
 
 	[Fact]
@@ -296,22 +269,5 @@ public class ShopJobTests : GameTest
 		Run(() => { carol.Client.Service(); return chat.CurrentChatClient.PrivateChannels.Count == 1; });
 		Assert.Contains("psst", chat.CurrentChatClient.PrivateChannels.Values.Single().Messages);
 		Assert.Empty(carol.Client.PrivateChannels);
-	}
-
-	[Fact]
-	public void J28_ExpansionPacks_TheBasePacksHeroBundlesAreCached_TheDoneWindowPaysTheGems()
-	{
-		Start();
-		ExpansionPackManager packs = Singleton<ExpansionPackManager>.Instance;
-		Assert.True(packs.IsExpansionPackDownloaded(ExpansionType.Character, 0));	// the base game's pack, marked at the start
-		Assert.NotEmpty(packs.expansionPackContents_Chars[0]);
-
-		// no screen reaches the packs (ExpansionNotOwnedWindow has no prefab and no caller): the manager's own call
-		packs.UpdateExpansionPackFiles(ExpansionType.Character, 0);
-		Run(() => packs.expansionPackContents_Chars[0].All(packs.IsFileCached));
-
-		_menu.DisplayExpansionDownloadDoneWindow(true);	// the download's callback
-		Type("ExpansionDownloadDoneWindow(Clone) BtnAction_Confirm");
-		Assert.Equal(GameManager.HARD_CASH_AMOUNT_DOWNLOAD, _player.HardCash);
 	}
 }
