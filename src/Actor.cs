@@ -334,7 +334,7 @@ public class Actor : MonoBehaviour
 
     public void AddEquipmentStats(BaseEquipmentData pEquip)
     {
-        if(pEquip.equipType != EquipableItemType.Pet && pEquip.equipType != EquipableItemType.None)
+        if(pEquip.equipType != EquipableItemType.Pet && pEquip.equipType != EquipableItemType.None && pEquip.equipType != EquipableItemType.Weapon)
         {
             totalHealth += pEquip.healthBonus;
         }
