@@ -21,6 +21,7 @@ public class HeroJobTests : GameTest
 		_home = _menu.TopMostScreen;
 		PlayerData player = _gm.playerData;
 		player.PlayerLevel = pLevel;	// as a cheat would
+		player.InventoryTutorialComplete = true;	// the heroes screen's own tutorial is J4's
 		player.SoftCash = pGold;
 		player.HardCash = pGems;
 		return player;
