@@ -216,8 +216,9 @@ public class PlayerConsole
 		yield return true;
 	}
 
-	// The object's point on the screen through the camera that sees it: the first camera (the main one, then by depth) whose
-	// ray through that point hits the object's collider, else the first that has the point in front of it and on the screen.
+	// The object's point on the screen through the camera that sees it: the first camera (the scene's own, as the battle's, then
+	// the main one, then by depth) whose ray through that point hits the object's collider, else the first that has the point in
+	// front of it and on the screen.
 	static Vector3? ScreenPoint(GameObject pObject)
 	{
 		Collider collider = pObject.GetComponentInChildren<Collider>();
@@ -225,7 +226,8 @@ public class PlayerConsole
 		Vector3 point = collider is BoxCollider ? at.TransformPoint(((BoxCollider)collider).center) : at.position;
 		Camera main = Camera.main;
 		Vector3? seen = null;
-		foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderByDescending(c => c == main).ThenByDescending(c => c.depth))
+		foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled)
+			.OrderBy(c => c.transform.parent != null && c.transform.parent.GetComponent<Utilities.CameraManager>() != null).ThenByDescending(c => c == main).ThenByDescending(c => c.depth))
 		{
 			Vector3 screen = cam.WorldToScreenPoint(point);
 			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)

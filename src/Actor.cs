@@ -368,7 +368,7 @@ public class Actor : MonoBehaviour
             totalPoisonDefense += pEquip.poisonDef;
             totalLightDefense += pEquip.lightDef;
             totalShadowDefense += pEquip.shadowDef;
-            if(pEquip.equipType == EquipableItemType.None || pEquip.equipType == EquipableItemType.Pet)
+            if(pEquip.equipType == EquipableItemType.None || pEquip.equipType == EquipableItemType.Pet || pEquip.equipType == EquipableItemType.Weapon)
             {
                 totalDamage.physicalDamage += pEquip.physicalAttackBonus;
                 totalDamage.poisonDamage += pEquip.poisonAttackBonus;
