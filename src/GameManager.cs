@@ -676,6 +676,7 @@ public class GameManager : UnityMathLib.Collection
 	{
 		bool isForMenu = (pGameplay == null);
 		GameObject modelPrefab = null;
+		yield return null;	// a model arrives a frame later at the soonest, as from a bundle: LevelStartWindow.ToggleInParty seats the hero after asking
 
 		if (pCharData.actorType == ActorType.Monster)
 			modelPrefab = Resources.Load<GameObject>(@"Characters/Monster/" + pCharData.internalName + @"/Monster" + pCharData.internalName);
