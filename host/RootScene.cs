@@ -18,6 +18,10 @@ public static class RootScene
 
 	public static void Build()
 	{
+		// The project's collision matrix: shots pass the tap handles of heroes and monsters and hit their bodies
+		foreach (string projectile in new[] { GlobalGUIValues.LAYER_PLAYER_PROJECTILE, GlobalGUIValues.LAYER_ENEMY_PROJECTILE })
+			foreach (string handle in new[] { GlobalGUIValues.LAYER_PLAYER_HANDLE, GlobalGUIValues.LAYER_ENEMY_HANDLE })
+				Physics.IgnoreLayerCollision(LayerMask.NameToLayer(projectile), LayerMask.NameToLayer(handle));
 		// GameManager keeps this root (DontDestroyOnLoad); the cameras go with it
 		GameObject managers = new GameObject("Managers");
 		managers.AddComponent<Log>();

@@ -4,7 +4,8 @@
 // (triggers too, never one holding the ray's start); OverlapSphere finds the colliders it touches. Each fixed step moves the
 // bodies by their velocity (gravity where useGravity; kinematic bodies stay), then sends OnTriggerEnter/Stay/Exit(Collider) to
 // both sides of touching pairs where one is a trigger and one has a Rigidbody, and OnCollisionEnter(Collision) where neither is
-// a trigger and one body is not kinematic. Bodies do not push each other or rest on floors. Every layer touches every other.
+// a trigger and one body is not kinematic. Bodies do not push each other or rest on floors. Every layer touches every other
+// unless IgnoreLayerCollision (the project's collision matrix) parts them.
 using System;
 using System.Collections.Generic;
 
@@ -201,6 +202,17 @@ namespace UnityEngine
         internal static readonly Vector3 s_Gravity = new Vector3(0f, -9.81f, 0f);
         // Pairs touching after the last step, by their instance ids: the two colliders and whether it is a trigger pair.
         static readonly Dictionary<(int, int), (Collider a, Collider b, bool trigger)> s_Touching = new Dictionary<(int, int), (Collider, Collider, bool)>();
+        static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = layer1 < layer2 ? (layer1, layer2) : (layer2, layer1);
+            if (ignore) s_IgnoredLayers.Add(key); else s_IgnoredLayers.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return s_IgnoredLayers.Contains(layer1 < layer2 ? (layer1, layer2) : (layer2, layer1));
+        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -261,7 +273,8 @@ namespace UnityEngine
                 for (int j = 0; j < colliders.Count && owners[i] != null; j++)
                 {
                     Rigidbody ra = owners[i], rb = owners[j];
-                    if ((rb != null && j <= i) || ReferenceEquals(ra, rb) || !shapes[i].Overlaps(shapes[j])) continue;
+                    if ((rb != null && j <= i) || ReferenceEquals(ra, rb) || !shapes[i].Overlaps(shapes[j])
+                        || GetIgnoreLayerCollision(colliders[i].gameObject.layer, colliders[j].gameObject.layer)) continue;
                     bool trigger = colliders[i].isTrigger || colliders[j].isTrigger;
                     if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
                     int ia = colliders[i].GetInstanceID(), ib = colliders[j].GetInstanceID();

@@ -41,10 +41,11 @@ public abstract class GameTest : IDisposable
 
 	// The Root scene loaded as the program loads it; pName typed into the username window and its buttons pressed from the
 	// console; run until the game data is loaded and the title screen has handed over to the castle builder and the map.
-	protected GameManager StartGame(string pName)
+	// pSaved gives the loaded player the progress of a returning one before the title hands over.
+	protected GameManager StartGame(string pName, Action<PlayerData> pSaved = null)
 	{
 		bool loaded = false;
-		Action onLoaded = () => loaded = true;
+		Action onLoaded = () => { loaded = true; if (pSaved != null) pSaved(GameManager.Instance.playerData); };
 		GameManager.OnGameDataLoaded += onLoaded;
 		try
 		{
@@ -70,6 +71,13 @@ public abstract class GameTest : IDisposable
 	{
 		_console.Type(pLine);
 		Run(() => _console.IsIdle && (pDone == null || pDone()), pMaxFrames);
+	}
+
+	// A player past the first battles and the castle builder's tutorial: the castle builder and the PvP battles are open.
+	protected static void PastTheTutorials(PlayerData pPlayer)
+	{
+		pPlayer.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL;
+		pPlayer.SinglePlayerTutorialComplete = pPlayer.InventoryTutorialComplete = pPlayer.MapEditorTutorialComplete = true;
 	}
 
 	// Frames, each followed by the console's turn, until pDone holds.

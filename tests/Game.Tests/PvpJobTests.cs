@@ -21,6 +21,15 @@ public class PvpJobTests : GameTest
 		Run(() => Menu != null && !Menu.__isInNavigationStackTransition && !Menu.screenSwipper.IsInProgress && (pDone == null || pDone()));
 	}
 
+	// The player, past the tutorials, started: the title hands over to the castle builder; its story button opens the map.
+	private void StartMe(string pName = "Me")
+	{
+		StartGame(pName, PastTheTutorials);
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Type("BtnAction_Campaingn");
+		Settle(() => Menu.TopMostScreen is MetaMap2dInterface);
+	}
+
 	// The map's castle button: the castle builder on top again.
 	private MapEditorInterface OpenBuilder()
 	{
@@ -86,7 +95,7 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J10_CastleBuilder_PlacedAndSoldCannonIsTheServersCastle()
 	{
-		StartGame("Me");
+		StartMe();
 		MapEditorInterface builder = OpenBuilder();
 		int gold = Me.SoftCash;
 		PlaceableObject cannon = BuyAndPlace(builder, "Cannon-01(Clone)", 44);
@@ -113,7 +122,7 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J11_Validation_PathCheckKeepsTheCastleValidatedOnTheServer_PlayWithoutPartyOpensTheHeroes()
 	{
-		StartGame("Me");
+		StartMe();
 		MapEditorInterface builder = OpenBuilder();
 		BuyAndPlace(builder, "Cannon-01(Clone)", 44);
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
@@ -131,7 +140,7 @@ public class PvpJobTests : GameTest
 	public void J13_Pvp_BattleButtonPaysFindsTheOtherPlayersCastle_AttackWithoutPartyRefused()
 	{
 		int defender = StartOtherPlayer("Defender");
-		StartGame("Me");
+		StartMe();
 		int gold = Me.SoftCash;
 		int cost = GameManager.Instance.GetBattleCost();
 		Type("BtnAction_StartPVPBattle");
@@ -157,7 +166,7 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J16_Shield_BoughtIsPaidStoredAndHidesTheCastleFromAttackers()
 	{
-		StartGame("Me");
+		StartMe();
 		int me = Me.PlayerID;
 		ShieldData shield = Singleton<DataManager>.Instance._shieldList[0];
 		int gems = Me.HardCash;
@@ -172,7 +181,7 @@ public class PvpJobTests : GameTest
 
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
-		StartGame("Attacker");
+		StartMe("Attacker");
 		Type("BtnAction_StartPVPBattle");
 		int frames = 0;
 		Run(() => ++frames > 100 || Menu.TopMostScreen is BattleStartInterface);
@@ -186,7 +195,7 @@ public class PvpJobTests : GameTest
 	public void J15_Ranks_RankButtonShowsTheLeaderboardByPoints()
 	{
 		int other = StartOtherPlayer("Other");
-		StartGame("Me");
+		StartMe();
 		OpenBuilder();
 		Type("BtnAction_RankClicked");
 		Settle(() => Menu.TopMostScreen is PVPBoardsWindow);
@@ -202,7 +211,7 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J32_LevelEditor_PlacedCannonIsInTheLayoutUploadedToTheServer()
 	{
-		StartGame("Me");
+		StartMe();
 		Type("BtnAction_OpenOptions");
 		Settle(() => Menu.TopMostScreen is OptionsWindow);
 		Type("BtnAction_LevelEditor");
@@ -232,7 +241,7 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J12_RoomSkins_BoughtSkinIsOwnedAndEquippedOnTheServer()
 	{
-		StartGame("Me");
+		StartMe();
 		Type("BtnAction_OpenCastleBuilder");
 		Settle(() => Menu.TopMostScreen is MapEditorInterface);
 		MapEditorInterface builder = (MapEditorInterface)Menu.TopMostScreen;
@@ -271,13 +280,13 @@ public class PvpJobTests : GameTest
 	[Fact]
 	public void J14_DefenceLog_AttackReachesTheServersLogAndTheDefendersStart()
 	{
-		StartGame("Me");
+		StartMe();
 		int me = Me.PlayerID;
 		string myDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
 
-		StartGame("Attacker");
+		StartMe("Attacker");
 		int attacker = Me.PlayerID;
 		Type("BtnAction_OpenHeroMenu");
 		Settle(() => Menu.TopMostScreen is HeroInterface);

@@ -121,8 +121,10 @@ public class ShopJobTests : GameTest
 	[Fact]
 	public void J21_Builders_TheThirdBuilderBoughtForGems_IsSavedOnTheServer()
 	{
-		Start(1, 0, 60);
-		Type("BtnAction_OpenCastleBuilder");
+		_gm = StartGame("Shopper", PastTheTutorials);	// the title hands over to the castle builder
+		_menu = MenuManager.Instance;
+		_player = _gm.playerData;
+		_player.HardCash = 60;	// as a cheat would
 		Top<MapEditorInterface>();
 		Type("BtnAction_BuyBuilders");
 		Top<BuilderBuyWindow>();
