@@ -77,7 +77,7 @@ public static class GameScenes
 	static T Child<T>(GameObject pParent, string pName) where T : Component
 	{
 		GameObject go = new GameObject(pName);
-		go.transform.SetParent(pParent.transform);
+		go.transform.SetParent(pParent.transform, false);	// at its parent's place, as the inspector makes children
 		T component = go.GetComponent<T>();	// a Transform is there already
 		return component != null ? component : go.AddComponent<T>();
 	}

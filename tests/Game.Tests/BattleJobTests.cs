@@ -112,6 +112,64 @@ public class BattleJobTests : GameTest
 		Assert.False(tutorials.IsTutorialActive());
 	}
 
+	// J4: a new player's first battle runs the single-player tutorial on the round's HUD, stepped by what the player does:
+	// walking out (a tap ahead), tapping the monster, killing it, a skill, the won round; the win window's next button,
+	// the second level's play button and round, its next button, the castle builder unlocked, then the map's continue button
+	// ends it, saved as completed.
+	[Fact]
+	public void J4_SinglePlayerTutorial_SteppedByTapsAndButtons_FromTheFirstBattleToTheMap_CompletedAndSaved()
+	{
+		PlayerData player = NewPlayer();
+		player.SetCinematicAsViewed(1, CinematicEventType.Start);
+		player.SetCinematicAsViewed(2, CinematicEventType.Start);
+		TutorialManager tutorials = TutorialManager.Instance;
+		Action<string> step = name => Run(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Any(p => p.name == name + "(Clone)"), 5000);
+		LevelOneWithItsHero();
+		Type("BtnAction_PlaySelectedLevel");
+		Gameplay battle = Battle();
+		EnemyCharacter monster = UnityEngine.Object.FindObjectsOfType<EnemyCharacter>().Single();
+		step("Part2Step1");
+		Assert.True(tutorials.IsTutorialActive(TutorialType.SinglePlayer));
+		Type("tap " + monster.name);	// the heroes walk out of the dock towards it
+		step("Part2Step2");
+		Type("tap " + monster.name);	// the monster selected as the target
+		step("Part2Step3");
+		Run(() => monster.IsDead, 100000);
+		step("Part2Step4");
+		Type("HeroHUD BtnAction_Skill 1");
+		step("Part2Step5");
+		Type("BtnAction_AutoPlayToggle");
+		step("Part2Step6");
+		Run(() => Top<RoundWinWindow>().btnNext.interactable);
+		Type("BtnAction_NextLevel");
+		step("Part2Step7");
+		Run(() => Top<LevelStartWindow>().btnPlay.interactable);
+		Type("BtnAction_PlaySelectedLevel");
+		step("Part2Step8");
+		if (!Battle().IsAutoPlaying)
+			Type("BtnAction_AutoPlayToggle");
+		step("Part2Step9");
+		Run(() => Top<RoundWinWindow>().btnNext.interactable);
+		Type("BtnAction_NextLevel");
+		SlideshowInterface slideshow = Top<SlideshowInterface>();	// the second level's win cinematic
+		while (_menu.TopMostScreen == slideshow)
+		{
+			Run(() => _menu.TopMostScreen != slideshow || slideshow.btnNext.interactable);
+			if (_menu.TopMostScreen == slideshow)
+				Type("BtnAction_NextImage", () => _menu.TopMostScreen != slideshow || !slideshow.btnNext.interactable);
+		}
+		Top<CastleBuilderLockInterface>();	// the castle builder unlocked, shown over the map: its button leads there
+		Type("BtnAction_GoToCastleBuilder");
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");	// back to the map: its first step points at the party, the castle and the next city
+		Top<MetaMap2dInterface>();
+		step("Part3Step1");
+		Type("ContinueButton OnPointerClick");
+		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);
+		Assert.True(player.SinglePlayerTutorialComplete);
+		Assert.Equal(3, player.PlayerLevel);
+	}
+
 	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
 	[Fact]
 	public void J5_Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
