@@ -111,7 +111,7 @@ public class ShopJobTests : GameTest
 		MetaMap2dCity city = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>().First(c => c.cityID == 1);
 		_player.PlayerEnergy = 0;
 		Call(city, "BtnAction_SelectCity");
-		Top<LevelStartWindow>();
+		Run(() => Top<LevelStartWindow>().btnPlay.interactable);	// the party's hero shown
 		Type("BtnAction_PlaySelectedLevel");	// short of energy: the energy window
 		Top<IAPEnergyInterface>();
 		Type("BtnAction_BuyInstantRefill");
