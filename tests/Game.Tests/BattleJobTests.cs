@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs J4, J5, J6, J8 and J9 (tutorials, map, level start, round result, cinematic) in the game as the program starts it, the server
+// Jobs J4, J5, J6, J7, J8 and J9 (tutorials, map, level start, battle round, round result, cinematic) in the game as the program starts it, the server
 // stand-in in-process, the player's taps typed on the console; then the rules they rest on.
 public class BattleJobTests : GameTest
 {
@@ -168,6 +168,38 @@ public class BattleJobTests : GameTest
 		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);
 		Assert.True(player.SinglePlayerTutorialComplete);
 		Assert.Equal(3, player.PlayerLevel);
+	}
+
+	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, then
+	// shoots the castle's heart down: the round is won, the win window opens and the next level is unlocked.
+	[Fact]
+	public void J7_BattleRound_AutoPlay_HeroKillsTheMonsterAndTheHeart_RoundWon()
+	{
+		PlayerData player = NewPlayer();
+		player.SetCinematicAsViewed(1, CinematicEventType.Start);
+		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial is J4's
+		LevelStartWindow start = LevelOneWithItsHero();
+		Run(() => start.btnPlay.interactable);
+		Type("BtnAction_PlaySelectedLevel");
+		Gameplay battle = Battle();
+		Assert.IsType<GameRoundHUD>(_menu.TopMostScreen);
+
+		Type("BtnAction_AutoPlayToggle");
+		Assert.True(battle.IsAutoPlaying);
+		PlayerCharacter hero = battle.AllPlayers[0];
+		EnemyCharacter monster = UnityEngine.Object.FindObjectsOfType<EnemyCharacter>().Single();
+		Actor heart = battle.castleHeart.myActor;
+		Run(() => hero.actorsInAttackRadius.Contains(monster), 100000);
+		Assert.Equal(6f, hero.totalAttackRange);	// the bow's range (EquipmentData_Weapon)
+		Assert.InRange(Vector3.Distance(hero.transform.position, monster.transform.position), 3f, 6f);
+
+		Run(() => monster.IsDead, 100000);
+		Assert.True(hero.myActorData.health < hero.HealthMax);	// the monster hit back
+		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
+		Assert.True(heart.IsDead);
+		Assert.False(hero.IsDead);
+		Assert.Equal(2, player.PlayerLevel);
+		Assert.True(player.GetCityStarLevel(2).unlocked);
 	}
 
 	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
