@@ -66,6 +66,15 @@ public class PvpJobTests : GameTest
 			return list.Cast<IDictionary<string, string>>().Select(r => new Dictionary<string, string>(r)).ToList();
 	}
 
+	// The server last saw that player long ago: the player is offline (its record's last-seen time set back).
+	private void Offline(int pPlayerID)
+	{
+		object calls = typeof(GameServer.Server).GetField("_calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
+		System.Collections.IEnumerable users = (System.Collections.IEnumerable)calls.GetType().GetField("_users", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls);
+		lock (calls.GetType().GetField("_lock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls))
+			users.Cast<IDictionary<string, string>>().Single(u => u["player_id"] == pPlayerID.ToString())["_last_seen"] = "2000-01-01 00:00:00";
+	}
+
 	private Dictionary<string, string> ServerUser(int pPlayerID)
 	{
 		return Records("_users").Single(u => u["player_id"] == pPlayerID.ToString());
@@ -273,27 +282,46 @@ public class PvpJobTests : GameTest
 		Assert.True(tile.unequipButton.gameObject.activeInHierarchy);
 	}
 
-	// J14 (in part): another player (started on a device of its own) with a hero recruited in the party attacks the player's
-	// castle from the map's battle button; the round is ended through the game's own Gameplay.EndGameRound (combat does not
-	// finish by itself in the test's time) and the attack reaches the server's battle log. The player, started again on the
-	// own device, loads it at the start as a new revenge log of that attacker.
-	[Fact]
-	public void J14_DefenceLog_AttackReachesTheServersLogAndTheDefendersStart()
+	// The heroes screen opened from the map, its first hero recruited into the party; back on the map.
+	private void RecruitFirstHero()
 	{
-		StartMe();
-		int me = Me.PlayerID;
-		string myDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
-
-		StartMe("Attacker");
-		int attacker = Me.PlayerID;
 		Type("BtnAction_OpenHeroMenu");
 		Settle(() => Menu.TopMostScreen is HeroInterface);
 		Type("BtnAction_RecruitSelectedChar");
 		Assert.False(Me.IsPartyEmpty);
 		Type("BtnAction_Done");
 		Settle(() => Menu.TopMostScreen is MetaMap2dInterface);
+	}
+
+	// The game started again on that device, as the same player; the castle builder's start popup, the battle log, on top.
+	private LocalBattleLogObject RestartToTheBattleLog(string pDevice)
+	{
+		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", pDevice);
+		RootScene.Register();
+		Application.LoadLevel("Root");
+		Settle(() => Menu.TopMostScreen is PVPBoardsWindow && UnityEngine.Object.FindObjectOfType<LocalBattleLogObject>() != null);
+		return UnityEngine.Object.FindObjectsOfType<LocalBattleLogObject>().Single();
+	}
+
+	// J14: another player (started on a device of its own) with a hero in the party attacks the player's castle from the
+	// map's battle button; the round is ended through the game's own Gameplay.EndGameRound and the attack reaches the
+	// server's battle log. The player, started again on the own device, is shown the battle log by the castle builder:
+	// the attack is listed; its review shows the attacker and the castle as left; started once more, revenge opens the
+	// attacker's castle once the attacker is offline, and the battle there reaches the server's log.
+	[Fact]
+	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttacker()
+	{
+		StartMe();
+		int me = Me.PlayerID;
+		RecruitFirstHero();
+		string myDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
+
+		StartMe("Attacker");
+		int attacker = Me.PlayerID;
+		RecruitFirstHero();
 		Type("BtnAction_StartPVPBattle");
 		Settle(() => Menu.TopMostScreen is BattleStartInterface || Menu.TopMostScreen is ShieldWarningPopup);
 		if (Menu.TopMostScreen is ShieldWarningPopup)
@@ -309,20 +337,29 @@ public class PvpJobTests : GameTest
 		Dictionary<string, string> log = Records("_logs").Single();
 		Assert.Equal(attacker.ToString(), log["winner_id"]);
 		Assert.Equal("1", log["can_revenge"]);
-		Assert.True(int.Parse(log["details_id"]) > 0);	// the battle's details kept for its review
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", myDevice);
 
-		RootScene.Register();
-		Application.LoadLevel("Root");
-		Settle(() => GameManager.Instance != null && GameManager.Instance.playerData != null && Me.PlayerID == me && !(Menu.TopMostScreen is GameTitleInterface));
-		BattleLogEntry entry = Singleton<DataManager>.Instance.RevengeLogList.Single();
-		Assert.Equal(attacker, entry.attackerID);
-		Assert.True(entry.isNew);
-		Assert.True(Singleton<DataManager>.Instance.HasNewReventBattleLogs());
-		Assert.Contains(Singleton<DataManager>.Instance.RevengePlayers, p => p.PlayerID == attacker);
-		// Left out: the battle log's only entry is the builder's game-start popup (MapEditorInterface.__ShowBattleLogWindow),
-		// which the start of a player below CASTLE_EDITOR_UNLOCK_LEVEL never offers (the title hands over to the map and
-		// the builder is shown with pCanShowGameStartPopups false); so the list, revenge and review are not reached here.
+		LocalBattleLogObject entry = RestartToTheBattleLog(myDevice);
+		Assert.Equal(me, Me.PlayerID);
+		Assert.Equal("Attacker", entry.lblUserName.text);
+		Assert.True(entry.goNew.activeSelf);
+		Assert.True(entry.textLoss.enabled);
+		Assert.True(entry.btnRevengeNotAvailable.gameObject.activeSelf);	// the attacker is online
+		Type(entry.name + " BtnAction_DisplayBattleReview");
+		Settle(() => Menu.TopMostScreen is BattleReviewInterface);
+		BattleReviewInterface review = (BattleReviewInterface)Menu.TopMostScreen;
+		BattleLogEntry reviewed = Singleton<DataManager>.Instance.RevengeLogList.Single();
+		Run(() => reviewed.details != null);	// the battle's details fetched from the server
+		Assert.Equal("Attacker", review.ownersUsernameText.text);
+		Assert.True(review.goLose.activeSelf);
+
+		Offline(attacker);
+		entry = RestartToTheBattleLog(myDevice);
+		Type(entry.name + " BtnAction_Revenge");
+		Settle(() => Menu.TopMostScreen is BattleStartInterface);
+		Assert.Equal("Attacker", ((BattleStartInterface)Menu.TopMostScreen).ownersUsernameText.text);
+		Type("BtnAction_Attack");
+		Run(() => GameManager.Instance.currentGameplay is Gameplay && ((Gameplay)GameManager.Instance.currentGameplay).IsGameLoopRunning);
+		((Gameplay)GameManager.Instance.currentGameplay).EndGameRound(true);
+		Run(() => Records("_logs").Any(l => l["defender_id"] == attacker.ToString() && l["attacker_id"] == me.ToString()));
 	}
 }

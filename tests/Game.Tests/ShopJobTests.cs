@@ -165,6 +165,32 @@ public class ShopJobTests : GameTest
 		Assert.Equal(slayer.rewardHC, _player.HardCash);
 	}
 
+	// J23: a player who took the first day's bonus yesterday starts at the castle builder, whose start popup is the daily
+	// bonus window: the second day's cash is paid once the window's stars have run, the rank is kept by the server, and a
+	// start again on the same day shows no window.
+	[Fact]
+	public void J23_DailyBonus_TheDaysCashPaidOnce_RankSavedOnTheServer()
+	{
+		_gm = StartGame("Shopper", p => { PastTheTutorials(p); p.LastLoginBonusUTC = GameManager.Instance.netSyncClock.NowTime.AddDays(-1); p.LoginBonusRank = 1; p.SoftCash = 0; });
+		_menu = MenuManager.Instance;
+		_player = _gm.playerData;
+		DailyBonusInterface window = Top<DailyBonusInterface>();
+		Run(() => window.btnOk.interactable);
+		Assert.Equal(_gm.dailyBonusCashValues[1], _player.SoftCash);
+		Type("BtnAction_CloseWindow");
+		Top<MapEditorInterface>();
+		ReloadFromServer();
+		Assert.Equal(2, _player.LoginBonusRank);
+		Assert.Equal(_gm.dailyBonusCashValues[1], _player.SoftCash);
+
+		EngineLoop.Reset();
+		RootScene.Register();
+		Application.LoadLevel("Root");
+		Run(() => GameManager.Instance != null && GameManager.Instance.playerData != null && MenuManager.Instance.TopMostScreen is MapEditorInterface);
+		Assert.False(EngineLoop.RunUntil(() => MenuManager.Instance.TopMostScreen is DailyBonusInterface, 200));
+		Assert.Equal(_gm.dailyBonusCashValues[1], GameManager.Instance.playerData.SoftCash);
+	}
+
 	[Fact]
 	public void DailyBonus_AMissedDayStartsOver_TheRankStopsAtTheLastDay()
 	{
