@@ -326,8 +326,9 @@ public class BattleJobTests : GameTest
 		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
 	}
 
-	// J8 rules: a story round lost shows the lose window over the paused battle; Revive is refused without the hard cash,
-	// and with it charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
+	// J8 rules: a story round lost (the hero, left with 1 health, killed by the monster) shows the lose window over the
+	// paused battle; Revive is refused without the hard cash, and with it charges SINGLEPLAYER_REVIVE_COST (saved on the
+	// server), closes the window and resumes the round.
 	[Fact]
 	public void J8_LostRound_ReviveChargesItsCostOrIsRefused()
 	{
@@ -337,8 +338,11 @@ public class BattleJobTests : GameTest
 		LevelOneWithItsHero();
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
-		battle.EndGameRound(false);	// as when the party has fallen
+		battle.AllPlayers[0].myActorData.health = 1;	// as a cheat would
+		Type("BtnAction_AutoPlayToggle");
+		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the monster kills the hero
 		RoundLoseWindow window = Top<RoundLoseWindow>();
+		Assert.True(battle.AllPlayers[0].IsDead);
 		Assert.True(battle.IsPaused);
 
 		player.HardCash = GameManager.SINGLEPLAYER_REVIVE_COST - 1;

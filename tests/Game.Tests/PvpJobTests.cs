@@ -99,10 +99,11 @@ public class PvpJobTests : GameTest
 		return placed;
 	}
 
-	// J10: a cannon bought from the shop and dragged onto a tile is paid and kept by the server on its tile; tapped and sold,
-	// it is gone from the server and its sell value comes back.
+	// J10: a cannon bought from the shop and dragged onto a tile is paid and kept by the server on its tile; tapped, dragged
+	// to another tile and confirmed, the server keeps it there; tapped and sold, it is gone from the server and its sell
+	// value comes back.
 	[Fact]
-	public void J10_CastleBuilder_PlacedAndSoldCannonIsTheServersCastle()
+	public void J10_CastleBuilder_PlacedMovedAndSoldCannonIsTheServersCastle()
 	{
 		StartMe();
 		MapEditorInterface builder = OpenBuilder();
@@ -115,6 +116,13 @@ public class PvpJobTests : GameTest
 		Assert.Equal(data.id.ToString(), kept["object_id"]);
 		int tile = cannon.PlaceableObjData.currentTileID;
 		Assert.Equal(tile.ToString(), kept["current_tile_id"]);
+
+		Type("tap Cannon-01(Clone)", () => builder.curSelectedItem == cannon);
+		Type("drag Cannon-01(Clone) " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, 40));
+		Type("BtnAction_ConfirmMoveItem", () => builder.curSelectedItem == null);
+		Assert.NotEqual(tile, cannon.PlaceableObjData.currentTileID);
+		tile = cannon.PlaceableObjData.currentTileID;
+		Run(() => ServerPlaceables(Me.PlayerID).Single()["current_tile_id"] == tile.ToString());
 
 		gold = Me.SoftCash;
 		Type("tap Cannon-01(Clone)", () => builder.curSelectedItem == cannon);
