@@ -123,7 +123,7 @@ public class BattleJobTests : GameTest
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
 		player.SetCinematicAsViewed(2, CinematicEventType.Start);
 		TutorialManager tutorials = TutorialManager.Instance;
-		Action<string> step = name => Run(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Any(p => p.name == name + "(Clone)"), 5000);
+		Action<string> step = name => Run(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Select(p => p.name).SequenceEqual(new[] { name + "(Clone)" }), 5000);	// the step shown, the last one gone
 		LevelOneWithItsHero();
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
@@ -164,6 +164,8 @@ public class BattleJobTests : GameTest
 		Type("BtnAction_Campaingn");	// back to the map: its first step points at the party, the castle and the next city
 		Top<MetaMap2dInterface>();
 		step("Part3Step1");
+		Type("ContinueButton OnPointerClick");
+		step("Part3V2Step5");	// the next city shown
 		Type("ContinueButton OnPointerClick");
 		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);
 		Assert.True(player.SinglePlayerTutorialComplete);
