@@ -72,7 +72,7 @@ public static class RootScene
 		tutorials.mapEditorTutorialPrefabs = steps(new[] {
 			"MapEditor/Part3V2Step1", "MapEditor/Part3V2Step2", "MapEditor/Part3V2Step3", "MapEditor/Part4Step1",
 			"MapEditor/Part4Step2", "MapEditor/Part4Step3", "MapEditor/Part4V2Step5", "MapEditor/Part4Step6",
-			"MapEditor/Part4Step7", "MapEditor/Part4V2Step8", "MapEditor/Part4Step9", "MapEditor/Part4Step9_2",
+			"MapEditor/Part4V2Step8", "MapEditor/Part4Step9", "MapEditor/Part4Step9_2",
 			"MapEditor/Part4Step10", "MapEditor/Part4Step11", "MapEditor/Part4Step12", "MapEditor/Part4Step18",
 			"MapEditor/Part4Step19", "MapEditor/Part4Step20", "MapEditor/Part4Step20_2", "MapEditor/Part4V2Step21",
 			"MapEditor/Part4V2Step21_2", "MapEditor/Part4V2Step21_3", "MapEditor/Part4V2Step22", "MapEditor/Part4Step22_2",

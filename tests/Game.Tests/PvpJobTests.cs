@@ -134,6 +134,46 @@ public class PvpJobTests : GameTest
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
 	}
 
+	// J4 (castle builder, in part): a level-3 player's first castle builder runs its tutorial, each step stepped by the button
+	// it points at: the battle and story buttons, the rank boards, the shop; the free cannon dragged onto a tile and placed,
+	// built at once by "Build Now", kept by the server; then the shop again. Left out: the gold mine's step looks in the
+	// shop's resources tab, which no step opens.
+	[Fact]
+	public void J4_CastleBuilderTutorial_FreeCannonPlacedAndBuiltAtOnce_SavedOnTheServer()
+	{
+		StartGame("Me", p => { p.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL; p.SinglePlayerTutorialComplete = p.InventoryTutorialComplete = true; });
+		int gold = Me.SoftCash;
+		Action<string> step = name => Settle(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Select(p => p.name).SequenceEqual(new[] { name + "(Clone)" }));
+		Action<string, string> press = (panel, link) => Type(TutorialManager.FindTutorialLinkGameObject(panel, link).name + " OnPointerClick");
+		step("Part3V2Step1");
+		Type("ContinueButton OnPointerClick");
+		step("Part3V2Step2");
+		press("Panel_CastleBuilder", "rankButton");
+		step("Part3V2Step3");
+		Type("ContinueButton OnPointerClick");
+		step("Part4Step1");
+		Type("ContinueButton OnPointerClick");
+		step("Part4Step2");
+		press("Panel_CastleBuilder", "shopButton");
+		step("Part4Step3");
+		MapEditorObject item = UnityEngine.Object.FindObjectsOfType<MapEditorObject>().Single(o => o.objectData.internalName == "Cannon-01");
+		Type(item.placeButton.name + " OnPointerClick");
+		step("Part4V2Step5");
+		Type("drag Cannon-01(Clone) " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, 44));
+		step("Part4Step6");
+		press("Panel_CastleBuilder", "confirmPlaceButton");
+		step("Part4V2Step8");
+		PlaceableObject cannon = (PlaceableObject)((MapEditorInterface)Menu.TopMostScreen).curSelectedItem;
+		Assert.True(cannon.IsUpgrading);
+		press("Panel_CastleBuilder", "upgradeNowButton");
+		step("Part4Step9");
+		Assert.False(cannon.IsUpgrading);
+		Assert.Equal(gold, Me.SoftCash);	// the tutorial's cannon is free
+		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
+		press("Panel_CastleBuilder", "shopButton");
+		Settle(() => Menu.TopMostScreen is UniversalShopInterface);
+	}
+
 	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
 	// the builder's play button without a party sends the player to the heroes screen instead of the validation round.
 	[Fact]
