@@ -123,32 +123,31 @@ public class BattleJobTests : GameTest
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
 		player.SetCinematicAsViewed(2, CinematicEventType.Start);
 		TutorialManager tutorials = TutorialManager.Instance;
-		Action<string> step = name => Run(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Select(p => p.name).SequenceEqual(new[] { name + "(Clone)" }), 5000);	// the step shown, the last one gone
 		LevelOneWithItsHero();
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
 		EnemyCharacter monster = UnityEngine.Object.FindObjectsOfType<EnemyCharacter>().Single();
-		step("Part2Step1");
+		TutorialStep("Part2Step1", 5000);
 		Assert.True(tutorials.IsTutorialActive(TutorialType.SinglePlayer));
 		Type("tap " + monster.name);	// the heroes walk out of the dock towards it
-		step("Part2Step2");
+		TutorialStep("Part2Step2", 5000);
 		Type("tap " + monster.name);	// the monster selected as the target
-		step("Part2Step3");
+		TutorialStep("Part2Step3", 5000);
 		Run(() => monster.IsDead, 100000);
-		step("Part2Step4");
+		TutorialStep("Part2Step4", 5000);
 		Type("HeroHUD BtnAction_Skill 1");
-		step("Part2Step5");
+		TutorialStep("Part2Step5", 5000);
 		Type("BtnAction_AutoPlayToggle");
-		step("Part2Step6");
+		TutorialStep("Part2Step6", 5000);
 		Run(() => Top<RoundWinWindow>().btnNext.interactable);
 		Type("BtnAction_NextLevel");
-		step("Part2Step7");
+		TutorialStep("Part2Step7", 5000);
 		Run(() => Top<LevelStartWindow>().btnPlay.interactable);
 		Type("BtnAction_PlaySelectedLevel");
-		step("Part2Step8");
+		TutorialStep("Part2Step8", 5000);
 		if (!Battle().IsAutoPlaying)
 			Type("BtnAction_AutoPlayToggle");
-		step("Part2Step9");
+		TutorialStep("Part2Step9", 5000);
 		Run(() => Top<RoundWinWindow>().btnNext.interactable);
 		Type("BtnAction_NextLevel");
 		SlideshowInterface slideshow = Top<SlideshowInterface>();	// the second level's win cinematic
@@ -163,9 +162,9 @@ public class BattleJobTests : GameTest
 		Top<MapEditorInterface>();
 		Type("BtnAction_Campaingn");	// back to the map: its first step points at the party, the castle and the next city
 		Top<MetaMap2dInterface>();
-		step("Part3Step1");
+		TutorialStep("Part3Step1", 5000);
 		Type("ContinueButton OnPointerClick");
-		step("Part3V2Step5");	// the next city shown
+		TutorialStep("Part3V2Step5", 5000);	// the next city shown
 		Type("ContinueButton OnPointerClick");
 		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);
 		Assert.True(player.SinglePlayerTutorialComplete);

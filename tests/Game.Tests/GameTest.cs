@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -64,6 +65,21 @@ public abstract class GameTest : IDisposable
 		MenuManager menu = MenuManager.Instance;
 		Run(() => !(menu.TopMostScreen is GameTitleInterface) && !menu.__isInNavigationStackTransition && !menu.screenSwipper.IsInProgress);
 		return GameManager.Instance;
+	}
+
+	// The game started again on this device, as the program's next run: the saved player is loaded.
+	protected void StartAgain()
+	{
+		EngineLoop.Reset();
+		RootScene.Register();
+		Application.LoadLevel("Root");
+	}
+
+	// Frames until that tutorial step is the only one shown (the last one gone) and no screen is moving.
+	protected void TutorialStep(string pName, int pMaxFrames = 3000)
+	{
+		Run(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Select(p => p.name).SequenceEqual(new[] { pName + "(Clone)" })
+			&& !MenuManager.Instance.__isInNavigationStackTransition && !MenuManager.Instance.screenSwipper.IsInProgress, pMaxFrames);
 	}
 
 	// A line typed on the console, carried out; then frames until pDone holds (if given).

@@ -57,22 +57,24 @@ public class PvpJobTests : GameTest
 		return "GridTile(Clone)#" + (n + 1);
 	}
 
-	// What the server stand-in keeps (its records are internal: read by reflection).
-	private List<Dictionary<string, string>> Records(string pList)
+	// What the server stand-in keeps (its records are internal: reached by reflection), handed to pUse under its lock.
+	private T ServerList<T>(string pList, Func<IEnumerable<IDictionary<string, string>>, T> pUse)
 	{
 		object calls = typeof(GameServer.Server).GetField("_calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
 		System.Collections.IEnumerable list = (System.Collections.IEnumerable)calls.GetType().GetField(pList, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls);
 		lock (calls.GetType().GetField("_lock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls))
-			return list.Cast<IDictionary<string, string>>().Select(r => new Dictionary<string, string>(r)).ToList();
+			return pUse(list.Cast<IDictionary<string, string>>());
+	}
+
+	private List<Dictionary<string, string>> Records(string pList)
+	{
+		return ServerList(pList, list => list.Select(r => new Dictionary<string, string>(r)).ToList());
 	}
 
 	// The server last saw that player long ago: the player is offline (its record's last-seen time set back).
 	private void Offline(int pPlayerID)
 	{
-		object calls = typeof(GameServer.Server).GetField("_calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
-		System.Collections.IEnumerable users = (System.Collections.IEnumerable)calls.GetType().GetField("_users", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls);
-		lock (calls.GetType().GetField("_lock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calls))
-			users.Cast<IDictionary<string, string>>().Single(u => u["player_id"] == pPlayerID.ToString())["_last_seen"] = "2000-01-01 00:00:00";
+		ServerList("_users", users => users.Single(u => u["player_id"] == pPlayerID.ToString())["_last_seen"] = "2000-01-01 00:00:00");
 	}
 
 	private Dictionary<string, string> ServerUser(int pPlayerID)
@@ -143,30 +145,29 @@ public class PvpJobTests : GameTest
 	{
 		StartGame("Me", p => { p.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL; p.SinglePlayerTutorialComplete = p.InventoryTutorialComplete = true; });
 		int gold = Me.SoftCash;
-		Action<string> step = name => Settle(() => UnityEngine.Object.FindObjectsOfType<TutorialPanel>().Select(p => p.name).SequenceEqual(new[] { name + "(Clone)" }));
 		Action<string, string> press = (panel, link) => Type(TutorialManager.FindTutorialLinkGameObject(panel, link).name + " OnPointerClick");
-		step("Part3V2Step1");
+		TutorialStep("Part3V2Step1");
 		Type("ContinueButton OnPointerClick");
-		step("Part3V2Step2");
+		TutorialStep("Part3V2Step2");
 		press("Panel_CastleBuilder", "rankButton");
-		step("Part3V2Step3");
+		TutorialStep("Part3V2Step3");
 		Type("ContinueButton OnPointerClick");
-		step("Part4Step1");
+		TutorialStep("Part4Step1");
 		Type("ContinueButton OnPointerClick");
-		step("Part4Step2");
+		TutorialStep("Part4Step2");
 		press("Panel_CastleBuilder", "shopButton");
-		step("Part4Step3");
+		TutorialStep("Part4Step3");
 		MapEditorObject item = UnityEngine.Object.FindObjectsOfType<MapEditorObject>().Single(o => o.objectData.internalName == "Cannon-01");
 		Type(item.placeButton.name + " OnPointerClick");
-		step("Part4V2Step5");
+		TutorialStep("Part4V2Step5");
 		Type("drag Cannon-01(Clone) " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, 44));
-		step("Part4Step6");
+		TutorialStep("Part4Step6");
 		press("Panel_CastleBuilder", "confirmPlaceButton");
-		step("Part4V2Step8");
+		TutorialStep("Part4V2Step8");
 		PlaceableObject cannon = (PlaceableObject)((MapEditorInterface)Menu.TopMostScreen).curSelectedItem;
 		Assert.True(cannon.IsUpgrading);
 		press("Panel_CastleBuilder", "upgradeNowButton");
-		step("Part4Step9");
+		TutorialStep("Part4Step9");
 		Assert.False(cannon.IsUpgrading);
 		Assert.Equal(gold, Me.SoftCash);	// the tutorial's cannon is free
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
@@ -344,10 +345,8 @@ public class PvpJobTests : GameTest
 	// The game started again on that device, as the same player; the castle builder's start popup, the battle log, on top.
 	private LocalBattleLogObject RestartToTheBattleLog(string pDevice)
 	{
-		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", pDevice);
-		RootScene.Register();
-		Application.LoadLevel("Root");
+		StartAgain();
 		Settle(() => Menu.TopMostScreen is PVPBoardsWindow && UnityEngine.Object.FindObjectOfType<LocalBattleLogObject>() != null);
 		return UnityEngine.Object.FindObjectsOfType<LocalBattleLogObject>().Single();
 	}

@@ -183,9 +183,7 @@ public class ShopJobTests : GameTest
 		Assert.Equal(2, _player.LoginBonusRank);
 		Assert.Equal(_gm.dailyBonusCashValues[1], _player.SoftCash);
 
-		EngineLoop.Reset();
-		RootScene.Register();
-		Application.LoadLevel("Root");
+		StartAgain();
 		Run(() => GameManager.Instance != null && GameManager.Instance.playerData != null && MenuManager.Instance.TopMostScreen is MapEditorInterface);
 		Assert.False(EngineLoop.RunUntil(() => MenuManager.Instance.TopMostScreen is DailyBonusInterface, 200));
 		Assert.Equal(_gm.dailyBonusCashValues[1], GameManager.Instance.playerData.SoftCash);
