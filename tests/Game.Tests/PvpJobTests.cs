@@ -172,7 +172,9 @@ public class PvpJobTests : GameTest
 		Assert.Equal(gold, Me.SoftCash);	// the tutorial's cannon is free
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
 		press("Panel_CastleBuilder", "shopButton");
-		Settle(() => Menu.TopMostScreen is UniversalShopInterface);
+		// The shop opens on its defences tab: the gold mine's step (resources tab) cannot start, and the tutorial ends there.
+		Settle(() => Menu.TopMostScreen is UniversalShopInterface && !TutorialManager.Instance.IsTutorialActive());
+		Assert.True(Me.MapEditorTutorialComplete);
 	}
 
 	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
