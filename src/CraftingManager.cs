@@ -29,7 +29,7 @@ public class CraftingManager : Singleton<CraftingManager>
 
 		//THIS IS ONLY SUPPORTING DIRECT WEAPON TO WEAPON BLUEPRINTS!!!! 
 		//consumes the pWeapon and yields NOTHING else.
-		BlueprintData tBlueprint = weaponBlueprints.Find(el => el.consumedWeapon == pWeapon);
+		BlueprintData tBlueprint = weaponBlueprints.Find(el => el.resultWeapon == pWeapon);
 
 		if(tBlueprint !=null && InventoryManager.Instance.DoesOwnItem(pWeapon, false) == false)
 		{

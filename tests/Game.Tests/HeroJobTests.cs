@@ -172,8 +172,8 @@ public class HeroJobTests : GameTest
 		Type("BtnAction_RecruitSelectedChar");	// brings the Hunter Bow
 		Type("BtnAction_Done");
 
-		// no screen reaches crafting (its inspector hook TestCheck refuses whenever the bow is owned): the manager's own call
-		Assert.True(CraftingManager.Instance.CraftWeapon(CraftingManager.Instance.GetTransformWeaponBlueprint(1)));	// Hunter Bow + 100 gold
+		// no screen reaches crafting: its host is the inspector's test hook, the plan for weapon 2 (Hunter Bow + 100 gold)
+		Type("Managers TestCheck 2");
 		Assert.Equal(50, player.SoftCash);
 		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(1));
 		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
@@ -273,7 +273,7 @@ public class HeroJobTests : GameTest
 		Assert.Null(inventory.UpgradeEquipment(bow1));
 
 		CraftingManager crafting = CraftingManager.Instance;
-		BlueprintData plan = crafting.weaponBlueprints.Find(b => b.id == 1);	// Hunter Bow + 100 gold
+		BlueprintData plan = crafting.GetTransformWeaponBlueprint(1);	// Hunter Bow + 100 gold
 		player.SoftCash = 100;
 		Assert.False(crafting.CraftWeapon(plan));	// no Hunter Bow
 		inventory.AddEquipmentItem(plan.consumedWeapon);
