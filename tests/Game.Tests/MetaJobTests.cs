@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-// Jobs J26 (options), J27 (notifications), J30 (ads), J31 (analytics), J34 (announcements) and J35 (rating prompt)
+// Jobs J26 (options), J27 (notifications), J28 (expansion packs), J30 (ads), J31 (analytics), J34 (announcements) and J35 (rating prompt)
 // from the program's start with the server stand-in; the player's finger is the console.
 public class MetaJobTests : GameTest
 {
@@ -117,6 +118,26 @@ public class MetaJobTests : GameTest
 
 	// J30: ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
 	// interstitial loads; the play counter starts at zero and counts to its limit.
+	// J28: the start lists each pack's bundles from the tables at the bundle host's folders (the heroes by their pack; zone 1's
+	// environment, cities, battlefields and dragons) and marks the base packs as downloaded. Nothing in the tree opens the
+	// download window (ExpansionNotOwnedWindow), so no other pack is fetched.
+	[Fact]
+	public void J28_ExpansionPacks_TheStartListsThePacksBundles_BasePacksMarkedDownloaded()
+	{
+		Start();
+		ExpansionPackManager packs = Singleton<ExpansionPackManager>.Instance;
+		Assert.True(packs.IsExpansionPackDownloaded(ExpansionType.Character, 0) && packs.IsExpansionPackDownloaded(ExpansionType.Zone, 0));
+		Assert.False(packs.IsExpansionPackDownloaded(ExpansionType.Zone, 1));
+		string bundles = NetworkUpdateManager.AssetBundlesURI;
+		Assert.Equal(new[] { bundles + "characters/archer/ArcherVelma", bundles + "characters/archer/ArcherTigerium" },
+			packs.expansionPackContents_Chars[0].Select(c => c.assetFolderURL + c.assetName).Take(2));
+		List<string> zone1 = packs.expansionPackContents_Zones[0].Select(c => c.assetFolderURL + c.assetName).ToList();
+		Assert.Equal(bundles + "zones/ZoneEnviron_1", zone1[0]);
+		Assert.Equal(new[] { "MapCity_01", "MapCity_02", "MapCity_03" }, zone1.Where(u => u.StartsWith(bundles + "cities/")).Select(u => u.Substring(u.LastIndexOf('/') + 1)));
+		Assert.Contains(zone1, u => u.StartsWith(bundles + "battlefields/WorldBkg_Stage_"));
+		Assert.Contains(zone1, u => u.StartsWith(bundles + "characters/dragon/"));
+	}
+
 	[Fact]
 	public void J30_AdsOff_NothingShown_PlayCounterKept()
 	{
