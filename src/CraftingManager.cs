@@ -28,7 +28,7 @@ public class CraftingManager : Singleton<CraftingManager>
 
 
 		//THIS IS ONLY SUPPORTING DIRECT WEAPON TO WEAPON BLUEPRINTS!!!! 
-		//consumes the pWeapon and yields NOTHING else.
+		//pWeapon is what the plan yields: it consumes one weapon and yields NOTHING else.
 		BlueprintData tBlueprint = weaponBlueprints.Find(el => el.resultWeapon == pWeapon);
 
 		if(tBlueprint !=null && InventoryManager.Instance.DoesOwnItem(pWeapon, false) == false)

@@ -116,8 +116,6 @@ public class MetaJobTests : GameTest
 		Assert.Empty(EtceteraAndroid.scheduledNotifications);
 	}
 
-	// J30: ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
-	// interstitial loads; the play counter starts at zero and counts to its limit.
 	// J28: the start lists each pack's bundles from the tables at the bundle host's folders (the heroes by their pack; zone 1's
 	// environment, cities, battlefields and dragons) and marks the base packs as downloaded. Nothing in the tree opens the
 	// download window (ExpansionNotOwnedWindow), so no other pack is fetched.
@@ -138,6 +136,8 @@ public class MetaJobTests : GameTest
 		Assert.Contains(zone1, u => u.StartsWith(bundles + "characters/dragon/"));
 	}
 
+	// J30: ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
+	// interstitial loads; the play counter starts at zero and counts to its limit.
 	[Fact]
 	public void J30_AdsOff_NothingShown_PlayCounterKept()
 	{

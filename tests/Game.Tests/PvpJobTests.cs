@@ -43,9 +43,15 @@ public class PvpJobTests : GameTest
 	{
 		StartGame(pName);
 		int id = Me.PlayerID;
+		NewDevice();
+		return id;
+	}
+
+	// The game stopped; the next start is on a device of its own (a fresh data folder).
+	private static void NewDevice()
+	{
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
-		return id;
 	}
 
 	// The N-th object of that name on the console for the grid tile of that room and number.
@@ -138,8 +144,7 @@ public class PvpJobTests : GameTest
 
 	// J4 (castle builder, in part): a level-3 player's first castle builder runs its tutorial, each step stepped by the button
 	// it points at: the battle and story buttons, the rank boards, the shop; the free cannon dragged onto a tile and placed,
-	// built at once by "Build Now", kept by the server; then the shop again. Left out: the gold mine's step looks in the
-	// shop's resources tab, which no step opens.
+	// built at once by "Build Now", kept by the server; then the shop again, where the tutorial ends.
 	[Fact]
 	public void J4_CastleBuilderTutorial_FreeCannonPlacedAndBuiltAtOnce_SavedOnTheServer()
 	{
@@ -365,8 +370,7 @@ public class PvpJobTests : GameTest
 		int me = Me.PlayerID;
 		RecruitFirstHero();
 		string myDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
+		NewDevice();
 
 		StartMe("Attacker");
 		int attacker = Me.PlayerID;
