@@ -728,12 +728,15 @@ public class GameManager : UnityMathLib.Collection
 		BaseCharacter character = (BaseCharacter)CastleLoader.SetUpActorClass(model, pCharData);
 		character.Initialize(pGameplay, pCharData);
 
-		if (pOnLoaded != null)
+		if (pOnLoaded != null && !isForMenu)
 			pOnLoaded(character);
 
 		if (pCharData.actorType != ActorType.Monster)
 			yield return StartCoroutine(character.__ChangeEquips(character, isForMenu, pOwner == playerData));
 
+		// a menu's hero is handed on wearing its equipment: the screens read its equips at once
+		if (pOnLoaded != null && isForMenu && character != null)
+			pOnLoaded(character);
 		if (pOnEquipsLoaded != null && character != null)
 			pOnEquipsLoaded(character);
 	}

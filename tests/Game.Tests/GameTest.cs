@@ -7,9 +7,13 @@ using UnityEngine;
 using Xunit;
 
 // The job tests' shared start: the server stand-in in-process on a free port and a data folder of the test's own,
-// both set for the game; the game started as the program starts it.
+// both set for the game; the game started as the program starts it. A test fails when the game logs an exception while it runs
+// (the engine stand-in, as the engine, logs a script's exception instead of throwing it).
 public abstract class GameTest : IDisposable
 {
+	private readonly TextWriter _error = Console.Error;
+	private readonly StringWriter _exceptions = new StringWriter();
+
 	protected readonly GameServer.Server _server = new GameServer.Server();
 	private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
 	private readonly string _runDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");	// the test run's own (AssemblyInfo)
@@ -17,6 +21,7 @@ public abstract class GameTest : IDisposable
 	protected GameTest()
 	{
 		EngineLoop.Reset();
+		Console.SetError(new ExceptionWatch(_error, _exceptions));
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
 		_server.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
@@ -27,6 +32,7 @@ public abstract class GameTest : IDisposable
 
 	public void Dispose()
 	{
+		Console.SetError(_error);
 		GoogleIAB.paid = false;
 		// The username and chat windows' filter keeps the word list it loaded: let other tests load their own.
 		typeof(SwearWordsFilter).GetField("_swearWords", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -35,6 +41,22 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _runDataPath);
 		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
+		Assert.True(_exceptions.ToString().Length == 0, "the game logged an exception:\n" + _exceptions);
+	}
+
+	// The error output passed on, the lines of each logged exception also kept.
+	private class ExceptionWatch : TextWriter
+	{
+		private readonly TextWriter _out, _exceptions;
+		public ExceptionWatch(TextWriter pOut, TextWriter pExceptions) { _out = pOut; _exceptions = pExceptions; }
+		public override System.Text.Encoding Encoding { get { return _out.Encoding; } }
+		public override void Write(char pChar) { _out.Write(pChar); }
+		public override void WriteLine(string pLine)
+		{
+			_out.WriteLine(pLine);
+			if (pLine != null && pLine.StartsWith("Exception: "))
+				lock (_exceptions) _exceptions.WriteLine(pLine);
+		}
 	}
 
 	// The player's finger: lines typed as on the console, carried out between frames as the program does.

@@ -33,13 +33,21 @@ public class HeroJobTests : GameTest
 		return (T)_menu.TopMostScreen;
 	}
 
-	// The map's hero button pressed; the heroes screen with its reel and store filled.
+	// The map's hero button pressed; the heroes screen with its reel and store filled, its hero shown.
 	HeroInterface OpenHeroes()
 	{
 		Type("BtnAction_OpenHeroMenu");
 		HeroInterface heroes = Top<HeroInterface>();
 		Run(() => heroes.heroSelectReel.GetComponentsInChildren<HeroReelObject>().Length == _gm.PlayerCharDataList.Count);
+		Shown(heroes, _gm.GetPlayerCharacterData(1));
 		return heroes;
+	}
+
+	// Frames until the screen shows that hero, dressed, and takes touches again.
+	void Shown(HeroInterface pHeroes, CharacterData pHero)
+	{
+		Run(() => pHeroes.inventoryStore.storeHero != null && pHeroes.inventoryStore.storeHero.myCharacterData.id == pHero.id
+			&& pHeroes.GetComponent<GraphicRaycaster>().enabled);
 	}
 
 	// A UI button pressed from the console: "name#N OnPointerClick", N its place among the active objects of its name.
@@ -54,6 +62,7 @@ public class HeroJobTests : GameTest
 	void PressHero(HeroInterface pHeroes, CharacterData pHero)
 	{
 		Press(pHeroes.heroSelectReel.GetComponentsInChildren<HeroReelObject>().First(m => m.myCharacterData == pHero));
+		Shown(pHeroes, pHero);
 	}
 
 	// The store's cell of that item, once the store has (re)filled it.
@@ -140,7 +149,19 @@ public class HeroJobTests : GameTest
 		HeroInterface heroes = OpenHeroes();
 		Type("BtnAction_RecruitSelectedChar");
 		Type("BtnAction_SwitchToInventory");
+		// the preview hero wears its equipment; each store shows its stats: an armour piece's skill with the piece's health
+		// bonus, the hero's own with its weapon and pet
+		Assert.All(heroes.inventoryStore.storeHero.equips.Take(4), e => Assert.Equal(1, e.equipData.id));
+		foreach (string[] store in new[] { new[] { "Head", "Rain of Arrows", "+20" }, new[] { "Armor", "Piercing Shot", "+30" }, new[] { "Pants", "Arrow Volley", "+10" } })
+		{
+			Type("BtnAction_SwitchTo" + store[0] + "InventoryStore");
+			Assert.Equal(store[1], heroes.weaponStats.textTitle.text);
+			Assert.Equal(store[2], heroes.weaponStats.textHPBonus.text);
+		}
+		Type("BtnAction_SwitchToPetInventoryStore");
+		Assert.Equal("Hero", heroes.weaponStats.textTitle.text);
 		Type("BtnAction_SwitchToWeaponInventoryStore");
+		Assert.Equal("6", heroes.weaponStats.textRange.text);	// the Hunter Bow's
 
 		Press(Cell(heroes, "LongBow").buyButton);
 		Assert.Equal(600, player.SoftCash);
