@@ -213,6 +213,7 @@ public class GameManager : UnityMathLib.Collection
 
 		Log.Instance.Add("GameManager: creating player " + playerData.PlayerName);
 		yield return StartCoroutine(__WaitForRequest(PHPConnectManager.Instance.SendRequest_NewUserCreation(playerData)));
+		playerData.SavePlayerLoginInfoLocally();	// the next start logs in with this name (the creation's answer keeps only the id)
 
 		if (usernameWindow != null)
 		{

@@ -16,10 +16,10 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() { return m_Persistent.Count; }
         public Object GetPersistentTarget(int index) { return m_Persistent[index].Key; }
         public string GetPersistentMethodName(int index) { return m_Persistent[index].Value; }
-        protected void InvokePersistent()
+        protected void InvokePersistent(params object[] args)
         {
             foreach (var call in m_Persistent.ToArray())
-                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, Type.EmptyTypes)?.Invoke(call.Key, null);
+                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, Array.ConvertAll(args, a => a.GetType()))?.Invoke(call.Key, args);
         }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
         protected void AddDelegate(Delegate d) { if (d != null) m_Listeners.Add(d); }
@@ -38,6 +38,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
         public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
-        public void Invoke(T0 arg0) { foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction<T0>)d)(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction<T0>)d)(arg0); }
     }
 }

@@ -89,8 +89,9 @@ public class StartTests : GameTest
 	}
 
 	// J2: a listed swear word and a name the server already holds are refused with the wrong-username window; a free name
-	// creates the player on the server. On that device the options' account recovery, given another player's name and
-	// support key, restores that account and restarts the game, logged in as that player.
+	// creates the player on the server, and the device's next start logs in with it. On that device the options' account
+	// recovery, given another player's name typed with a wrong support key, restores nothing; with the right key it restores
+	// that account and restarts the game, logged in as that player.
 	[Fact]
 	public void J2_BadAndTakenNamesRefused_NewPlayerCreated_RestoredAccountRestartsAsThatPlayer()
 	{
@@ -121,14 +122,27 @@ public class StartTests : GameTest
 		Assert.True(NameTaken("Bob"));
 		Assert.True(bob.IsPlayerLoggedIn);
 
+		// the device's next start logs Bob in by the name it kept
+		Assert.Equal("Bob", PlayerPrefs.GetString(PlayerData.PP_PLAYER_NAME));
+		UntilLoaded(Restart);
+		Assert.Equal("Bob", GameManager.Instance.playerData.PlayerName);
+		Assert.True(GameManager.Instance.playerData.IsPlayerLoggedIn);
+		Settle();
+
 		Type("BtnAction_OpenOptions", () => Menu.TopMostScreen is OptionsWindow);
 		Type("BtnAction_RecoverAccount", () => Menu.TopMostScreen is UsernameInterface);
-		// the fields' change events, as the keyboard raises them
+		UsernameInterface restore = (UsernameInterface)Menu.TopMostScreen;
 		Type("inputFieldName = Alice");
-		Type("OnChangeName Alice");
-		Type("inputFieldUniqueKey = " + aliceKey);
-		Type("OnChangePlayerUniqueKey " + aliceKey);
+		Type("inputFieldUniqueKey = " + aliceKey + "x");
+		Assert.True(restore.btnSignIn.interactable);
 		GameManager bobsGame = GameManager.Instance;
+		Type("BtnAction_ExistingPlayerRestoreAccountConfirm");
+		PHPRequest after = PHPConnectManager.Instance.SendRequest_GetUserOwnedItemData(bobsGame.playerData.PlayerID);	// answered after the restore
+		Run(() => after.isHandled);
+		EngineLoop.RunUntil(() => false, 100);	// a restart would have begun
+		Assert.Equal("Bob", bobsGame.playerData.PlayerName);	// a wrong key restores nothing
+		Assert.Same(restore, Menu.TopMostScreen);
+		Type("inputFieldUniqueKey = " + aliceKey);
 		UntilLoaded(() => Type("BtnAction_ExistingPlayerRestoreAccountConfirm"));
 		Assert.True(bobsGame == null);
 		Assert.Equal(aliceID, GameManager.Instance.playerData.PlayerID);

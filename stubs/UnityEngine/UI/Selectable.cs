@@ -59,7 +59,10 @@ public class Slider : Selectable {
 	public float value { get { return m_Value; } set { float v = Mathf.Clamp(value, m_MinValue, m_MaxValue); m_Value = wholeNumbers ? Mathf.Round(v) : v; } }
 }
 public class InputField : Selectable {
-	public string text { get; set; } = "";
+	public class OnChangeEvent : UnityEvent<string> {}
+	string m_Text = "";
+	public string text { get { return m_Text; } set { string v = value ?? ""; if (m_Text == v) return; m_Text = v; onValueChanged.Invoke(v); } }
+	public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
 	// Nothing takes the keyboard focus.
 	public bool isFocused { get { return false; } }
 }
