@@ -30,7 +30,8 @@ public static class GameScenes
 		cameraRig.uiWorldCam.transform.localEulerAngles = CAMERA_ANGLES;
 		cameraRig.bounds = castleLoader.zonesBounds;	// the battle camera's zoom and pan stay inside the castle's bounds
 
-		Gameplay gameplay = battle.AddComponent<Gameplay>();
+		// the round's class: a validation round (the player's own castle) runs as a ValidationRound
+		Gameplay gameplay = GameManager.Instance.gameRoundData.curLevelDetails.isOwnPlayerCastle ? battle.AddComponent<ValidationRound>() : battle.AddComponent<Gameplay>();
 		gameplay.gameWorldCamContainer = cameraRig;
 		gameplay.dragLineRenderer = Child<LineRenderer>(battle, "DragLine");
 		gameplay.groundPlane = Child<Transform>(battle, "GroundPlane");

@@ -24,6 +24,9 @@ public class CastleViewerInterface : Panel
 	protected BattleStartCastleLoader castleBuilderScript;
 	protected bool isTransitioning;
 
+	/// <summary>The battle log entry that an attack from here takes revenge for (the battle log's revenge), or null.</summary>
+	public BattleLogEntry RevengeBattleLog { get; set; }
+
 	#region INITIALIZATION
 
 	public virtual void Initialize(PlayerData pPlayerData)
@@ -195,6 +198,11 @@ public class CastleViewerInterface : Panel
 		battleLog.defenderName = pPlayerData.PlayerName;
 		battleLog.defendingChars = pPlayerData.PlayerPartyMembersID;
 		battleLog.details = new BattleLogDetails();
+		if (RevengeBattleLog != null)
+		{
+			battleLog.isRevengeBattle = true;
+			battleLog.revengeBattleID = RevengeBattleLog.entryID;
+		}
 		if (!Singleton<GameManager>.Instance.LoadDungeon(pLevelDetails, battleLog, false, pPlayerData.MyCastleLayout))
 		{
 			isTransitioning = false;

@@ -764,7 +764,8 @@ public class GameManager : UnityMathLib.Collection
 		gameRoundData.curLevelDetails = pLevelDetails;
 
 		// a screen that staged "Main" (its scene identifier: castle viewer, hero screens) left its castle there: the battle gets a fresh scene
-		if (Application.loadedLevelName != "Main" || FindObjectOfType<SceneIdentifier>() != null)
+		// (the scene holds the round's class: a validation round's is a ValidationRound)
+		if (Application.loadedLevelName != "Main" || FindObjectOfType<SceneIdentifier>() != null || FindObjectOfType<Gameplay>() is ValidationRound != pIsValidationRound)
 		{
 			Application.LoadLevel("Main");
 			while (Application.isLoadingLevel)
@@ -813,6 +814,14 @@ public class GameManager : UnityMathLib.Collection
 
 		if (currentGameplay != null)
 		{
+			if (currentGameplay.isValidationRound)
+			{
+				// a won validation round marked the rooms validated and timed the castle: the server keeps both
+				CastleLayout castle = playerData.MyCastleLayout;
+				foreach (RoomLayout room in new List<RoomLayout>(castle.theOtherRooms) { castle.heartRoomLayout, castle.dockRoomLayout })
+					PHPConnectManager.Instance.SendRequest_PutRoomData(room.roomData);
+				playerData.SavePlayerDataRemotely();
+			}
 			if (!pIsRoundOver)
 				currentGameplay.StopGameRound();
 			currentGameplay.CleanUp();
@@ -824,11 +833,8 @@ public class GameManager : UnityMathLib.Collection
 		switch (pPanel)
 		{
 			case Panel.PanelNames.CastleBuilder:
+			case Panel.PanelNames.MultiplayerMap:	// the PvP and validation rounds start from the castle builder and go back to it
 				yield return Singleton<MenuManager>.Instance.DisplayCastleBuilder(false, false);
-				break;
-			case Panel.PanelNames.MultiplayerMap:
-				yield return Singleton<MenuManager>.Instance.DisplayCastleBuilder(false, false);
-				Singleton<MenuManager>.Instance.DisplayMultiplayerMapMenu();
 				break;
 			case Panel.PanelNames.SlideShow:
 				yield return Singleton<MenuManager>.Instance.PushToScreenWithScreenName("Panel_CinematicSlideshow", false, delegate(Panel pLoadedPanel) {

@@ -404,6 +404,7 @@ public class MenuManager : Singleton<MenuManager>
 		if (window == null)
 			return null;
 		window.Initialize(pOpponent, pRevengeLog, pShowNextButton);
+		window.RevengeBattleLog = pRevengeLog;
 		return PushToScreen(window, true);
 	}
 

@@ -142,6 +142,8 @@ namespace GameServer
                 ["BattleService_PurchaseShield"] = r => {
                     Rec u = User(r);
                     if (u == null) return "N/A";
+                    string paidWith = new[] { "soft_cash", "hard_cash", "wood", "iron", "elixir" }[r.Int("resource_cost_type")];	// ResourceType's order
+                    u[paidWith] = (Int(u, paidWith) - (int)double.Parse(r["resource_cost_value"], CultureInfo.InvariantCulture)).ToString();
                     DateTime from = new[] { DateTime.UtcNow, ParseDate(u["shield_end_time"]) }.Max();
                     u["shield_end_time"] = from.AddHours(double.Parse(r["duration_hours"], CultureInfo.InvariantCulture)).ToString(DATE, CultureInfo.InvariantCulture);
                     return F(r["connect_id"], r["player_id"]);
@@ -321,6 +323,18 @@ namespace GameServer
                 log["details_id"] = NextId("battle_details").ToString();
                 log["details_healths_json"] = Regex.Replace(r["details_healths_json"], @"-?\d+\.\d+(?:[eE][-+]?\d+)?",
                     m => Math.Round(double.Parse(m.Value, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture));
+                // the defender's objects that fell in the battle start their repair
+                using (JsonDocument healths = JsonDocument.Parse(log["details_healths_json"]))
+                    foreach (JsonProperty item in healths.RootElement.GetProperty("items").EnumerateObject().Where(i => i.Value.GetDouble() <= 0))
+                    {
+                        Rec fallen = _placeables.Find(p => p["placeable_id"] == item.Name && p["player_id"] == log["defender_id"]);
+                        if (fallen != null) fallen["repair_start_time"] = Now();
+                    }
+            }
+            if (log["is_revenge_battle"] == "1")	// the avenged entry offers no more revenge
+            {
+                Rec avenged = _logs.Find(l => l["entry_id"] == log["revenge_battle_id"]);
+                if (avenged != null) avenged["can_revenge"] = "0";
             }
             _logs.Add(log);
             return F(r["connect_id"], Cols(B_ROW + ",time_taken", log));
@@ -329,7 +343,8 @@ namespace GameServer
         private string RevengeBattleLogs(Request r)
         {
             DateTime lastLogin = ParseDate(r["last_login_time"]);
-            List<Rec> logs = _logs.Where(l => l["defender_id"] == r["player_id"]).Reverse().Take(TOP_PLAYERS).Reverse().ToList();
+            // the battles the player can still take revenge for (an avenged one, or a revenge itself, is not offered)
+            List<Rec> logs = _logs.Where(l => l["defender_id"] == r["player_id"] && l["can_revenge"] != "0").Reverse().Take(TOP_PLAYERS).Reverse().ToList();
             IEnumerable<string> logRows = logs.Select(l => Cols(B_ROW + ",is_new,time_taken,details_id,date_added",
                 new Rec { ["is_new"] = ParseDate(l["date_added"]) > lastLogin ? "1" : "0" }, l));
             IEnumerable<string> attackers = logs.Select(l => l["attacker_id"]).Distinct().Where(id => id != r["player_id"])

@@ -33,7 +33,8 @@ public class BattleJobTests : GameTest
 		return (T)_menu.TopMostScreen;
 	}
 
-	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots.
+	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots; the play
+	// button unlocks once the hero stands in the party.
 	private LevelStartWindow LevelOneWithItsHero()
 	{
 		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
@@ -41,7 +42,9 @@ public class BattleJobTests : GameTest
 		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1");
 		Top<UIHeroInfoPopupInterface>();
 		Type("BtnAction_Recruit");
-		return Top<LevelStartWindow>();
+		LevelStartWindow window = Top<LevelStartWindow>();
+		Run(() => window.btnPlay.interactable);
+		return window;
 	}
 
 	// The battle started: the round's loop running with the party spawned.
@@ -179,8 +182,7 @@ public class BattleJobTests : GameTest
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
 		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial is J4's
-		LevelStartWindow start = LevelOneWithItsHero();
-		Run(() => start.btnPlay.interactable);
+		LevelOneWithItsHero();
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
 		Assert.IsType<GameRoundHUD>(_menu.TopMostScreen);

@@ -93,11 +93,13 @@ public class PvpJobTests : GameTest
 		return Records("_placeables").Where(p => p["player_id"] == pPlayerID.ToString()).ToList();
 	}
 
-	// Bought from the builder's shop (its first tab) and dragged onto the heart room's tile, then confirmed.
-	private PlaceableObject BuyAndPlace(MapEditorInterface pBuilder, string pObjectName, int pTileID)
+	// Bought from the builder's shop (its defences tab, or the tab given) and dragged onto the heart room's tile, then confirmed.
+	private PlaceableObject BuyAndPlace(MapEditorInterface pBuilder, string pObjectName, int pTileID, int pTab = 0)
 	{
 		Type("BtnAction_Shop");
 		Settle(() => Menu.TopMostScreen is UniversalShopInterface);
+		if (pTab != 0)
+			Type("BtnAction_TabSelected " + pTab);
 		MapEditorObject item = UnityEngine.Object.FindObjectsOfType<MapEditorObject>().First(o => o.objectData.internalName + "(Clone)" == pObjectName);
 		Type(item.placeButton.name + " OnPointerClick");
 		Settle(() => pBuilder.curSelectedItem != null);
@@ -140,6 +142,51 @@ public class PvpJobTests : GameTest
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 0);
 		Assert.Equal(gold + data.sellValue, Me.SoftCash);
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
+	}
+
+	// J10 (repair): a gold mine of the player's castle, shot down in another player's attack, is repairing at the player's next
+	// start; its repair is refused short of gold, and paid it is done at once and kept by the server.
+	[Fact]
+	public void J10_Repair_AGoldMineShotDownInAnAttackIsRepairing_RepairRefusedShortOfGold_PaidItIsDone()
+	{
+		StartMe();
+		int me = Me.PlayerID;
+		MapEditorInterface builder = OpenBuilder();
+		BuyAndPlace(builder, "GoldMine-01(Clone)", 44, 1);	// built at once
+		Run(() => ServerPlaceables(me).Count == 1);
+		string myDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+		NewDevice();
+
+		StartMe("Attacker");
+		RecruitFirstHero();
+		OpenBuilder();
+		Gameplay battle = AttackFromTheCastleBuilder();
+		Actor shotMine = UnityEngine.Object.FindObjectsOfType<Actor>().Single(a => a.myActorData.actorType == ActorType.RevGen);
+		shotMine.ApplyDamage(battle.AllPlayers[0], shotMine.transform.position, new DamageData(shotMine.HealthMax));	// shot down, as a cheat would
+		Assert.True(shotMine.IsDead);
+		Type("BtnAction_AutoPlayToggle");	// then the heart
+		Run(() => Menu.TopMostScreen is MultiplayerRoundWinLoseWindow, 100000);
+		Run(() => ServerPlaceables(me).Single()["repair_start_time"] != DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"));
+
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", myDevice);
+		StartAgain();
+		Settle(() => Menu.TopMostScreen is PVPBoardsWindow);	// the battle log
+		Type("BtnAction_CloseWindow");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		builder = (MapEditorInterface)Menu.TopMostScreen;
+		PlaceableObject mine = UnityEngine.Object.FindObjectsOfType<PlaceableObject>().Single(o => o.ObjectData.actorType == ActorType.RevGen);
+		Assert.True(mine.IsRepairing);
+		Type("tap GoldMine-01(Clone)", () => builder.curSelectedItem == mine);
+		Me.SoftCash = mine.RepairCost - 1;	// as a cheat would
+		Type("BtnAction_RepairCurrentItem");
+		Settle(() => Menu.TopMostScreen is OutOfCashInterface);
+		Assert.True(mine.IsRepairing);
+		Type("MenuManager BtnAction_CloseWindow", () => Menu.TopMostScreen is MapEditorInterface);
+		Me.SoftCash = mine.RepairCost;
+		Type("BtnAction_RepairCurrentItem");
+		Assert.False(mine.IsRepairing);
+		Assert.Equal(0, Me.SoftCash);
+		Run(() => ServerPlaceables(me).Single()["repair_start_time"] == DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"));
 	}
 
 	// J4 (castle builder, in part): a level-3 player's first castle builder runs its tutorial, each step stepped by the button
@@ -185,7 +232,7 @@ public class PvpJobTests : GameTest
 	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
 	// the builder's play button without a party sends the player to the heroes screen instead of the validation round.
 	[Fact]
-	public void J11_Validation_PathCheckKeepsTheCastleValidatedOnTheServer_PlayWithoutPartyOpensTheHeroes()
+	public void J11_Validation_PathCheckKeepsTheCastleOpen_PlayWithoutPartyOpensTheHeroes_ValidationWinKeptOnTheServer()
 	{
 		StartMe();
 		MapEditorInterface builder = OpenBuilder();
@@ -196,6 +243,37 @@ public class PvpJobTests : GameTest
 
 		Type("BtnAction_Play");
 		Settle(() => Menu.TopMostScreen is HeroInterface);
+
+		// with a party the play button runs the validation round against the own castle (the cannon built at once, so that it
+		// stands there); the cannon shot down and the round won, the server keeps the rooms and the cannon validated (the cannon
+		// on its publish tile) and the time, and the next start loads them so
+		Type("BtnAction_RecruitSelectedChar");
+		Type("BtnAction_Done");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Type("tap Cannon-01(Clone)", () => builder.curSelectedItem != null);
+		Type("BtnAction_InstantUpgradeCurrentItem");
+		Settle(() => Menu.TopMostScreen is MapEditorObjectInstantUpgrade);
+		Type("BtnAction_Upgrade");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface && UnityEngine.Object.FindObjectsOfType<PlaceableObject>().Any(o => o.IsInSpawnCompleteState));
+		Type("tap Cannon-01(Clone)", () => Me.MyCastleLayout.heartRoomLayout.roomObjects.Single().upgradeLvl == 1);	// ready: taken into the castle
+		Type("BtnAction_Play");
+		Run(() => GameManager.Instance.currentGameplay is ValidationRound && GameManager.Instance.currentGameplay.IsGameLoopRunning);
+		Type("tap Cannon-01(Clone)");	// the cannon first
+		Type("BtnAction_AutoPlayToggle");
+		Settle(() => Menu.TopMostScreen is ValidationWin);
+		Run(() => ((ValidationWin)Menu.TopMostScreen).btnNext.interactable, 100000);
+		Type("BtnAction_NextLevel");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Run(() => ServerPlaceables(Me.PlayerID).Single()["is_validated"] == "1" && ServerUser(Me.PlayerID)["validation_time"] != "00:00:00");
+		Dictionary<string, string> cannon = ServerPlaceables(Me.PlayerID).Single();
+		Assert.Equal(cannon["current_tile_id"], cannon["publish_tile_id"]);
+		Assert.All(Records("_rooms").Where(r => r["player_id"] == Me.PlayerID.ToString()), r => Assert.Equal("1", r["is_validated"]));
+		TimeSpan time = Me.ValidationTime;
+		StartAgain();
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Assert.Equal(TimeSpan.FromSeconds((int)time.TotalSeconds), Me.ValidationTime);	// kept to the second
+		Assert.True(Me.MyCastleLayout.heartRoomLayout.roomData.isValidated);
+		Assert.True(Me.MyCastleLayout.heartRoomLayout.roomObjects.Single().isValidated);
 	}
 
 	// J13: the map's battle button pays the attack and finds another player's castle (a new player's, validated from the
@@ -226,6 +304,40 @@ public class PvpJobTests : GameTest
 		Assert.IsType<BattleStartInterface>(Menu.TopMostScreen);
 	}
 
+	// The castle builder's battle button pressed (the shield warning passed), the opponent's castle attacked; the round runs.
+	private Gameplay AttackFromTheCastleBuilder()
+	{
+		Type("BtnAction_OpenPVPInfoWindow");
+		Settle(() => Menu.TopMostScreen is BattleStartInterface || Menu.TopMostScreen is ShieldWarningPopup);
+		if (Menu.TopMostScreen is ShieldWarningPopup)
+			Type("BtnAction_Continue");
+		Settle(() => Menu.TopMostScreen is BattleStartInterface);
+		Type("BtnAction_Attack");
+		Run(() => GameManager.Instance.currentGameplay is Gameplay && GameManager.Instance.currentGameplay.IsGameLoopRunning);
+		return GameManager.Instance.currentGameplay;
+	}
+
+	// J13: a PvP round won, and one lost, end in the result window, whose return button lands on the castle builder, where the
+	// battle button starts the next attack.
+	[Fact]
+	public void J13_PvpRound_WonOrLost_ReturnsToTheCastleBuilder()
+	{
+		StartOtherPlayer("Defender");
+		StartMe();
+		RecruitFirstHero();
+		OpenBuilder();
+		foreach (bool won in new[] { true, false })
+		{
+			AttackFromTheCastleBuilder().EndGameRound(won);	// as the heart's fall or the party's, through the game's own end of round
+			Settle(() => Menu.TopMostScreen is MultiplayerRoundWinLoseWindow);
+			Run(() => ((MultiplayerRoundWinLoseWindow)Menu.TopMostScreen).btnReturn.interactable);
+			Type("BtnAction_ReturnToCastle");
+			Settle(() => Menu.TopMostScreen is MapEditorInterface && !Menu.screenSwipper.isClosed);
+			Assert.Equal("CastleBuilder", Application.loadedLevelName);
+		}
+		AttackFromTheCastleBuilder();
+	}
+
 	// J16: the shield bought in the gem store's shield tab is paid in gems and stored on the server; it hides the castle
 	// from another player's battle button, which then finds no one.
 	[Fact]
@@ -243,6 +355,7 @@ public class PvpJobTests : GameTest
 		Assert.Equal(gems - (int)shield.resourceCostValue, Me.HardCash);
 		Assert.InRange(Me.ShieldTimeLeft.TotalHours, shield.durationHours - 0.1, shield.durationHours);
 		Run(() => ServerUser(me)["shield_end_time"].StartsWith(DateTime.UtcNow.AddHours(shield.durationHours).ToString("yyyy-MM-dd HH")), 300);
+		Assert.Equal(Me.HardCash.ToString(), ServerUser(me)["hard_cash"]);	// the server charged it too
 
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
@@ -364,7 +477,7 @@ public class PvpJobTests : GameTest
 	// the attack is listed; its review shows the attacker and the castle as left; started once more, revenge opens the
 	// attacker's castle once the attacker is offline, and the battle there reaches the server's log.
 	[Fact]
-	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttacker()
+	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttackerAndIsLoggedAsRevenge()
 	{
 		StartMe();
 		int me = Me.PlayerID;
@@ -414,5 +527,13 @@ public class PvpJobTests : GameTest
 		Run(() => GameManager.Instance.currentGameplay is Gameplay && ((Gameplay)GameManager.Instance.currentGameplay).IsGameLoopRunning);
 		((Gameplay)GameManager.Instance.currentGameplay).EndGameRound(true);
 		Run(() => Records("_logs").Any(l => l["defender_id"] == attacker.ToString() && l["attacker_id"] == me.ToString()));
+		Dictionary<string, string> revenge = Records("_logs").Single(l => l["defender_id"] == attacker.ToString());
+		Assert.Equal("1", revenge["is_revenge_battle"]);	// logged as the revenge of the first attack, which offers no more revenge
+		Assert.Equal(log["entry_id"], revenge["revenge_battle_id"]);
+		Assert.Equal("0", Records("_logs").Single(l => l["entry_id"] == log["entry_id"])["can_revenge"]);
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", myDevice);
+		StartAgain();
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Assert.Empty(Singleton<DataManager>.Instance.RevengeLogList);
 	}
 }
