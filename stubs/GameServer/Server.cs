@@ -1,5 +1,5 @@
 // Stands in for the game's PHP web server: HTTP on 127.0.0.1, the call handler, the CSVs, the castle layouts, the model
-// placeholders of the asset bundles (prefab files from Models/), and empty art.
+// placeholders of the asset bundles (prefab files from Models/), and empty art; and, under /chat/, Photon Chat's service (Chat.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,7 @@ namespace GameServer
     {
         private HttpListener _listener;
         private readonly Calls _calls;
+        private readonly Chat _chat = new Chat();
 
         public string Url { get; private set; }
         public string DataFolder { get; private set; }
@@ -112,6 +113,12 @@ namespace GameServer
             {
                 if (pContext.Request.HttpMethod == "POST" && path.EndsWith("/MultiCallHandler.php"))
                     body = Encoding.UTF8.GetBytes(_calls.Answer(ReadForm(pContext.Request)));
+                else if (pContext.Request.HttpMethod == "POST" && path.StartsWith("/chat/"))
+                {
+                    string answer = _chat.Answer(path.Substring("/chat/".Length), ReadForm(pContext.Request));
+                    if (answer == null) status = 404;
+                    else body = Encoding.UTF8.GetBytes(answer);
+                }
                 else if (path.Contains("/data/csvs/") || path.Contains("/data/layouts/"))
                 {
                     string name = Path.GetFileName(path);

@@ -6,8 +6,8 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The job tests' shared start: the server stand-in in-process on a free port and a data folder of the test's own,
-// both set for the game; the game started as the program starts it. A test fails when the game logs an exception while it runs
+// The job tests' shared start: the server stand-in in-process on a free port (the chat service's too) and a data folder of the
+// test's own, all set for the game; the game started as the program starts it. A test fails when the game logs an exception while it runs
 // (the engine stand-in, as the engine, logs a script's exception instead of throwing it).
 public abstract class GameTest : IDisposable
 {
@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
 		_server.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
+		Environment.SetEnvironmentVariable("PHOTON_CHAT_URL", _server.Url + "/chat");
 		// The billing plug-in's events are static: drop the handlers of managers from earlier tests.
 		foreach (string name in new[] { "queryInventorySucceededEvent", "queryInventoryFailedEvent", "purchaseSucceededEvent", "purchaseFailedEvent" })
 			typeof(GoogleIABManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -39,6 +40,7 @@ public abstract class GameTest : IDisposable
 		EngineLoop.Reset();
 		_server.Stop();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+		Environment.SetEnvironmentVariable("PHOTON_CHAT_URL", null);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _runDataPath);
 		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
 		Assert.True(_exceptions.ToString().Length == 0, "the game logged an exception:\n" + _exceptions);

@@ -249,11 +249,12 @@ public class ShopJobTests : GameTest
 		Assert.False(island.spinTokens[0].crossContainer.activeSelf);
 	}
 
-	// Another device's chat: a Photon chat client of its own (no game object), on the same chat service.
-	class OtherPlayer : IChatClientListener
+	// Another device's chat: a Photon chat client of its own (no game object) that shares only the chat service's address
+	// (PHOTON_CHAT_URL, the server stand-in's) with the game, under the game's app id.
+	class OtherDevice : IChatClientListener
 	{
 		public readonly ChatClient Client;
-		public OtherPlayer(string pName)
+		public OtherDevice(string pName)
 		{
 			Client = new ChatClient(this);
 			string appId = (string)typeof(ChatClientManager).GetField("chatAppId", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ChatClientManager.Instance);
@@ -270,30 +271,33 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J25_Chat_AMessageFromTheChatWindowReachesAnotherPlayer_APrivateMessageOnlyItsReceiver()
+	public void J25_Chat_AMessageFromTheChatWindowReachesAnotherDevice_ItsAnswerIsShownInTheWindow_AnEmptyOneSendsNothing()
 	{
-		ChatClient.ResetService();
 		Start();	// which connects the player's chat once its data is loaded
 		ChatClientManager chat = ChatClientManager.Instance;
-		OtherPlayer bob = new OtherPlayer("Bob"), carol = new OtherPlayer("Carol");
-		Run(() =>
-		{
-			bob.Client.Service();
-			carol.Client.Service();
-			return chat.CurrentChatClient.CanChat && bob.Client.PublicChannels.Count == 2 && carol.Client.PublicChannels.Count == 2;
-		});
+		OtherDevice bob = new OtherDevice("Bob");
+		Run(() => { bob.Client.Service(); return chat.CurrentChatClient.CanChat && bob.Client.PublicChannels.Count == 2; });
 
 		Type("BtnAction_OpenChatWindow");
-		Top<ChatClientInterface>();
+		ChatClientInterface window = Top<ChatClientInterface>();
 		Type("lblInputMessage = Hello Bob");
 		Type("BtnAction_SendMessage");
 		ChatChannel bobsGlobal = bob.Client.PublicChannels[ChatClientManager.CHANNEL_GLOBAL];
 		Run(() => { bob.Client.Service(); return bobsGlobal.Messages.Contains("Hello Bob"); });
 		Assert.Equal("Shopper", bobsGlobal.Senders[bobsGlobal.Messages.IndexOf("Hello Bob")]);
 
-		bob.Client.SendPrivateMessage("Shopper", "psst");
-		Run(() => { carol.Client.Service(); return chat.CurrentChatClient.PrivateChannels.Count == 1; });
-		Assert.Contains("psst", chat.CurrentChatClient.PrivateChannels.Values.Single().Messages);
-		Assert.Empty(carol.Client.PrivateChannels);
+		Assert.True(bob.Client.PublishMessage(ChatClientManager.CHANNEL_GLOBAL, "Hi Shopper"));
+		// The window's list of messages (the global page's, the channel it opens on).
+		Func<string[]> shown = () => window.globalMessagesParent.content.GetComponentsInChildren<ChatMessageObject>()
+			.Select(m => m.lblUserName.text + ": " + m.lblMessage.text).ToArray();
+		Run(() => shown().Contains("Bob: Hi Shopper"));
+		Assert.Contains("Shopper: Hello Bob", shown());
+
+		Type("lblInputMessage = ");
+		Type("BtnAction_SendMessage");
+		Type("lblInputMessage = Bye");
+		Type("BtnAction_SendMessage");	// sent after whatever the empty one sent
+		Run(() => { bob.Client.Service(); return bobsGlobal.Messages.Contains("Bye"); });
+		Assert.Equal(new object[] { "Hello Bob", "Hi Shopper", "Bye" }, bobsGlobal.Messages);
 	}
 }
