@@ -3,6 +3,7 @@
 // finds in them, with the values the jobs need (shared/specs/scenes.md). Everything here goes with the next scene load.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class GameScenes
 {
@@ -20,6 +21,14 @@ public static class GameScenes
 		castleLoader.zonesBounds = Castle(castleLoader);
 		castleLoader.actorsParent = actors;
 		battle.AddComponent<ProjectileManager>();
+		DamageIndicatorManager damageIndicators = new GameObject("DamageIndicatorManager").AddComponent<DamageIndicatorManager>();
+		damageIndicators.damageIndicatorPool = new List<Text>();
+		damageIndicators.damageIndicatorPrefab = Child<Text>(damageIndicators.gameObject, "DamageIndicator");	// the pool's template
+		damageIndicators.damageIndicatorPrefab.gameObject.SetActive(false);
+		HitFlashesManager hitFlashes = new GameObject("HitFlashesManager").AddComponent<HitFlashesManager>();
+		hitFlashes.hitFlashesPool = new List<Animator>();
+		hitFlashes.hitFlashPrefab = Child<Animator>(hitFlashes.gameObject, "HitFlash");
+		hitFlashes.hitFlashPrefab.gameObject.SetActive(false);
 
 		CameraContainer cameraRig = new GameObject("GameWorldCameraRig").AddComponent<CameraContainer>();
 		cameraRig.transform.position = DOCK_TILE_POSITION + Gameplay.CAMERA_OFFSET;

@@ -2,7 +2,8 @@
 // BtnAction_* methods). Typed lines, read on a thread of their own, are carried out one at a time between frames:
 // "Method [argument]" on the top-most screen and "Object Method [argument]" on the active object of that name, as SendMessage
 // does; "[Object] field = text" types into that InputField; "tap Object" and "drag Object Other" touch the world through the
-// engine stand-in's Finger at the objects' screen points, over a few frames, so that the game's own touch code handles them.
+// engine stand-in's Finger at the objects' screen points, over a few frames, so that the game's own touch code handles them;
+// "pause" and "resume" send the app to the background and back.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -79,7 +80,9 @@ public class PlayerConsole
 		Console.WriteLine("screen " + pScreen.name + " (" + pScreen.GetType().Name + ")");
 		IEnumerable<string> buttons = pScreen.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
-			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">").Distinct();
+			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">")
+			.Concat(pScreen.GetComponentsInChildren<Button>().SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(i => b.onClick.GetPersistentMethodName(i))))
+			.Distinct();	// with the methods that the screen's buttons call (a close button's PopScreen)
 		Console.WriteLine("  buttons: " + (buttons.Any() ? string.Join(", ", buttons) : "none"));
 		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
 		if (fields.Any())
@@ -96,6 +99,11 @@ public class PlayerConsole
 			return;
 		}
 		string[] words = Words(pLine, 3);
+		if (words.Length == 1 && (words[0] == "pause" || words[0] == "resume"))
+		{
+			EngineLoop.Pause(words[0] == "pause");	// the player leaves the app, and comes back
+			return;
+		}
 		if ((words[0] == "tap" && words.Length == 2) || (words[0] == "drag" && words.Length == 3))
 		{
 			_touch = Touch(words[1], words[words.Length - 1]);

@@ -253,10 +253,13 @@ public class MenuManager : Singleton<MenuManager>
 			if (!entry.isModal)
 				revealsScreens = true;
 
-			yield return entry.panel.ScreenLostFocus();
-			yield return entry.panel.ScreenWillDisappear();
-			yield return entry.panel.ScreenDidDisappear();
-			entry.panel.Hide(!(pAnimated && isFirst));
+			if (entry.panel.gameObject.activeSelf)	// a screen hidden under another has run its disappearance already
+			{
+				yield return entry.panel.ScreenLostFocus();
+				yield return entry.panel.ScreenWillDisappear();
+				yield return entry.panel.ScreenDidDisappear();
+				entry.panel.Hide(!(pAnimated && isFirst));
+			}
 			__stack.Remove(entry);
 			Destroy(entry.panel.gameObject);
 			isFirst = false;

@@ -172,6 +172,9 @@ public class BattleJobTests : GameTest
 		Run(() => !tutorials.IsTutorialActive() && UnityEngine.Object.FindObjectOfType<TutorialPanel>() == null);
 		Assert.True(player.SinglePlayerTutorialComplete);
 		Assert.Equal(3, player.PlayerLevel);
+		// each screen left behind on the way out of a battle (the map and the level start window, hidden under it) has run
+		// its leave-taking while it was shown
+		Assert.DoesNotContain("couldn't be started", ErrorLog);
 	}
 
 	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, then
@@ -214,7 +217,7 @@ public class BattleJobTests : GameTest
 		Top<CityInfoInterface>();
 		Assert.Equal(2, _gm.gameRoundData.curLevelDetails.levelID);
 
-		_menu.PopScreen();	// the popup's close
+		Type("PopScreen");	// the popup's close button
 		Top<MetaMap2dInterface>();
 		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
 		Top<LevelStartWindow>();

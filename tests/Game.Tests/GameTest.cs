@@ -12,7 +12,7 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
 	private readonly TextWriter _error = Console.Error;
-	private readonly StringWriter _exceptions = new StringWriter();
+	private readonly StringWriter _exceptions = new StringWriter(), _errors = new StringWriter();
 
 	protected readonly GameServer.Server _server = new GameServer.Server();
 	private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
@@ -21,7 +21,7 @@ public abstract class GameTest : IDisposable
 	protected GameTest()
 	{
 		EngineLoop.Reset();
-		Console.SetError(new ExceptionWatch(_error, _exceptions));
+		Console.SetError(new ExceptionWatch(_error, _errors, _exceptions));
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
 		_server.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
@@ -46,16 +46,20 @@ public abstract class GameTest : IDisposable
 		Assert.True(_exceptions.ToString().Length == 0, "the game logged an exception:\n" + _exceptions);
 	}
 
-	// The error output passed on, the lines of each logged exception also kept.
+	// What the game has logged as errors so far in this test.
+	protected string ErrorLog { get { lock (_errors) return _errors.ToString(); } }
+
+	// The error output passed on, its lines also kept, and those of each logged exception apart.
 	private class ExceptionWatch : TextWriter
 	{
-		private readonly TextWriter _out, _exceptions;
-		public ExceptionWatch(TextWriter pOut, TextWriter pExceptions) { _out = pOut; _exceptions = pExceptions; }
+		private readonly TextWriter _out, _errors, _exceptions;
+		public ExceptionWatch(TextWriter pOut, TextWriter pErrors, TextWriter pExceptions) { _out = pOut; _errors = pErrors; _exceptions = pExceptions; }
 		public override System.Text.Encoding Encoding { get { return _out.Encoding; } }
 		public override void Write(char pChar) { _out.Write(pChar); }
 		public override void WriteLine(string pLine)
 		{
 			_out.WriteLine(pLine);
+			lock (_errors) _errors.WriteLine(pLine);
 			if (pLine != null && pLine.StartsWith("Exception: "))
 				lock (_exceptions) _exceptions.WriteLine(pLine);
 		}

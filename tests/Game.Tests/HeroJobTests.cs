@@ -248,6 +248,7 @@ public class HeroJobTests : GameTest
 		Type("BtnAction_SwitchToWeaponInventoryStore");
 		WeaponData longBow = DataManager.Instance.GetWeaponData(2, 1);	// level 2 item, 400 gold
 		Assert.True(Cell(heroes, "LongBow").lockedGO.activeSelf);
+		Assert.False(Cell(heroes, "LongBow").upgradeButton.gameObject.activeInHierarchy);	// only an owned item offers its upgrade
 
 		Press(Cell(heroes, "LongBow").unlockButton);
 		Top<UIConfirmWindowControl>();

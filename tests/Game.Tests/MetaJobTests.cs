@@ -97,7 +97,8 @@ public class MetaJobTests : GameTest
 		Assert.True(GamePreferences.IsPreferanceEnabled(GamePreference.Sound));
 	}
 
-	// J27: going to the background schedules the reminders (the away ones and a recovering hero's), coming back cancels them.
+	// J27: going to the background (the console's pause) schedules the reminders (the away ones and a recovering hero's), shown
+	// in the log; coming back cancels them.
 	[Fact]
 	public void J27_PauseSchedulesTheReminders_ReturnCancelsThem()
 	{
@@ -106,13 +107,14 @@ public class MetaJobTests : GameTest
 		hero.charState = RecruitState.Recovering;
 		hero.recoveryTime = 30f;
 
-		EngineLoop.Pause(true);
+		string log = Output(() => Type("pause"));	// the player leaves the app
 		List<EtceteraAndroid.ScheduledNotification> scheduled = new List<EtceteraAndroid.ScheduledNotification>(EtceteraAndroid.scheduledNotifications);
+		Assert.All(scheduled, n => Assert.Contains("device: notification in " + n.secondsFromNow + " s: " + n.title, log));
 		Assert.Contains(scheduled, n => Math.Abs(n.secondsFromNow - 20 * 3600) <= 2 && n.title.Contains("daily bonus"));
 		Assert.Contains(scheduled, n => Math.Abs(n.secondsFromNow - 5 * 86400) <= 2);
 		Assert.Contains(scheduled, n => Math.Abs(n.secondsFromNow - 30 * 60) <= 2 && n.title.StartsWith(hero.displayName + " is done healing"));
 
-		EngineLoop.Pause(false);
+		Type("resume");
 		Assert.Empty(EtceteraAndroid.scheduledNotifications);
 	}
 

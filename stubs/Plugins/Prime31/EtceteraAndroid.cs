@@ -1,4 +1,6 @@
-// Stands in for Prime31's EtceteraAndroid local notifications: the device's list of scheduled notifications.
+// Stands in for Prime31's EtceteraAndroid local notifications: the device's list of scheduled notifications, each also written
+// to the console.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -22,11 +24,14 @@ public static class EtceteraAndroid
         if (requestCode == -1) requestCode = nextRequestCode++;
         notifications.RemoveAll(n => n.requestCode == requestCode);
         notifications.Add(new ScheduledNotification { requestCode = requestCode, secondsFromNow = secondsFromNow, title = title });
+        Console.WriteLine("device: notification in " + secondsFromNow + " s: " + title);	// what the device would show then
         return requestCode;
     }
 
     public static void cancelAllNotifications()
     {
+        if (notifications.Count > 0)
+            Console.WriteLine("device: " + notifications.Count + " scheduled notifications cancelled");
         notifications.Clear();
     }
 }
