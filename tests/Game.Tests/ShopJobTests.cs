@@ -157,6 +157,8 @@ public class ShopJobTests : GameTest
 		Assert.Equal(slayer.rewardHC, _player.HardCash);
 		Assert.Equal(AchievementStatus.Completed, slayer.GetPlayerAchievementStatus());
 		Assert.False(quest.btnCollectReward.gameObject.activeSelf);	// paid once: nothing left to collect
+		Type("PopScreen");	// the window's close button
+		Top<MetaMap2dInterface>();
 
 		Send(PHPConnectManager.Instance.SendRequest_GetAllUserAchievementData(_player.PlayerID));
 		achievements.CheckAchievementsStatus();
