@@ -49,7 +49,7 @@ public class Part4V2Step5TutorialPanel : TutorialPanel
 	private IEnumerator
 		__setTrackers()
 	{
-		while( mapEditorInterface.curSelectedItem.ObjectData.internalName != internalName )
+		while( mapEditorInterface.curSelectedItem == null || mapEditorInterface.curSelectedItem.ObjectData.internalName != internalName )
 		{
 			yield return 0;
 		}
