@@ -199,8 +199,9 @@ public class BattleJobTests : GameTest
 		Assert.Equal(6f, hero.totalAttackRange);	// the bow's range (EquipmentData_Weapon)
 		Assert.InRange(Vector3.Distance(hero.transform.position, monster.transform.position), 3f, 6f);
 
-		Run(() => monster.IsDead, 100000);
+		string log = Output(() => Run(() => monster.IsDead, 100000));
 		Assert.True(hero.myActorData.health < hero.HealthMax);	// the monster hit back
+		Assert.DoesNotContain("Could not locate", log);	// the hits' damage indicators and flashes are in the battle scene
 		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
 		Assert.True(heart.IsDead);
 		Assert.False(hero.IsDead);
@@ -213,8 +214,8 @@ public class BattleJobTests : GameTest
 	public void J5_Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
 	{
 		NewPlayer();
-		Type("Kingdom01-Citiy-02 BtnAction_SelectCity");
-		Top<CityInfoInterface>();
+		string screen = Output(() => { Type("Kingdom01-Citiy-02 BtnAction_SelectCity"); Top<CityInfoInterface>(); });
+		Assert.Contains("buttons: PopScreen", screen);	// the console shows how to leave the popup
 		Assert.Equal(2, _gm.gameRoundData.curLevelDetails.levelID);
 
 		Type("PopScreen");	// the popup's close button

@@ -46,6 +46,17 @@ public abstract class GameTest : IDisposable
 		Assert.True(_exceptions.ToString().Length == 0, "the game logged an exception:\n" + _exceptions);
 	}
 
+	// The console output (the game's log, the analytics wrappers, OpenURL, the console's screens) written while pAction runs.
+	protected static string Output(Action pAction)
+	{
+		TextWriter old = Console.Out;
+		StringWriter writer = new StringWriter();
+		Console.SetOut(writer);
+		try { pAction(); }
+		finally { Console.SetOut(old); }
+		return writer.ToString();
+	}
+
 	// What the game has logged as errors so far in this test.
 	protected string ErrorLog { get { lock (_errors) return _errors.ToString(); } }
 

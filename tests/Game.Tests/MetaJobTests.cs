@@ -60,17 +60,6 @@ public class MetaJobTests : GameTest
 			return http.PostAsync(_server.Url + "/MultiCallHandler.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result.Split(';');
 	}
 
-	// The console output (the game's log, the analytics wrappers, OpenURL) written while pAction runs.
-	static string Output(Action pAction)
-	{
-		TextWriter old = Console.Out;
-		StringWriter writer = new StringWriter();
-		Console.SetOut(writer);
-		try { pAction(); }
-		finally { Console.SetOut(old); }
-		return writer.ToString();
-	}
-
 	// J26: the map's options button opens the options window with the support key the server gave the player; its music
 	// and sound switches flip their buttons, and the choice is kept on the device for the next start.
 	[Fact]
