@@ -33,10 +33,27 @@ public class BattleJobTests : GameTest
 		return (T)_menu.TopMostScreen;
 	}
 
+	// A returning player who has won the levels below pLevel, seen its start cinematic and been asked for a rating (J35):
+	// from the castle builder, where the title hands over, to the map.
+	private PlayerData PlayerAtLevel(int pLevel)
+	{
+		_gm = StartGame("Hero", p => { WonTheLevelsBelow(pLevel, p); p.SetCinematicAsViewed(pLevel, CinematicEventType.Start); p.SetLastLevelRatePrompt(pLevel); });
+		_menu = MenuManager.Instance;
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");
+		Top<MetaMap2dInterface>();
+		return _gm.playerData;
+	}
+
 	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots.
 	private LevelStartWindow LevelOneWithItsHero()
 	{
-		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
+		return LevelWithItsHero("Kingdom01-Citiy-01");
+	}
+
+	private LevelStartWindow LevelWithItsHero(string pCity)
+	{
+		Type(pCity + " BtnAction_SelectCity");
 		Top<LevelStartWindow>();
 		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1");
 		Top<UIHeroInfoPopupInterface>();
@@ -327,21 +344,20 @@ public class BattleJobTests : GameTest
 		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
 	}
 
-	// J8 rules: a story round lost (the hero, left with 1 health, killed by the monster) shows the lose window over the
-	// paused battle; Revive is refused without the hard cash, and with it charges SINGLEPLAYER_REVIVE_COST (saved on the
-	// server), closes the window and resumes the round.
+	// J7 and J8: a later level lost by play: a lone starting hero (the free archer with her starting bow) falls to the castle's
+	// monsters and the lose window shows over the paused battle; Revive is refused without the hard cash, and with it
+	// charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
 	[Fact]
-	public void J8_LostRound_ReviveChargesItsCostOrIsRefused()
+	public void J8_LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
 	{
-		PlayerData player = NewPlayer();
-		player.SetCinematicAsViewed(1, CinematicEventType.Start);
-		player.SinglePlayerTutorialComplete = true;
-		LevelOneWithItsHero();
+		PlayerData player = PlayerAtLevel(5);
+		LevelStartWindow start = LevelWithItsHero("Kingdom02-Citiy-05");
+		Run(() => start.btnPlay.interactable);
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
-		battle.AllPlayers[0].myActorData.health = 1;	// as a cheat would
+		Assert.Equal(5, battle.CurrentLevelDetails.levelID);
 		Type("BtnAction_AutoPlayToggle");
-		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the monster kills the hero
+		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the castle's monsters kill the hero
 		RoundLoseWindow window = Top<RoundLoseWindow>();
 		Assert.True(battle.AllPlayers[0].IsDead);
 		Assert.True(battle.IsPaused);

@@ -118,6 +118,15 @@ public abstract class GameTest : IDisposable
 		pPlayer.SinglePlayerTutorialComplete = pPlayer.InventoryTutorialComplete = pPlayer.MapEditorTutorialComplete = true;
 	}
 
+	// A player past the tutorials who has won every level below pLevel with all its stars: the map opens on pLevel's zone.
+	protected static void WonTheLevelsBelow(int pLevel, PlayerData pPlayer)
+	{
+		PastTheTutorials(pPlayer);
+		pPlayer.PlayerLevel = pLevel;
+		for (int id = 1; id < pLevel; id++)
+			pPlayer.SetCityMasteryLevel(id, new CityStarLevel(true, true, true, true));
+	}
+
 	// Frames, each followed by the console's turn, until pDone holds.
 	protected void Run(Func<bool> pDone, int pMaxFrames = 3000)
 	{

@@ -27,12 +27,13 @@ public class MetaJobTests : GameTest
 			&& !Menu.screenSwipper.IsInProgress && !Menu.screenSwipper.isClosed);
 	}
 
-	// The player raised to pLevel (tutorials done, as a restored account has them), saved on the server; the game started
-	// again on the device: the title hands over to the castle builder.
+	// The player raised to pLevel (tutorials done and the levels below won, as a restored account has them), saved on the
+	// server; the game started again on the device: the title hands over to the castle builder.
 	void RestartAtLevel(int pLevel)
 	{
-		_gm.playerData.PlayerLevel = pLevel;
+		WonTheLevelsBelow(pLevel, _gm.playerData);
 		Singleton<TutorialManager>.Instance.SetAllTutorialsToCompleted();
+		PHPConnectManager.Instance.SendRequest_PutAllCityStarMasteryData(_gm.playerData);
 		_gm.playerData.SavePlayerDataRemotely();
 		Run(() => ServerUser(_gm.playerData.PlayerID)[6] == pLevel.ToString());
 		bool loaded = false;

@@ -204,10 +204,21 @@ public class ShopJobTests : GameTest
 		Assert.Equal(_gm.dailyBonusCashValues.Length, _player.LoginBonusRank);
 	}
 
+	// J24: a player who has reached the casino's level finds the map's spin island unlocked; a spin there takes the bet,
+	// crosses a token and pays the rolled prize.
 	[Fact]
-	public void J24_SpinIsland_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
+	public void J24_SpinIsland_UnlockedAtItsLevel_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
 	{
-		Start(GameManager.CASINO_UNLOCK_LEVEL, 1000);
+		_gm = StartGame("Shopper", p => { WonTheLevelsBelow(GameManager.CASINO_UNLOCK_LEVEL, p); p.SetLastLevelRatePrompt(GameManager.CASINO_UNLOCK_LEVEL); p.SoftCash = 1000; });
+		_menu = MenuManager.Instance;
+		_player = _gm.playerData;
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");
+		Top<MetaMap2dInterface>();
+		MetaMap2dBonusSpinIsland bonusIsland = UnityEngine.Object.FindObjectOfType<MetaMap2dBonusSpinIsland>();
+		Assert.True(bonusIsland.casinoButton.interactable);
+		Assert.False(bonusIsland.casinoLockBtn.gameObject.activeSelf);
+
 		Type("BonusSpinIsland BtnAction_OpenSpinGame");
 		BonusSpinIslandInterface island = Top<BonusSpinIslandInterface>();
 		SpinMachine machine = island.spinMachines[0];
