@@ -37,6 +37,9 @@ namespace GameServer
         private const string ITEMS = "weapons_owned,armour_heads_owned,armour_tops_owned,armour_bottoms_owned,pets_owned,room_skins_owned";
         private const string HEAD = "*~*", ROWS = "~", DATE = "yyyy-MM-dd HH:mm:ss";
         private const int TOP_PLAYERS = 50, FIRST_TEMP_ID = 1000000000;
+        // A new player's star list holds one entry per city the client counts (PlayerData.MAX_CITY_COUNT), none unlocked:
+        // its star total reads the entry after the last unlocked city.
+        private const int CITY_COUNT = 100;
         private static readonly TimeSpan LOGGED_IN_WINDOW = TimeSpan.FromMinutes(3), ROTATION_LENGTH = TimeSpan.FromDays(7);
         // Badges: id, sprite name, display name, minimum and maximum rank points.
         private static readonly string[][] BADGES = {
@@ -204,7 +207,8 @@ namespace GameServer
             u["likes"] = "0";
             u["date_castle_modified"] = Now();
             foreach (string k in Names(COUNTERS)) u[k] = "0";
-            foreach (string k in Names(ITEMS + ",achievements_completed,city_star_mastery_bit_list")) u[k] = string.Empty;
+            foreach (string k in Names(ITEMS + ",achievements_completed")) u[k] = string.Empty;
+            u["city_star_mastery_bit_list"] = string.Join(":", Enumerable.Repeat("0", CITY_COUNT));
             byte[] achievements = _server.ReadDataFile("AchievementData.csv");	// one NotStarted per achievement id, the index the client reads
             int count = achievements == null ? 0 : Encoding.UTF8.GetString(achievements).Split('\n').Skip(1).Select(l => l.Split(',')[0].Trim()).Where(c => c.Length > 0).Select(c => int.Parse(c) + 1).DefaultIfEmpty(0).Max();
             u["achievements_completed"] = string.Join(":", Enumerable.Repeat("0", count));

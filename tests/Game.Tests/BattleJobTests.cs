@@ -236,6 +236,43 @@ public class BattleJobTests : GameTest
 		Assert.Equal(1, _gm.gameRoundData.curLevelDetails.levelID);
 	}
 
+	// J5: winning level 3, the first zone's last city, unlocks level 4: Next takes the map to the second zone, its cities
+	// (levels 4 to 8) shown with only level 4's open, and opens level 4's start window. Once the last level is unlocked,
+	// the map shown again opens all of them and counts the stars.
+	[Fact]
+	public void J5_Map_LevelFourUnlocked_TheSecondZoneShowsItsCities_UpToTheLastLevel()
+	{
+		PlayerData player = PlayerAtLevel(3);
+		player.SetCinematicAsViewed(3, CinematicEventType.Win);
+		LevelStartWindow start = LevelWithItsHero("Kingdom01-Citiy-03");
+		Run(() => start.btnPlay.interactable);
+		Type("BtnAction_PlaySelectedLevel");
+		Battle();
+		Type("BtnAction_AutoPlayToggle");
+		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
+		Run(() => Top<RoundWinWindow>().btnNext.interactable);
+		Type("BtnAction_NextLevel");
+		MetaMap2dCity[] cities = null;
+		Run(() => _menu.TopMostScreen is LevelStartWindow && Settled()
+			&& (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>().OrderBy(c => c.cityID).ToArray()).Length > 0 && cities[0].cityID == 4 && cities[1].IsLocked);
+		Assert.Equal(4, _gm.gameRoundData.curLevelDetails.levelID);
+		Assert.Equal(new[] { 4, 5, 6, 7, 8 }, cities.Select(c => c.cityID));
+		Assert.Equal(new[] { false, true, true, true, true }, cities.Select(c => c.IsLocked));
+
+		// levels 4 to 7 won (as a cheat would), the last one unlocked
+		WonTheLevelsBelow(8, player);
+		player.SetCityMasteryLevel(8, new CityStarLevel(true, false, false, false));
+		player.SetLastLevelRatePrompt(8);
+		Type("BtnAction_Close");
+		Top<MetaMap2dInterface>();
+		Type("BtnAction_OpenCastleBuilder");
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");
+		MetaMap2dInterface map = Top<MetaMap2dInterface>();
+		Run(() => (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>()).Length == 5 && cities.All(c => !c.IsLocked));
+		Assert.Equal("21", map.starCountText.text);
+	}
+
 	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the
 	// level's energy, downloads the castle layout and loads the battle scene, where the party spawns and the round runs.
 	[Fact]
