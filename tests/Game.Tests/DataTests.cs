@@ -49,7 +49,7 @@ public class DataTests : GameTest
 			dm._topsArmourList.Count, dm._bottomsArmourList.Count, dm._weaponDataList.Count, dm._petsDataList.Count, CraftingManager.Instance.weaponBlueprints.Count,
 			dm._castleHeartDataList.Count, dm._roomsDataList.Count, dm._defensesDataList.Count, dm._revGensDataList.Count,
 			dm._skillsDataList.Count, dm._skinsDataList.Count };
-		Assert.Equal(new[] { 2, 2, 1, 8, 2, 2, 1, 1, 2, 2, 2, 3, 1, 1, 2, 3, 2, 2, 4, 2 }, counts);
+		Assert.Equal(new[] { 2, 2, 1, 8, 2, 2, 1, 1, 2, 2, 2, 6, 1, 1, 2, 3, 2, 2, 4, 2 }, counts);
 		Assert.Equal(new[] { 100, 500, 5 }, dm._slotDataList.Select(s => s.betAmount));
 		Assert.All(dm._slotDataList, s => Assert.Equal(1f, s.rewards.Last().probability));
 		Assert.Equal("Welcome", dm.CurrentAnnouncement.titleText);

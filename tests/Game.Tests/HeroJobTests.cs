@@ -142,9 +142,9 @@ public class HeroJobTests : GameTest
 	}
 
 	[Fact]
-	public void J18_Equipment_BuyUpgradeAndEquipInTheHeroesStore_AreSavedOnTheServer()
+	public void J18_Equipment_BuyForGoldAndForGems_UpgradeAndEquipInTheHeroesStore_AreSavedOnTheServer()
 	{
-		PlayerData player = Start(2, 1000, 0);
+		PlayerData player = Start(2, 1000, 40);
 		CharacterData velma = _gm.GetPlayerCharacterData(1);	// the inventory tutorial's hero, with the Hunter Bow
 		HeroInterface heroes = OpenHeroes();
 		Type("BtnAction_RecruitSelectedChar");
@@ -160,18 +160,23 @@ public class HeroJobTests : GameTest
 		}
 		Type("BtnAction_SwitchToPetInventoryStore");
 		Assert.Equal("Hero", heroes.weaponStats.textTitle.text);
+		Cell(heroes, "Owl");	// a pet of the hero's class
 		Type("BtnAction_SwitchToWeaponInventoryStore");
 		Assert.Equal("6", heroes.weaponStats.textRange.text);	// the Hunter Bow's
 
-		Press(Cell(heroes, "LongBow").buyButton);
-		Assert.Equal(600, player.SoftCash);
-		Assert.Equal(2, velma.WeaponOwnedEquipID);	// bought and put on
+		Press(Cell(heroes, "RecurveBow").buyButton);
+		Assert.Equal(400, player.SoftCash);
+		Assert.Equal(3, velma.WeaponOwnedEquipID);	// bought for gold and put on
+		Press(Cell(heroes, "ElvenBow").buyButton);
+		Assert.Equal(10, player.HardCash);
+		Assert.Equal(400, player.SoftCash);
+		Assert.Equal(4, velma.WeaponOwnedEquipID);	// bought for gems and put on
 
 		Press(Cell(heroes, "HunterBow").upgradeButton);
 		Top<WeaponUpgradeWindow>();
 		Type("BtnAction_Upgrade");
 		Assert.Same(heroes, Top<HeroInterface>());
-		Assert.Equal(300, player.SoftCash);
+		Assert.Equal(100, player.SoftCash);
 		Assert.Equal(2, InventoryManager.Instance.GetOwnedWeapon(1).upgradeLvl);
 		Assert.False(Cell(heroes, "HunterBow").sellButton.gameObject.activeSelf);	// selling is switched off
 		Press(Cell(heroes, "HunterBow").equipButton);
@@ -179,9 +184,11 @@ public class HeroJobTests : GameTest
 
 		ReloadFromServer(velma);
 		Assert.Equal(2, InventoryManager.Instance.GetOwnedWeapon(1).upgradeLvl);
-		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(3));
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(4));
 		Assert.Equal(1, velma.WeaponOwnedEquipID);
-		Assert.Equal(300, player.SoftCash);
+		Assert.Equal(100, player.SoftCash);
+		Assert.Equal(10, player.HardCash);
 	}
 
 	[Fact]
@@ -246,27 +253,28 @@ public class HeroJobTests : GameTest
 		Type("BtnAction_RecruitSelectedChar");
 		Type("BtnAction_SwitchToInventory");
 		Type("BtnAction_SwitchToWeaponInventoryStore");
-		WeaponData longBow = DataManager.Instance.GetWeaponData(2, 1);	// level 2 item, 400 gold
-		Assert.True(Cell(heroes, "LongBow").lockedGO.activeSelf);
+		WeaponData dragonBow = DataManager.Instance.GetWeaponData(5, 1);	// a level 6 item, 1200 gold
+		Assert.True(Cell(heroes, "DragonBow").lockedGO.activeSelf);
 
-		Press(Cell(heroes, "LongBow").unlockButton);
+		Press(Cell(heroes, "DragonBow").unlockButton);
 		Top<UIConfirmWindowControl>();
 		Type("BtnAction_Accept");
 		Top<HeroInterface>();
-		Assert.Equal(100 - longBow.unlockLvl * InventoryStore.ITEM_UNLOCK_COST_MOD, player.HardCash);
-		Assert.True(Cell(heroes, "LongBow").unlockedGO.activeSelf);
+		int unlocked = 100 - dragonBow.unlockLvl * InventoryStore.ITEM_UNLOCK_COST_MOD;
+		Assert.Equal(unlocked, player.HardCash);
+		Assert.True(Cell(heroes, "DragonBow").unlockedGO.activeSelf);
 
-		int gems = Singleton<IAPManager>.Instance.GetInstantHardCostForEquipment(longBow);
-		Assert.InRange(gems, 1, 95);
-		Press(Cell(heroes, "LongBow").buyButton);
+		int gems = Singleton<IAPManager>.Instance.GetInstantHardCostForEquipment(dragonBow);
+		Assert.InRange(gems, 1, unlocked - 1);
+		Press(Cell(heroes, "DragonBow").buyButton);
 		Top<ConfirmInstantItemBuyPopup>();
-		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(2));
+		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(5));
 		Type("BtnAction_BuyNow");
 		Top<HeroInterface>();
-		Assert.Equal(96 - gems, player.HardCash);
+		Assert.Equal(unlocked - gems, player.HardCash);
 		Assert.Equal(0, player.SoftCash);
-		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(2));
-		Assert.Equal(2, velma.WeaponOwnedEquipID);
+		Assert.NotNull(InventoryManager.Instance.GetOwnedWeapon(5));
+		Assert.Equal(5, velma.WeaponOwnedEquipID);
 	}
 
 	[Fact]
