@@ -45,7 +45,8 @@ public class BattleJobTests : GameTest
 		return _gm.playerData;
 	}
 
-	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots.
+	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots; the play
+	// button unlocks once the hero stands in the party.
 	private LevelStartWindow LevelOneWithItsHero()
 	{
 		return LevelWithItsHero("Kingdom01-Citiy-01");
@@ -58,7 +59,9 @@ public class BattleJobTests : GameTest
 		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1");
 		Top<UIHeroInfoPopupInterface>();
 		Type("BtnAction_Recruit");
-		return Top<LevelStartWindow>();
+		LevelStartWindow window = Top<LevelStartWindow>();
+		Run(() => window.btnPlay.interactable);
+		return window;
 	}
 
 	// The battle started: the round's loop running with the party spawned.
@@ -196,8 +199,7 @@ public class BattleJobTests : GameTest
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
 		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial is J4's
-		LevelStartWindow start = LevelOneWithItsHero();
-		Run(() => start.btnPlay.interactable);
+		LevelOneWithItsHero();
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
 		Assert.IsType<GameRoundHUD>(_menu.TopMostScreen);
@@ -244,8 +246,7 @@ public class BattleJobTests : GameTest
 	{
 		PlayerData player = PlayerAtLevel(3);
 		player.SetCinematicAsViewed(3, CinematicEventType.Win);
-		LevelStartWindow start = LevelWithItsHero("Kingdom01-Citiy-03");
-		Run(() => start.btnPlay.interactable);
+		LevelWithItsHero("Kingdom01-Citiy-03");
 		Type("BtnAction_PlaySelectedLevel");
 		Battle();
 		Type("BtnAction_AutoPlayToggle");
@@ -388,8 +389,7 @@ public class BattleJobTests : GameTest
 	public void J8_LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
 	{
 		PlayerData player = PlayerAtLevel(5);
-		LevelStartWindow start = LevelWithItsHero("Kingdom02-Citiy-05");
-		Run(() => start.btnPlay.interactable);
+		LevelWithItsHero("Kingdom02-Citiy-05");
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
 		Assert.Equal(5, battle.CurrentLevelDetails.levelID);
