@@ -33,11 +33,28 @@ public class BattleJobTests : GameTest
 		return (T)_menu.TopMostScreen;
 	}
 
+	// A returning player who has won the levels below pLevel, seen its start cinematic and been asked for a rating (J35):
+	// from the castle builder, where the title hands over, to the map.
+	private PlayerData PlayerAtLevel(int pLevel)
+	{
+		_gm = StartGame("Hero", p => { WonTheLevelsBelow(pLevel, p); p.SetCinematicAsViewed(pLevel, CinematicEventType.Start); p.SetLastLevelRatePrompt(pLevel); });
+		_menu = MenuManager.Instance;
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");
+		Top<MetaMap2dInterface>();
+		return _gm.playerData;
+	}
+
 	// The first city tapped on the map, its level's first hero (free) recruited from the start window's mugshots; the play
 	// button unlocks once the hero stands in the party.
 	private LevelStartWindow LevelOneWithItsHero()
 	{
-		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
+		return LevelWithItsHero("Kingdom01-Citiy-01");
+	}
+
+	private LevelStartWindow LevelWithItsHero(string pCity)
+	{
+		Type(pCity + " BtnAction_SelectCity");
 		Top<LevelStartWindow>();
 		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1");
 		Top<UIHeroInfoPopupInterface>();
@@ -225,6 +242,42 @@ public class BattleJobTests : GameTest
 		Assert.Equal(1, _gm.gameRoundData.curLevelDetails.levelID);
 	}
 
+	// J5: winning level 3, the first zone's last city, unlocks level 4: Next takes the map to the second zone, its cities
+	// (levels 4 to 8) shown with only level 4's open, and opens level 4's start window. Once the last level is unlocked,
+	// the map shown again opens all of them and counts the stars.
+	[Fact]
+	public void J5_Map_LevelFourUnlocked_TheSecondZoneShowsItsCities_UpToTheLastLevel()
+	{
+		PlayerData player = PlayerAtLevel(3);
+		player.SetCinematicAsViewed(3, CinematicEventType.Win);
+		LevelWithItsHero("Kingdom01-Citiy-03");
+		Type("BtnAction_PlaySelectedLevel");
+		Battle();
+		Type("BtnAction_AutoPlayToggle");
+		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
+		Run(() => Top<RoundWinWindow>().btnNext.interactable);
+		Type("BtnAction_NextLevel");
+		MetaMap2dCity[] cities = null;
+		Run(() => _menu.TopMostScreen is LevelStartWindow && Settled()
+			&& (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>().OrderBy(c => c.cityID).ToArray()).Length > 0 && cities[0].cityID == 4 && cities[1].IsLocked);
+		Assert.Equal(4, _gm.gameRoundData.curLevelDetails.levelID);
+		Assert.Equal(new[] { 4, 5, 6, 7, 8 }, cities.Select(c => c.cityID));
+		Assert.Equal(new[] { false, true, true, true, true }, cities.Select(c => c.IsLocked));
+
+		// levels 4 to 7 won (as a cheat would), the last one unlocked
+		WonTheLevelsBelow(8, player);
+		player.SetCityMasteryLevel(8, new CityStarLevel(true, false, false, false));
+		player.SetLastLevelRatePrompt(8);
+		Type("BtnAction_Close");
+		Top<MetaMap2dInterface>();
+		Type("BtnAction_OpenCastleBuilder");
+		Top<MapEditorInterface>();
+		Type("BtnAction_Campaingn");
+		MetaMap2dInterface map = Top<MetaMap2dInterface>();
+		Run(() => (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>()).Length == 5 && cities.All(c => !c.IsLocked));
+		Assert.Equal("21", map.starCountText.text);
+	}
+
 	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the
 	// level's energy, downloads the castle layout and loads the battle scene, where the party spawns and the round runs.
 	[Fact]
@@ -333,21 +386,19 @@ public class BattleJobTests : GameTest
 		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
 	}
 
-	// J8 rules: a story round lost (the hero, left with 1 health, killed by the monster) shows the lose window over the
-	// paused battle; Revive is refused without the hard cash, and with it charges SINGLEPLAYER_REVIVE_COST (saved on the
-	// server), closes the window and resumes the round.
+	// J7 and J8: a later level lost by play: a lone starting hero (the free archer with her starting bow) falls to the castle's
+	// monsters and the lose window shows over the paused battle; Revive is refused without the hard cash, and with it
+	// charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
 	[Fact]
-	public void J8_LostRound_ReviveChargesItsCostOrIsRefused()
+	public void J8_LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
 	{
-		PlayerData player = NewPlayer();
-		player.SetCinematicAsViewed(1, CinematicEventType.Start);
-		player.SinglePlayerTutorialComplete = true;
-		LevelOneWithItsHero();
+		PlayerData player = PlayerAtLevel(5);
+		LevelWithItsHero("Kingdom02-Citiy-05");
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
-		battle.AllPlayers[0].myActorData.health = 1;	// as a cheat would
+		Assert.Equal(5, battle.CurrentLevelDetails.levelID);
 		Type("BtnAction_AutoPlayToggle");
-		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the monster kills the hero
+		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the castle's monsters kill the hero
 		RoundLoseWindow window = Top<RoundLoseWindow>();
 		Assert.True(battle.AllPlayers[0].IsDead);
 		Assert.True(battle.IsPaused);
