@@ -232,6 +232,8 @@ public class ShopJobTests : GameTest
 		Assert.InRange(prize, 0, slot.rewards.Max(r => r.maxWinAmount));
 		Assert.True(island.spinTokens[0].crossContainer.activeSelf);
 		Assert.False(island.spinTokens[1].crossContainer.activeSelf);
+		Type("PopScreen");	// the island's close button: back to the map
+		Top<MetaMap2dInterface>();
 	}
 
 	[Fact]
