@@ -816,7 +816,7 @@ public class GameManager : UnityMathLib.Collection
 		{
 			if (currentGameplay.isValidationRound)
 			{
-				// a won validation round marked the rooms validated and timed the castle: the server keeps both
+				// leaving a validation round: the rooms' validation and the castle's time, which a won one sets, go to the server
 				CastleLayout castle = playerData.MyCastleLayout;
 				foreach (RoomLayout room in new List<RoomLayout>(castle.theOtherRooms) { castle.heartRoomLayout, castle.dockRoomLayout })
 					PHPConnectManager.Instance.SendRequest_PutRoomData(room.roomData);
