@@ -165,7 +165,7 @@ namespace ExitGames.Client.Photon.Chat
                     wake.WaitOne(PollInterval);
                 }
             }
-            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
+            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException || ex is JsonException)	// a service that stops mid-answer answers empty
             {
                 Deliver(() =>
                 {
