@@ -527,6 +527,8 @@ public class PvpJobTests : GameTest
 		Run(() => GameManager.Instance.currentGameplay is Gameplay && ((Gameplay)GameManager.Instance.currentGameplay).IsGameLoopRunning);
 		((Gameplay)GameManager.Instance.currentGameplay).EndGameRound(true);
 		Run(() => Records("_logs").Any(l => l["defender_id"] == attacker.ToString() && l["attacker_id"] == me.ToString()));
+		// every request the round's end sent answered: the revenge's log goes again as the round stops, and is refused
+		Run(() => ((System.Collections.ICollection)typeof(PHPHandler).GetField("_requestQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PHPConnectManager.Instance.php)).Count == 0);
 		Dictionary<string, string> revenge = Records("_logs").Single(l => l["defender_id"] == attacker.ToString());
 		Assert.Equal("1", revenge["is_revenge_battle"]);	// logged as the revenge of the first attack, which offers no more revenge
 		Assert.Equal(log["entry_id"], revenge["revenge_battle_id"]);
