@@ -193,6 +193,9 @@ namespace GameServer
             u["session_id"] = Guid.NewGuid().ToString("N");
             u["build_version"] = r["build_version"];
             u["_last_seen"] = Now();
+            // the user's row keeps the previous login's time (the creation's before the first login); this one is kept for the next
+            if (u["_login_time"] != string.Empty) u["last_login_time"] = u["_login_time"];
+            u["_login_time"] = Now();
             return F(r["connect_id"], r["player_id"], "True", u["session_id"]);
         }
 

@@ -4,8 +4,9 @@
 // (triggers too, never one holding the ray's start); OverlapSphere finds the colliders it touches. Each fixed step moves the
 // bodies by their velocity (gravity where useGravity; kinematic bodies stay), then sends OnTriggerEnter/Stay/Exit(Collider) to
 // both sides of touching pairs where one is a trigger and one has a Rigidbody, and OnCollisionEnter(Collision) where neither is
-// a trigger and one body is not kinematic. Bodies do not push each other or rest on floors. Every layer touches every other
-// unless IgnoreLayerCollision (the project's collision matrix) parts them.
+// a trigger and one body is not kinematic. A falling body's solid (non-trigger) colliders land on the top of a solid collider
+// beneath them (whose bounds they would fall into), and the body stops there; bodies do not otherwise push each other. Every
+// layer touches every other unless IgnoreLayerCollision (the project's collision matrix) parts them.
 using System;
 using System.Collections.Generic;
 
@@ -35,12 +36,15 @@ namespace UnityEngine
         public void WakeUp() { }
 
         // An enabled NavMeshAgent on the object places it instead, as the agent does in Unity.
-        internal void Move(float dt)
+        internal void Move(float dt, List<Collider> pWorld)
         {
             NavMeshAgent agent = GetComponent<NavMeshAgent>();
             if (isKinematic || (Object.IsAlive(agent) && agent.isActiveAndEnabled)) return;
             if (useGravity) velocity += Physics.s_Gravity * dt;
-            transform.position += velocity * dt;
+            Vector3 step = velocity * dt;
+            float fall = step.y < 0f ? Physics.Fall(this, step.y, pWorld) : step.y;
+            if (fall > step.y) velocity = Vector3.zero;	// landed: it rests there
+            transform.position += new Vector3(step.x, fall, step.z);
         }
     }
 
@@ -261,9 +265,9 @@ namespace UnityEngine
                     foreach (Component c in go.m_Components)
                         if (c is Rigidbody rb && Object.IsAlive(rb)) bodies.Add(rb);
             if (bodies.Count == 0 && s_Touching.Count == 0) return;
-            foreach (Rigidbody rb in bodies) rb.Move(dt);
-
             List<Collider> colliders = Colliders();
+            foreach (Rigidbody rb in bodies) rb.Move(dt, colliders);
+
             var shapes = new Shape[colliders.Count];
             var owners = new Rigidbody[colliders.Count];
             for (int i = 0; i < colliders.Count; i++) { shapes[i] = colliders[i].GetShape(); owners[i] = colliders[i].Body; }
@@ -292,6 +296,24 @@ namespace UnityEngine
             }
             s_Touching.Clear();
             foreach (var pair in now) s_Touching[pair.Key] = pair.Value;
+        }
+
+        // How far the body falls (pFall < 0): no further than onto the highest solid top that its solid colliders stand over.
+        internal static float Fall(Rigidbody pBody, float pFall, List<Collider> pWorld)
+        {
+            foreach (Collider c in pWorld)
+            {
+                if (c.isTrigger || c.Body != pBody) continue;
+                Shape s = c.GetShape();
+                foreach (Collider o in pWorld)
+                {
+                    if (o.isTrigger || o.Body == pBody || GetIgnoreLayerCollision(c.gameObject.layer, o.gameObject.layer)) continue;
+                    Shape f = o.GetShape();
+                    if (f.max.y <= s.min.y + 1e-4f && f.max.y > s.min.y + pFall
+                        && s.min.x < f.max.x && f.min.x < s.max.x && s.min.z < f.max.z && f.min.z < s.max.z) pFall = f.max.y - s.min.y;
+                }
+            }
+            return pFall;
         }
 
         // Both sides hear of the other: the scripts on each collider's object and on its body's object.

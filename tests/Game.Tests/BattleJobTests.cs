@@ -88,13 +88,6 @@ public class BattleJobTests : GameTest
 		Run(() => request.isHandled);
 	}
 
-	// The active object's console name: "Name", or "Name#N" when other active objects share its name.
-	private static string ConsoleName(GameObject pObject)
-	{
-		List<GameObject> same = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == pObject.name).ToList();
-		return same.Count == 1 ? pObject.name : pObject.name + "#" + (same.IndexOf(pObject) + 1);
-	}
-
 	// J4: the heroes screen, opened the first time, runs the inventory tutorial: each step shown over the screen, stepped
 	// by the button it points at (the inventory button, the weapons tab, the free Long Bow, then its continue buttons);
 	// at its end the bow is the player's and the tutorial is saved as completed and does not start again.
@@ -194,8 +187,9 @@ public class BattleJobTests : GameTest
 		Assert.DoesNotContain("couldn't be started", ErrorLog);
 	}
 
-	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, then
-	// shoots the castle's heart down: the round is won, the win window opens and the next level is unlocked.
+	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, picks
+	// up the gold it drops when the player taps it, then shoots the castle's heart down: the round is won, the win window
+	// opens, the next level is unlocked and the win pays the loot.
 	[Fact]
 	public void J7_BattleRound_AutoPlay_HeroKillsTheMonsterAndTheHeart_RoundWon()
 	{
@@ -219,11 +213,18 @@ public class BattleJobTests : GameTest
 		string log = Output(() => Run(() => monster.IsDead, 100000));
 		Assert.True(hero.myActorData.health < hero.HealthMax);	// the monster hit back
 		Assert.DoesNotContain("Could not locate", log);	// the hits' damage indicators and flashes are in the battle scene
+		// the monster's gold falls onto the floor and rests there; tapped, the hero walks into it and picks it up
+		ItemDrop coin = null;
+		Run(() => (coin = UnityEngine.Object.FindObjectOfType<ItemDrop>()) != null && coin.GetComponent<Rigidbody>().velocity == Vector3.zero);
+		Type("tap GoldCoin(Clone)", () => !coin.IsActive);
+		int loot = monster.myActorData.destroyReward, gold = player.SoftCash;
+		Assert.Equal(loot, battle.GoldLoot);
 		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
 		Assert.True(heart.IsDead);
 		Assert.False(hero.IsDead);
 		Assert.Equal(2, player.PlayerLevel);
 		Assert.True(player.GetCityStarLevel(2).unlocked);
+		Run(() => ServerUser("soft_cash") == (gold + _gm.gameRoundData.curLevelDetails.softCashReward + loot).ToString());	// the win pays the loot
 	}
 
 	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -133,6 +134,13 @@ public abstract class GameTest : IDisposable
 	{
 		pPlayer.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL;
 		pPlayer.SinglePlayerTutorialComplete = pPlayer.InventoryTutorialComplete = pPlayer.MapEditorTutorialComplete = true;
+	}
+
+	// The active object's console name: "Name", or "Name#N" when other active objects share its name.
+	protected static string ConsoleName(GameObject pObject)
+	{
+		List<GameObject> same = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == pObject.name).ToList();
+		return same.Count == 1 ? pObject.name : pObject.name + "#" + (same.IndexOf(pObject) + 1);
 	}
 
 	// A player past the tutorials who has won every level below pLevel with all its stars: the map opens on pLevel's zone.

@@ -462,20 +462,23 @@ public class PvpJobTests : GameTest
 		Settle(() => Menu.TopMostScreen is MetaMap2dInterface);
 	}
 
-	// The game started again on that device, as the same player; the castle builder's start popup, the battle log, on top.
+	// The game started again on that device, as the same player; the castle builder's start popup, the battle log, on top:
+	// its one new entry.
 	private LocalBattleLogObject RestartToTheBattleLog(string pDevice)
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", pDevice);
 		StartAgain();
 		Settle(() => Menu.TopMostScreen is PVPBoardsWindow && UnityEngine.Object.FindObjectOfType<LocalBattleLogObject>() != null);
-		return UnityEngine.Object.FindObjectsOfType<LocalBattleLogObject>().Single();
+		return UnityEngine.Object.FindObjectsOfType<LocalBattleLogObject>().Single(o => o.goNew.activeSelf);
 	}
 
 	// J14: another player (started on a device of its own) with a hero in the party attacks the player's castle from the
 	// map's battle button; the round is ended through the game's own Gameplay.EndGameRound and the attack reaches the
 	// server's battle log. The player, started again on the own device, is shown the battle log by the castle builder:
-	// the attack is listed; its review shows the attacker and the castle as left; started once more, revenge opens the
-	// attacker's castle once the attacker is offline, and the battle there reaches the server's log.
+	// the attack is listed as new; its review shows the attacker and the castle as left. The attacker attacks again from
+	// its castle builder at its next start: at the player's next start only that attack is new, and revenge opens the
+	// attacker's castle once the attacker is offline, and the battle there reaches the server's log. At the start after
+	// that nothing is new and the battle log does not open.
 	[Fact]
 	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttackerAndIsLoggedAsRevenge()
 	{
@@ -487,6 +490,7 @@ public class PvpJobTests : GameTest
 
 		StartMe("Attacker");
 		int attacker = Me.PlayerID;
+		string attackerDevice = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		RecruitFirstHero();
 		Type("BtnAction_StartPVPBattle");
 		Settle(() => Menu.TopMostScreen is BattleStartInterface || Menu.TopMostScreen is ShieldWarningPopup);
@@ -507,7 +511,6 @@ public class PvpJobTests : GameTest
 		LocalBattleLogObject entry = RestartToTheBattleLog(myDevice);
 		Assert.Equal(me, Me.PlayerID);
 		Assert.Equal("Attacker", entry.lblUserName.text);
-		Assert.True(entry.goNew.activeSelf);
 		Assert.True(entry.textLoss.enabled);
 		Assert.True(entry.btnRevengeNotAvailable.gameObject.activeSelf);	// the attacker is online
 		Type(entry.name + " BtnAction_DisplayBattleReview");
@@ -518,9 +521,15 @@ public class PvpJobTests : GameTest
 		Assert.Equal("Attacker", review.ownersUsernameText.text);
 		Assert.True(review.goLose.activeSelf);
 
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", attackerDevice);
+		StartAgain();
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		AttackFromTheCastleBuilder().EndGameRound(true);
+		Run(() => Records("_logs").Count == 2);
+		Dictionary<string, string> second = Records("_logs")[1];
 		Offline(attacker);
 		entry = RestartToTheBattleLog(myDevice);
-		Type(entry.name + " BtnAction_Revenge");
+		Type(ConsoleName(entry.gameObject) + " BtnAction_Revenge");
 		Settle(() => Menu.TopMostScreen is BattleStartInterface);
 		Assert.Equal("Attacker", ((BattleStartInterface)Menu.TopMostScreen).ownersUsernameText.text);
 		Type("BtnAction_Attack");
@@ -530,12 +539,14 @@ public class PvpJobTests : GameTest
 		// every request the round's end sent answered: the revenge's log goes again as the round stops, and is refused
 		Run(() => ((System.Collections.ICollection)typeof(PHPHandler).GetField("_requestQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PHPConnectManager.Instance.php)).Count == 0);
 		Dictionary<string, string> revenge = Records("_logs").Single(l => l["defender_id"] == attacker.ToString());
-		Assert.Equal("1", revenge["is_revenge_battle"]);	// logged as the revenge of the first attack, which offers no more revenge
-		Assert.Equal(log["entry_id"], revenge["revenge_battle_id"]);
-		Assert.Equal("0", Records("_logs").Single(l => l["entry_id"] == log["entry_id"])["can_revenge"]);
+		Assert.Equal("1", revenge["is_revenge_battle"]);	// logged as the revenge of the second attack, which offers no more revenge
+		Assert.Equal(second["entry_id"], revenge["revenge_battle_id"]);
+		Assert.Equal("0", Records("_logs").Single(l => l["entry_id"] == second["entry_id"])["can_revenge"]);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", myDevice);
 		StartAgain();
 		Settle(() => Menu.TopMostScreen is MapEditorInterface);
-		Assert.Empty(Singleton<DataManager>.Instance.RevengeLogList);
+		BattleLogEntry first = Singleton<DataManager>.Instance.RevengeLogList.Single();	// the avenged attack is not offered
+		Assert.Equal(log["entry_id"], first.entryID.ToString());
+		Assert.False(first.isNew);
 	}
 }
