@@ -210,7 +210,8 @@ public class PlayerConsole
 	IEnumerator<bool> Touch(string pFrom, string pTo)
 	{
 		GameObject from = Find(pFrom), to = pTo == pFrom ? from : Find(pTo);
-		Vector3? start = from != null ? ScreenPoint(from) : null, end = to != null ? ScreenPoint(to) : null;
+		bool viewer = _shownScreen is CastleViewerInterface;
+		Vector3? start = from != null ? ScreenPoint(from, viewer) : null, end = to != null ? ScreenPoint(to, viewer) : null;
 		if (start == null || end == null)
 			yield break;
 		Finger.Press(start.Value);
@@ -224,10 +225,10 @@ public class PlayerConsole
 		yield return true;
 	}
 
-	// The object's point on the screen through the camera that sees it: the first camera (the scene's own, as the battle's, then
-	// the main one, then by depth) whose ray through that point hits the object's collider, else the first that has the point in
-	// front of it and on the screen.
-	static Vector3? ScreenPoint(GameObject pObject)
+	// The object's point on the screen through the camera that sees it: the first camera (the scene's own, as the battle's, but
+	// CameraManager's on the castle viewer's screens, which show the castle through its game camera; then the main one, then by
+	// depth) whose ray through that point hits the object's collider, else the first that has the point in front of it and on the screen.
+	static Vector3? ScreenPoint(GameObject pObject, bool pViewer)
 	{
 		Collider collider = pObject.GetComponentInChildren<Collider>();
 		Transform at = collider != null ? collider.transform : pObject.transform;
@@ -235,7 +236,7 @@ public class PlayerConsole
 		Camera main = Camera.main;
 		Vector3? seen = null;
 		foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled)
-			.OrderBy(c => c.transform.parent != null && c.transform.parent.GetComponent<Utilities.CameraManager>() != null).ThenByDescending(c => c == main).ThenByDescending(c => c.depth))
+			.OrderBy(c => (c.transform.parent != null && c.transform.parent.GetComponent<Utilities.CameraManager>() != null) != pViewer).ThenByDescending(c => c == main).ThenByDescending(c => c.depth))
 		{
 			Vector3 screen = cam.WorldToScreenPoint(point);
 			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)

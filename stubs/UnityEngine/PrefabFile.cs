@@ -3,8 +3,8 @@
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
 // @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
-// "Path.onClick = Method" is a button's inspector call of that method of the root's scripts (of an event with an argument,
-// as a field's onValueChanged, a method that takes it);
+// "Path.onClick = Method" is a button's inspector call of that method of the root's scripts, else of the nearest script above the
+// button that has it (of an event with an argument, as a field's onValueChanged, a method that takes it);
 // "field[i].member = value" sets a field of entry i of an array or list of serializable objects or structs.
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
 // type named after the field (a serializable object's under a child named after its own field and index), and null lists and arrays are made empty, as the inspector's defaults would be.
@@ -124,11 +124,12 @@ namespace UnityEngine
                 PropertyInfo p = o.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
                 if (p != null && typeof(Events.UnityEventBase).IsAssignableFrom(p.PropertyType))
                 {
-                    // "onClick = Method": the inspector's call of a method of the root's scripts (a screen's button); an event with an
-                    // argument (a field's onValueChanged) hands it on to a method that takes one
+                    // "onClick = Method": the inspector's call of a method of the root's scripts (a screen's button), else of the nearest
+                    // script above the button that has it (a map island's); an event with an argument (a field's onValueChanged) hands it
+                    // on to a method that takes one
                     Type[] args = p.PropertyType.BaseType.IsGenericType ? p.PropertyType.BaseType.GetGenericArguments() : Type.EmptyTypes;
-                    Component script = root.m_Components.FirstOrDefault(c => c.GetType().GetMethod(value, args) != null)
-                        ?? throw new FormatException("no script on the root has " + value + "()");
+                    Component script = root.m_Components.Concat(target.GetComponentsInParent<MonoBehaviour>(true)).FirstOrDefault(c => c.GetType().GetMethod(value, args) != null)
+                        ?? throw new FormatException("no script on the root or above the button has " + value + "()");
                     ((Events.UnityEventBase)p.GetValue(o)).m_Persistent.Add(new KeyValuePair<Component, string>(script, value));
                     return;
                 }

@@ -276,6 +276,12 @@ public class BattleJobTests : GameTest
 		MetaMap2dInterface map = Top<MetaMap2dInterface>();
 		Run(() => (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>()).Length == 5 && cities.All(c => !c.IsLocked));
 		Assert.Equal("21", map.starCountText.text);
+
+		// the first zone, where no city is the player's level, chosen on the world map: the map shows its cities
+		Type("BtnAction_OpenWorldMap");
+		Top<WorldMapWindow>();
+		Type("Zone_1 BtnAction_SelectZone");
+		Run(() => Settled() && (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>()).Length == 3 && cities.All(c => c.cityID <= 3));
 	}
 
 	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the

@@ -62,7 +62,7 @@ public class MetaJobTests : GameTest
 	}
 
 	// J26: the map's options button opens the options window with the support key the server gave the player; its music
-	// and sound switches flip their buttons, and the choice is kept on the device for the next start.
+	// and sound switches flip their buttons, and the choice is kept on the device for the next start; the credits open and close.
 	[Fact]
 	public void J26_OptionsShowTheServersSupportKey_TogglesFlipAndAreKept()
 	{
@@ -79,6 +79,8 @@ public class MetaJobTests : GameTest
 		Type("BtnAction_ToggleSound");
 		Assert.False(options.buttonSound.secondaryStateIsActive);
 		Type("BtnAction_ToggleSound");
+		Type("BtnAction_Credits", () => Menu.TopMostScreen.name == "Panel_Credits(Clone)" && !Menu.__isInNavigationStackTransition);
+		Type("PopScreen", () => Menu.TopMostScreen == options && !Menu.__isInNavigationStackTransition);	// the credits' close button
 		Type("MenuManager BtnAction_CloseWindow", () => options == null);
 		Assert.IsType<MetaMap2dInterface>(Menu.TopMostScreen);
 

@@ -474,8 +474,8 @@ public class PvpJobTests : GameTest
 	// J14: another player (started on a device of its own) with a hero in the party attacks the player's castle from the
 	// map's battle button; the round is ended through the game's own Gameplay.EndGameRound and the attack reaches the
 	// server's battle log. The player, started again on the own device, is shown the battle log by the castle builder:
-	// the attack is listed; its review shows the attacker and the castle as left; started once more, revenge opens the
-	// attacker's castle once the attacker is offline, and the battle there reaches the server's log.
+	// the attack is listed; its review shows the attacker and the castle as left, and a tapped object's window; started once
+	// more, revenge opens the attacker's castle once the attacker is offline, and the battle there reaches the server's log.
 	[Fact]
 	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttackerAndIsLoggedAsRevenge()
 	{
@@ -517,6 +517,8 @@ public class PvpJobTests : GameTest
 		Run(() => reviewed.details != null);	// the battle's details fetched from the server
 		Assert.Equal("Attacker", review.ownersUsernameText.text);
 		Assert.True(review.goLose.activeSelf);
+		Type("tap CastleHeart-01(Clone)");	// a castle object tapped: its review window
+		Settle(() => Menu.TopMostScreen is BattleReviewItemWindow);
 
 		Offline(attacker);
 		entry = RestartToTheBattleLog(myDevice);

@@ -206,30 +206,35 @@ public class ShopJobTests : GameTest
 		Assert.Equal(_gm.dailyBonusCashValues.Length, _player.LoginBonusRank);
 	}
 
-	// J24: a player who has reached the casino's level finds the map's spin island unlocked; a spin there takes the bet,
-	// crosses a token and pays the rolled prize.
+	// J24: a new player finds the map's spin island locked: its button does nothing, its lock opens the lock popup. At the
+	// casino's level the island opens from the map's button; a spin of the third machine takes its bet in gems, crosses a
+	// token and pays the rolled prize.
 	[Fact]
 	public void J24_SpinIsland_UnlockedAtItsLevel_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
 	{
-		_gm = StartGame("Shopper", p => { WonTheLevelsBelow(GameManager.CASINO_UNLOCK_LEVEL, p); p.SetLastLevelRatePrompt(GameManager.CASINO_UNLOCK_LEVEL); p.SoftCash = 1000; });
-		_menu = MenuManager.Instance;
-		_player = _gm.playerData;
-		Top<MapEditorInterface>();
-		Type("BtnAction_Campaingn");
+		Start();
+		Assert.Contains("casinoButton is not interactable", Output(() => Type("BtnAction_OpenSpinGame")));
+		Type("BtnAction_OpenLockedCasinoPopup");
+		Top<CasinoLockInterface>();
+		Type("BtnAction_Close");
 		Top<MetaMap2dInterface>();
-		MetaMap2dBonusSpinIsland bonusIsland = UnityEngine.Object.FindObjectOfType<MetaMap2dBonusSpinIsland>();
-		Assert.True(bonusIsland.casinoButton.interactable);
-		Assert.False(bonusIsland.casinoLockBtn.gameObject.activeSelf);
 
-		Type("BonusSpinIsland BtnAction_OpenSpinGame");
+		WonTheLevelsBelow(GameManager.CASINO_UNLOCK_LEVEL, _player);	// as a cheat would; the map moved to that level's zone
+		_player.SetLastLevelRatePrompt(GameManager.CASINO_UNLOCK_LEVEL);
+		_player.SoftCash = _player.HardCash = 1000;
+		Type("BtnAction_OpenWorldMap");
+		Top<WorldMapWindow>();
+		Type("Zone_2 BtnAction_SelectZone");
+		Run(() => UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>().Any(c => c.cityID == GameManager.CASINO_UNLOCK_LEVEL) && !_menu.screenSwipper.isClosed);
+		Top<MetaMap2dInterface>();
+		Type("BtnAction_OpenSpinGame");
 		BonusSpinIslandInterface island = Top<BonusSpinIslandInterface>();
-		SpinMachine machine = island.spinMachines[0];
-		SlotData slot = Singleton<DataManager>.Instance._slotDataList[0];
+		SlotData slot = Singleton<DataManager>.Instance._slotDataList[2];
 
-		Call(machine, "BtnAction_Spin");
-		Run(() => island.spinMachines[1].spinButton.interactable);
-		int prize = _player.SoftCash - (1000 - slot.betAmount);
-		Assert.InRange(prize, 0, slot.rewards.Max(r => r.maxWinAmount));
+		Call(island.spinMachines[2], "BtnAction_Spin");
+		Run(() => island.spinMachines[0].spinButton.interactable);
+		Assert.Equal(1000, _player.SoftCash);
+		Assert.InRange(_player.HardCash - (1000 - slot.betAmount), 0, slot.rewards.Max(r => r.maxWinAmount));
 		Assert.True(island.spinTokens[0].crossContainer.activeSelf);
 		Assert.False(island.spinTokens[1].crossContainer.activeSelf);
 		Type("PopScreen");	// the island's close button: back to the map
