@@ -82,7 +82,7 @@ public class PlayerConsole
 			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
 			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">")
 			.Concat(pScreen.GetComponentsInChildren<Button>().SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(i => b.onClick.GetPersistentMethodName(i))))
-			.Distinct();	// with the methods that the screen's buttons call (a close button's PopScreen)
+			.GroupBy(b => b.Split(' ')[0]).Select(g => g.First());	// with the methods that the screen's buttons call (a close button's PopScreen)
 		Console.WriteLine("  buttons: " + (buttons.Any() ? string.Join(", ", buttons) : "none"));
 		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
 		if (fields.Any())
@@ -111,7 +111,7 @@ public class PlayerConsole
 				_touch = null;
 			return;
 		}
-		Button button = words.Length == 1 && pTop != null ? WiredButton(pTop, words[0]) : null;
+		Button button = words.Length <= 2 && pTop != null ? WiredButton(pTop, words[0], words.ElementAtOrDefault(1)) : null;
 		if (button != null)
 		{
 			if (button.IsInteractable())
@@ -149,11 +149,12 @@ public class PlayerConsole
 		return go;
 	}
 
-	// The screen's active button whose inspector call is that method: pressing it lets all that listens to it (a tutorial step) hear it.
-	static Button WiredButton(Panel pTop, string pMethod)
+	// The screen's active button whose inspector call is that method (with that argument): pressing it lets all that listens to it
+	// (a tutorial step) hear it.
+	static Button WiredButton(Panel pTop, string pMethod, string pArgument)
 	{
-		return pTop.GetComponentsInChildren<Button>().FirstOrDefault(b =>
-			Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Any(i => b.onClick.GetPersistentMethodName(i) == pMethod));
+		return pTop.GetComponentsInChildren<Button>().FirstOrDefault(b => b.onClick.m_Persistent.Any(c => c.method == pMethod
+			&& (c.argument == null ? pArgument == null : Convert.ToString(c.argument, CultureInfo.InvariantCulture) == pArgument)));
 	}
 
 	// A method that SendMessage would call: of one of the object's scripts, with at most one parameter.

@@ -72,11 +72,12 @@ public static class RootScene
 		tutorials.mapEditorTutorialPrefabs = steps(new[] {
 			"MapEditor/Part3V2Step1", "MapEditor/Part3V2Step2", "MapEditor/Part3V2Step3", "MapEditor/Part4Step1",
 			"MapEditor/Part4Step2", "MapEditor/Part4Step3", "MapEditor/Part4V2Step5", "MapEditor/Part4Step6",
-			"MapEditor/Part4V2Step8", "MapEditor/Part4Step9", "MapEditor/Part4Step9_2",
-			"MapEditor/Part4Step10", "MapEditor/Part4Step11", "MapEditor/Part4Step12", "MapEditor/Part4Step18",
-			"MapEditor/Part4Step19", "MapEditor/Part4Step20", "MapEditor/Part4Step20_2", "MapEditor/Part4V2Step21",
-			"MapEditor/Part4V2Step21_2", "MapEditor/Part4V2Step21_3", "MapEditor/Part4V2Step22", "MapEditor/Part4Step22_2",
-			"MapEditor/Part4Step22_3", "MapEditor/Part4Step23", "MapEditor/Part4V2Step23", "MapEditor/Part4V2Step23_2",
+			"MapEditor/Part4V2Step8", "MapEditor/Part4HatchCannon", "MapEditor/Part4Step9", "MapEditor/Part4ShopResourcesTab",
+			"MapEditor/Part4Step9_2", "MapEditor/Part4DragGoldMine", "MapEditor/Part4Step10", "MapEditor/Part4Step11",
+			"MapEditor/Part4Step12", "MapEditor/Part4Step18", "MapEditor/Part4Step19", "MapEditor/Part4Step20",
+			"MapEditor/Part4Step20_2", "MapEditor/Part4ShopRoomsTab", "MapEditor/Part4V2Step21", "MapEditor/Part4V2Step21_2",
+			"MapEditor/Part4V2Step22", "MapEditor/Part4Step22_2", "MapEditor/Part4ShopDecorTab", "MapEditor/Part4Step22_3",
+			"MapEditor/Part4Step23", "MapEditor/Part4V2Step23", "MapEditor/Part4V2Step23_2",
 			"MapEditor/Part4Step26", "MapEditor/Part4Step27", "MapEditor/Part4Step28", "MapEditor/Part4Step29",
 			"MapEditor/Part4V2Step25", "MapEditor/Part4V2Step26", "MapEditor/Part4End" });
 		tutorials.healingMapEditorToolTipPrefabs = steps(new[] { "HealingMapEditor/Step1", "HealingMapEditor/Step2", "HealingMapEditor/Step3", "HealingMapEditor/Step4" });

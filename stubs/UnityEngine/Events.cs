@@ -1,6 +1,9 @@
 // Stands in for the Unity engine: UnityEngine.Events (UnityAction, UnityEvent with the inspector's persistent calls and runtime listeners).
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("host")]	// the console presses the button whose inspector call is the typed one
 
 namespace UnityEngine.Events
 {
@@ -11,15 +14,19 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
-        // The inspector's calls (a prefab file's "onClick = Method"): a method of a script, by name; Instantiate keeps them.
-        internal readonly List<KeyValuePair<Component, string>> m_Persistent = new List<KeyValuePair<Component, string>>();
+        // The inspector's calls (a prefab file's "onClick = Method", or "Method(argument)"): a method of a script, by name, given the
+        // event's arguments or the inspector's own one; Instantiate keeps them.
+        internal readonly List<(Component target, string method, object argument)> m_Persistent = new List<(Component, string, object)>();
         public int GetPersistentEventCount() { return m_Persistent.Count; }
-        public Object GetPersistentTarget(int index) { return m_Persistent[index].Key; }
-        public string GetPersistentMethodName(int index) { return m_Persistent[index].Value; }
+        public Object GetPersistentTarget(int index) { return m_Persistent[index].target; }
+        public string GetPersistentMethodName(int index) { return m_Persistent[index].method; }
         protected void InvokePersistent(params object[] args)
         {
             foreach (var call in m_Persistent.ToArray())
-                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, Array.ConvertAll(args, a => a.GetType()))?.Invoke(call.Key, args);
+            {
+                object[] a = call.argument != null ? new[] { call.argument } : args;
+                if (Object.IsAlive(call.target)) call.target.GetType().GetMethod(call.method, Array.ConvertAll(a, x => x.GetType()))?.Invoke(call.target, a);
+            }
         }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
         protected void AddDelegate(Delegate d) { if (d != null) m_Listeners.Add(d); }

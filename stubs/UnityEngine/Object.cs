@@ -178,7 +178,7 @@ namespace UnityEngine
             {
                 var copyEvent = (Events.UnityEventBase)Activator.CreateInstance(v.GetType(), true);
                 foreach (var call in ev.m_Persistent)
-                    copyEvent.m_Persistent.Add(new KeyValuePair<Component, string>(map.TryGetValue(call.Key, out Object m) ? (Component)m : call.Key, call.Value));
+                    copyEvent.m_Persistent.Add((map.TryGetValue(call.target, out Object m) ? (Component)m : call.target, call.method, call.argument));
                 return copyEvent;
             }
             Type t = v.GetType();

@@ -4,7 +4,7 @@
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
 // @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
 // "Path.onClick = Method" is a button's inspector call of that method of the root's scripts (of an event with an argument,
-// as a field's onValueChanged, a method that takes it);
+// as a field's onValueChanged, a method that takes it; "Method(value)" a method that takes the inspector's own argument);
 // "field[i].member = value" sets a field of entry i of an array or list of serializable objects or structs.
 // Then every serialized reference still null whose type is an engine, UI or plug-in type gets a blank child of that
 // type named after the field (a serializable object's under a child named after its own field and index), and null lists and arrays are made empty, as the inspector's defaults would be.
@@ -125,11 +125,14 @@ namespace UnityEngine
                 if (p != null && typeof(Events.UnityEventBase).IsAssignableFrom(p.PropertyType))
                 {
                     // "onClick = Method": the inspector's call of a method of the root's scripts (a screen's button); an event with an
-                    // argument (a field's onValueChanged) hands it on to a method that takes one
+                    // argument (a field's onValueChanged) hands it on to a method that takes one; "Method(argument)" gives the inspector's own
+                    int open = value.IndexOf('(');
+                    string name = open > 0 ? value.Substring(0, open) : value;
                     Type[] args = p.PropertyType.BaseType.IsGenericType ? p.PropertyType.BaseType.GetGenericArguments() : Type.EmptyTypes;
-                    Component script = root.m_Components.FirstOrDefault(c => c.GetType().GetMethod(value, args) != null)
-                        ?? throw new FormatException("no script on the root has " + value + "()");
-                    ((Events.UnityEventBase)p.GetValue(o)).m_Persistent.Add(new KeyValuePair<Component, string>(script, value));
+                    Func<Component, MethodInfo> find = c => open > 0 ? c.GetType().GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().Length == 1) : c.GetType().GetMethod(name, args);
+                    Component script = root.m_Components.FirstOrDefault(c => find(c) != null) ?? throw new FormatException("no script on the root has " + name + "()");
+                    object argument = open > 0 ? Parse(root, value.Substring(open + 1, value.Length - open - 2), find(script).GetParameters()[0].ParameterType, name) : null;
+                    ((Events.UnityEventBase)p.GetValue(o)).m_Persistent.Add((script, name, argument));
                     return;
                 }
                 if (p == null || !p.CanWrite) continue;

@@ -104,7 +104,7 @@ public class PvpJobTests : GameTest
 		Type(item.placeButton.name + " OnPointerClick");
 		Settle(() => pBuilder.curSelectedItem != null);
 		PlaceableObject placed = (PlaceableObject)pBuilder.curSelectedItem;
-		Type("drag " + pObjectName + " " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, pTileID));
+		Type("drag " + placed.name + " " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, pTileID));
 		Type("BtnAction_ConfirmPlaceItem", () => pBuilder.curSelectedItem == null);
 		return placed;
 	}
@@ -142,6 +142,32 @@ public class PvpJobTests : GameTest
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 0);
 		Assert.Equal(gold + data.sellValue, Me.SoftCash);
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
+	}
+
+	// J10 (heart, monster): the castle heart, tapped, is selected; its upgrade window pays the next level, and built at once it
+	// is level 2 on the server. A Snap Dragon from the monsters tab, dragged from where it appears (the heart's place) onto a
+	// tile, is kept there by the server.
+	[Fact]
+	public void J10_HeartTappedAndUpgraded_MonsterDraggedOntoATileAndKept()
+	{
+		StartMe();
+		MapEditorInterface builder = OpenBuilder();
+		Type("tap CastleHeart-01(Clone)", () => builder.curSelectedItem is CastleHeart);
+		int gold = Me.SoftCash;
+		Type("BtnAction_OpenCurrentItemUpgrade");
+		Settle(() => Menu.TopMostScreen is CastleHeartUpgrade);
+		Type("BtnAction_Upgrade");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Assert.Equal(gold - DataManager.Instance.GetCastleHeartData(2).costSC, Me.SoftCash);
+		Type("BtnAction_InstantUpgradeCurrentItem");
+		Settle(() => Menu.TopMostScreen is MapEditorObjectInstantUpgrade);
+		Type("BtnAction_Upgrade");
+		Run(() => ServerUser(Me.PlayerID)["castle_heart_lvl"] == "2");
+
+		PlaceableObject dragon = BuyAndPlace(builder, "SnapDragon(Clone)", 44, 2);
+		Assert.Contains(dragon.GridTilesTouching, t => t.tileID == 44);
+		Run(() => ServerPlaceables(Me.PlayerID).Any(p => p["object_type"] == ((int)ActorType.Monster).ToString()
+			&& p["current_tile_id"] == dragon.PlaceableObjData.currentTileID.ToString()));
 	}
 
 	// J10 (repair): a gold mine of the player's castle, shot down in another player's attack, is repairing at the player's next
@@ -189,15 +215,26 @@ public class PvpJobTests : GameTest
 		Run(() => ServerPlaceables(me).Single()["repair_start_time"] == DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"));
 	}
 
-	// J4 (castle builder, in part): a level-3 player's first castle builder runs its tutorial, each step stepped by the button
-	// it points at: the battle and story buttons, the rank boards, the shop; the free cannon dragged onto a tile and placed,
-	// built at once by "Build Now", kept by the server; then the shop again, where the tutorial ends.
+	// J4 (castle builder): a level-3 player's first castle builder runs its tutorial to Part4End, each step stepped by what it
+	// points at: the battle and story buttons, the rank boards, the shop; the free cannon dragged onto a tile, placed, built at
+	// once and tapped into the castle; the shop's resources tab, the gold mine dragged, placed and collected; the heart tapped
+	// and its upgrade paid; the rooms tab, a room dragged beside the heart room and placed; the decor tab, a torch placed; the
+	// castle tested (the party recruited first) and the test round won. The server keeps the objects, the room and the gold.
 	[Fact]
-	public void J4_CastleBuilderTutorial_FreeCannonPlacedAndBuiltAtOnce_SavedOnTheServer()
+	public void J4_CastleBuilderTutorial_EveryStepToPart4End_ResultsKeptOnTheServer()
 	{
 		StartGame("Me", p => { p.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL; p.SinglePlayerTutorialComplete = p.InventoryTutorialComplete = true; });
 		int gold = Me.SoftCash;
 		Action<string, string> press = (panel, link) => Type(TutorialManager.FindTutorialLinkGameObject(panel, link).name + " OnPointerClick");
+		// the shop opened, the tab that the step points at pressed (the shop opens on its defences tab), the item's place button
+		Action<string, int, string> shopTab = (step, tab, itemStep) =>
+		{
+			press("Panel_CastleBuilder", "shopButton");
+			TutorialStep(step);
+			Type("BtnAction_TabSelected " + tab);
+			TutorialStep(itemStep);
+			Type("placeButton OnPointerClick");
+		};
 		TutorialStep("Part3V2Step1");
 		Type("ContinueButton OnPointerClick");
 		TutorialStep("Part3V2Step2");
@@ -216,17 +253,70 @@ public class PvpJobTests : GameTest
 		TutorialStep("Part4Step6");
 		press("Panel_CastleBuilder", "confirmPlaceButton");
 		TutorialStep("Part4V2Step8");
-		PlaceableObject cannon = (PlaceableObject)((MapEditorInterface)Menu.TopMostScreen).curSelectedItem;
+		MapEditorInterface builder = (MapEditorInterface)Menu.TopMostScreen;
+		PlaceableObject cannon = (PlaceableObject)builder.curSelectedItem;
 		Assert.True(cannon.IsUpgrading);
 		press("Panel_CastleBuilder", "upgradeNowButton");
-		TutorialStep("Part4Step9");
+		TutorialStep("Part4HatchCannon");
 		Assert.False(cannon.IsUpgrading);
+		Type("tap Cannon-01(Clone)");
+		TutorialStep("Part4Step9");
 		Assert.Equal(gold, Me.SoftCash);	// the tutorial's cannon is free
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 1);
-		press("Panel_CastleBuilder", "shopButton");
-		// The shop opens on its defences tab: the gold mine's step (resources tab) cannot start, and the tutorial ends there.
-		Settle(() => Menu.TopMostScreen is UniversalShopInterface && !TutorialManager.Instance.IsTutorialActive());
+		shopTab("Part4ShopResourcesTab", 1, "Part4Step9_2");
+		TutorialStep("Part4DragGoldMine");
+		Type("drag GoldMine-01(Clone) " + Tile(Me.MyCastleLayout.heartRoomLayout.roomData.playerRoomID, 95));
+		TutorialStep("Part4Step10");
+		press("Panel_CastleBuilder", "confirmPlaceButton");
+		TutorialStep("Part4Step11");
+		Type("tap GoldMine-01(Clone)");
+		TutorialStep("Part4Step12");
+		Type("Tick OnPointerClick");
+		TutorialStep("Part4Step18");
+		Type("tap CastleHeart-01(Clone)");
+		CastleObject heart = builder.curSelectedItem;
+		TutorialStep("Part4Step19");
+		press("Panel_CastleBuilder", "upgradeButton");
+		TutorialStep("Part4Step20");
+		Type("BtnAction_Upgrade");	// the window's upgrade button (the builder's has the same name)
+		TutorialStep("Part4Step20_2");
+		Assert.True(heart.IsUpgrading);
+		Run(() => ServerUser(Me.PlayerID)["soft_cash"] == Me.SoftCash.ToString());	// the upgrade paid
+		shopTab("Part4ShopRoomsTab", 3, "Part4V2Step21");
+		TutorialStep("Part4V2Step21_2");
+		Type("drag FourDoorEmpty(Clone) " + Tile(0, 46));	// the room grid's tile beside the heart room
+		TutorialStep("Part4V2Step22");
+		press("Panel_CastleBuilder", "confirmPlaceButton");
+		TutorialStep("Part4Step22_2");
+		shopTab("Part4ShopDecorTab", 4, "Part4Step22_3");
+		TutorialStep("Part4Step23");
+		Run(() => builder.curSelectedItem != null && builder.curSelectedItem.CanBePlaced);	// the torch on its tile
+		press("Panel_CastleBuilder", "confirmPlaceButton");
+		TutorialStep("Part4V2Step23");
+		Type("ContinueButton OnPointerClick");
+		TutorialStep("Part4V2Step23_2");
+		Type("BtnAction_Play");	// with no party yet, the heroes screen first
+		Settle(() => Menu.TopMostScreen is HeroInterface);
+		Type("BtnAction_RecruitSelectedChar");
+		Type("BtnAction_Done");
+		Settle(() => Menu.TopMostScreen is MapEditorInterface);
+		Type("BtnAction_Play");
+		TutorialStep("Part4Step27");
+		Type("ContinueButton OnPointerClick");
+		TutorialStep("Part4Step28");
+		Type("ContinueButton OnPointerClick");
+		TutorialStep("Part4Step29");
+		Type("ContinueButton OnPointerClick");
+		TutorialStep("Part4V2Step25");
+		Type("ContinueButton OnPointerClick");
+		TutorialStep("Part4V2Step26");
+		Type("BtnAction_AutoPlayToggle");
+		Settle(() => Menu.TopMostScreen is ValidationWin && !TutorialManager.Instance.IsTutorialActive());
 		Assert.True(Me.MapEditorTutorialComplete);
+		Assert.DoesNotContain("Could not start Tutorial Panel", ErrorLog);
+		Assert.Equal(new[] { ActorType.Defense, ActorType.RevGen, ActorType.Decor }.Select(t => ((int)t).ToString()),
+			ServerPlaceables(Me.PlayerID).Select(p => p["object_type"]).OrderBy(t => int.Parse(t)));
+		Assert.Contains(Records("_rooms"), r => r["player_id"] == Me.PlayerID.ToString() && r["current_room_tile_id"] == "46");
 	}
 
 	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
