@@ -520,9 +520,11 @@ public class GameManager : UnityMathLib.Collection
 		return true;
 	}
 
-	// Short of resources, the equipment can still be bought for its price in gems.
+	// Short of gems, the out-of-cash window for gems; short of other resources, the equipment can still be bought for its price in gems.
 	public void SpendResourcesForEquipment(BaseEquipmentData pEquipment, System.Action pOnSuccess)
 	{
+		if (!CheckIfEnoughResources(0, pEquipment.hardCashCost, 0, 0, 0, true))
+			return;
 		if (CheckIfEnoughResources(pEquipment.softCashCost, pEquipment.hardCashCost, pEquipment.woodCost, pEquipment.ironCost, pEquipment.elixirCost, false))
 		{
 			SpendResources(pEquipment.softCashCost, pEquipment.hardCashCost, pEquipment.woodCost, pEquipment.ironCost, pEquipment.elixirCost, pEquipment.displayName);
@@ -729,14 +731,12 @@ public class GameManager : UnityMathLib.Collection
 		BaseCharacter character = (BaseCharacter)CastleLoader.SetUpActorClass(model, pCharData);
 		character.Initialize(pGameplay, pCharData);
 
-		if (pOnLoaded != null && !isForMenu)
-			pOnLoaded(character);
-
 		if (pCharData.actorType != ActorType.Monster)
 			yield return StartCoroutine(character.__ChangeEquips(character, isForMenu, pOwner == playerData));
 
-		// a menu's hero is handed on wearing its equipment: the screens read its equips at once
-		if (pOnLoaded != null && isForMenu && character != null)
+		// a hero is handed on wearing its equipment: the screens read its equips at once, and a battle's party hero waiting
+		// its turn is deactivated there, where its equipment could no longer be put on
+		if (pOnLoaded != null && character != null)
 			pOnLoaded(character);
 		if (pOnEquipsLoaded != null && character != null)
 			pOnEquipsLoaded(character);
@@ -794,6 +794,8 @@ public class GameManager : UnityMathLib.Collection
 		currentGameplay = gameplay;
 		gameplay.Initialize(pLevelDetails, pBattleLog, gameRoundHUD, pCastleLayout, pIsValidationRound);
 		gameState = GameState.RoundRunning;
+		while (!gameplay.AllPlayersLoaded || !gameplay.IsStageReady)	// the round starts with its heroes in
+			yield return new WaitForEndOfFrame();
 
 		gameplay.StartGameRound(true);	// Gameplay's StartGameRound is its StartGameplay
 		PlayRandomBattleTrack();
@@ -845,7 +847,7 @@ public class GameManager : UnityMathLib.Collection
 				yield break;	// the slideshow comes back here with MetaMap when it closes
 			default:
 				yield return Singleton<MenuManager>.Instance.DisplayCastleBuilder(false, false);
-				isLoadingNextLevel = pShowNextLevel;
+				isLoadingNextLevel = pShowNextLevel = pShowNextLevel && GetLevelDetails(pLevelID + 1) != null;	// the last level has none
 				yield return Singleton<MenuManager>.Instance.PushToScreenWithScreenName("Panel_MetaMap2D");
 				if (pShowNextLevel)
 					FindObjectOfType<MetaMap2dInterface>().DisplayNextPVELevel(pLevelID + 1);

@@ -194,15 +194,19 @@ public class BattleJobTests : GameTest
 		Assert.DoesNotContain("couldn't be started", ErrorLog);
 	}
 
-	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, then
-	// shoots the castle's heart down: the round is won, the win window opens and the next level is unlocked.
+	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies; the
+	// party's second hero, selected, uses its skill and shoots the castle's heart down: the round is won, the win window
+	// opens and the next level is unlocked.
 	[Fact]
 	public void J7_BattleRound_AutoPlay_HeroKillsTheMonsterAndTheHeart_RoundWon()
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
 		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial is J4's
-		LevelOneWithItsHero();
+		LevelStartWindow window = LevelOneWithItsHero();
+		_gm.GetPlayerCharacterData(2).charState = RecruitState.Recruited;	// a second hero, recruited (J17), put in the party
+		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#2", () => window.btnPlay.interactable);
+		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
 		Assert.IsType<GameRoundHUD>(_menu.TopMostScreen);
@@ -219,9 +223,14 @@ public class BattleJobTests : GameTest
 		string log = Output(() => Run(() => monster.IsDead, 100000));
 		Assert.True(hero.myActorData.health < hero.HealthMax);	// the monster hit back
 		Assert.DoesNotContain("Could not locate", log);	// the hits' damage indicators and flashes are in the battle scene
+		PlayerCharacter second = battle.AllPlayers[1];
+		Type("HeroHUD BtnAction_SelectHero 2", () => battle.ActivePlayers[0] == second);
+		Type("HeroHUD BtnAction_Skill 1");
+		Assert.True(second.Mana < second.ManaMax);
 		Run(() => _menu.TopMostScreen is RoundWinWindow, 100000);
 		Assert.True(heart.IsDead);
 		Assert.False(hero.IsDead);
+		Assert.DoesNotContain("couldn't be started", ErrorLog);	// every hero of the party equipped
 		Assert.Equal(2, player.PlayerLevel);
 		Assert.True(player.GetCityStarLevel(2).unlocked);
 	}
@@ -361,7 +370,8 @@ public class BattleJobTests : GameTest
 	}
 
 	// J8 rules: a first win of the highest level unlocks the next one, keeps its stars and pays the level-up cash and
-	// the round's rewards; a replay of a won level keeps the better stars and neither levels up nor pays the level-up cash.
+	// the round's rewards; a replay of a won level keeps the better stars and neither levels up nor pays the level-up cash;
+	// the last level's Next goes to the map.
 	[Fact]
 	public void J8_FirstWinLevelsUpAndPays_ReplayMergesStarsWithoutLevelUp()
 	{
@@ -384,6 +394,15 @@ public class BattleJobTests : GameTest
 		Assert.Equal(2, player.PlayerLevel);
 		Assert.Equal(hardCash, player.HardCash);
 		Assert.Equal(3, player.GetCityStarLevel(1).StarCount());
+
+		// the last level won: Next lands on the map, there being no next level
+		WonTheLevelsBelow(8, player);
+		player.SetCinematicAsViewed(8, CinematicEventType.Win);
+		player.SetLastLevelRatePrompt(8);
+		_gm.OnLevelWin(Result(8, true, true, true));
+		Run(() => Top<RoundWinWindow>().btnNext.interactable);
+		Type("BtnAction_NextLevel");
+		Top<MetaMap2dInterface>();
 	}
 
 	// J7 and J8: a later level lost by play: a lone starting hero (the free archer with her starting bow) falls to the castle's
@@ -392,11 +411,11 @@ public class BattleJobTests : GameTest
 	[Fact]
 	public void J8_LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
 	{
-		PlayerData player = PlayerAtLevel(5);
-		LevelWithItsHero("Kingdom02-Citiy-05");
+		PlayerData player = PlayerAtLevel(8);
+		LevelWithItsHero("Kingdom02-Citiy-08");
 		Type("BtnAction_PlaySelectedLevel");
 		Gameplay battle = Battle();
-		Assert.Equal(5, battle.CurrentLevelDetails.levelID);
+		Assert.Equal(8, battle.CurrentLevelDetails.levelID);
 		Type("BtnAction_AutoPlayToggle");
 		Run(() => _menu.TopMostScreen is RoundLoseWindow, 100000);	// the castle's monsters kill the hero
 		RoundLoseWindow window = Top<RoundLoseWindow>();
@@ -413,7 +432,7 @@ public class BattleJobTests : GameTest
 		Type("BtnAction_Revive");
 		Top<GameRoundHUD>();
 		Assert.Equal(2, player.HardCash);
-		Assert.False(battle.IsPaused);
+		Run(() => !battle.IsPaused);	// resumed once the revived hero is in, equipped
 		Flush();
 		Assert.Equal("2", ServerUser("hard_cash"));
 	}

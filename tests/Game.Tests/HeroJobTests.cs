@@ -148,6 +148,7 @@ public class HeroJobTests : GameTest
 		CharacterData velma = _gm.GetPlayerCharacterData(1);	// the inventory tutorial's hero, with the Hunter Bow
 		HeroInterface heroes = OpenHeroes();
 		Type("BtnAction_RecruitSelectedChar");
+		Send(_php.SendRequest_GetUserOwnedItemData(player.PlayerID));	// the creation's answer sets the state it was sent with
 		Type("BtnAction_SwitchToInventory");
 		// the preview hero wears its equipment; each store shows its stats: an armour piece's skill with the piece's health
 		// bonus, the hero's own with its weapon and pet
@@ -167,6 +168,12 @@ public class HeroJobTests : GameTest
 		Press(Cell(heroes, "RecurveBow").buyButton);
 		Assert.Equal(400, player.SoftCash);
 		Assert.Equal(3, velma.WeaponOwnedEquipID);	// bought for gold and put on
+		player.HardCash = 28;	// short of the Elven Bow's 30 gems: the out-of-cash window for gems, nothing bought
+		Press(Cell(heroes, "ElvenBow").buyButton);
+		Assert.Equal("Not enough Gems.", Top<OutOfCashInterface>().lblCashTypePhrase.text);
+		Type("BtnAction_CloseWindow");
+		Assert.Null(InventoryManager.Instance.GetOwnedWeapon(4));
+		player.HardCash = 40;
 		Press(Cell(heroes, "ElvenBow").buyButton);
 		Assert.Equal(10, player.HardCash);
 		Assert.Equal(400, player.SoftCash);

@@ -152,7 +152,7 @@ public class MetaJobTests : GameTest
 		Assert.False(ads.IsPlayCountMaxReached());
 	}
 
-	// J31: the analytics events go to the log: the username window, the login, and a tap on the map's quests button.
+	// J31: the analytics events go to the log: the username window, the login, a tap on the map's quests button, a level's start.
 	[Fact]
 	public void J31_AnalyticsEventsAreWrittenToTheLog()
 	{
@@ -161,6 +161,14 @@ public class MetaJobTests : GameTest
 		Assert.Contains("Localytics: " + LocalyticsManager.EVENT_AUTHORIZED, log);
 		log = Output(() => Type("BtnAction_OpenQuestsWindow", () => Menu.TopMostScreen is AchievementsWindow));
 		Assert.Contains("Localytics: " + LocalyticsManager.EVENT_QUESTS_BUTTON_TAPPED, log);
+
+		Type("PopScreen", () => Menu.TopMostScreen is MetaMap2dInterface);	// then the first level started: it names the party's hero
+		_gm.playerData.SetCinematicAsViewed(1, CinematicEventType.Start);
+		Type("Kingdom01-Citiy-01 BtnAction_SelectCity", () => Menu.TopMostScreen is LevelStartWindow && !Menu.__isInNavigationStackTransition);
+		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#1", () => Menu.TopMostScreen is UIHeroInfoPopupInterface && !Menu.__isInNavigationStackTransition);
+		Type("BtnAction_Recruit", () => Menu.TopMostScreen is LevelStartWindow && ((LevelStartWindow)Menu.TopMostScreen).btnPlay.interactable);
+		log = Output(() => { Type("BtnAction_PlaySelectedLevel", () => Menu.TopMostScreen is GameRoundHUD); Settle(); });
+		Assert.Contains("Localytics: " + LocalyticsManager.EVENT_LEVEL_STARTED + " {level_index=1, level_name=First Castle, hero_1=Velma,", log);
 	}
 
 	// J34: the announcement from the server's what's-new table shows the castle builder's button, which opens its page.
