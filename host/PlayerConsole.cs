@@ -82,7 +82,7 @@ public class PlayerConsole
 			.Where(m => m.Name.StartsWith("BtnAction_") && m.GetParameters().Length <= 1)
 			.Select(m => m.GetParameters().Length == 0 ? m.Name : m.Name + " <" + m.GetParameters()[0].ParameterType.Name + ">")
 			.Concat(pScreen.GetComponentsInChildren<Button>().SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(i => b.onClick.GetPersistentMethodName(i))))
-			.GroupBy(b => b.Split(' ')[0]).Select(g => g.First());	// with the methods that the screen's buttons call (a close button's PopScreen)
+			.DistinctBy(b => b.Split(' ')[0]);	// with the methods that the screen's buttons call (a close button's PopScreen)
 		Console.WriteLine("  buttons: " + (buttons.Any() ? string.Join(", ", buttons) : "none"));
 		IEnumerable<string> fields = pScreen.GetType().GetFields(Members).Where(f => f.FieldType == typeof(InputField)).Select(f => f.Name);
 		if (fields.Any())
