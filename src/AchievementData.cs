@@ -86,6 +86,8 @@ public class AchievementData
         clone.rewardWood        = this.rewardWood;
         clone.rewardIron        = this.rewardIron;
         clone.rewardElixir      = this.rewardElixir;     
+        clone.isTimed           = this.isTimed;
+        clone.timer             = this.timer;
         clone.isLoaded          = this.isLoaded;
 
         return clone;
