@@ -24,8 +24,8 @@ public class AchievementsWindow : Panel
 	public GameObject achievementButtonPrefab;
 
 	/// <summary>
-	/// Buttons currently shown, in spawn order; InitializeButtons adds them and only
-	/// __TweenRemoveElement removes them.
+	/// Buttons currently shown, in spawn order; InitializeButtons rebuilds them and
+	/// __TweenRemoveElement removes them one at a time.
 	/// </summary>
 	private List<UIAchievementButton> __achievementButtons = new List<UIAchievementButton>(0);
 
@@ -45,6 +45,14 @@ public class AchievementsWindow : Panel
 
 	public void InitializeButtons()
 	{
+		for (int j = 0; j < __achievementButtons.Count; j++)
+		{
+			if (__achievementButtons[j] != null)
+			{
+				Object.Destroy(__achievementButtons[j].gameObject);
+			}
+		}
+		__achievementButtons.Clear();
 		if (achievementButtonPrefab != null)
 		{
 			AchievementStatus achievementStatus = AchievementStatus.NotStarted;
@@ -104,7 +112,7 @@ public class AchievementsWindow : Panel
 		{
 			Debug.LogError(GetType().ToString() + " requires an achievement button prefab to display achievements");
 		}
-		scrollRect.verticalNormalizedPosition = 0f;
+		scrollRect.verticalNormalizedPosition = 1f;
 		yield return new WaitForEndOfFrame();
 	}
 
