@@ -204,7 +204,7 @@ public class Actor : MonoBehaviour
 		_gameplay = pGameplay;
 		actorsInAttackRadius = new List<Actor>();
 		actorsInDetectRadius = new List<Actor>();
-		priorities = new List<Actor.Priority>(0);
+		if(priorities == null) priorities = new List<Actor.Priority>(0);
 		enmityList = new Dictionary<Actor, int>();
 		isAIStarted = false;
 
@@ -474,7 +474,7 @@ public class Actor : MonoBehaviour
 			_gameplay.RecordDamage(this, pAttacker, totalDamage, myActorData.health);
 			UpdateHealthBar();
 			
-			float angleToAttacker = Mathf.Atan2(pPosition.z-transform.position.z, pPosition.x -transform.position.x) * Mathf.Rad2Deg;
+			float angleToAttacker = Mathf.Atan2(pPosition.z-transform.position.z, pPosition.x -transform.position.x);
             Vector3 effectPos = transform.position + (Vector3.up*1.0f) + new Vector3(0.5f * Mathf.Cos(angleToAttacker), 0, 0.5f * Mathf.Sin(angleToAttacker));
             if(Mathf.CeilToInt(totalDamage)!=0 )
             {
@@ -1066,6 +1066,7 @@ public class Actor : MonoBehaviour
 		StopCoroutine("__IdleBehaviour");
 		StopCoroutine("__ChasingBehaviour");
 		StopCoroutine("__AttackingBehaviour");
+		StopCoroutine("__DefaultAttackingBehaviour");
 		StopCoroutine("__SkillAttackingBehaviour");
 		StartAIBehaviour();
 	}
