@@ -211,6 +211,22 @@ public class ActorData : BaseAssetBundleData, IComparable<ActorData>
 		iceDefence			= pCharacterData.iceDefence;
 		shadowDefence		= pCharacterData.shadowDefence;
 		lightDefence 		= pCharacterData.lightDefence;
+		mana				= pCharacterData.mana;
+		if (currentMana == null) currentMana = new Ref<float>();
+		currentMana.value	= pCharacterData.currentMana != null ? pCharacterData.currentMana.value : 0f;
+		healthRegen			= pCharacterData.healthRegen;
+		manaRegen			= pCharacterData.manaRegen;
+		baseDOTDamage		= pCharacterData.baseDOTDamage;
+		baseDOTLength		= pCharacterData.baseDOTLength;
+		baseDOTIntervalDelay	= pCharacterData.baseDOTIntervalDelay;
+		baseAOERadius		= pCharacterData.baseAOERadius;
+		baseAOEDamage		= pCharacterData.baseAOEDamage;
+		baseAOEDOTLength	= pCharacterData.baseAOEDOTLength;
+		baseAOEDOTIntervalDelay	= pCharacterData.baseAOEDOTIntervalDelay;
+		instanceLvl			= pCharacterData.instanceLvl;
+		curLastPlayTime		= pCharacterData.curLastPlayTime;
+		repairTimeSpan		= pCharacterData.repairTimeSpan;
+		repairCost			= pCharacterData.repairCost;
 
 		curDeliveryTime		= pCharacterData.curDeliveryTime;
 		isCSVDataLoaded		= pCharacterData.isCSVDataLoaded;
