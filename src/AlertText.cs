@@ -69,7 +69,7 @@ public class AlertText : Panel
         canvasComponent.sortingOrder = MenuManager.Instance.TopMostScreen.canvasComponent.sortingOrder + 1;
 
         // Wait for a while before disappearing (or never disappear if displayTime <= 0)
-        yield return new WaitForSeconds(displayTime*Time.timeScale);
+        yield return new WaitForSecondsRealtime(displayTime);
         if (displayTime > 0.0f)
         {
             gameObject.SetActive(false);
