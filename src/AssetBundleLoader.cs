@@ -77,6 +77,7 @@ public class AssetBundleLoader
             else
             {
                 versionToLoad--;
+                if (i == 4) versionToLoad = 0;
             }
         }
 
@@ -114,7 +115,7 @@ public class AssetBundleLoader
                     _isAssetReady = true;
                     _isAssetLoading = false;
 
-                    Caching.MarkAsUsed(pFolderURL, pVersion);
+                    Caching.MarkAsUsed(pFolderURL + pAssetName + strVersion, versionToLoad);
                 }
                 else
                 {
@@ -196,7 +197,7 @@ public class AssetBundleLoader
                         _isAssetLoading = false;
                         isDownloaded = true;
 
-                        Caching.MarkAsUsed(pFolderURL, pVersion);
+                        Caching.MarkAsUsed(pFolderURL + pAssetName.ToLower() + version, pVersion);
                     }
                     else
                     {
