@@ -56,7 +56,7 @@ public class AssetBundleManager : MonoBehaviour {
 			Debug.LogError("DO NOT COMMIT THE ROOT SCENE! Adding local assests to the AssetBundleManager is for testing only.");
 			for (int i = 0; i < localAssetBundlesForTesting.Length; i++) {
 				__localAssetBundleDictionary.Add(localAssetBundlesForTesting[i].name, localAssetBundlesForTesting[i]);
-				__localAssetBundleDictionary.Add(localAssetBundlesForTesting[i].name.ToLower(), localAssetBundlesForTesting[i]);
+				__localAssetBundleDictionary[localAssetBundlesForTesting[i].name.ToLower()] = localAssetBundlesForTesting[i];
 			}
 		}
 	}
@@ -111,11 +111,19 @@ public class AssetBundleManager : MonoBehaviour {
 			if (www.error != null) {
 				__LogError("Requested url - " + url);
 	      		__LogError(www.error);
-				if (onDone != null)
+				List<Action<string, GameObject>> aRequestList;
+				if (__assetBundleRequests.TryGetValue(url, out aRequestList)) {
+					var aWaiting = new List<Action<string, GameObject>>(aRequestList);
+					aRequestList.Clear();
+					for (int i = 0; i < aWaiting.Count; i++) {
+						if (aWaiting[i] != null)
+							aWaiting[i](www.error, null);
+					}
+				} else if (onDone != null)
 					onDone(www.error, null);
 	      		yield break;
 	    	}
-	    	Caching.MarkAsUsed(path, version);	
+	    	Caching.MarkAsUsed(url, version);	
 	    	var request = www.assetBundle.LoadAssetAsync (name);
 			if (!__assetBundleNameByURL.ContainsKey(url))
 				__assetBundleNameByURL.Add(url, name);
