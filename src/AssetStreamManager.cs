@@ -107,8 +107,6 @@ public class AssetStreamingManager : MonoBehaviour {
             yield return new WaitForSeconds(0.0f);
         }
 
-        // Set it as the new currScene
-        currSceneBundle = currAssetBundle;
         isDownloading = false;
 
         try {
@@ -138,12 +136,18 @@ public class AssetStreamingManager : MonoBehaviour {
             // WEBPLAYER
             download = new WWW(pURL);
         }
-        if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer) {
+        else if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer) {
             // WEB PLAYERS
             download = new WWW("../AssetBundles/" + pURL);
         } else if (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor) {
             // EDITOR
             download = new WWW("file://" + Application.dataPath + "/../AssetBundles/Scenes/" + pURL);
+        }
+
+        if (download == null) {
+            Log.Instance.Add("Couldnt load scene.", Log.EntryType.Warning);
+            isCurrSceneLoaded = true;
+            yield break;
         }
 
         // Wait till downloading is finished
@@ -247,7 +251,7 @@ public class AssetStreamingManager : MonoBehaviour {
             // WEBPLAYER
             download = new WWW(pBundleContainer.bundleName + ".unity3d");
         } 
-        if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer) {
+        else if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer) {
             // WEB PLAYERS
             download = new WWW("../AssetBundles/" + pBundleContainer.bundleName + ".unity3d");
         } else if (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor) {
@@ -255,6 +259,11 @@ public class AssetStreamingManager : MonoBehaviour {
             download = new WWW("file://" + Application.dataPath + "/../AssetBundles/Shared/" + pBundleContainer.bundleName + ".unity3d");
         }
         Debug.Log(pBundleContainer.bundleName + ".unity3d");
+
+        if (download == null) {
+            isCurrAssetLoaded = true;
+            yield break;
+        }
 
         // Wait till the download is finished
         while (!download.isDone) {
@@ -305,9 +314,11 @@ public class AssetStreamingManager : MonoBehaviour {
                 Log.Instance.Add("Tried to download existing asset.", Log.EntryType.Warning);
 
                 isCurrAssetExisting = true;
+                isCurrAssetLoaded = true;
             }
         } else {
 
+            download.Dispose();
             pBundleContainer = assetBundles.Find(element => element.bundleName == pBundleContainer.bundleName);
             Debug.Log("Tried to download existing asset." + pBundleContainer.bundleName);
 
