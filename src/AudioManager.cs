@@ -122,7 +122,7 @@ public class AudioManager : Singleton<AudioManager> {
 	
 	
 	public void PlaySFXClip( AudioClip pAudioClip, AudioPriority pPriority, float pPitchRange, bool pIsLooping, float pVolume) {
-		PlaySFXClip(pAudioClip, pPriority, pPitchRange, pIsLooping, pVolume, true, 0 , 0 );
+		PlaySFXClip(pAudioClip, pPriority, pPitchRange, pIsLooping, pVolume, false, 0 , 0 );
 	}
 
 		/// <param name="pPanValue">Stereo Panning - a value of -1 is left, 0 is center, and 1 is right.</param>
@@ -155,7 +155,7 @@ public class AudioManager : Singleton<AudioManager> {
 				sourceSFXList[tempFreeIndex].pitch = (pManuallySetPitch == true) ? 1.0f : 1.0f + Random.Range( -pPitchRange, pPitchRange );
 				sourceSFXList[tempFreeIndex].volume = globalSFXVolume * pVolume;
 				sourceSFXList[tempFreeIndex].panStereo = pPanValue;
-				sourceSFXList[tempFreeIndex].Play((ulong)(pDelay*48000));
+				sourceSFXList[tempFreeIndex].Play((ulong)(pDelay*44100));
 
 				while ( sourceSFXList[tempFreeIndex].isPlaying ) {
 					yield return new WaitForEndOfFrame();
@@ -164,10 +164,12 @@ public class AudioManager : Singleton<AudioManager> {
 			} else if ( (int)pPriority > sourceSFXList[tempLowIndex].priority ) {
 				ResetAudioSourceData( sourceSFXList[tempLowIndex] );
 
+				sourceSFXList[tempLowIndex].loop = pIsLooping;
 				sourceSFXList[tempLowIndex].priority = (int)pPriority;
 				sourceSFXList[tempLowIndex].clip = pAudioClip;
-				sourceSFXList[tempLowIndex].pitch = 1 + Random.Range( -pPitchRange, pPitchRange );
+				sourceSFXList[tempLowIndex].pitch = (pManuallySetPitch == true) ? 1.0f : 1 + Random.Range( -pPitchRange, pPitchRange );
 				sourceSFXList[tempLowIndex].volume = globalSFXVolume * pVolume;
+				sourceSFXList[tempLowIndex].panStereo = pPanValue;
 				sourceSFXList[tempLowIndex].Play();
 				while ( sourceSFXList[tempLowIndex].isPlaying ) {
 					yield return new WaitForEndOfFrame();
@@ -320,7 +322,7 @@ public class AudioManager : Singleton<AudioManager> {
 	}
 	
 	public float GetAmbienceLength() {
-		if ( sourceAmbient ) {
+		if ( sourceAmbient && sourceAmbient.clip ) {
 			return sourceAmbient.clip.length;
 		}
 
