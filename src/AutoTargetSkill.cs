@@ -235,7 +235,7 @@ public class AutoTargetSkill : BaseSkill
 	private Vector3 GetNextDirection(int pIteration = 0)
 	{
 		Vector3 tmpRotation = owner.transform.eulerAngles;
-		float itrtns = objCount - 1;
+		float itrtns = Mathf.Max(objCount - 1, 1);
 		//Define which direction type should we spawn things
 		switch(directionType)
 		{
