@@ -47,7 +47,7 @@ public class BadgeAwardInterface : Panel
 		{
 			textTitle.text = isNewRotation ? PVP_CYCLE_STARTED : REACHED_NEW_BADGE;
 		}
-		if (textBadgeName != null)
+		if (textBadgeName != null && pNewBadge != null)
 		{
 			textBadgeName.text = pNewBadge.displayName;
 		}
