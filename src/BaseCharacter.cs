@@ -735,9 +735,11 @@ public class BaseCharacter : Actor {
 				yield return new WaitForSeconds(projWaitTime);
 				
 				// do a half rotation towards axis of target
-				Vector3 dir = TargetActor.transform.position - new Vector3(transform.position.x, TargetActor.transform.position.y, transform.position.z);
-				Quaternion goalRot = Quaternion.LookRotation(dir);
-				transform.rotation = goalRot;
+				if(TargetActor != null) {
+					Vector3 dir = TargetActor.transform.position - new Vector3(transform.position.x, TargetActor.transform.position.y, transform.position.z);
+					Quaternion goalRot = Quaternion.LookRotation(dir);
+					transform.rotation = goalRot;
+				}
 
 				weapon.PlayAttackSFX();
 				weapon.SpawnProjectile();
@@ -884,6 +886,7 @@ public class BaseCharacter : Actor {
 				if(pCharModel != null)
 				{
 					GameObject prefabObject = null;
+					bool loadFailed = false;
 					string equipType = "Equipment_" + pEquipsData[i].equipType.ToString()+"s";
 					string assetName = pEquipsData[i].internalName;
 					int version = (int)NetworkUpdateManager.Instance.GetAssetBundleVersion(equipType, assetName);
@@ -899,11 +902,15 @@ public class BaseCharacter : Actor {
 							prefabObject = loadedObject;
 						} else {
 							Debug.LogError(error);
+							loadFailed = true;
 						}
 					});
 					
-					while(prefabObject == null) {
+					while(prefabObject == null && !loadFailed) {
 						yield return new WaitForEndOfFrame();
+					}
+					if(loadFailed) {
+						continue;
 					}
 					pEquipsData[i].isLoaded = true;
 
