@@ -86,6 +86,7 @@ public class BaseSkillProjectile : MonoBehaviour
 		tmrTimeRemaining = pSkillData.lifeTime;
 		moveType = pMoveType;
 		owner = pOwner;
+		hasHitSomething = false;
 		ownerTeam = pOwner.team;
 		Activate();
 		if(ownerTeam == Team.Player)
@@ -143,6 +144,8 @@ public class BaseSkillProjectile : MonoBehaviour
 	{
 		if(!hasHitSomething)
 		{
+			if(!skillData.isPenetrating || pActor == null)
+				hasHitSomething = true;
 			StartCoroutine(__Hit(pActor));
 			if(sfxImpact != null)
 				Singleton<AudioManager>.Instance.PlaySFXClip(sfxImpact, AudioPriority.Player, 0.15f, false);
