@@ -27,10 +27,10 @@ public class BattleLogDetails
 		Dictionary<string, object> _healthDict = Json.Deserialize(pJSON) as Dictionary<string, object>;
 		
 		Dictionary<string, object> _actorHealths = _healthDict["items"] as Dictionary<string, object>;
-		RecordCastleHeartHealth((float)((_healthDict["heart"] as long?) ?? 0));
+		RecordCastleHeartHealth((_healthDict["heart"] != null) ? Convert.ToSingle(_healthDict["heart"]) : 0);
 		foreach (KeyValuePair<string, object> _actorHealthPair in _actorHealths)
 		{
-			float _actorHealth = (long)(_actorHealthPair.Value as long? ?? 0);
+			float _actorHealth = (_actorHealthPair.Value != null) ? Convert.ToSingle(_actorHealthPair.Value) : 0;
 			int _placeableID = int.Parse(_actorHealthPair.Key);
 			
 			RecordPlaceableHealth(_placeableID, _actorHealth);
