@@ -141,6 +141,10 @@ public class BattleStartInterface : CastleViewerInterface
 		{
 			MenuManager.Instance.StartCoroutine(__attack(playerData, levelDetails));
 		}
+		else
+		{
+			isTransitioning = false;
+		}
 	}
 
 	public void BtnAction_NextCastle()
