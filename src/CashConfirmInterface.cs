@@ -40,6 +40,7 @@ public class CashConfirmInterface : Panel
 			_closeCallback += pCloseCallback;
 		}
 
+		cashTypeLbl.text = pCashName;
 		cashAmountLbl.text = pCashAmount;
 		_wasIAdsActive = Singleton<AdManager>.Instance.IsBannerShowing;
 		Singleton<AdManager>.Instance.HideBanner();
