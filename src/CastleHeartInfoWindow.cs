@@ -85,17 +85,24 @@ public class CastleHeartInfoWindow : Panel
 
 			assetName = assetName.Replace(" ", string.Empty);
 		
+			bool loadDone = false;
 			AssetBundleManager.Instance.GetAssetBundle(assetName, assetPath, assetVersion, (error, loadedObject) =>
 				{
 					if (error == null)
 					{
 						itemPrefab = loadedObject as GameObject;
 					}
+					loadDone = true;
 				});
 
-			while (itemPrefab == null)
+			while (!loadDone)
 			{
 				yield return new WaitForEndOfFrame();
+			}
+
+			if (itemPrefab == null)
+			{
+				yield break;
 			}
 		}
 	
