@@ -130,6 +130,7 @@ public class CastleLoader : MonoBehaviour
 		
         bool isLoadFromResources = false;
 		GameObject heartPrefab = null;
+		bool heartLoadFailed = false;
 		if (isLoadFromResources || pSpawnAsDragonNest)
         {
 			string heartPath = "";
@@ -164,13 +165,23 @@ public class CastleLoader : MonoBehaviour
 															{
 																heartPrefab = loadedObject;
 															}
+															else
+															{
+																Debug.LogError(error);
+																heartLoadFailed = true;
+															}
 												   }
 												  );
 			
-			while (heartPrefab == null)
+			while (heartPrefab == null && !heartLoadFailed)
 			{
 				yield return new WaitForEndOfFrame();
 			}
+		}
+
+		if (heartLoadFailed)
+		{
+			yield break;
 		}
 
 		GameObject tempGO = GameObject.Instantiate(heartPrefab) as GameObject;
@@ -335,6 +346,7 @@ public class CastleLoader : MonoBehaviour
 	{
 		bool loadFromResources = false;
 		GameObject itemPrefab = null;
+		bool itemLoadFailed = false;
 
 		if(loadFromResources)
 		{
@@ -371,15 +383,26 @@ public class CastleLoader : MonoBehaviour
 															{
 																itemPrefab = loadedObject;
 															}
+															else
+															{
+																Debug.LogError(error);
+																itemLoadFailed = true;
+															}
 														}
 													  );
 
-			while (itemPrefab == null)
+			while (itemPrefab == null && !itemLoadFailed)
 			{
 				yield return new WaitForEndOfFrame();
 			}	
 	
 		}//load from assetbundle
+
+		if (itemLoadFailed)
+		{
+			UseSpawnID(pSpawnID);
+			yield break;
+		}
 
 		GameObject placeItem = GameObject.Instantiate(itemPrefab) as GameObject;
 
@@ -519,8 +542,8 @@ public class CastleLoader : MonoBehaviour
 		float sizeZ = floorCollider.size.z * floorCollider.transform.localScale.z;
 		
 		//number of X & Z unit tiles in the castle
-		zRoomGridUnits = Mathf.RoundToInt(sizeX / roomGridUnitSize);
-		xRoomGridUnits = Mathf.RoundToInt(sizeZ / roomGridUnitSize);
+		xRoomGridUnits = Mathf.RoundToInt(sizeX / roomGridUnitSize);
+		zRoomGridUnits = Mathf.RoundToInt(sizeZ / roomGridUnitSize);
 		
 		
 		bottomLeftGridLocalPos = floorCollider.transform.position;
