@@ -213,7 +213,7 @@ public class CastleObject : MonoBehaviour
 		}
 		else if (PlaceableObjData.upgradeLvl == 0)
 		{
-			InitializeUpgradeTimer(Singleton<GameManager>.Instance.netSyncClock.NowTime, false, false);
+			InitializeUpgradeTimer(Singleton<GameManager>.Instance.netSyncClock.NowTime, false, true);
 			return;
 		}
 	}
