@@ -297,6 +297,7 @@ public class CharacterData : ActorData, IComparable<CharacterData>, IGameNotific
 
 		curDeliveryTime			= pCharacterData.curDeliveryTime;
 		curRecoveryTime			= pCharacterData.curRecoveryTime;
+		curLastPlayTime			= pCharacterData.curLastPlayTime;
 
 		isCSVDataLoaded			= pCharacterData.isCSVDataLoaded;
 
@@ -308,7 +309,7 @@ public class CharacterData : ActorData, IComparable<CharacterData>, IGameNotific
 
 		startingEquipIDs		= pCharacterData.startingEquipIDs;
 
-		charEquips				= pCharacterData.charEquips;
+		charEquips				= pCharacterData.charEquips == null ? null : (int[])pCharacterData.charEquips.Clone();
 		equipOverrides			= pCharacterData.equipOverrides;
 
 
@@ -415,7 +416,7 @@ public class CharacterData : ActorData, IComparable<CharacterData>, IGameNotific
 
 	public void EquipStartingEquips ()
 	{
-		charEquips = startingEquipIDs;
+		charEquips = startingEquipIDs == null ? null : (int[])startingEquipIDs.Clone();
 
 	}
 	public void ResetEquipOverrides ()
