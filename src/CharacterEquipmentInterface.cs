@@ -192,7 +192,7 @@ public class CharacterEquipmentInterface : MonoBehaviour
 		if(pForceReload)
 		{
 			_isCharLoaded = true;
-			_isCharUnloaded = false;
+			_isCharUnloaded = (_selectedCharacter == null);
 
 			btnBack.enabled = false;
 			
