@@ -10,63 +10,63 @@ public class CharacterMainHUDInterface : Panel
 {
 	public int HardCash
 	{
-		set{ DOTween.Kill(lblHardCashValue.text);
+		set{ DOTween.Kill(lblHardCashValue);
 				lblHardCashValue.DOText(value.ToCurrencyString(), 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string SoftCash
 	{
-		set{ DOTween.Kill(lblSoftCashValue.text);
+		set{ DOTween.Kill(lblSoftCashValue);
 				lblSoftCashValue.DOText(value,0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string Wood
 	{
-		set{ DOTween.Kill(lblWoodValue.text);
+		set{ DOTween.Kill(lblWoodValue);
 				lblWoodValue.DOText(value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string Iron
 	{
-		set{ DOTween.Kill(lblIronValue.text);
+		set{ DOTween.Kill(lblIronValue);
 				lblIronValue.DOText(value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string Elixir
 	{
-		set{ DOTween.Kill(lblElixirValue.text);
+		set{ DOTween.Kill(lblElixirValue);
 				lblElixirValue.DOText(value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string SoftCashCap
 	{
-		set{ DOTween.Kill(lblSoftCashCap.text);
+		set{ DOTween.Kill(lblSoftCashCap);
 				lblSoftCashCap.DOText("max: " + value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string WoodCap
 	{
-		set{ DOTween.Kill(lblWoodCap.text);
+		set{ DOTween.Kill(lblWoodCap);
 				lblWoodCap.DOText("max: " + value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string IronCap
 	{
-		set{ DOTween.Kill(lblIronCap.text);
+		set{ DOTween.Kill(lblIronCap);
 				lblIronCap.DOText("max: " + value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
 
 	public string ElixirCap
 	{
-		set{ DOTween.Kill(lblElixirCap.text);
+		set{ DOTween.Kill(lblElixirCap);
 				lblElixirCap.DOText("max: " + value, 0.5f, true, ScrambleMode.Numerals);
 		}
 	}
