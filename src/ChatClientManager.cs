@@ -148,7 +148,7 @@ public class ChatClientManager : MonoBehaviour, IChatClientListener
 			CurrentChannelIndex = lastIndex >= 0 ? lastIndex : 0;
 			IsPrivateChatting = CurrentChannelIndex >= offline;
 			CurrentChannelName = subbed[CurrentChannelIndex];
-			TryGetSelectedChannel ();
+			TryGetSelectedChannel (IsPrivateChatting);
 	
 			if (CurrentChannel != null && CurrentChannel.MessageCount == 0 && CurrentChannelName == defaultChannel)
 			{
@@ -248,6 +248,7 @@ public class ChatClientManager : MonoBehaviour, IChatClientListener
 		if (!_isConnected) 
 		{
 			//Re-try to connect
+			_isConnecting = false;
 			Log.Instance.Add("Reconnecting to Chat Server");
 			this.Connect();
 		}	
@@ -265,7 +266,7 @@ public class ChatClientManager : MonoBehaviour, IChatClientListener
 		IsPrivateChatting = CurrentChannelIndex >= offline;
 		CurrentChannelName = subbed[CurrentChannelIndex];
 
-		Debug.Log("Switch Channel: " + TryGetSelectedChannel());
+		Debug.Log("Switch Channel: " + TryGetSelectedChannel(IsPrivateChatting));
 		if(e_OnJoinChannel != null)
 		{
 			e_OnJoinChannel(subbed.ToArray(), new bool[]{true});
