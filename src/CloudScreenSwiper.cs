@@ -37,6 +37,7 @@ public class CloudScreenSwiper : MonoBehaviour
 	private static List<int> _LoadingIndicesUsed = new List<int>();
 	private static Dictionary<int, Sprite> _LoadingTipsSpriteLookup = new Dictionary<int, Sprite>();
 
+	[SerializeField]
 	private SimpleTweenAnimation[] tweenObjects; // Used to tween.
 	public CanvasGroup loadingImage; // Used to tween.
 	public CanvasGroup whiteBackground; // Used to tween.
@@ -125,6 +126,7 @@ public class CloudScreenSwiper : MonoBehaviour
 			return null;
 		isClosed = false;
 		_isIntroFinished = false;
+		_isOutroFinished = false;
 		_isAnimationInProgress = true;
 		return StartCoroutine(__PlayOpenSequence());
 	}
