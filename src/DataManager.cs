@@ -219,7 +219,7 @@ public class DataManager : Singleton<DataManager>
 	/// Passes the upgrade level through unchanged to the typed getter; an equipment type with no
 	/// matching case gets null.
 	/// </summary>
-	public BaseEquipmentData GetEquipmentData(EquipableItemType pEquipType, int pEquipmentID, int pUpgradeLevel = -1) {
+	public BaseEquipmentData GetEquipmentData(EquipableItemType pEquipType, int pEquipmentID, int pUpgradeLevel = 1) {
 		switch(pEquipType) {
 			case EquipableItemType.Bottom: 	return GetBottomArmourData(pEquipmentID, pUpgradeLevel);
 			case EquipableItemType.Head: 	return GetHeadArmourData(pEquipmentID, pUpgradeLevel);
