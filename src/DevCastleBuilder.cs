@@ -487,7 +487,10 @@ public class DevCastleBuilder : CastleLoader
 
     public void CancelMoveObject(bool pShouldUnselect = true)
     {
-        _curPlaceItem.placeableHandleObj.transform.localScale = _curPlaceItemHandleScale;
+        if (_curPlaceItem.placeableHandleObj != null)
+        {
+            _curPlaceItem.placeableHandleObj.transform.localScale = _curPlaceItemHandleScale;
+        }
         CastleObject tempItem = _curPlaceItem;
 
         if (pShouldUnselect)
@@ -571,7 +574,8 @@ public class DevCastleBuilder : CastleLoader
 
             if(_curPlaceItem.ObjectData.actorType == ActorType.Room)
             {
-                StartCoroutine(__CheckPathBetweenStartEnd());
+                _curPlaceItem.gameObject.SetActive(false);
+                CheckPathBetweenStartEnd();
             }
 
             Destroy(_curPlaceItem.gameObject);
