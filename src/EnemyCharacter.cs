@@ -88,7 +88,7 @@ public class EnemyCharacter : BaseCharacter
 				totalHealth += actorsInDetectRadius[i].myActorData.health;
 			}
 		}
-		if (actorTargetsWithinRange.Count > 0 && actorsInDetectRadius.Count > 0)
+		if (actorTargetsWithinRange.Count > 1 && actorsInDetectRadius.Count > 0)
 		{
 			shouldDoAutoSkill = true;
 		}
