@@ -10,15 +10,17 @@ public class ExpansionDownloadDoneWindow : MonoBehaviour
 
 	public NarrativeModelControl narAnimControl;
 
+	private bool pausedRound;
+
 	public void BtnAction_CloseWindow()
 	{
 		Singleton<GameManager>.Instance.AwardHardCash(GameManager.HARD_CASH_AMOUNT_DOWNLOAD, true);
 
 		// resume if we're in a level
-		if (
+		if (this.pausedRound && (
 			(Singleton<GameManager>.Instance.gameState == GameState.RoundRunning)
 			|| (Singleton<GameManager>.Instance.gameState == GameState.RoundPaused)
-			)
+			))
 		{
 			Singleton<GameManager>.Instance.currentGameplay.ResumeGameRound();
 		}
@@ -48,6 +50,7 @@ public class ExpansionDownloadDoneWindow : MonoBehaviour
 		if (Singleton<GameManager>.Instance.gameState == GameState.RoundRunning)
 		{
 			Singleton<GameManager>.Instance.currentGameplay.PauseGameRound();
+			this.pausedRound = true;
 		}
 	}
 }
