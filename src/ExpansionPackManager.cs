@@ -92,7 +92,7 @@ public class ExpansionPackManager : Singleton<ExpansionPackManager>
 		List<CharacterData> characterList = new List<CharacterData>();
 		List<ExpansionPackContentData> contentList = new List<ExpansionPackContentData>();
 
-		for (int i = 0; i <= totalExpansions; i++)
+		for (int i = 0; i < totalExpansions; i++)
 		{
 			//If we need to setup the list for this expansion ID:
 			if (expansionPackContents_Chars.Count <= i)
@@ -250,10 +250,10 @@ public class ExpansionPackManager : Singleton<ExpansionPackManager>
 
 		List<CharacterData> list = new List<CharacterData>();
 
-		for (int i = 0; i < pLevelDetailsList.Count; i++)
+		for (int i = 0; i < myLvsList.Count; i++)
 		{
 			//At this level ID:
-			int[] charIDsInThisBattlefield = pLevelDetailsList[i].GetAllCharIDsInLevel();
+			int[] charIDsInThisBattlefield = myLvsList[i].GetAllCharIDsInLevel();
 			//Find that char data:
 			for (int j = 0; j < charIDsInThisBattlefield.Length; j++)
 			{
@@ -362,7 +362,7 @@ public class ExpansionPackManager : Singleton<ExpansionPackManager>
 		{
 			if (IsFileCached(expContents[i]))
 			{
-				Caching.MarkAsUsed(expContents[i].assetFolderURL, expContents[i].assetVersion);
+				Caching.MarkAsUsed(expContents[i].assetFolderURL + expContents[i].assetName + "_v" + expContents[i].assetVersion.ToString() + ".unity3d", expContents[i].assetVersion);
 			}
 			else
 			{
@@ -377,6 +377,8 @@ public class ExpansionPackManager : Singleton<ExpansionPackManager>
 		for (int i = 0; i < downloadList.Count; i++)
 		{
 			yield return StartCoroutine(__DownloadAndCacheExpansionFile(downloadList[i]));
+			if (!downloadList[i].myData.IsLoaded)
+				downloadSuccessful = false;
 			downloadList[i].myData.IsLoading = false;
 		}
 
