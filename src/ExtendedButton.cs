@@ -53,7 +53,7 @@ public class ExtendedButton : Button {
 
     protected override void DoStateTransition(SelectionState state, bool instant) {
         if(transition != Transition.None) {
-            if ((state == SelectionState.Normal || state == SelectionState.Highlighted) && _curState == SelectionState.Pressed) {
+            if (state != SelectionState.Pressed && _curState == SelectionState.Pressed) {
                 PlayUpPressAnim();
             } else if (state == SelectionState.Pressed && (_curState == SelectionState.Normal || _curState == SelectionState.Highlighted)) {
                 PlayDownPressAnim();
