@@ -298,15 +298,23 @@ public class GameRoundControl : MonoBehaviour
         else
         {
             assetPath = "stagebkgs/";
+            bool loadFailed = false;
             AssetBundleManager.Instance.GetAssetBundle( assetName, assetPath, assetVersion, ( string error, GameObject loadedObject ) =>
             {
                 //Note: at this point we already have our item's Game Object and can easily retrieve our componenets from within
                 bkgPrefab = loadedObject;
+                loadFailed = !string.IsNullOrEmpty( error ) || loadedObject == null;
             } );
 
-            while ( bkgPrefab == null )
+            while ( bkgPrefab == null && !loadFailed )
             {
                 yield return new WaitForEndOfFrame();
+            }
+
+            if ( bkgPrefab == null )
+            {
+                Debug.LogError( "Stage background could not be loaded: " + assetName );
+                yield break;
             }
         }
 
@@ -535,12 +543,12 @@ public class GameRoundControl : MonoBehaviour
         for ( int i = 0; i < _enemies.Count; ++i )
         {
             _enemies[i].StopAllCoroutines();
-            GameObject.Destroy( _enemies[i] );
+            GameObject.Destroy( _enemies[i].gameObject );
         }
         for ( int i = 0; i < _allPlayers.Count; ++i )
         {
             _allPlayers[i].StopAllCoroutines();
-            GameObject.Destroy( _allPlayers[i] );
+            GameObject.Destroy( _allPlayers[i].gameObject );
         }
 
         Time.timeScale = 1f;
@@ -1287,7 +1295,7 @@ public class GameRoundControl : MonoBehaviour
 
         if ( _battleLog != null )
         {
-            if ( _battleLog.isRevengeBattle )
+            if ( _battleLog.isRevengeBattle && _battleLog.canRevenge )
             {
                 _battleLog.canRevenge = false;
                 PHPConnectManager.Instance.SendRequest_NewBattleLogEntry( _battleLog );
@@ -1319,7 +1327,7 @@ public class GameRoundControl : MonoBehaviour
 
         if ( pRoundWon )
         {
-            if ( _allPlayers.Count == _startingPlayerIDs.Length )
+            if ( _allPlayers.Count == _startPlayerAmount )
             {
                 for ( int i = 0; i < _allPlayers.Count; ++i )
                 {
@@ -1739,7 +1747,7 @@ public class GameRoundControl : MonoBehaviour
             else
             {
                 spawnPos.x = UnityEngine.Random.Range( (int)leftWall.transform.position.x + 2f, (int)playerCenterWall.transform.position.x - 2f );
-                spawnPos.y = prefab.transform.position.y;
+                spawnPos.y = groundPlane.position.y;
                 spawnPos.z = UnityEngine.Random.Range( (int)bottomWall.transform.position.z + 2f, (int)topWall.transform.position.z - 2f );
             }
 
@@ -1893,14 +1901,14 @@ public class GameRoundControl : MonoBehaviour
                 UnityEngine.Object newEnemyObj = GameObject.Instantiate( newPrefab.gameObject, offScreenPos, Quaternion.identity ) as UnityEngine.Object;
                 GameObject enemyGO = newEnemyObj as GameObject;
 
-                Actor newEnemy = enemyGO.GetComponent<EnemyCharacter>();
+                Actor newEnemy = enemyGO.GetComponent<Actor>();
 
                 GameObject.DontDestroyOnLoad( enemyGO );
                 unusedObj = newEnemy;
                 _enemyPool.Add( newEnemy );
             }
 
-            charData = Singleton<GameManager>.Instance.GetMonsterCharacterData( pCharID ).ReturnCopy();
+            charData = ( _battleLog != null ? Singleton<GameManager>.Instance.GetPlayerCharacterData( pCharID ) : Singleton<GameManager>.Instance.GetMonsterCharacterData( pCharID ) ).ReturnCopy();
             unusedObj.transform.parent = null;
             unusedObj.transform.localPosition = offScreenPos;
             unusedObj.transform.localRotation = Quaternion.identity;
@@ -2243,7 +2251,10 @@ public class GameRoundControl : MonoBehaviour
     {
         _tmrRainFireLength += GameManager.RAIN_OF_FIRE_TIME;
 
-        StartCoroutine( "__ActivateRainOfFire", pCharacter );
+        if ( !_isRainFireActive )
+        {
+            StartCoroutine( "__ActivateRainOfFire", pCharacter );
+        }
     }
 
     protected IEnumerator __ActivateRainOfFire( Actor pCharacter )
@@ -2294,6 +2305,7 @@ public class GameRoundControl : MonoBehaviour
             }
         }
         _isRainFireActive = false;
+        _tmrRainFireLength = 0f;
     }
 
     protected IEnumerator __SpawnRainOfFireFireballs( Vector3 pPosition, GameObject pPrefab, float pFireballDamage, int pBallsPerWave )
