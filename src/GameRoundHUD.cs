@@ -242,22 +242,22 @@ public class GameRoundHUD : Panel
 		switch (pResourceType)
 		{
 			case ResourceType.Gold:
-				DOTween.Kill(textGoldCollectedValue.text);
+				DOTween.Kill(textGoldCollectedValue);
 				textGoldCollectedValue.DOText(gameplay.GoldLoot.ToCurrencyString(), 1f, true, ScrambleMode.Numerals);
 				break;
 			
 			case ResourceType.Wood:
-				DOTween.Kill(textWoodCollectedValue.text);
+				DOTween.Kill(textWoodCollectedValue);
 				textWoodCollectedValue.DOText(gameplay.WoodLoot.ToCurrencyString(), 1f, true, ScrambleMode.Numerals);
 				break;
 			
 			case ResourceType.Iron:
-				DOTween.Kill(textIronCollectedValue.text);
+				DOTween.Kill(textIronCollectedValue);
 				textIronCollectedValue.DOText(gameplay.IronLoot.ToCurrencyString(), 1f, true, ScrambleMode.Numerals);
 				break;
 			
 			case ResourceType.Elixir:
-				DOTween.Kill(textElixirCollectedValue.text);
+				DOTween.Kill(textElixirCollectedValue);
 				textElixirCollectedValue.DOText(gameplay.ElixirLoot.ToCurrencyString(), 1f, true, ScrambleMode.Numerals);
 				break;
 		}
