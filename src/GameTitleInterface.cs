@@ -156,7 +156,7 @@ public class GameTitleInterface : Panel
 	public IEnumerator __StartCyclingSplashScreens()
 	{
 		StartCoroutine( __DownloadAllImages() );
-		while( spriteList.Count < 2 )
+		while( spriteList.Count < 2 && _isDownloadingImages )
 		{
 			yield return new WaitForEndOfFrame();
 		}
@@ -204,7 +204,8 @@ public class GameTitleInterface : Panel
 				if (www.error == null)
 				{
 					// Convert to Sprite
-					Sprite newSprite = Sprite.Create(www.texture, new Rect(0,0, www.texture.width, www.texture.height), new Vector2(0.5f,0.5f));
+					Texture2D downloadedTexture = www.texture;
+					Sprite newSprite = Sprite.Create(downloadedTexture, new Rect(0,0, downloadedTexture.width, downloadedTexture.height), new Vector2(0.5f,0.5f));
 					newSprite.name = curImageName;
 				
 					spriteList.Add(newSprite);
@@ -280,7 +281,7 @@ public class GameTitleInterface : Panel
 			_isTransitioning = true;
 			while( _isTransitioning == true )
 			{
-				if( spriteList.Count > 2 )
+				if( spriteList.Count > 1 )
 				{
 					int newSplashNumber = _curSplashNumber;
 					while( newSplashNumber == _curSplashNumber )
@@ -309,6 +310,7 @@ public class GameTitleInterface : Panel
 				{
 					if( _isDownloadingImages == false )
 					{
+						_isTransitioning = false;
 						yield break;
 					}
 					else
