@@ -814,7 +814,7 @@ public class Gameplay : GameRoundControl
                                 }
                                 enemy.ShowTarget( true );
 
-                                if ( isDraggingPlayer || ( Time.unscaledDeltaTime - lastEnemyTapTime < DOUBLE_TAP_TIME_LIMIT && enemy == lastEnemyTapped ) )
+                                if ( isDraggingPlayer || ( Time.unscaledTime - lastEnemyTapTime < DOUBLE_TAP_TIME_LIMIT && enemy == lastEnemyTapped ) )
                                 {
                                     lastEnemyTapped = null;
                                 }
@@ -1010,8 +1010,6 @@ public class Gameplay : GameRoundControl
 		Transform groupMoveTargetImageTransform = groupMoveTargetImage.transform;
 		DOTween.Kill( groupMoveTargetImageTransform, false );
 		
-		moveTargetImage.transform.position = new Vector3( pPosition.x, MOVE_TARGET_Y_ANCHOR_POSITION, pPosition.z );
-
 		groupMoveTargetImage.transform.position = pPosition;
 		
 		StartCoroutine( "__ShowMoveAllTargetAnim" );
@@ -1427,7 +1425,7 @@ public class Gameplay : GameRoundControl
 		bool flawless = true;
 		if ( pRoundWon )
 		{
-			if ( _allPlayers.Count == _startingPlayerIDs.Length )
+			if ( _allPlayers.Count == Array.FindAll( _startingPlayerIDs, id => id > 0 ).Length )
 			{
 				for ( int i = 0; i < _allPlayers.Count; i++ )
 				{
