@@ -60,7 +60,7 @@ public class GemConsume : BaseParticleEffect
 
         yield return new WaitForEndOfFrame();
         greenSquare.emit = false;
-        lblEnergySpent.enabled = false;
+        lblEnergySpent.enabled = true;
         
         lblEnergySpent.transform.position = new Vector3(
             (greenSquare.particles[0].position.x + lblEnergySpent.transform.localScale.x),
@@ -69,12 +69,15 @@ public class GemConsume : BaseParticleEffect
             
         while (greenSquare.particleCount > 0 || primaryFlare.particleCount > 0)
         {
+            if (greenSquare.particleCount > 0)
+            {
             lblEnergySpent.transform.position = new Vector3(
             (greenSquare.particles[0].position.x + lblEnergySpent.transform.localScale.x),
             (greenSquare.particles[0].position.y + lblEnergySpent.transform.localScale.y * 0.1f),
             (greenSquare.particles[0].position.z));
             
             lblEnergySpent.color = new Color(lblEnergySpent.color.r, lblEnergySpent.color.g, lblEnergySpent.color.b, greenSquare.particles[0].color.a);
+            }
             yield return new WaitForEndOfFrame();
         }
         
