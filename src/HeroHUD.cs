@@ -290,6 +290,7 @@ public class HeroHUD : MonoBehaviour
 
   public void UpdateHealthBar()
   {
+    bool lowHealth = false;
     for (int i = 0; i < heroMugshots.Length; i++)
     {
       if (heroMugshots[i].hudCharacter.IsDead)
@@ -302,7 +303,7 @@ public class HeroHUD : MonoBehaviour
 
         if (heroMugshots[i].healthSlider.value <= 0.25f && heroMugshots[i].healthSlider.value > 0.0f)
         {
-          myAnimator.Play("LowHealthWarning");
+          lowHealth = true;
           skillsGroup.alpha = 1.0f;
         }
         else if (heroMugshots[i].healthSlider.value <= 0.0f)
@@ -311,11 +312,11 @@ public class HeroHUD : MonoBehaviour
         }
         else
         {
-          myAnimator.Play("Idle");
           skillsGroup.alpha = 1.0f;
         }
       }
     }
+    myAnimator.Play(lowHealth ? "LowHealthWarning" : "Idle");
   }
 
   public void UpdateManaBar()
@@ -348,7 +349,7 @@ public class HeroHUD : MonoBehaviour
 
       if (skill1Tweener == null || !skill1Tweener.IsActive())
       {
-        skill1Tweener = heroSkill1.transform.DOScale(heroSkill1.transform.localScale * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
+        skill1Tweener = heroSkill1.transform.DOScale(Vector3.one * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
       }
     }
     else
@@ -364,7 +365,7 @@ public class HeroHUD : MonoBehaviour
 
       if (skill2Tweener == null || !skill2Tweener.IsActive())
       {
-        skill2Tweener = heroSkill2.transform.DOScale(heroSkill2.transform.localScale * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
+        skill2Tweener = heroSkill2.transform.DOScale(Vector3.one * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
       }
     }
     else
@@ -380,7 +381,7 @@ public class HeroHUD : MonoBehaviour
 
       if (skill3Tweener == null || !skill3Tweener.IsActive())
       {
-        skill3Tweener = heroSkill3.transform.DOScale(heroSkill3.transform.localScale * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
+        skill3Tweener = heroSkill3.transform.DOScale(Vector3.one * 1.15f, 0.5f).SetLoops(9999, LoopType.Yoyo);
       }
     }
     else
