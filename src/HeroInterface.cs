@@ -165,7 +165,8 @@ public class HeroInterface : Panel
             Singleton<MenuManager>.Instance.heroPreviewStage.pillarCanvas.gameObject.SetActive(false);
         }
 
-        Singleton<GameEventManager>.Instance.Unsubscribe(GameEventType.TutorialEnded, OnTutorialEnded);
+        if (Singleton<GameEventManager>.Instance != null)
+            Singleton<GameEventManager>.Instance.Unsubscribe(GameEventType.TutorialEnded, OnTutorialEnded);
     }
 
     public void OnTutorialEnded(GameEventData gameEventData)
