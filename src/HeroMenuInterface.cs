@@ -357,7 +357,7 @@ public class HeroMenuInterface : Panel {
 				heroMugshots[cnt].Shrink();
 			}
 		}
-		DOTween.To(() => scrollRect.horizontalNormalizedPosition, x => scrollRect.horizontalNormalizedPosition = x , curDisplayLIstIndex / (heroMugshots.Count * 1.0f), 0.6f);
+		DOTween.To(() => scrollRect.horizontalNormalizedPosition, x => scrollRect.horizontalNormalizedPosition = x , curDisplayLIstIndex / (Mathf.Max(1, heroMugshots.Count - 1) * 1.0f), 0.6f);
 		_curDisplayListIndex = curDisplayLIstIndex;
 		UpdateMugshots();
 		DisplayHero(pCharData);
@@ -637,14 +637,19 @@ public class HeroMenuInterface : Panel {
 		while (PHPConnectManager.Instance.IsRequestActive(request)) {
 			yield return new WaitForEndOfFrame();
 		}
-		btnExLockedModel.gameObject.SetActive(false);
-		btnRecruit.gameObject.SetActive(true);
+		bool isDisplayed = _currentCharData != null && _currentCharData.id == pCharData.id;
+		if (isDisplayed) {
+			btnExLockedModel.gameObject.SetActive(false);
+			btnRecruit.gameObject.SetActive(true);
+		}
 		
 		int charIndex = heroMugshots.FindIndex(element => element.myCharacterData.id == pCharData.id);
 		if (charIndex > -1) {
 			heroMugshots[charIndex].Unlock();
 		}
-		SetActiveButtons(pCharData);
+		if (isDisplayed) {
+			SetActiveButtons(pCharData);
+		}
 	}
 
 	public void BugRecovery_UnlockSelectedModel_OLD() {
