@@ -6,6 +6,7 @@
  * LayoutElement's minimum width and height, so the parent layout reflows as the tweens run.
  */
 using ExtensionMethods;
+using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -123,8 +124,7 @@ public class HeroReelObject : MonoBehaviour
 
 	public void OnDisable()
 	{
-		DG.Tweening.DOTween.Kill(layoutElement.minWidth);
-		DG.Tweening.DOTween.Kill(layoutElement.minHeight);
+		DG.Tweening.DOTween.Kill(this, true);
 	}
 
 	public void Grow()
@@ -135,11 +135,11 @@ public class HeroReelObject : MonoBehaviour
 		DG.Tweening.DOTween.To(() => layoutElement.minWidth, delegate(float x)
 		{
 			layoutElement.minWidth = x;
-		}, focusedMugshotSize.x, 0.2f);
+		}, focusedMugshotSize.x, 0.2f).SetTarget(this);
 		DG.Tweening.DOTween.To(() => layoutElement.minHeight, delegate(float x)
 		{
 			layoutElement.minHeight = x;
-		}, focusedMugshotSize.y, 0.2f);
+		}, focusedMugshotSize.y, 0.2f).SetTarget(this);
 	}
 
 	public void Shrink()
@@ -147,11 +147,11 @@ public class HeroReelObject : MonoBehaviour
 		DG.Tweening.DOTween.To(() => layoutElement.minWidth, delegate(float x)
 		{
 			layoutElement.minWidth = x;
-		}, defaultMugshotSize.x, 0.2f);
+		}, defaultMugshotSize.x, 0.2f).SetTarget(this);
 		DG.Tweening.DOTween.To(() => layoutElement.minHeight, delegate(float x)
 		{
 			layoutElement.minHeight = x;
-		}, defaultMugshotSize.y, 0.2f);
+		}, defaultMugshotSize.y, 0.2f).SetTarget(this);
 	}
 
 	public void Lock()

@@ -221,6 +221,7 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) t.ease = ease == Ease.Unset ? Ease.OutQuad : ease; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { if (t != null) { t.loops = loops; t.loopType = loopType; } return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { if (t != null) t.id = id; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null) t.delay = delay; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
     }
