@@ -41,6 +41,8 @@ public class IAPCurrencyObject : MonoBehaviour
 
 	private bool isSubbedToResourceEvent;
 
+	private string descriptionTemplate;
+
 	public IAPPurchaseData ProductData => myData;
 
 	public void BtnAction_Buy()
@@ -154,9 +156,13 @@ public class IAPCurrencyObject : MonoBehaviour
 		}
 		if (textDescription != null)
 		{
-			// The placeholder is replaced in the label's current text, so only the first call
-			// finds it. Later redraws keep the name written the first time.
-			textDescription.text = textDescription.text.Replace("[resource_type]", myData.rewardCashType.ToString());
+			// The label's original text is kept on the first call, so every redraw replaces the
+			// placeholder with the current reward type.
+			if (descriptionTemplate == null)
+			{
+				descriptionTemplate = textDescription.text;
+			}
+			textDescription.text = descriptionTemplate.Replace("[resource_type]", myData.rewardCashType.ToString());
 		}
 		switch (myData.resourceCostType)
 		{
