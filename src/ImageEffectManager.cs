@@ -1,7 +1,7 @@
 /*
  * Shakes every camera in the scene for a set time. ShakeCamera starts a coroutine that, once per
- * frame, places each camera at a random point within pShakeStrength of the world origin until the
- * summed frame time reaches pShakeLength.
+ * frame, places each camera at a random point within pShakeStrength of its starting position until the
+ * summed frame time reaches pShakeLength, then puts each camera back at its starting position.
  */
 using UnityEngine;
 using System;
@@ -38,12 +38,15 @@ public class ImageEffectManager : Singleton<ImageEffectManager> {
 		// Cameras are collected once, when the shake starts, so any that appear later are not
 		// moved.
 		Camera[] camObjs = FindObjectsOfType(typeof(Camera)) as Camera[];
+		Vector3[] camStartPos = new Vector3[camObjs.Length];
+		for(int i = 0, imax = camObjs.Length; i < imax; i++)
+			camStartPos[i] = camObjs[i].transform.position;
 		
 		
 		while(isShaking)
 		{
 			for(int i = 0, imax = camObjs.Length; i < imax; i++)
-				camObjs[i].transform.position = UnityEngine.Random.insideUnitSphere * pShakeStrength;
+				camObjs[i].transform.position = camStartPos[i] + UnityEngine.Random.insideUnitSphere * pShakeStrength;
 			
 			shakeTimer += Time.deltaTime;
 			
@@ -56,5 +59,8 @@ public class ImageEffectManager : Singleton<ImageEffectManager> {
 			
 			yield return new WaitForEndOfFrame();
 		}
+		
+		for(int i = 0, imax = camObjs.Length; i < imax; i++)
+			camObjs[i].transform.position = camStartPos[i];
 	}
 }
