@@ -90,7 +90,7 @@ public class InventoryInterface : Panel
                     categoryScrollViews[0].SetActive(true);
                     if(hasSeenWeapons == false)
                     {
-                        weaponsScroll.verticalNormalizedPosition = (float)(4 / weapons.Count);
+                        weaponsScroll.verticalNormalizedPosition = (weapons.Count > 0) ? (4f / weapons.Count) : 1f;
                         DOTween.To(()=> weaponsScroll.verticalNormalizedPosition, x=> weaponsScroll.verticalNormalizedPosition = x, 1, 1f);
                     }
                     hasSeenWeapons = true;
@@ -121,7 +121,7 @@ public class InventoryInterface : Panel
                     categoryScrollViews[2].SetActive(true);
                     if(hasSeenTops == false)
                     {
-                        topsScroll.verticalNormalizedPosition = (float)(4 / tops.Count);
+                        topsScroll.verticalNormalizedPosition = (tops.Count > 0) ? (4f / tops.Count) : 1f;
                         DOTween.To(()=> topsScroll.verticalNormalizedPosition, x=> topsScroll.verticalNormalizedPosition = x, 1, 1f);
                     }
                     hasSeenTops = true;
@@ -139,7 +139,7 @@ public class InventoryInterface : Panel
                     categoryScrollViews[3].SetActive(true);
                     if(hasSeenBottoms == false)
                     {
-                        bottomsScroll.verticalNormalizedPosition = (float)(4 / bottoms.Count);
+                        bottomsScroll.verticalNormalizedPosition = (bottoms.Count > 0) ? (4f / bottoms.Count) : 1f;
                         DOTween.To(()=> bottomsScroll.verticalNormalizedPosition, x=> bottomsScroll.verticalNormalizedPosition = x, 1, 1f);
                     }
                     hasSeenBottoms = true;
@@ -154,7 +154,7 @@ public class InventoryInterface : Panel
                     categoryScrollViews[4].SetActive(true);
                     if(hasSeenPets == false)
                     {
-                        petsScroll.verticalNormalizedPosition = (float)(4 / pets.Count);
+                        petsScroll.verticalNormalizedPosition = (pets.Count > 0) ? (4f / pets.Count) : 1f;
                         DOTween.To(()=> petsScroll.verticalNormalizedPosition, x=> petsScroll.verticalNormalizedPosition = x, 1, 1f);
                     }
                     hasSeenPets = true;
@@ -329,7 +329,7 @@ public class InventoryInterface : Panel
         }
         if(helmets.Count >= 4)
         {
-            helmetsScroll.verticalNormalizedPosition = (float)(4 / helmets.Count);
+            helmetsScroll.verticalNormalizedPosition = 4f / helmets.Count;
             DOTween.To(()=> helmetsScroll.verticalNormalizedPosition, x=> helmetsScroll.verticalNormalizedPosition = x, 1, 1f);
             hasSeenHelmets = true;
         }
@@ -357,7 +357,7 @@ public class InventoryInterface : Panel
                 tops.Add(temp);
             }
         }
-        weaponsScroll.verticalNormalizedPosition = 1;
+        topsScroll.verticalNormalizedPosition = 1;
 
         for(int i = 0; i < InventoryManager.Instance.bottomArmoursOwned.Count; i++)
         {
@@ -383,7 +383,7 @@ public class InventoryInterface : Panel
             }
         }
 
-        weaponsScroll.verticalNormalizedPosition = 1;
+        bottomsScroll.verticalNormalizedPosition = 1;
 
         for(int i = 0; i < InventoryManager.Instance.petsOwned.Count; i++)
         {
@@ -420,7 +420,7 @@ public class InventoryInterface : Panel
             }
         }
 
-        weaponsScroll.verticalNormalizedPosition = 1;
+        petsScroll.verticalNormalizedPosition = 1;
     }
 
     public void SpawnInventory()
@@ -439,7 +439,7 @@ public class InventoryInterface : Panel
 
         if(weapons.Count < 3)
         {
-            for(int i = 0; i <= (3 - (int)weapons.Count); i++)
+            for(int i = (int)weapons.Count; i < 3; i++)
             {
                 temp = SpawnInventoryObject();
                 temp.Initialize(null, this);
