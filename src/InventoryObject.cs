@@ -84,16 +84,20 @@ public class InventoryObject : MonoBehaviour
 	public void Initialize(BaseEquipmentData pEquipData, InventoryInterface pInterface)
 	{
 		equipData = pEquipData;
+		myInterface = pInterface;
 		// Buttons are collected from the whole child hierarchy, including inactive ones, so every
 		// button on the entry gets the menu click sound.
 		Button[] componentsInChildren = base.gameObject.GetComponentsInChildren<Button>();
 		foreach (Button button in componentsInChildren)
 		{
-			button.onClick.AddListener(delegate
-			{
-				AudioManager.Instance.PlaySFXClip(GameManager.Instance.sfxContainer.GetClip("SFX_ButtonClick"), AudioPriority.Menu, 0f, false);
-			});
+			button.onClick.RemoveListener(PlayButtonClickSound);
+			button.onClick.AddListener(PlayButtonClickSound);
 		}
+	}
+
+	private void PlayButtonClickSound()
+	{
+		AudioManager.Instance.PlaySFXClip(GameManager.Instance.sfxContainer.GetClip("SFX_ButtonClick"), AudioPriority.Menu, 0f, false);
 	}
 
 	public void UpdateSellButton()
