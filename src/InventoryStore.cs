@@ -215,7 +215,7 @@ public class InventoryStore : MonoBehaviour
 
     private void __PreviewItem(InventoryObject cell, BaseEquipmentData equipmentData)
     {
-        CharacterData ownedCharacterData = Singleton<GameManager>.Instance.GetPlayerCharacterData(storeCharacter.id);
+        CharacterData ownedCharacterData = Singleton<GameManager>.Instance.GetPlayerCharacterData(storeCharacter.id).ReturnCopy();
         switch (equipmentData.equipType)
         {
             case EquipableItemType.Weapon:
@@ -285,6 +285,8 @@ public class InventoryStore : MonoBehaviour
                         {
                             ownedCharacterData.charEquips[(int)EquipableItemType.Pet] = 0;
                         }
+                        storeHero.myCharacterData = ownedCharacterData.ReturnCopy();
+                        Singleton<GameManager>.Instance.playerData.SaveCharacterDataRemotely(storeHero.myCharacterData);
                         StartCoroutine(storeHero.__ChangeEquips(storeHero, true, true, () =>
                         {
                             if (OnItemAction != null)
