@@ -55,6 +55,8 @@ public class ItemDrop : MonoBehaviour {
 	{
 		_isActive = true;
 		this.gameObject.SetActive(true);
+		StopCoroutine("__LifeCounter");
+		StartCoroutine("__LifeCounter");
 	}
 	
 	public void Deactivate()
