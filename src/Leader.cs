@@ -18,7 +18,7 @@ public class Leader : Actor {
                 minions[i].SetNewTarget(pNewTarget, false);
             }
         }
-        return base.SetNewTarget(pNewTarget, false);
+        return base.SetNewTarget(pNewTarget, lockOn);
     }
     #endregion
 }
