@@ -108,9 +108,15 @@ public class LevelDetails : BaseAssetBundleData
         woodReward = pLevelDetailsToCopy.woodReward;
         ironReward = pLevelDetailsToCopy.ironReward;
         elixirReward = pLevelDetailsToCopy.elixirReward;
+        softCashStoragePVPRewardDrop = pLevelDetailsToCopy.softCashStoragePVPRewardDrop;
+        woodStoragePVPRewardDrop = pLevelDetailsToCopy.woodStoragePVPRewardDrop;
+        ironStoragePVPRewardDrop = pLevelDetailsToCopy.ironStoragePVPRewardDrop;
+        elixerStoragePVPRewardDrop = pLevelDetailsToCopy.elixerStoragePVPRewardDrop;
+        requiredClass = pLevelDetailsToCopy.requiredClass;
         scoreGoal_Star1 = pLevelDetailsToCopy.scoreGoal_Star1;
         scoreGoal_Star2 = pLevelDetailsToCopy.scoreGoal_Star2;
         scoreGoal_Star3 = pLevelDetailsToCopy.scoreGoal_Star3;
+        goalTime = pLevelDetailsToCopy.goalTime;
         levelDescription = pLevelDetailsToCopy.levelDescription;
         levelTip = pLevelDetailsToCopy.levelTip;
         winRequirements = pLevelDetailsToCopy.winRequirements;
