@@ -540,13 +540,13 @@ public class LevelStartWindow : Panel {
 		lblLevelName.text = levelDetails.levelName;
 		lblLevelDescription.text = levelDetails.levelDescription;
 
-		DOTween.Kill(lblRewardGoldValue.text);
+		DOTween.Kill(lblRewardGoldValue);
 		lblRewardGoldValue.DOText(softCashReward.ToCurrencyString(), 1.5f, true, ScrambleMode.Numerals);
 
 		if (levelDetails.woodReward > 0)
 		{
 			rewardWoodGO.gameObject.SetActive(true);
-			DOTween.Kill(lblRewardWoodValue.text);
+			DOTween.Kill(lblRewardWoodValue);
 			lblRewardWoodValue.DOText(woodReward.ToCurrencyString(), 1.75f, true, ScrambleMode.Numerals);
 		}
 		else
@@ -557,7 +557,7 @@ public class LevelStartWindow : Panel {
 		if (levelDetails.ironReward > 0)
 		{
 			rewardIronGO.gameObject.SetActive(true);
-			DOTween.Kill(lblRewardIronValue.text);
+			DOTween.Kill(lblRewardIronValue);
 			lblRewardIronValue.DOText(ironReward.ToCurrencyString(), 2.0f, true, ScrambleMode.Numerals);
 		}
 		else
@@ -568,7 +568,7 @@ public class LevelStartWindow : Panel {
 		if (levelDetails.elixirReward > 0)
 		{
 			rewardElixirGO.gameObject.SetActive(true);
-			DOTween.Kill(lblRewardElixirValue.text);
+			DOTween.Kill(lblRewardElixirValue);
 			lblRewardElixirValue.DOText(elixirReward.ToCurrencyString(), 2.25f, true, ScrambleMode.Numerals);
 		}
 		else
