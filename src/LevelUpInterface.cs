@@ -49,6 +49,7 @@ public class LevelUpInterface : Panel
 		if(pUnlockedCharName != string.Empty)
 		{
 			lblUnlockedCharPhrase.enabled = true;
+			icoUnlockedChar.enabled = true;
 			icoUnlockedChar.sprite = Singleton<SpriteUtils>.Instance.GetMugshotSprite("Mugshot_" + pUnlockedCharName.Replace(" ", string.Empty));
 		}
 		else
