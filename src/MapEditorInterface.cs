@@ -162,7 +162,10 @@ public class MapEditorInterface : Panel
     public void OnRepairComplete (CastleObject pCastleObject)
     {
         if (curSelectedItem == pCastleObject)
+        {
+            SelectItem(null, false, true);
             SelectItem(pCastleObject, false, true);
+        }
     }
 
     public void SwitchCastleEditMode (CastleEditModeType pEditMode)
@@ -466,6 +469,7 @@ public class MapEditorInterface : Panel
                 PHPConnectManager.Instance.SendRequest_PutPlaceableData(repairingObject.PlaceableObjData);
 
                 CheckUpgradesForItem(repairingObject);
+                SelectItem(null, false, true);
                 SelectItem(repairingObject, false, true);
             }
         }
@@ -738,6 +742,8 @@ public class MapEditorInterface : Panel
 
             shieldWarningPopup.Closed += () =>
             {
+                if (!shieldWarningPopup.WasContinued)
+                    Singleton<GameManager>.Instance.AwardSoftCash(Singleton<GameManager>.Instance.GetBattleCost());
                 battleButton.interactable = true;
             };
         }
@@ -1070,7 +1076,7 @@ public class MapEditorInterface : Panel
         Vector3 curCamPos = CameraManager.Instance.gameCamera.transform.position;
         CameraManager.Instance.gameCamera.transform.DOMove(curCamPos - CameraManager.Instance.gameCamera.transform.forward * 15.0f, 1.5f);
 
-        yield return StartCoroutine(base.ScreenWillAppear());
+        yield return StartCoroutine(base.ScreenWillDisappear());
     }
 
     public override IEnumerator ScreenDidDisappear ()
@@ -1510,6 +1516,7 @@ public class MapEditorInterface : Panel
         if (pPlayerData == null)
         {
             AlertText.Show("There are no warriors around to battle you, Brave one.", 2.0f);
+            Singleton<GameManager>.Instance.AwardSoftCash(Singleton<GameManager>.Instance.GetBattleCost());
             battleButton.interactable = true;
             return;
         }
@@ -1828,7 +1835,7 @@ public class MapEditorInterface : Panel
                 RaycastHit hit;
                 if (Physics.Raycast (CameraManager.Instance.gameCamera.ScreenPointToRay (Input.mousePosition), out hit, 500.0f, layerMask)) {
                     CastleObject pTestObj = hit.collider.transform.parent.gameObject.GetComponent<CastleObject>();
-                    if (pTestObj.ObjectData.actorType == ActorType.Room) {
+                    if (pTestObj != null && pTestObj.ObjectData.actorType == ActorType.Room) {
                         mouseDownRoomObject = pTestObj;
                     }
                 }
@@ -2435,6 +2442,7 @@ public class MapEditorInterface : Panel
         {
             Debug.LogError("Upgrading non-existing object");
             Destroy(pCastleHeart);
+            return;
         }
 
         bool wasUpgradedObjectSelected = false;
@@ -2499,6 +2507,7 @@ public class MapEditorInterface : Panel
         {
             Debug.LogError("Upgrading non-existing object");
             Destroy(pPlaceObject);
+            return;
         }
 
         bool wasUpgradedObjectSelected = false;

@@ -15,6 +15,7 @@ public class ShieldWarningPopup : Panel {
         public Text     textTimer;
         public Button   btnCancel;
         public Button   btnContinue;
+        public bool     WasContinued { get; private set; }
         
     #endregion
 
@@ -48,6 +49,7 @@ public class ShieldWarningPopup : Panel {
         }
         
         public void BtnAction_Continue() {
+            WasContinued = true;
             btnCancel.interactable = false;
             btnContinue.interactable = false;
 
