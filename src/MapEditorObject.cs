@@ -237,10 +237,13 @@ public class MapEditorObject : MonoBehaviour
 		Button[] componentsInChildren = base.gameObject.GetComponentsInChildren<Button>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			componentsInChildren[i].onClick.AddListener(delegate
-			{
-				Singleton<AudioManager>.Instance.PlaySFXClip(Singleton<GameManager>.Instance.sfxContainer.GetClip("SFX_ButtonClick"), AudioPriority.Menu, 0f, false);
-			});
+			componentsInChildren[i].onClick.RemoveListener(PlayButtonClickSound);
+			componentsInChildren[i].onClick.AddListener(PlayButtonClickSound);
 		}
+	}
+
+	private void PlayButtonClickSound()
+	{
+		Singleton<AudioManager>.Instance.PlaySFXClip(Singleton<GameManager>.Instance.sfxContainer.GetClip("SFX_ButtonClick"), AudioPriority.Menu, 0f, false);
 	}
 }
