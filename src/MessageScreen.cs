@@ -109,7 +109,7 @@ public class MessageScreen : Panel
 		while (animationInProgress)
 		{
 			AnimatorStateInfo info = _animatorComponent.GetCurrentAnimatorStateInfo(0);
-			if (info.length < info.normalizedTime)
+			if (info.normalizedTime >= 1.0f)
 			{
 				animationInProgress = false;
 			}
@@ -160,6 +160,7 @@ public class MessageScreen : Panel
 			yield return PlayLoadingAnimation();
 			yield return new WaitForSeconds(0.5f);
 		}
+		__automaticAnimationsCoroutine = null;
 	}
 
 	public Coroutine StopPlayingRandomAnimations()
