@@ -309,7 +309,7 @@ public class MetaMap2dInterface : Panel
     public override IEnumerator ScreenWillDisappear()
     {
         zoomAnimator.Play("ZoomOut", -1, 0f);
-        yield return StartCoroutine(base.ScreenWillAppear());
+        yield return StartCoroutine(base.ScreenWillDisappear());
         
         Resources.UnloadUnusedAssets();
     }
@@ -477,13 +477,22 @@ public class MetaMap2dInterface : Panel
 
         assetName = assetName.Replace (" ", string.Empty).ToLower ();
         Debug.Log(assetPath + assetName);
+        bool loadFailed = false;
         AssetBundleManager.Instance.GetAssetBundle(assetName, assetPath, assetVersion, (string error, GameObject loadedObject) =>
         {
             zonePrefab         = loadedObject;
+            if (!string.IsNullOrEmpty(error))
+                loadFailed     = true;
         });
 
-        while (zonePrefab == null) {
+        while (zonePrefab == null && !loadFailed) {
             yield return new WaitForEndOfFrame();
+        }
+
+        if (zonePrefab == null) {
+            Debug.LogError("Failed to load " + assetPath + assetName);
+            _isZoneLoading = false;
+            yield break;
         }
 
         var currentZoneGO       = (GameObject) Instantiate(zonePrefab, Vector3.zero, Quaternion.identity);
