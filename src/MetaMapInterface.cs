@@ -145,6 +145,7 @@ public class MetaMapInterface : Panel {
         for(int i=0; i<_curHeroes.Count; i++) {
             Destroy(_curHeroes[i].gameObject);
         }
+        _curHeroes.Clear();
 
         for(int i=0; i<metaMapSpawnPoint.transform.childCount; i++) {
             Destroy(metaMapSpawnPoint.transform.GetChild(i).gameObject);
@@ -310,7 +311,7 @@ public class MetaMapInterface : Panel {
                 isLocked = true;
             }
 
-            if(isLocked) {
+            if(!isLocked) {
                 CenterOnPosition(pCity.transform.position, true);
                 int lastCityPlayed = Singleton<GameManager>.Instance.playerData.LoadLastCityPlayed();
 
