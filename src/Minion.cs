@@ -12,7 +12,10 @@ public class Minion : Actor {
     }
     protected override IEnumerator __IdleBehaviour() {
         if (owner.IsDead) {
-            base.__IdleBehaviour();
+            IEnumerator baseIdle = base.__IdleBehaviour();
+            while (baseIdle.MoveNext()) {
+                yield return baseIdle.Current;
+            }
         } else if (TargetActor != null) {
             ChaseTarget();
         }
