@@ -205,6 +205,9 @@ public class ModelAnimationControl : MonoBehaviour
 
             anim.Play("Attack" + pAttackIndex);
         }
+        // Play is applied on the animator's next update, so wait for it before checking the state.
+        yield return null;
+        yield return new WaitForEndOfFrame();
         while (animators[0].GetCurrentAnimatorStateInfo(0).IsName("Attack" + pAttackIndex))
         {
             yield return new WaitForEndOfFrame();
