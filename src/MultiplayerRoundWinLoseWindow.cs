@@ -89,6 +89,7 @@ public class MultiplayerRoundWinLoseWindow : Panel
 		roundOverDetails = pRoundOverDetails;
 
 		Singleton<AdManager>.Instance.ShowBanner(true);
+		_iAdsActiveOnOpen = true;
 
 		_roundOverDetails = pRoundOverDetails;
 		_didWin = pDidWin;
