@@ -46,6 +46,9 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
     private int curTotalAssetsUpdated = 0;
     private int curTotalAssetsToUpdate = 0;
 
+    // Set by __DownloadAndCacheCSVFile to report whether the last CSV was stored
+    private bool _lastCSVDownloadSucceeded = false;
+
     public static bool FORCE_UPDATE = false;
 
     public static string S3URI
@@ -134,7 +137,8 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
             {
                 Log.Instance.Add("Updating " + entry.Key, Log.EntryType.RequestMsg);
                 yield return StartCoroutine(__DownloadAndCacheCSVFile(entry.Key + ".csv", entry.Key + ".dat", true));
-                PlayerPrefs.SetFloat(entry.Key, entry.Value);
+                if (_lastCSVDownloadSucceeded)
+                    PlayerPrefs.SetFloat(entry.Key, entry.Value);
             }
         }
         yield return new WaitForEndOfFrame();
@@ -203,9 +207,11 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
                         if (filteredAssets[mainEntry.Key].Contains(innerEntry.Key))
                         {
                             bool assetBundleLoaded = false;
+                            string assetBundleError = null;
                             AssetBundleManager.Instance.GetAssetBundle(innerEntry.Key.Replace(" ", string.Empty), pathFolder, (int)innerEntry.Value,
                             (string error, GameObject loadedObject) =>
                             {
+                                assetBundleError = error;
                                 assetBundleLoaded = true;
                             });
 
@@ -213,7 +219,8 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
                             {
                                 yield return new WaitForEndOfFrame();
                             }
-                            PlayerPrefs.SetFloat(innerEntry.Key, innerEntry.Value);
+                            if (string.IsNullOrEmpty(assetBundleError))
+                                PlayerPrefs.SetFloat(innerEntry.Key, innerEntry.Value);
 
                             curTotalAssetsUpdated += 1;
                             _loadingProgress = (float)curTotalAssetsUpdated / (float)curTotalAssetsToUpdate;
@@ -254,6 +261,7 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
     {
         string remotePath = (CSVURI + pRemoteFile) + "?t=" + UnityEngine.Random.Range(0f, 100000f);
         string localPath = ((Application.persistentDataPath + "/") + "GameData_") + pSaveFile;
+        _lastCSVDownloadSucceeded = false;
 
         if (!IsInsideFolder(Application.persistentDataPath, localPath))
         {
@@ -274,6 +282,7 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
                 {
                     File.WriteAllText(localPath, www.text);
                     Log.Instance.Add("File saved to local drive.");
+                    _lastCSVDownloadSucceeded = true;
                 }
                 else
                 {
@@ -285,6 +294,7 @@ public class NetworkUpdateManager : Singleton<NetworkUpdateManager>
         else
         {
             Log.Instance.Add("File exists already");
+            _lastCSVDownloadSucceeded = true;
         }
     }
 
