@@ -173,7 +173,7 @@ public class PHPConnectManager : MonoBehaviour {
             try {
                 incomingConnectID = int.Parse(incomingArr[0]);
             }
-            catch(UnityException ex) {
+            catch(FormatException ex) {
                 Log.Instance.Add("Error reading from stream: " + ex.ToString());
                 Debug.Log("Error reading from stream: " + ex.ToString());
                 errorReadingStream = true;
@@ -436,7 +436,7 @@ public class PHPConnectManager : MonoBehaviour {
             placeableData.objectType = (ActorType)int.Parse(incomingArr[3]);
             placeableData.objectID = int.Parse(incomingArr[4]);
             placeableData.playerRoomID = int.Parse(incomingArr[5]);
-            placeableData.playerRoomID = int.Parse(incomingArr[6]);
+            placeableData.roomID = int.Parse(incomingArr[6]);
             placeableData.publishTileID = int.Parse(incomingArr[7]);
             placeableData.currentTileID = int.Parse(incomingArr[8]);
             placeableData.upgradeLvl = int.Parse(incomingArr[9]);
@@ -940,7 +940,7 @@ public class PHPConnectManager : MonoBehaviour {
                     if(tempPlayerData.PlayerPartyMembersID.Length < 3) {
                         int[] temp = new int[3];
                         for(int i = 0; i < temp.Length; i++) {
-                            if(tempPlayerData.CurrentPartyMemberUpgrades.Length >= (i + 1))
+                            if(tempPlayerData.PlayerPartyMembersID.Length >= (i + 1))
                                 temp[i] = tempPlayerData.PlayerPartyMembersID[i];
                         }
                         tempPlayerData.PlayerPartyMembersID = temp;
@@ -1090,7 +1090,7 @@ public class PHPConnectManager : MonoBehaviour {
             if(playerData.PlayerPartyMembersID.Length < 3) {
                 int[] temp = new int[3];
                 for(int i = 0; i < temp.Length; i++) {
-                    if(playerData.CurrentPartyMemberUpgrades.Length >= (i + 1))
+                    if(playerData.PlayerPartyMembersID.Length >= (i + 1))
                         temp[i] = playerData.PlayerPartyMembersID[i];
                 }
                 playerData.PlayerPartyMembersID = temp;
@@ -1410,12 +1410,13 @@ public class PHPConnectManager : MonoBehaviour {
         if(IsConnectIDActive(incomingConnectID)) {
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
             // split each row into column
             for(int k = 0; k < rowList.Length; k++) {
+                if(rowList[k].Length == 0) { continue; }
                 string[] columnList = rowList[k].Split(ARRAY_DELIMITER.ToCharArray());
 
                 int thisCharID = int.Parse(columnList[0]);
@@ -1467,7 +1468,8 @@ public class PHPConnectManager : MonoBehaviour {
             PlayerData tmpLoadedPlayer = Singleton<DataManager>.Instance.GetPlayerData(incomingPlayerID);
             if(tmpLoadedPlayer == null)
                 Debug.LogError("Could not find PlayerData");
-            tmpLoadedPlayer.IsPlaceableDataLoaded = true;
+            else
+                tmpLoadedPlayer.IsPlaceableDataLoaded = true;
             return;
         }
 
@@ -1493,7 +1495,7 @@ public class PHPConnectManager : MonoBehaviour {
         if(IsConnectIDActive(incomingConnectID)) {
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
@@ -1502,6 +1504,7 @@ public class PHPConnectManager : MonoBehaviour {
                 Debug.LogError("Could not find PlayerData");
             // split each row into column
             for(int k = 0; k < rowList.Length; k++) {
+                if(rowList[k].Length == 0) { continue; }
                 string[] columnList = rowList[k].Split(ARRAY_DELIMITER.ToCharArray());
 
                 int thisPlaceableID = int.Parse(columnList[0]);
@@ -1569,7 +1572,8 @@ public class PHPConnectManager : MonoBehaviour {
             PlayerData tmpLoadedPlayer = Singleton<DataManager>.Instance.GetPlayerData(incomingPlayerID);
             if(tmpLoadedPlayer == null)
                 Debug.LogError("Could not find PlayerData");
-            tmpLoadedPlayer.IsRoomsDataLoaded = true;
+            else
+                tmpLoadedPlayer.IsRoomsDataLoaded = true;
             return;
         }
 
@@ -1595,7 +1599,7 @@ public class PHPConnectManager : MonoBehaviour {
         if(IsConnectIDActive(incomingConnectID)) {
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
@@ -1604,6 +1608,7 @@ public class PHPConnectManager : MonoBehaviour {
                 Debug.LogError("Could not find PlayerData");
             // split each row into column
             for(int k = 0; k < rowList.Length; k++) {
+                if(rowList[k].Length == 0) { continue; }
                 string[] columnList = rowList[k].Split(ARRAY_DELIMITER.ToCharArray());
 
                 int thisPlayerRoomID = int.Parse(columnList[0]);
@@ -1693,7 +1698,7 @@ public class PHPConnectManager : MonoBehaviour {
         if(IsConnectIDActive(incomingConnectID)) {
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
@@ -2012,7 +2017,7 @@ public class PHPConnectManager : MonoBehaviour {
 
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
@@ -2141,7 +2146,7 @@ public class PHPConnectManager : MonoBehaviour {
         if(IsConnectIDActive(incomingConnectID)) {
             // split the data into rows
             String dataString = new string(pData.ToCharArray());
-            dataString = dataString.Remove(0, dataString.IndexOf(MYSQL_HEADER_DELIMITER));
+            dataString = dataString.Remove(0, tempIndex);
             dataString = dataString.Replace(MYSQL_HEADER_DELIMITER, string.Empty);
             string[] rowList = dataString.Split(MYSQL_RESULT_DELIMITER.ToCharArray());
 
