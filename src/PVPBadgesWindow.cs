@@ -46,7 +46,7 @@ public class PVPBadgesWindow : Panel
 		List<BadgeData> dataList = Singleton<DataManager>.Instance.BadgeList;
 		GameObject badgeEntryPrefab = Resources.Load( "InterfaceObjects_New/Object_BadgeEntry" ) as GameObject;
 
-		for ( int i = dataList.Count - 1; i > 0; --i )
+		for ( int i = dataList.Count - 1; i >= 0; --i )
 		{
 			GameObject curEntry = Instantiate( badgeEntryPrefab, Vector3.zero, Quaternion.identity ) as GameObject;
 			Vector3 originalScale = curEntry.transform.localScale;
@@ -62,9 +62,9 @@ public class PVPBadgesWindow : Panel
 			}
 		}
 
-		lblNoneAvailable.enabled = false;
+		lblNoneAvailable.enabled = badgeEntries.Count == 0;
 
-		scrollRect.verticalNormalizedPosition = 4 / badgeEntries.Count;
+		scrollRect.verticalNormalizedPosition = badgeEntries.Count > 0 ? 4F / badgeEntries.Count : 1F;
 		DOTween.To( () => scrollRect.verticalNormalizedPosition, x => scrollRect.verticalNormalizedPosition = x, 1F, 1F );
 	}
 
