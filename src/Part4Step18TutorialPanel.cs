@@ -11,6 +11,9 @@ public class Part4Step18TutorialPanel : TutorialPanel
     private MapEditorInterface mapEditorInterface;
 
     private void Update() {
+        if (!this.isActive) {
+            return;
+        }
         Vector3 endValue = this.mapEditorInterface.castleBuilderScript.HeartRoom.transform.position + this.cameraPositionOffset - Utilities.CameraManager.Instance.gameCamera.transform.forward * this.cameraDistance;
         Utilities.CameraManager.Instance.gameCamera.transform.DOKill();
         Utilities.CameraManager.Instance.gameCamera.transform.DOMove(endValue, 0.6f);
