@@ -278,7 +278,10 @@ public class ParticleManager : Singleton<ParticleManager>
         GameObject retObject = Instantiate(Resources.Load("Particles/" + pParticleName)) as GameObject;
         BaseParticleEffect retEffect = retObject.gameObject.GetComponent<BaseParticleEffect>();
         retObject.transform.position = pPosition;
-        retObject.layer = pLayer;
+        if (pLayer > -1)
+        {
+            retObject.layer = pLayer;
+        }
 
         StartCoroutine(__LoadParticleFromResources(retEffect, pPosition, pLayer, pStartDelay));
 
