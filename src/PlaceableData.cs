@@ -67,7 +67,7 @@ public class PlaceableData : IGameNotificationInterface{
     public int deliverTimeInSeconds {
         get {
             ActorData data = Singleton<DataManager>.Instance.GetDefenseData(objectID, upgradeLvl + 1);
-            return (int)data.deliverTime * 60;
+            return (int)(data.deliverTime * 60);
         }
     }
 
@@ -89,7 +89,7 @@ public class PlaceableData : IGameNotificationInterface{
         DateTime start = GameManager.StringToDateTime(lastUpgradeTime);
         DateTime finish = start.AddMinutes(deliverTime);
 
-        int totalDeliverySecs = (int)deliverTime * 60;
+        int totalDeliverySecs = (int)(deliverTime * 60);
         int secondsLeft = (int)(finish - Singleton<GameManager>.Instance.netSyncClock.NowTime).TotalSeconds;
 
         float percentLeft = ((float)secondsLeft / totalDeliverySecs);
