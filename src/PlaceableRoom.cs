@@ -116,8 +116,8 @@ public class PlaceableRoom : PlaceableObject
 		float height = (floorCollider.size.z * floorCollider.transform.localScale.z);
 
 		//	2. Calculate how many unit squares we'd have on the X/Z plane
-		zGridUnits = Mathf.RoundToInt(width/gridUnitSize);
-		xGridUnits = Mathf.RoundToInt(height/gridUnitSize);
+		xGridUnits = Mathf.RoundToInt(width/gridUnitSize);
+		zGridUnits = Mathf.RoundToInt(height/gridUnitSize);
 
 		//	3. Figure out the left bottom most corner position of our snap grid
 		bottomLeftGridLocalPos = floorCollider.transform.localPosition;
@@ -317,14 +317,16 @@ public class PlaceableRoom : PlaceableObject
 				}
 			}
 
-			float tileDist = Vector3.Distance(tileAnchorPos, tilesTouching[indexClosestTile].WorldPosition);
+			float tileDist = (tilesTouching.Count > indexClosestTile) ?
+				Vector3.Distance(tileAnchorPos, tilesTouching[indexClosestTile].WorldPosition) : float.MaxValue;
 			if(tilesTouching.Count > indexClosestTile &&
 				indexClosestTile > -1 && tileDist <= closestTileSearchRadius)
 			{
 				currentTileClosest = tilesTouching[indexClosestTile];
 			}
 			
-			allRoomObjects[i].PlaceableObjData.currentTileID = currentTileClosest.tileID;
+			if(currentTileClosest != null)
+				allRoomObjects[i].PlaceableObjData.currentTileID = currentTileClosest.tileID;
 
 			if(pUpdateDB && !Singleton<GameManager>.Instance.IsDevLevelEditorActive)
 				PHPConnectManager.Instance.SendRequest_PutPlaceableData(allRoomObjects[i].PlaceableObjData);
@@ -347,6 +349,7 @@ public class PlaceableRoom : PlaceableObject
 
 		GameObject roomPrefab = null;
 		GameObject roomVisuals = null;
+		bool loadFailed = false;
 
 		string assetName = roomData.skinData.fileName + "_" + roomData.roomName;
 		int assetVersion = (int)Singleton<NetworkUpdateManager>.Instance.GetAssetBundleVersion("CastleSkins", assetName);
@@ -359,10 +362,17 @@ public class PlaceableRoom : PlaceableObject
 			{
 				roomPrefab = loadedObject;
 			}
+			else
+			{
+				Debug.LogError(error);
+				loadFailed = true;
+			}
 		});
 
 		while(roomPrefab == null)
 		{
+			if(loadFailed)
+				yield break;
 			yield return new WaitForEndOfFrame();
 		}
 		
