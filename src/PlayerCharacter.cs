@@ -265,11 +265,12 @@ public class PlayerCharacter : BaseCharacter
         }
 
         _gameplay.gameWorldCamContainer.ScreenShake(0.1f, 0.1f, 1, 90.0f);
-        if (navMeshAgent.velocity.magnitude < MAX_MOVEMENT_SPEED_ATTACK || (_gameplay.IsAutoPlaying && (TargetActor == null ||
-                (TargetActor == _gameplay.castleHeart.myActor && !actorsInDetectRadius.Contains(_gameplay.castleHeart.myActor)) ||
-                TargetActor.unitType == UnitType.PassiveStructure)))
+        bool shouldRetarget = _gameplay.IsAutoPlaying && TargetActor != null &&
+                ((_gameplay.castleHeart && TargetActor == _gameplay.castleHeart.myActor && !actorsInDetectRadius.Contains(_gameplay.castleHeart.myActor)) ||
+                TargetActor.unitType == UnitType.PassiveStructure);
+        if (navMeshAgent.velocity.magnitude < MAX_MOVEMENT_SPEED_ATTACK || (_gameplay.IsAutoPlaying && TargetActor == null) || shouldRetarget)
         {
-            if (TargetActor == null && SetNewTarget(pAttacker))
+            if ((TargetActor == null || shouldRetarget) && SetNewTarget(pAttacker))
             {
                 ChaseTarget();
             }
@@ -387,22 +388,22 @@ public class PlayerCharacter : BaseCharacter
     public override void UpdateMana()
     {
         float deltaTime = Time.deltaTime;
-        if ((myCharacterData.currentMana.value / totalMana) < skillData1.manaCost
-            && ((myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) / totalMana) >= skillData1.manaCost
+        if (myCharacterData.currentMana.value < skillData1.manaCost
+            && (myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) >= skillData1.manaCost
             && SHOW_RADIAL_ON_SKILL_AVAILABLE[0])
         {
             ShowRadialMenu();
         }
 
-        if ((myCharacterData.currentMana.value / totalMana) < skillData2.manaCost
-            && ((myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) / totalMana) >= skillData2.manaCost
+        if (myCharacterData.currentMana.value < skillData2.manaCost
+            && (myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) >= skillData2.manaCost
             && SHOW_RADIAL_ON_SKILL_AVAILABLE[1])
         {
             ShowRadialMenu();
         }
 
-        if ((myCharacterData.currentMana.value / totalMana) < skillData3.manaCost
-            && ((myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) / totalMana) >= skillData3.manaCost
+        if (myCharacterData.currentMana.value < skillData3.manaCost
+            && (myCharacterData.currentMana.value + (totalManaRegen * deltaTime)) >= skillData3.manaCost
             && SHOW_RADIAL_ON_SKILL_AVAILABLE[2])
         {
             ShowRadialMenu();
