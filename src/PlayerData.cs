@@ -1067,6 +1067,7 @@ public class PlayerData {
 		// The negative id marks a profile that has not yet been given a stored id;
 		// LoadPlayerStatus would treat 0, not -1, as corrupt.
 		_playerID = -1;
+		_playerName = playerName;
 		_playerPassword = "password";
 		_playerLevel = 1;
 		_playerExp = 0;
@@ -1410,6 +1411,8 @@ public class PlayerData {
 			totalStarCount +=  starLevel.StarCount();
 			
 			curCityID++;
+			if (curCityID > _cityStarMasteryBitList.Length)
+				break;
 			starLevel = this.GetCityStarLevel(curCityID);
 		}
 		
