@@ -89,7 +89,7 @@ public class Projectile : MonoBehaviour {
         }
     }
     protected virtual void FixedUpdate() {
-        if (isActive) {
+        if (isActive && !hasHitSomething) {
             if (!IsPaused) {
                 if (myRigidbody.isKinematic) {
                     myRigidbody.velocity = velocity;
