@@ -52,6 +52,7 @@ public class ProjectilePool {
         if (!hasFound) {
             Debug.LogError("No available projectile, creating one");
             proj = CreateProjectile();
+            proj.isActive = true;
         }
 
         return proj;
