@@ -145,7 +145,7 @@ public class Projectile_OLD : Actor
         _isActive = true;
         _destroyMeOnImpact = false;
         _explodeOnGroundImpact = false;
-        _originRot = transform.rotation;
+        _originRot = transform.localRotation;
 
         if (GetComponent<Collider>())
         {
@@ -232,7 +232,7 @@ public class Projectile_OLD : Actor
             ActivateFullPowerParticles(false);
 
             // Apply the AOE effects which includes dynamic damage falloff and AOE effects
-            TriggerAOEEffect(_damageTimeLength * _curDamagePercent, _aoeTriggerInterval * _curDamagePercent);
+            TriggerAOEEffect(_aoeTimeLength * _curDamagePercent, _aoeTriggerInterval * _curDamagePercent);
         }
     }
 
@@ -514,7 +514,7 @@ public class Projectile_OLD : Actor
         // Restore velocities and kinematic settings
         if( myRigidbody != null )
         {
-            myRigidbody.isKinematic = false;
+            myRigidbody.isKinematic = _hasCollided;
             
             // Velocities are restored after kinematic is turned off, so the body resumes the
             // motion it had when Pause ran.
