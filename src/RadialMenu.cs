@@ -175,7 +175,7 @@ public class RadialMenu : Singleton<RadialMenu>
 				// Animation
 				radialBackground.fillAmount = 0;
 				DOTween.To(() => radialBackground.fillAmount, (float x) => radialBackground.fillAmount = x, 1f, 0.7f).SetUpdate(true);
-				DOTween.Kill(radialBackground.transform.localScale);
+				radialBackground.transform.DOKill();
 				radialBackground.transform.localScale = Vector3.one  *0.01f;
 				radialBackground.transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutElastic).SetUpdate(true);
 			}
