@@ -44,7 +44,7 @@ public class RoomSkinObject : MonoBehaviour
 
 	public void UpdateState(GameEventData gameEventData = null)
 	{
-		PlaceableRoom room = mapEditorInterface.curSelectedItem.GetComponent<PlaceableRoom>();
+		PlaceableRoom room = mapEditorInterface.curSelectedItem != null ? mapEditorInterface.curSelectedItem.GetComponent<PlaceableRoom>() : null;
 
 		skinNameLabel.text = skinData.displayName;
 		skinImage.sprite = Singleton<SpriteUtils>.Instance.GetSpriteForName(skinData.fileName);
@@ -55,7 +55,7 @@ public class RoomSkinObject : MonoBehaviour
 			skinControlButtons.SetActive(true);
 			unlockLevelLabel.transform.parent.gameObject.SetActive(false);
 
-			if(room.roomData.skinData.id == skinData.id)
+			if(room != null && room.roomData.skinData.id == skinData.id)
 			{
 				unequipButton.gameObject.SetActive(true);
 				unequipButton.interactable = false;
@@ -76,7 +76,7 @@ public class RoomSkinObject : MonoBehaviour
 			pricesGameObject.SetActive(false);
 			unlockLevelLabel.transform.parent.gameObject.SetActive(false);
 
-			bool equipped = room.roomData.skinData.id == skinData.id;
+			bool equipped = room != null && room.roomData.skinData.id == skinData.id;
 			if(equipped)
 			{
 				equipButton.gameObject.SetActive(false);
