@@ -133,6 +133,7 @@ public class RoundWinWindow : Panel
 
 
         Singleton<AdManager>.Instance.ShowBanner();
+        _iAdsActiveOnOpen = true;
 
         _roundOverDetails = pRoundOverDetails;
         _didUnlockNextLevel = pDidUnlockNextLevel;
