@@ -16,6 +16,14 @@ public class ScrollingTexture : MonoBehaviour
 		_myMaterial = mRenderer.material;
 	}
 
+	private void OnDestroy()
+	{
+		if (_myMaterial != null)
+		{
+			Destroy(_myMaterial);
+		}
+	}
+
 	private void Update() 
 	{
 		if (_isPaused == false && _isScrolling == true)
