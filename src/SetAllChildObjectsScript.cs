@@ -81,7 +81,10 @@ public class SetAllChildObjectsScript : MonoBehaviour
 						{
 							lText.gameObject.name = pRenameString;
 						}
-						lText.transform.localScale = pLocalScale;
+						if (pLocalScale != Vector3.zero)
+						{
+							lText.transform.localScale = pLocalScale;
+						}
 						lText.depth += pDepthMod;
 						UIFont lMyFont = pFont.GetComponent<UIFont>();
 						lText.font = lMyFont;
