@@ -192,6 +192,7 @@ public class SlideshowInterface : Panel
                     curImage.sprite = null;
                     Sprite spriteToDestroy = spriteList[0];
                     spriteList.Remove(spriteToDestroy);
+                    Destroy(spriteToDestroy.texture);
                     Destroy(spriteToDestroy);
                     Resources.UnloadUnusedAssets();
                 }
@@ -304,7 +305,8 @@ public class SlideshowInterface : Panel
                 }
                 if (www.error == null)
                 {
-                    Sprite newSprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+                    Texture2D newTexture = www.texture;
+                    Sprite newSprite = Sprite.Create(newTexture, new Rect(0f, 0f, newTexture.width, newTexture.height), new Vector2(0.5f, 0.5f));
                     newSprite.name = curImageName;
                     spriteList.Add(newSprite);
                 }
@@ -359,6 +361,7 @@ public class SlideshowInterface : Panel
         {
             Sprite spriteToDestroy = spriteList[0];
             spriteList.Remove(spriteToDestroy);
+            Destroy(spriteToDestroy.texture);
             Destroy(spriteToDestroy);
         }
 

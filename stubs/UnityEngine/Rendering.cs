@@ -60,7 +60,8 @@ public class Texture2D : Texture {
 	public Texture2D(int width, int height) { this.width = width; this.height = height; }
 }
 public class Sprite : Object {
-	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture != null ? texture.name : "" }; }
+	public Texture2D texture { get; private set; }
+	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture != null ? texture.name : "", texture = texture }; }
 }
 public class Light : Behaviour {
 	public Color color { get; set; } = Color.white;
