@@ -132,6 +132,8 @@ public class SphereAreaAffectSkill : BaseSkill
 				else
 					i++;
 			}
+			for (int i = 0; i < opponentActors.Count; i++)
+				Hit(opponentActors[i]);
 			
 
 			// Wait for pulse delay to lapse until going to damage again.
