@@ -28,9 +28,9 @@ public class TextureAtlasAnimation : MonoBehaviour
 		float time = Time.time;
 
 		float xPos = (Mathf.Floor(time * fps) % gridWidth);
-		// Frame n = floor(time*fps). The column is n mod gridWidth and the row counts down from 2.
+		// Frame n = floor(time*fps). The column is n mod gridWidth and the row counts down from gridHeight - 1.
 		// At fps 6, width 3, height 3 and 1.0s: n=6, column 0, row 2-(2 mod 3)=0.
-		float yPos = 2f - (Mathf.Floor((time * fps) / gridWidth) % gridHeight);
+		float yPos = (gridHeight - 1f) - (Mathf.Floor((time * fps) / gridWidth) % gridHeight);
 
 		_myRenderer.material.SetFloat("_xGridOffset", xPos);
 		_myRenderer.material.SetFloat("_yGridOffset", yPos);
