@@ -68,7 +68,7 @@ public class TimeManager
 
         for (int i = 0; i < _aTimedFunction.Count; i++)
         {
-            if (_aTimedFunction[i].myCaller == null)
+            if (_aTimedFunction[i].myCaller == null || (_aTimedFunction[i].myCaller is UnityEngine.Object && (UnityEngine.Object)_aTimedFunction[i].myCaller == null))
             {
                 _aTimedFunction.RemoveAt(i);
                 i--;
@@ -81,7 +81,7 @@ public class TimeManager
                 if(_aTimedFunction[i].isPaused ) continue;
 
 
-                _aTimedFunction[i].myMsecDelay -= pDeltaMsec;
+                _aTimedFunction[i].myMsecDelay -= _aTimedFunction[i].isRealTimeBased ? (int)(Time.unscaledDeltaTime * 1000) : pDeltaMsec;
 
                 if (_aTimedFunction[i].myMsecDelay <= 0)
                 {
@@ -168,7 +168,7 @@ public class TimeManager
 	/// <param name="pStrMethod">P string method.</param>
 	public static void RemoveTimedFunction(string pStrMethod, object pMyCaller)
 	{	
-		_TimedObject aE = _aTimedFunction.Find(element => (element.myCaller == pMyCaller));
+		_TimedObject aE = _aTimedFunction.Find(element => (element.myCaller == pMyCaller && element.myMethod == pMyCaller.GetType().GetMethod(pStrMethod)));
 		
 		if (aE != null)
 		{
