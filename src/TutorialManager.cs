@@ -79,6 +79,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 		currentTutorialPanel = null;
 		currentStepNumber = 0;
 		currentTutorialPrefabs = null;
+		currentTransitionType = TutorialTransitionType.DontWait;
 		isTutorialActive = false;
 		Singleton<GameEventManager>.Instance.Broadcast(GameEventType.TutorialEnded, null);
 	}
