@@ -98,6 +98,7 @@ public abstract class TutorialPanel : Panel
             }
             else if (isMap2D)
             {
+                deactivatedSelectablesPrevEnabled[i] = deactivatedSelectables[i].enabled;
                 if (deactivatedSelectables[i].interactable)
                 {
                     deactivatedSelectablesPrevEnabled[i] = deactivatedSelectables[i].enabled;
@@ -128,7 +129,7 @@ public abstract class TutorialPanel : Panel
                 }
                 else
                 {
-                    deactivatedSelectables[i].enabled = true;
+                    deactivatedSelectables[i].enabled = deactivatedSelectablesPrevEnabled[i];
                 }
             }
         }
