@@ -109,6 +109,7 @@ public class TutorialRoundControl : MonoBehaviour {
 		}
 		LoadTutorialPanel( "Tutorial_FailPose" );
 		yield return new WaitForSeconds( 3.0f );
+		ActivateCurrentTutorialRoundStep();
 	}
 	#endregion
 
