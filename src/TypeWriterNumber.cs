@@ -71,7 +71,7 @@ public class TypeWriterNumber : MonoBehaviour {
 			if (lastTargetNumber != targetNumber)
 				break;
 
-			newNumber += difference + index + increments;
+			newNumber += index + increments;
 			labelComponent.text = string.Empty + newNumber + " " + stringAtEnd;
 			index++;
 			if (addRandom) 
