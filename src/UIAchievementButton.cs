@@ -130,6 +130,8 @@ public class UIAchievementButton : MonoBehaviour {
 
 		StopCoroutine( "__StartTimer" );
 
+		myAchievementData = pAchievementData;
+
 		switch (pStatus)
 		{
 			case AchievementStatus.NotStarted:
