@@ -53,6 +53,7 @@ public class UIButtonMsgContinuous : MonoBehaviour
 		mStarted = true;
         if( uiSprite == null )
             uiSprite = GetComponentInChildren<UISprite>();
+        UpdateImage();
 	}
 
 	void OnEnable () 
@@ -91,8 +92,11 @@ public class UIButtonMsgContinuous : MonoBehaviour
 	{
         if( uiSprite != null )
         {
-            if( IsEnabled && normalSprite != string.Empty )
-                uiSprite.spriteName = normalSprite;
+            if( IsEnabled )
+            {
+                if( normalSprite != string.Empty )
+                    uiSprite.spriteName = normalSprite;
+            }
             else if( disabledSprite != string.Empty )
                 uiSprite.spriteName = disabledSprite;
                 uiSprite.MakePixelPerfect();
