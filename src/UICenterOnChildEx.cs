@@ -61,6 +61,13 @@ public class UICenterOnChildEx : MonoBehaviour
 	{
 		// Skipped during a manual centring, so a drag end does not pull the list back to the
 		// nearest child.
+		// A manual centring also ends once its spring has been stopped or given another callback.
+		if (_isManualCentering)
+		{
+			SpringPanel sp = mDrag.GetComponent<SpringPanel>();
+			if (sp == null || !sp.enabled || sp.onFinished != new SpringPanel.OnFinished(OnFinished))
+				_isManualCentering = false;
+		}
 		if (enabled && !_isManualCentering)
 			Recenter();
 	}
@@ -158,8 +165,9 @@ public class UICenterOnChildEx : MonoBehaviour
             // Are we allowed to move in depth?
             if (mDrag.scale.z == 0f) co.z = 0f;
 
-            // This spring calls the public onFinished directly, so it never touches the manual
-            // centring flag.
+            // This spring calls the public onFinished directly and takes over any manual
+            // centring, so the manual centring flag is cleared.
+            _isManualCentering = false;
             SpringPanel.Begin(mDrag.gameObject, panelTrans.localPosition - co, springStrength).onFinished = onFinished;
         }
         else
