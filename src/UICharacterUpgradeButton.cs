@@ -58,9 +58,9 @@ public class UICharacterUpgradeButton : MonoBehaviour
 		if( _isEmpty )
 			return;
 		
-		// Loads at a near-zero scale with no rotation and passes SetCharacter to receive the
+		// Loads at the spawn size with no rotation and passes SetCharacter to receive the
 		// model. Empty buttons skip loading.
-		Singleton<MenuManager>.Instance.LoadPreviewCharacter( Singleton<GameManager>.Instance.playerData, pCharData, Quaternion.identity, Vector3.one * 0.0001f, SetCharacter );
+		Singleton<MenuManager>.Instance.LoadPreviewCharacter( Singleton<GameManager>.Instance.playerData, pCharData, Quaternion.identity, modelSpawnSize, SetCharacter );
 	}
 	
 	public void SetCharacter( BaseCharacter pChar )
