@@ -64,7 +64,7 @@ public class UIConfirmWindowControl : Panel
 		object _tempData = _acceptParam;
 		
 		if( IsCloseOnAccept )
-			Singleton<MenuManager>.Instance.PopScreen( () => { if (tempCallback!=null)                             		_acceptCallback( _tempData ); }, true );
+			Singleton<MenuManager>.Instance.PopScreen( () => { if (tempCallback!=null)                             		tempCallback( _tempData ); }, true );
 		else
 			if (tempCallback!=null) 															_acceptCallback( _tempData );
 		
