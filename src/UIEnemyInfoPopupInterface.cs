@@ -71,7 +71,7 @@ public class UIEnemyInfoPopupInterface : Panel
     {
         if (this == null)
         {
-            Destroy(pCharacter);
+            Destroy(pCharacter.gameObject);
             return;
         }
 
