@@ -266,6 +266,10 @@ public class UIHeroInfoPopupInterface : Panel
         if( this == null )
         {
             Debug.LogError( "This is already destroyed so we shouldn't be here" );
+            if( pCharacter != null )
+            {
+                Destroy( pCharacter.gameObject );
+            }
             return;
         }
 
