@@ -178,7 +178,7 @@ namespace UnityMathLib
 	            // positions still to come. Example: 1234567 has length 7, so i starts at 3 and
 	            // inserts at index 4, giving 1234,567; then i is 0 and inserts at index 1, giving
 	            // 1,234,567.
-	            for (int i = t_returnStr.Length - 4; i >= 0; i -= 3)
+	            for (int i = t_returnStr.Length - 4; i >= (pCurrencyValue < 0 ? 1 : 0); i -= 3)
                 {
                     t_returnStr = t_returnStr.Insert(i + 1, ",");
                 }
@@ -504,7 +504,7 @@ namespace UnityMathLib
                 returnList.Add(tempStrPiece);
 
                 // Pop Value out of string
-                pString = pString.Remove(0, t_DelimLoc + 1);
+                pString = pString.Remove(0, t_DelimLoc + pDelimiter.Length);
             }
 
             // get remaining string
