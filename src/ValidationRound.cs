@@ -73,6 +73,10 @@ public class ValidationRound : Gameplay
 		for (int i = 0; i < _enemies.Count; i++) 
 		{
 			CastleObject co = _enemies[i].GetComponent<CastleObject>();
+			if (co == null)
+			{
+				continue;
+			}
 			// Looks up the layout's entry by placeable ID; an enemy with no entry in the layout is
 			// skipped.
 			PlaceableData pd = Singleton<GameManager>.Instance.playerData.MyCastleLayout.GetPlaceableData (co.PlaceableObjData.placeableID);
