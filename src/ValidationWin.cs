@@ -65,6 +65,7 @@ public class ValidationWin : Panel {
 		roundOverDetails = pRoundOverDetails;
 
 		Singleton<AdManager>.Instance.ShowBanner(true);
+		_iAdsActiveOnOpen = true;
 
 		btnNext.interactable = false;
 
