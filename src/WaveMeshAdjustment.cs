@@ -30,7 +30,7 @@ public class WaveMeshAdjustment : MonoBehaviour
 		Vector3 rayStartPos = Vector3.zero;
 		
 		// We want to skip every two vertices since these should represent top and bottom (in world space) of the plane.
-		for (int i = 1; i < vertexPositions.Length - 1; i += 2) 
+		for (int i = 1; i < vertexPositions.Length; i += 2) 
 		{
 			bottomVertToTopVertDir = vertexPositions[i-1] - vertexPositions[i];
 			
