@@ -33,10 +33,7 @@ public class WorldMapWindow : Panel
 		}
 
 		starCountText.text = "" + totalStarCount;
-		if (GameManager.Instance.playerData.PlayerLevel < GameManager.CASTLE_EDITOR_UNLOCK_LEVEL)
-		{
-			castleButton.interactable = false;
-		}
+		castleButton.interactable = GameManager.Instance.playerData.PlayerLevel >= GameManager.CASTLE_EDITOR_UNLOCK_LEVEL;
 
 		yield return StartCoroutine(base.ScreenWillAppear());
 	}
