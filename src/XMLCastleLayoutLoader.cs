@@ -54,13 +54,11 @@ public class XMLCastleLayoutLoader
 
 		if(reader.IsStartElement("DockRoom"))
 		{
-			reader.ReadStartElement("DockRoom");
 			castleLayout.dockRoomLayout = ReadRoomLayout("DockRoom", reader);
 		}
 
 		if(reader.IsStartElement("HeartRoom"))
 		{
-			reader.ReadStartElement("HeartRoom");
 			castleLayout.heartRoomLayout = ReadRoomLayout("HeartRoom", reader);
 		}
 
@@ -70,7 +68,6 @@ public class XMLCastleLayoutLoader
 			
 			while(reader.IsStartElement("OtherRoom"))
 			{
-				reader.ReadStartElement("OtherRoom");
 				RoomLayout roomReader = ReadRoomLayout("OtherRoom", reader);
 
 				if(roomReader != null)
@@ -93,6 +90,7 @@ public class XMLCastleLayoutLoader
 	public RoomLayout ReadRoomLayout(string pRoomName, XmlReader pReader)
 	{
 		bool isEmpty = pReader.IsEmptyElement;
+		pReader.ReadStartElement(pRoomName);
 		RoomLayout roomReader = null;
 
 		if(!isEmpty)
