@@ -1992,10 +1992,10 @@ public class PlayerData {
 				SaveCharRecoveryTime(pCharData.id, Singleton<GameManager>.Instance.netSyncClock.NowTime);
 			}
 
-			// charEquips now refers to the same array as startingEquipIDs. Slots 0 to 4 are
+			// charEquips now holds a copy of startingEquipIDs. Slots 0 to 4 are
 			// weapon, head, top, bottom and pet, each added to the inventory at level 1, and only
 			// the pet call passes true.
-			pCharData.charEquips = pCharData.startingEquipIDs;
+			pCharData.EquipStartingEquips();
 			InventoryManager.Instance.AddEquipmentItem(Singleton<DataManager>.Instance.GetWeaponData(pCharData.charEquips[0], 1));
 			InventoryManager.Instance.AddEquipmentItem(Singleton<DataManager>.Instance.GetHeadArmourData(pCharData.charEquips[1], 1));
 			InventoryManager.Instance.AddEquipmentItem(Singleton<DataManager>.Instance.GetTopArmourData(pCharData.charEquips[2], 1));
