@@ -298,11 +298,12 @@ public class CloudScreenSwiper : MonoBehaviour
 				
 				if (www.error == null)
 				{
-					Sprite newSprite = Sprite.Create(www.texture, new Rect(
+					Texture2D downloadedTexture = www.texture;
+					Sprite newSprite = Sprite.Create(downloadedTexture, new Rect(
 						0, 
 						0, 
-						www.texture.width, 
-						www.texture.height), new Vector2(0.5f, 0.5f));
+						downloadedTexture.width, 
+						downloadedTexture.height), new Vector2(0.5f, 0.5f));
 					newSprite.name = curImageName;
 					_LoadingTipsSpriteLookup[chosenImageIndex] = newSprite;
 				}
