@@ -30,7 +30,7 @@ public class MapEditorFreeBuyTutorialPanel : TutorialPanel
 		this.button.onClick.AddListener(new UnityEngine.Events.UnityAction(base.EndStep));
 		if (this.disableScrollRects)
 		{
-			this.scrollRects = UnityEngine.Object.FindObjectsOfType<ScrollRect>();
+			this.scrollRects = Array.FindAll(UnityEngine.Object.FindObjectsOfType<ScrollRect>(), (ScrollRect s) => s.enabled);
 			if (this.scrollRects != null)
 			{
 				for (int j = 0; j < this.scrollRects.Length; j++)
