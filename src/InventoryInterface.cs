@@ -467,7 +467,7 @@ public class InventoryInterface : Panel
 
         if(helmets.Count < 3)
         {
-            for(int i = 0; i <= (3 - (int)helmets.Count); i++)
+            for(int i = (int)helmets.Count; i < 3; i++)
             {
                 temp = SpawnInventoryObject();
                 temp.Initialize(null, this);
@@ -500,7 +500,7 @@ public class InventoryInterface : Panel
 
         if(tops.Count < 3)
         {
-            for(int i = 0; i <= (3 - (int)tops.Count); i++)
+            for(int i = (int)tops.Count; i < 3; i++)
             {
                 temp = SpawnInventoryObject();
                 temp.Initialize(null, this);
@@ -528,7 +528,7 @@ public class InventoryInterface : Panel
 
         if(bottoms.Count < 3)
         {
-            for(int i = 0; i <= (3 - (int)bottoms.Count); i++)
+            for(int i = (int)bottoms.Count; i < 3; i++)
             {
                 temp = SpawnInventoryObject();
                 temp.Initialize(null, this);
@@ -561,7 +561,7 @@ public class InventoryInterface : Panel
 
         if(pets.Count < 3)
         {
-            for(int i = 0; i <= (3 - (int)pets.Count); i++)
+            for(int i = (int)pets.Count; i < 3; i++)
             {
                 temp = SpawnInventoryObject();
                 temp.Initialize(null, this);
