@@ -478,7 +478,7 @@ public class InventoryInterface : Panel
 
         if(helmets.Count >= 4)
         {
-            helmetsScroll.verticalNormalizedPosition = (float)(4 / helmets.Count);
+            helmetsScroll.verticalNormalizedPosition = 4f / helmets.Count;
             DOTween.To(()=> helmetsScroll.verticalNormalizedPosition, x=> helmetsScroll.verticalNormalizedPosition = x, 1, 1f);
         }
 
