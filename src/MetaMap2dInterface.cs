@@ -546,6 +546,8 @@ public class MetaMap2dInterface : Panel
             };
             shieldPopup.Closed += () =>
             {
+                if (!shieldPopup.WasContinued)
+                    Singleton<GameManager>.Instance.AwardSoftCash(Singleton<GameManager>.Instance.GetBattleCost());
                 battleButton.interactable = true;
             };
         }
@@ -603,6 +605,7 @@ public class MetaMap2dInterface : Panel
         if (pPlayerData == null)
         {
             AlertText.Show("There are no warriors around to battle you, Brave one.", 2);
+            Singleton<GameManager>.Instance.AwardSoftCash(Singleton<GameManager>.Instance.GetBattleCost());
 			battleButton.interactable = true;
         }
         else
