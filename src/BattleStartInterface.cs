@@ -173,6 +173,7 @@ public class BattleStartInterface : CastleViewerInterface
 			if (pPlayerData == null)
 			{
 				AlertText.Show("There are no warriors around to battle you, Brave one.", 2f);
+				GameManager.Instance.AwardSoftCash(nextCastleCost);
 				PopScreen();
 			}
 			else
