@@ -834,6 +834,7 @@ public class MenuManager : Singleton<MenuManager>
 			if (pPlayerData == null)
 			{
 				AlertText.Show("There are no warriors around to battle you, Brave one.", 2f);
+				Singleton<GameManager>.Instance.AwardSoftCash(Singleton<GameManager>.Instance.GetBattleCost());
 				Singleton<GameManager>.Instance.ExitBattlefield(Panel.PanelNames.MultiplayerMap, 0, false, true);
 				return;
 			}
