@@ -419,11 +419,11 @@ public class PlayerCharacter : BaseCharacter
         }
 
         RadialMenu.RadialMenuData rmData = new RadialMenu.RadialMenuData();
-        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill1(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData1.fileName), ManaPerc, skillData1.manaCost));
+        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill1(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData1.fileName), myCharacterData.currentMana, skillData1.manaCost));
 
-        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill2(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData2.fileName), ManaPerc, skillData2.manaCost));
+        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill2(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData2.fileName), myCharacterData.currentMana, skillData2.manaCost));
 
-        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill3(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData3.fileName), ManaPerc, skillData3.manaCost));
+        rmData.radialMenuButtonsList.Add(new RadialMenu.RadialMenuData.RadialMenuButtonData(() => StartSkill3(), Singleton<SpriteUtils>.Instance.GetSkillSprite(SkillData3.fileName), myCharacterData.currentMana, skillData3.manaCost));
 
         Singleton<RadialMenu>.Instance.Hide();
         Singleton<RadialMenu>.Instance.Show(transform, _gameplay.gameWorldCamContainer.uiWorldCam, rmData, true);
