@@ -18,6 +18,12 @@ public class UVScroll : MonoBehaviour
 		_myRenderer = GetComponent<Renderer>();
 	}
 
+	void OnDestroy ()
+	{
+		if(_myRenderer != null)
+			Destroy(_myRenderer.material);
+	}
+
 	// Update is called once per frame
 	void Update ()
 	{
