@@ -22,6 +22,12 @@ public class TextureAtlasAnimation : MonoBehaviour
 		_myRenderer.material.SetInt("_GridHeight", gridHeight);
 	}
 	
+	void OnDestroy ()
+	{
+		if(_myRenderer != null)
+			Destroy(_myRenderer.material);
+	}
+
 	// Update is called once per frame
 	void Update ()
 	{
