@@ -69,6 +69,7 @@ public class UIButtonMessageEx : MonoBehaviour
 		mStarted = true;
         if( uiSprite == null )
             uiSprite = GetComponentInChildren<UISprite>();
+        UpdateImage();
 	}
 
 	/// <summary>
@@ -128,8 +129,11 @@ public class UIButtonMessageEx : MonoBehaviour
         // whichever name branch ran.
         if( uiSprite != null )
         {
-            if( IsEnabled && normalSprite != string.Empty )
-                uiSprite.spriteName = normalSprite;
+            if( IsEnabled )
+            {
+                if( normalSprite != string.Empty )
+                    uiSprite.spriteName = normalSprite;
+            }
             else if( disabledSprite != string.Empty )
                 uiSprite.spriteName = disabledSprite;
                 uiSprite.MakePixelPerfect();
