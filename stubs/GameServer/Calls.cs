@@ -320,9 +320,7 @@ namespace GameServer
 
         private string NewBattleLog(Request r)
         {
-            // a revenge for a battle that offers no more revenge is refused (the game sends a revenge's log again as the round stops)
             Rec avenged = r["is_revenge_battle"] == "1" ? _logs.Find(l => l["entry_id"] == r["revenge_battle_id"]) : null;
-            if (avenged != null && avenged["can_revenge"] == "0") return "N/A";
             Rec log = Copy(r, B_ROW.Substring("entry_id,".Length) + ",rotation_id,time_taken");
             log["entry_id"] = NextId("battle_logs").ToString();
             log["date_added"] = Now();

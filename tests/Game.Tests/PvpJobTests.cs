@@ -394,6 +394,24 @@ public class PvpJobTests : GameTest
 		Assert.IsType<BattleStartInterface>(Menu.TopMostScreen);
 	}
 
+	// With no other player's castle to find, the map's battle button pays its cost back (the shield warning passed once).
+	[Fact]
+	public void Pvp_NoOpponentFound_TheBattleCostIsPaidBack()
+	{
+		StartMe();
+		int gold = Me.SoftCash;
+		Type("BtnAction_StartPVPBattle");
+		Settle(() => Menu.TopMostScreen is ShieldWarningPopup || Me.SoftCash == gold);
+		if (Menu.TopMostScreen is ShieldWarningPopup)
+		{
+			Type("BtnAction_Continue");
+			Settle(() => Me.SoftCash == gold);
+		}
+		Settle();
+		Assert.Equal(gold, Me.SoftCash);
+		Assert.IsType<MetaMap2dInterface>(Menu.TopMostScreen);
+	}
+
 	// The castle builder's battle button pressed (the shield warning passed), the opponent's castle attacked; the round runs.
 	private Gameplay AttackFromTheCastleBuilder()
 	{
@@ -562,6 +580,19 @@ public class PvpJobTests : GameTest
 		return UnityEngine.Object.FindObjectsOfType<LocalBattleLogObject>().Single(o => o.goNew.activeSelf);
 	}
 
+	// The battle's healths go to the server as JSON and come back so for the review: fractional ones too.
+	[Fact]
+	public void DefenceLog_FractionalHealthsComeBackFromTheirJSON()
+	{
+		BattleLogDetails sent = new BattleLogDetails();
+		sent.RecordCastleHeartHealth(12.5f);
+		sent.RecordPlaceableHealth(3, 40.25f);
+		BattleLogDetails loaded = new BattleLogDetails();
+		loaded.LoadHealthsFromJSON(sent.HealthsToJSON());
+		Assert.Equal(12.5f, loaded.castleHeartHealth);
+		Assert.Equal(40.25f, loaded.healths[3]);
+	}
+
 	// J14: another player (started on a device of its own) with a hero in the party attacks the player's castle from the
 	// map's battle button; the round is ended through the game's own Gameplay.EndGameRound and the attack reaches the
 	// server's battle log. The player, started again on the own device, is shown the battle log by the castle builder:
@@ -628,7 +659,7 @@ public class PvpJobTests : GameTest
 		Run(() => GameManager.Instance.currentGameplay is Gameplay && ((Gameplay)GameManager.Instance.currentGameplay).IsGameLoopRunning);
 		((Gameplay)GameManager.Instance.currentGameplay).EndGameRound(true);
 		Run(() => Records("_logs").Any(l => l["defender_id"] == attacker.ToString() && l["attacker_id"] == me.ToString()));
-		// every request the round's end sent answered: the revenge's log goes again as the round stops, and is refused
+		// every request the round's end sent answered: the revenge's log went once
 		Run(() => ((System.Collections.ICollection)typeof(PHPHandler).GetField("_requestQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PHPConnectManager.Instance.php)).Count == 0);
 		Dictionary<string, string> revenge = Records("_logs").Single(l => l["defender_id"] == attacker.ToString());
 		Assert.Equal("1", revenge["is_revenge_battle"]);	// logged as the revenge of the second attack, which offers no more revenge
