@@ -92,7 +92,7 @@ public class BattleJobTests : GameTest
 	// by the button it points at (the inventory button, the weapons tab, the free Long Bow, then its continue buttons);
 	// at its end the bow is the player's and the tutorial is saved as completed and does not start again.
 	[Fact]
-	public void J4_InventoryTutorial_StepsShownAndSteppedByTheirButtons_CompletedAndSaved()
+	public void InventoryTutorial_StepsShownAndSteppedByTheirButtons_CompletedAndSaved()
 	{
 		PlayerData player = NewPlayer();
 		LevelOneWithItsHero();	// the tutorial dresses the archer
@@ -130,7 +130,7 @@ public class BattleJobTests : GameTest
 	// the second level's play button and round, its next button, the castle builder unlocked, then the map's continue button
 	// ends it, saved as completed.
 	[Fact]
-	public void J4_SinglePlayerTutorial_SteppedByTapsAndButtons_FromTheFirstBattleToTheMap_CompletedAndSaved()
+	public void SinglePlayerTutorial_SteppedByTapsAndButtons_FromTheFirstBattleToTheMap_CompletedAndSaved()
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
@@ -191,7 +191,7 @@ public class BattleJobTests : GameTest
 	// up the gold it drops when the player taps it; the party's second hero, selected, uses its skill and shoots the castle's
 	// heart down: the round is won, the win window opens, the next level is unlocked and the win pays the loot.
 	[Fact]
-	public void J7_BattleRound_AutoPlay_HeroKillsTheMonsterAndTheHeart_RoundWon()
+	public void BattleRound_AutoPlay_HeroKillsTheMonsterAndTheHeart_RoundWon()
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
@@ -237,7 +237,7 @@ public class BattleJobTests : GameTest
 
 	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
 	[Fact]
-	public void J5_Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
+	public void Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
 	{
 		NewPlayer();
 		string screen = Output(() => { Type("Kingdom01-Citiy-02 BtnAction_SelectCity"); Top<CityInfoInterface>(); });
@@ -255,7 +255,7 @@ public class BattleJobTests : GameTest
 	// (levels 4 to 8) shown with only level 4's open, and opens level 4's start window. Once the last level is unlocked,
 	// the map shown again opens all of them and counts the stars.
 	[Fact]
-	public void J5_Map_LevelFourUnlocked_TheSecondZoneShowsItsCities_UpToTheLastLevel()
+	public void Map_LevelFourUnlocked_TheSecondZoneShowsItsCities_UpToTheLastLevel()
 	{
 		PlayerData player = PlayerAtLevel(3);
 		player.SetCinematicAsViewed(3, CinematicEventType.Win);
@@ -296,7 +296,7 @@ public class BattleJobTests : GameTest
 	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the
 	// level's energy, downloads the castle layout and loads the battle scene, where the party spawns and the round runs.
 	[Fact]
-	public void J6_LevelStart_PartySet_PlaySpendsEnergy_LoadsTheLayoutAndTheBattle()
+	public void LevelStart_PartySet_PlaySpendsEnergy_LoadsTheLayoutAndTheBattle()
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);	// seen on an earlier play (J9)
@@ -321,7 +321,7 @@ public class BattleJobTests : GameTest
 
 	// J6 rules: Play with an empty party launches nothing; with less energy than the level costs the energy window comes up.
 	[Fact]
-	public void J6_PlayIsRefusedWithAnEmptyPartyOrTooLittleEnergy()
+	public void PlayIsRefusedWithAnEmptyPartyOrTooLittleEnergy()
 	{
 		PlayerData player = NewPlayer();
 		Type("Kingdom01-Citiy-01 BtnAction_SelectCity");
@@ -343,7 +343,7 @@ public class BattleJobTests : GameTest
 	// J9: a first play of a level shows its start cinematic: the slides (the server's) stepped by Next, the last one
 	// closes it, marked seen, and the level's battle loads.
 	[Fact]
-	public void J9_StartCinematic_SlidesSteppedByNext_MarkedSeen_ThenTheBattle()
+	public void StartCinematic_SlidesSteppedByNext_MarkedSeen_ThenTheBattle()
 	{
 		PlayerData player = NewPlayer();
 		LevelOneWithItsHero();
@@ -379,7 +379,7 @@ public class BattleJobTests : GameTest
 	// the round's rewards; a replay of a won level keeps the better stars and neither levels up nor pays the level-up cash;
 	// the last level's Next goes to the map.
 	[Fact]
-	public void J8_FirstWinLevelsUpAndPays_ReplayMergesStarsWithoutLevelUp()
+	public void FirstWinLevelsUpAndPays_ReplayMergesStarsWithoutLevelUp()
 	{
 		PlayerData player = NewPlayer();
 		int hardCash = player.HardCash, softCash = player.SoftCash;
@@ -415,7 +415,7 @@ public class BattleJobTests : GameTest
 	// monsters and the lose window shows over the paused battle; Revive is refused without the hard cash, and with it
 	// charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
 	[Fact]
-	public void J8_LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
+	public void LostRound_ALoneStartingHeroFallsOnALaterLevel_ReviveChargesItsCostOrIsRefused()
 	{
 		PlayerData player = PlayerAtLevel(8);
 		LevelWithItsHero("Kingdom02-Citiy-08");

@@ -94,7 +94,7 @@ public class HeroJobTests : GameTest
 	}
 
 	[Fact]
-	public void J17_Heroes_RecruitDeliverAtOnceHealAtOnceAndParty_AreSavedOnTheServer()
+	public void Heroes_RecruitDeliverAtOnceHealAtOnceAndParty_AreSavedOnTheServer()
 	{
 		PlayerData player = Start(2, 1000, 50);
 		CharacterData velma = _gm.GetPlayerCharacterData(1), hero = _gm.GetPlayerCharacterData(2);	// free; 500 gold and a minute away
@@ -142,7 +142,7 @@ public class HeroJobTests : GameTest
 	}
 
 	[Fact]
-	public void J18_Equipment_BuyForGoldAndForGems_UpgradeAndEquipInTheHeroesStore_AreSavedOnTheServer()
+	public void Equipment_BuyForGoldAndForGems_UpgradeAndEquipInTheHeroesStore_AreSavedOnTheServer()
 	{
 		PlayerData player = Start(2, 1000, 40);
 		CharacterData velma = _gm.GetPlayerCharacterData(1);	// the inventory tutorial's hero, with the Hunter Bow
@@ -199,7 +199,7 @@ public class HeroJobTests : GameTest
 	}
 
 	[Fact]
-	public void J29_Crafting_TransformsTheHunterBowIntoALongBow_OnTheServer()
+	public void Crafting_TransformsTheHunterBowIntoALongBow_OnTheServer()
 	{
 		PlayerData player = Start(2, 150, 0);
 		CharacterData velma = _gm.GetPlayerCharacterData(1);

@@ -64,7 +64,7 @@ public class MetaJobTests : GameTest
 	// J26: the map's options button opens the options window with the support key the server gave the player; its music
 	// and sound switches flip their buttons, and the choice is kept on the device for the next start; the credits open and close.
 	[Fact]
-	public void J26_OptionsShowTheServersSupportKey_TogglesFlipAndAreKept()
+	public void OptionsShowTheServersSupportKey_TogglesFlipAndAreKept()
 	{
 		Start();
 		Type("BtnAction_OpenOptions", () => Menu.TopMostScreen is OptionsWindow && !Menu.__isInNavigationStackTransition);
@@ -92,7 +92,7 @@ public class MetaJobTests : GameTest
 	// J27: going to the background (the console's pause) schedules the reminders (the away ones and a recovering hero's), shown
 	// in the log; coming back cancels them.
 	[Fact]
-	public void J27_PauseSchedulesTheReminders_ReturnCancelsThem()
+	public void PauseSchedulesTheReminders_ReturnCancelsThem()
 	{
 		Start();
 		CharacterData hero = Singleton<DataManager>.Instance._playerCharDataList[0];
@@ -114,7 +114,7 @@ public class MetaJobTests : GameTest
 	// environment, cities, battlefields and dragons) and marks the base packs as downloaded. Nothing in the tree opens the
 	// download window (ExpansionNotOwnedWindow), so no other pack is fetched.
 	[Fact]
-	public void J28_ExpansionPacks_TheStartListsThePacksBundles_BasePacksMarkedDownloaded()
+	public void ExpansionPacks_TheStartListsThePacksBundles_BasePacksMarkedDownloaded()
 	{
 		Start();
 		ExpansionPackManager packs = Singleton<ExpansionPackManager>.Instance;
@@ -133,7 +133,7 @@ public class MetaJobTests : GameTest
 	// J30: ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
 	// interstitial loads; the play counter starts at zero and counts to its limit.
 	[Fact]
-	public void J30_AdsOff_NothingShown_PlayCounterKept()
+	public void AdsOff_NothingShown_PlayCounterKept()
 	{
 		AdManager.currentPlayCounter = 5;
 		Start();
@@ -156,7 +156,7 @@ public class MetaJobTests : GameTest
 
 	// J31: the analytics events go to the log: the username window, the login, a tap on the map's quests button, a level's start.
 	[Fact]
-	public void J31_AnalyticsEventsAreWrittenToTheLog()
+	public void AnalyticsEventsAreWrittenToTheLog()
 	{
 		string log = Output(Start);
 		Assert.Contains("Localytics: " + LocalyticsManager.EVENT_USERNAME_ENTRY_WINDOW, log);
@@ -175,7 +175,7 @@ public class MetaJobTests : GameTest
 
 	// J34: the announcement from the server's what's-new table shows the castle builder's button, which opens its page.
 	[Fact]
-	public void J34_WhatsNewButtonOpensTheAnnouncementPage()
+	public void WhatsNewButtonOpensTheAnnouncementPage()
 	{
 		Start();
 		RestartAtLevel(GameManager.CASTLE_EDITOR_UNLOCK_LEVEL);
@@ -188,7 +188,7 @@ public class MetaJobTests : GameTest
 	// J35: the map asks a player of level 5 once for a rating; accepting opens the store page; the answer is remembered,
 	// so the map's next appearance does not ask again.
 	[Fact]
-	public void J35_RatingAskedOnceAtItsLevel_AnswerRemembered()
+	public void RatingAskedOnceAtItsLevel_AnswerRemembered()
 	{
 		Start();
 		Assert.Equal(0, _gm.playerData.GetLastLevelRatePrompt());	// level 1: not asked

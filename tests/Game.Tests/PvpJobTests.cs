@@ -113,7 +113,7 @@ public class PvpJobTests : GameTest
 	// to another tile and confirmed, the server keeps it there; tapped and sold, it is gone from the server and its sell
 	// value comes back.
 	[Fact]
-	public void J10_CastleBuilder_PlacedMovedAndSoldCannonIsTheServersCastle()
+	public void CastleBuilder_PlacedMovedAndSoldCannonIsTheServersCastle()
 	{
 		StartMe();
 		MapEditorInterface builder = OpenBuilder();
@@ -148,7 +148,7 @@ public class PvpJobTests : GameTest
 	// is level 2 on the server. A Snap Dragon from the monsters tab, dragged from where it appears (the heart's place) onto a
 	// tile, is kept there by the server.
 	[Fact]
-	public void J10_HeartTappedAndUpgraded_MonsterDraggedOntoATileAndKept()
+	public void HeartTappedAndUpgraded_MonsterDraggedOntoATileAndKept()
 	{
 		StartMe();
 		MapEditorInterface builder = OpenBuilder();
@@ -173,7 +173,7 @@ public class PvpJobTests : GameTest
 	// J10 (repair): a gold mine of the player's castle, shot down in another player's attack, is repairing at the player's next
 	// start; its repair is refused short of gold, and paid it is done at once and kept by the server.
 	[Fact]
-	public void J10_Repair_AGoldMineShotDownInAnAttackIsRepairing_RepairRefusedShortOfGold_PaidItIsDone()
+	public void Repair_AGoldMineShotDownInAnAttackIsRepairing_RepairRefusedShortOfGold_PaidItIsDone()
 	{
 		StartMe();
 		int me = Me.PlayerID;
@@ -221,7 +221,7 @@ public class PvpJobTests : GameTest
 	// and its upgrade paid; the rooms tab, a room dragged beside the heart room and placed; the decor tab, a torch placed; the
 	// castle tested (the party recruited first) and the test round won. The server keeps the objects, the room and the gold.
 	[Fact]
-	public void J4_CastleBuilderTutorial_EveryStepToPart4End_ResultsKeptOnTheServer()
+	public void CastleBuilderTutorial_EveryStepToPart4End_ResultsKeptOnTheServer()
 	{
 		StartGame("Me", p => { p.PlayerLevel = GameManager.CASTLE_EDITOR_UNLOCK_LEVEL; p.SinglePlayerTutorialComplete = p.InventoryTutorialComplete = true; });
 		int gold = Me.SoftCash;
@@ -322,7 +322,7 @@ public class PvpJobTests : GameTest
 	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
 	// the builder's play button without a party sends the player to the heroes screen instead of the validation round.
 	[Fact]
-	public void J11_Validation_PathCheckKeepsTheCastleOpen_PlayWithoutPartyOpensTheHeroes_ValidationWinKeptOnTheServer()
+	public void Validation_PathCheckKeepsTheCastleOpen_PlayWithoutPartyOpensTheHeroes_ValidationWinKeptOnTheServer()
 	{
 		StartMe();
 		MapEditorInterface builder = OpenBuilder();
@@ -370,7 +370,7 @@ public class PvpJobTests : GameTest
 	// start) with its rooms on the battle start screen; the player's shield is dropped. A new player has no party: the
 	// attack is refused while the countdown runs.
 	[Fact]
-	public void J13_Pvp_BattleButtonPaysFindsTheOtherPlayersCastle_AttackWithoutPartyRefused()
+	public void Pvp_BattleButtonPaysFindsTheOtherPlayersCastle_AttackWithoutPartyRefused()
 	{
 		int defender = StartOtherPlayer("Defender");
 		StartMe();
@@ -428,7 +428,7 @@ public class PvpJobTests : GameTest
 	// J13: a PvP round won, and one lost, end in the result window, whose return button lands on the castle builder, where the
 	// battle button starts the next attack.
 	[Fact]
-	public void J13_PvpRound_WonOrLost_ReturnsToTheCastleBuilder()
+	public void PvpRound_WonOrLost_ReturnsToTheCastleBuilder()
 	{
 		StartOtherPlayer("Defender");
 		StartMe();
@@ -449,7 +449,7 @@ public class PvpJobTests : GameTest
 	// J16: the shield bought in the gem store's shield tab is paid in gems and stored on the server; it hides the castle
 	// from another player's battle button, which then finds no one.
 	[Fact]
-	public void J16_Shield_BoughtIsPaidStoredAndHidesTheCastleFromAttackers()
+	public void Shield_BoughtIsPaidStoredAndHidesTheCastleFromAttackers()
 	{
 		StartMe();
 		int me = Me.PlayerID;
@@ -478,7 +478,7 @@ public class PvpJobTests : GameTest
 
 	// J15: the castle builder's rank button opens the overall leaderboard, the players from the server by rank points.
 	[Fact]
-	public void J15_Ranks_RankButtonShowsTheLeaderboardByPoints()
+	public void Ranks_RankButtonShowsTheLeaderboardByPoints()
 	{
 		int other = StartOtherPlayer("Other");
 		StartMe();
@@ -495,7 +495,7 @@ public class PvpJobTests : GameTest
 	// J32: the options' level editor opens a level in the developer castle builder; a cannon placed there and the builder's
 	// done button upload the level's layout to the server.
 	[Fact]
-	public void J32_LevelEditor_PlacedCannonIsInTheLayoutUploadedToTheServer()
+	public void LevelEditor_PlacedCannonIsInTheLayoutUploadedToTheServer()
 	{
 		StartMe();
 		Type("BtnAction_OpenOptions");
@@ -525,7 +525,7 @@ public class PvpJobTests : GameTest
 	// J12: a room held on in the castle builder is selected; its skin button opens the room skin shop, where the priced skin
 	// is bought in gems (kept by the server among the player's owned items) and equipped on the room (the server's room skin).
 	[Fact]
-	public void J12_RoomSkins_BoughtSkinIsOwnedAndEquippedOnTheServer()
+	public void RoomSkins_BoughtSkinIsOwnedAndEquippedOnTheServer()
 	{
 		StartMe();
 		Type("BtnAction_OpenCastleBuilder");
@@ -601,7 +601,7 @@ public class PvpJobTests : GameTest
 	// and revenge opens the attacker's castle once the attacker is offline, and the battle there reaches the server's log. At
 	// the start after that nothing is new and the battle log does not open.
 	[Fact]
-	public void J14_DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttackerAndIsLoggedAsRevenge()
+	public void DefenceLog_AttackListed_ReviewShowsIt_RevengeAttacksTheAttackerAndIsLoggedAsRevenge()
 	{
 		StartMe();
 		int me = Me.PlayerID;

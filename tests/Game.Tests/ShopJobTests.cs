@@ -61,7 +61,7 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J19_Shop_GemsTradeForGold_GemPackRefusedUnpaid_PaidGems_AreSavedOnTheServer()
+	public void Shop_GemsTradeForGold_GemPackRefusedUnpaid_PaidGems_AreSavedOnTheServer()
 	{
 		Start();
 		IAPManager iap = Singleton<IAPManager>.Instance;
@@ -96,7 +96,7 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J20_Energy_TicksUpOverTime_RefillInTheEnergyWindowRefusedUnpaid()
+	public void Energy_TicksUpOverTime_RefillInTheEnergyWindowRefusedUnpaid()
 	{
 		Start();
 		_player.PlayerEnergy = 0;
@@ -119,7 +119,7 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J21_Builders_TheThirdBuilderBoughtForGems_IsSavedOnTheServer()
+	public void Builders_TheThirdBuilderBoughtForGems_IsSavedOnTheServer()
 	{
 		_gm = StartGame("Shopper", PastTheTutorials);	// the title hands over to the castle builder
 		_menu = MenuManager.Instance;
@@ -139,7 +139,7 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J22_Achievements_TrackedKillsReadyTheQuest_CollectingPaysOnce_SavedOnTheServer()
+	public void Achievements_TrackedKillsReadyTheQuest_CollectingPaysOnce_SavedOnTheServer()
 	{
 		Start();
 		AchievementManager achievements = Singleton<AchievementManager>.Instance;
@@ -171,7 +171,7 @@ public class ShopJobTests : GameTest
 	// bonus window: the second day's cash is paid once the window's stars have run, the rank is kept by the server, and a
 	// start again on the same day shows no window.
 	[Fact]
-	public void J23_DailyBonus_TheDaysCashPaidOnce_RankSavedOnTheServer()
+	public void DailyBonus_TheDaysCashPaidOnce_RankSavedOnTheServer()
 	{
 		_gm = StartGame("Shopper", p => { PastTheTutorials(p); p.LastLoginBonusUTC = GameManager.Instance.netSyncClock.NowTime.AddDays(-1); p.LoginBonusRank = 1; p.SoftCash = 0; });
 		_menu = MenuManager.Instance;
@@ -210,7 +210,7 @@ public class ShopJobTests : GameTest
 	// casino's level the island opens from the map's button; a spin of the third machine takes its bet in gems, crosses a
 	// token and pays the rolled prize.
 	[Fact]
-	public void J24_SpinIsland_UnlockedAtItsLevel_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
+	public void SpinIsland_UnlockedAtItsLevel_ASpinTakesTheBetCrossesAToken_AndPaysTheRolledPrize()
 	{
 		Start();
 		Assert.Contains("casinoButton is not interactable", Output(() => Type("BtnAction_OpenSpinGame")));
@@ -291,7 +291,7 @@ public class ShopJobTests : GameTest
 	}
 
 	[Fact]
-	public void J25_Chat_AMessageFromTheChatWindowReachesAnotherDevice_ItsAnswerIsShownInTheWindow_AnEmptyOneSendsNothing()
+	public void Chat_AMessageFromTheChatWindowReachesAnotherDevice_ItsAnswerIsShownInTheWindow_AnEmptyOneSendsNothing()
 	{
 		Start();	// which connects the player's chat once its data is loaded
 		ChatClientManager chat = ChatClientManager.Instance;

@@ -60,7 +60,7 @@ public class StartTests : GameTest
 	// J1: with no server the start shows the reconnect window and waits; once the server answers and the window's retry is
 	// pressed, the start downloads the server's CSVs into the device's cache and loads the tables from them.
 	[Fact]
-	public void J1_Boot_NoConnectionShowsTheReconnectWindow_ThenTheServersCSVsFillTheTables()
+	public void Boot_NoConnectionShowsTheReconnectWindow_ThenTheServersCSVsFillTheTables()
 	{
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
 		RootScene.Register();
@@ -93,7 +93,7 @@ public class StartTests : GameTest
 	// recovery, given another player's name typed with a wrong support key, restores nothing; with the right key it restores
 	// that account and restarts the game, logged in as that player.
 	[Fact]
-	public void J2_BadAndTakenNamesRefused_NewPlayerCreated_RestoredAccountRestartsAsThatPlayer()
+	public void BadAndTakenNamesRefused_NewPlayerCreated_RestoredAccountRestartsAsThatPlayer()
 	{
 		PlayerData alice = StartGame("Alice").playerData;
 		int aliceID = alice.PlayerID;
@@ -154,7 +154,7 @@ public class StartTests : GameTest
 	// J3: the title screen waits for the game data, then a level-1 player is handed over to the map, the castle builder
 	// beneath it; a player at the castle builder's level goes straight to the castle builder.
 	[Fact]
-	public void J3_TitleLaunchesToTheMapOverTheCastleBuilder_OrAtItsLevelToTheCastleBuilder()
+	public void TitleLaunchesToTheMapOverTheCastleBuilder_OrAtItsLevelToTheCastleBuilder()
 	{
 		GameManager game = StartGame("Alice");
 		Settle();
@@ -175,7 +175,7 @@ public class StartTests : GameTest
 	// server is down and, the server back, connects and takes the window down. The soft restart then rebuilds the game
 	// from scratch and logs the same player in.
 	[Fact]
-	public void J33_LostConnectionRetried_SoftRestartRebuildsTheGameWithTheSamePlayer()
+	public void LostConnectionRetried_SoftRestartRebuildsTheGameWithTheSamePlayer()
 	{
 		GameManager game = StartGame("Alice");
 		Settle();
