@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs J4, J5, J6, J7, J8 and J9 (tutorials, map, level start, battle round, round result, cinematic) in the game as the program starts it, the server
+// Tutorials, map, level start, battle round, round result and cinematic in the game as the program starts it, the server
 // stand-in in-process, the player's taps typed on the console; then the rules they rest on.
 public class BattleJobTests : GameTest
 {
@@ -33,7 +33,7 @@ public class BattleJobTests : GameTest
 		return (T)_menu.TopMostScreen;
 	}
 
-	// A returning player who has won the levels below pLevel, seen its start cinematic and been asked for a rating (J35):
+	// A returning player who has won the levels below pLevel, seen its start cinematic and been asked for a rating:
 	// from the castle builder, where the title hands over, to the map.
 	private PlayerData PlayerAtLevel(int pLevel)
 	{
@@ -88,7 +88,7 @@ public class BattleJobTests : GameTest
 		Run(() => request.isHandled);
 	}
 
-	// J4: the heroes screen, opened the first time, runs the inventory tutorial: each step shown over the screen, stepped
+	// The heroes screen, opened the first time, runs the inventory tutorial: each step shown over the screen, stepped
 	// by the button it points at (the inventory button, the weapons tab, the free Long Bow, then its continue buttons);
 	// at its end the bow is the player's and the tutorial is saved as completed and does not start again.
 	[Fact]
@@ -125,7 +125,7 @@ public class BattleJobTests : GameTest
 		Assert.False(tutorials.IsTutorialActive());
 	}
 
-	// J4: a new player's first battle runs the single-player tutorial on the round's HUD, stepped by what the player does:
+	// A new player's first battle runs the single-player tutorial on the round's HUD, stepped by what the player does:
 	// walking out (a tap ahead), tapping the monster, killing it, a skill, the won round; the win window's next button,
 	// the second level's play button and round, its next button, the castle builder unlocked, then the map's continue button
 	// ends it, saved as completed.
@@ -187,7 +187,7 @@ public class BattleJobTests : GameTest
 		Assert.DoesNotContain("couldn't be started", ErrorLog);
 	}
 
-	// J7: with auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, picks
+	// With auto-play on, the archer stops at her bow's range, trades hits with the castle's monster until it dies, picks
 	// up the gold it drops when the player taps it; the party's second hero, selected, uses its skill and shoots the castle's
 	// heart down: the round is won, the win window opens, the next level is unlocked and the win pays the loot.
 	[Fact]
@@ -195,9 +195,9 @@ public class BattleJobTests : GameTest
 	{
 		PlayerData player = NewPlayer();
 		player.SetCinematicAsViewed(1, CinematicEventType.Start);
-		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial is J4's
+		player.SinglePlayerTutorialComplete = true;	// a returning player: the first battle's tutorial has a test of its own
 		LevelStartWindow window = LevelOneWithItsHero();
-		_gm.GetPlayerCharacterData(2).charState = RecruitState.Recruited;	// a second hero, recruited (J17), put in the party
+		_gm.GetPlayerCharacterData(2).charState = RecruitState.Recruited;	// a second hero, recruited, put in the party
 		Type("BtnAction_SelectHero SmallHeroReelObject(Clone)#2", () => window.btnPlay.interactable);
 		Assert.Equal(new[] { 1, 2, 0 }, player.PlayerPartyMembersID);
 		Type("BtnAction_PlaySelectedLevel");
@@ -235,7 +235,7 @@ public class BattleJobTests : GameTest
 		Run(() => ServerUser("soft_cash") == (gold + _gm.gameRoundData.curLevelDetails.softCashReward + loot).ToString());	// the win pays the loot
 	}
 
-	// J5: on the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
+	// On the map a locked city (above the player's level) shows its info; the first city opens its level's start window.
 	[Fact]
 	public void Map_LockedCityShowsItsInfo_UnlockedCityOpensItsLevelStart()
 	{
@@ -251,7 +251,7 @@ public class BattleJobTests : GameTest
 		Assert.Equal(1, _gm.gameRoundData.curLevelDetails.levelID);
 	}
 
-	// J5: winning level 3, the first zone's last city, unlocks level 4: Next takes the map to the second zone, its cities
+	// Winning level 3, the first zone's last city, unlocks level 4: Next takes the map to the second zone, its cities
 	// (levels 4 to 8) shown with only level 4's open, and opens level 4's start window. Once the last level is unlocked,
 	// the map shown again opens all of them and counts the stars.
 	[Fact]
@@ -293,13 +293,13 @@ public class BattleJobTests : GameTest
 		Run(() => Settled() && (cities = UnityEngine.Object.FindObjectsOfType<MetaMap2dCity>()).Length == 3 && cities.All(c => c.cityID <= 3));
 	}
 
-	// J6: the level's free hero recruited from the start window joins the party (saved on the server); Play spends the
+	// The level's free hero recruited from the start window joins the party (saved on the server); Play spends the
 	// level's energy, downloads the castle layout and loads the battle scene, where the party spawns and the round runs.
 	[Fact]
 	public void LevelStart_PartySet_PlaySpendsEnergy_LoadsTheLayoutAndTheBattle()
 	{
 		PlayerData player = NewPlayer();
-		player.SetCinematicAsViewed(1, CinematicEventType.Start);	// seen on an earlier play (J9)
+		player.SetCinematicAsViewed(1, CinematicEventType.Start);	// seen on an earlier play
 		LevelOneWithItsHero();
 		Assert.Equal(new[] { 1, 0, 0 }, player.PlayerPartyMembersID);
 		int energy = player.PlayerEnergy, cost = _gm.GetLevelDetails(1).energyCost;
@@ -319,7 +319,7 @@ public class BattleJobTests : GameTest
 		Assert.StartsWith("1", ServerUser("current_chars"));
 	}
 
-	// J6 rules: Play with an empty party launches nothing; with less energy than the level costs the energy window comes up.
+	// Play with an empty party launches nothing; with less energy than the level costs the energy window comes up.
 	[Fact]
 	public void PlayIsRefusedWithAnEmptyPartyOrTooLittleEnergy()
 	{
@@ -340,7 +340,7 @@ public class BattleJobTests : GameTest
 		Assert.NotEqual("Main", Application.loadedLevelName);
 	}
 
-	// J9: a first play of a level shows its start cinematic: the slides (the server's) stepped by Next, the last one
+	// A first play of a level shows its start cinematic: the slides (the server's) stepped by Next, the last one
 	// closes it, marked seen, and the level's battle loads.
 	[Fact]
 	public void StartCinematic_SlidesSteppedByNext_MarkedSeen_ThenTheBattle()
@@ -375,7 +375,7 @@ public class BattleJobTests : GameTest
 		return result;
 	}
 
-	// J8 rules: a first win of the highest level unlocks the next one, keeps its stars and pays the level-up cash and
+	// A first win of the highest level unlocks the next one, keeps its stars and pays the level-up cash and
 	// the round's rewards; a replay of a won level keeps the better stars and neither levels up nor pays the level-up cash;
 	// the last level's Next goes to the map.
 	[Fact]
@@ -411,7 +411,7 @@ public class BattleJobTests : GameTest
 		Top<MetaMap2dInterface>();
 	}
 
-	// J7 and J8: a later level lost by play: a lone starting hero (the free archer with her starting bow) falls to the castle's
+	// A later level lost by play: a lone starting hero (the free archer with her starting bow) falls to the castle's
 	// monsters and the lose window shows over the paused battle; Revive is refused without the hard cash, and with it
 	// charges SINGLEPLAYER_REVIVE_COST (saved on the server), closes the window and resumes the round.
 	[Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs J17 (heroes), J18 (equipment) and J29 (crafting) from the program's start, on the game's own screens pressed from
+// Heroes, equipment and crafting from the program's start, on the game's own screens pressed from
 // the console; what the server kept read back through the game's own loads. Then the rules they rest on.
 public class HeroJobTests : GameTest
 {
@@ -21,7 +21,7 @@ public class HeroJobTests : GameTest
 		_home = _menu.TopMostScreen;
 		PlayerData player = _gm.playerData;
 		player.PlayerLevel = pLevel;	// as a cheat would
-		player.InventoryTutorialComplete = true;	// the heroes screen's own tutorial is J4's
+		player.InventoryTutorialComplete = true;	// the heroes screen's own tutorial has a test of its own
 		player.SoftCash = pGold;
 		player.HardCash = pGems;
 		return player;

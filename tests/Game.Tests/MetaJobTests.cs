@@ -6,7 +6,7 @@ using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-// Jobs J26 (options), J27 (notifications), J28 (expansion packs), J30 (ads), J31 (analytics), J34 (announcements) and J35 (rating prompt)
+// Options, notifications, expansion packs, ads, analytics, announcements and the rating prompt
 // from the program's start with the server stand-in; the player's finger is the console.
 public class MetaJobTests : GameTest
 {
@@ -61,7 +61,7 @@ public class MetaJobTests : GameTest
 			return http.PostAsync(_server.Url + "/MultiCallHandler.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result.Split(';');
 	}
 
-	// J26: the map's options button opens the options window with the support key the server gave the player; its music
+	// The map's options button opens the options window with the support key the server gave the player; its music
 	// and sound switches flip their buttons, and the choice is kept on the device for the next start; the credits open and close.
 	[Fact]
 	public void OptionsShowTheServersSupportKey_TogglesFlipAndAreKept()
@@ -89,7 +89,7 @@ public class MetaJobTests : GameTest
 		Assert.True(GamePreferences.IsPreferanceEnabled(GamePreference.Sound));
 	}
 
-	// J27: going to the background (the console's pause) schedules the reminders (the away ones and a recovering hero's), shown
+	// Going to the background (the console's pause) schedules the reminders (the away ones and a recovering hero's), shown
 	// in the log; coming back cancels them.
 	[Fact]
 	public void PauseSchedulesTheReminders_ReturnCancelsThem()
@@ -110,7 +110,7 @@ public class MetaJobTests : GameTest
 		Assert.Empty(EtceteraAndroid.scheduledNotifications);
 	}
 
-	// J28: the start lists each pack's bundles from the tables at the bundle host's folders (the heroes by their pack; zone 1's
+	// The start lists each pack's bundles from the tables at the bundle host's folders (the heroes by their pack; zone 1's
 	// environment, cities, battlefields and dragons) and marks the base packs as downloaded. Nothing in the tree opens the
 	// download window (ExpansionNotOwnedWindow), so no other pack is fetched.
 	[Fact]
@@ -130,7 +130,7 @@ public class MetaJobTests : GameTest
 		Assert.Contains(zone1, u => u.StartsWith(bundles + "characters/dragon/"));
 	}
 
-	// J30: ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
+	// Ads are off in the code: after the start and the screens that ask for the banner, none is shown and no
 	// interstitial loads; the play counter starts at zero and counts to its limit.
 	[Fact]
 	public void AdsOff_NothingShown_PlayCounterKept()
@@ -154,7 +154,7 @@ public class MetaJobTests : GameTest
 		Assert.False(ads.IsPlayCountMaxReached());
 	}
 
-	// J31: the analytics events go to the log: the username window, the login, a tap on the map's quests button, a level's start.
+	// The analytics events go to the log: the username window, the login, a tap on the map's quests button, a level's start.
 	[Fact]
 	public void AnalyticsEventsAreWrittenToTheLog()
 	{
@@ -173,7 +173,7 @@ public class MetaJobTests : GameTest
 		Assert.Contains("Localytics: " + LocalyticsManager.EVENT_LEVEL_STARTED + " {level_index=1, level_name=First Castle, hero_1=Velma,", log);
 	}
 
-	// J34: the announcement from the server's what's-new table shows the castle builder's button, which opens its page.
+	// The announcement from the server's what's-new table shows the castle builder's button, which opens its page.
 	[Fact]
 	public void WhatsNewButtonOpensTheAnnouncementPage()
 	{
@@ -185,7 +185,7 @@ public class MetaJobTests : GameTest
 		Assert.Contains("OpenURL: " + news.url, Output(() => Type("BtnAction_OpenAnnouncements")));
 	}
 
-	// J35: the map asks a player of level 5 once for a rating; accepting opens the store page; the answer is remembered,
+	// The map asks a player of level 5 once for a rating; accepting opens the store page; the answer is remembered,
 	// so the map's next appearance does not ask again.
 	[Fact]
 	public void RatingAskedOnceAtItsLevel_AnswerRemembered()

@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The castle and PvP jobs (J10-J16, J32) from the program's start: the player's finger on the console opens the castle
+// The castle builder and PvP from the program's start: the player's finger on the console opens the castle
 // builder from the map, buys from its shop, drags on the castle's tiles and presses the screens' buttons; the results are
 // read on the game's state and on the server stand-in's records. Other players are started as new players on a device of
 // their own (a fresh data folder) before the player's own start.
@@ -109,7 +109,7 @@ public class PvpJobTests : GameTest
 		return placed;
 	}
 
-	// J10: a cannon bought from the shop and dragged onto a tile is paid and kept by the server on its tile; tapped, dragged
+	// A cannon bought from the shop and dragged onto a tile is paid and kept by the server on its tile; tapped, dragged
 	// to another tile and confirmed, the server keeps it there; tapped and sold, it is gone from the server and its sell
 	// value comes back.
 	[Fact]
@@ -144,7 +144,7 @@ public class PvpJobTests : GameTest
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
 	}
 
-	// J10 (heart, monster): the castle heart, tapped, is selected; its upgrade window pays the next level, and built at once it
+	// The castle heart, tapped, is selected; its upgrade window pays the next level, and built at once it
 	// is level 2 on the server. A Snap Dragon from the monsters tab, dragged from where it appears (the heart's place) onto a
 	// tile, is kept there by the server.
 	[Fact]
@@ -170,7 +170,7 @@ public class PvpJobTests : GameTest
 			&& p["current_tile_id"] == dragon.PlaceableObjData.currentTileID.ToString()));
 	}
 
-	// J10 (repair): a gold mine of the player's castle, shot down in another player's attack, is repairing at the player's next
+	// A gold mine of the player's castle, shot down in another player's attack, is repairing at the player's next
 	// start; its repair is refused short of gold, and paid it is done at once and kept by the server.
 	[Fact]
 	public void Repair_AGoldMineShotDownInAnAttackIsRepairing_RepairRefusedShortOfGold_PaidItIsDone()
@@ -215,7 +215,7 @@ public class PvpJobTests : GameTest
 		Run(() => ServerPlaceables(me).Single()["repair_start_time"] == DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"));
 	}
 
-	// J4 (castle builder): a level-3 player's first castle builder runs its tutorial to Part4End, each step stepped by what it
+	// A level-3 player's first castle builder runs its tutorial to Part4End, each step stepped by what it
 	// points at: the battle and story buttons, the rank boards, the shop; the free cannon dragged onto a tile, placed, built at
 	// once and tapped into the castle; the shop's resources tab, the gold mine dragged, placed and collected; the heart tapped
 	// and its upgrade paid; the rooms tab, a room dragged beside the heart room and placed; the decor tab, a torch placed; the
@@ -319,7 +319,7 @@ public class PvpJobTests : GameTest
 		Assert.Contains(Records("_rooms"), r => r["player_id"] == Me.PlayerID.ToString() && r["current_room_tile_id"] == "46");
 	}
 
-	// J11: the builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
+	// The builder's path check after a cannon is placed keeps the castle open (dock to heart), validated on the server;
 	// the builder's play button without a party sends the player to the heroes screen instead of the validation round.
 	[Fact]
 	public void Validation_PathCheckKeepsTheCastleOpen_PlayWithoutPartyOpensTheHeroes_ValidationWinKeptOnTheServer()
@@ -366,7 +366,7 @@ public class PvpJobTests : GameTest
 		Assert.True(Me.MyCastleLayout.heartRoomLayout.roomObjects.Single().isValidated);
 	}
 
-	// J13: the map's battle button pays the attack and finds another player's castle (a new player's, validated from the
+	// The map's battle button pays the attack and finds another player's castle (a new player's, validated from the
 	// start) with its rooms on the battle start screen; the player's shield is dropped. A new player has no party: the
 	// attack is refused while the countdown runs.
 	[Fact]
@@ -425,7 +425,7 @@ public class PvpJobTests : GameTest
 		return GameManager.Instance.currentGameplay;
 	}
 
-	// J13: a PvP round won, and one lost, end in the result window, whose return button lands on the castle builder, where the
+	// A PvP round won, and one lost, end in the result window, whose return button lands on the castle builder, where the
 	// battle button starts the next attack.
 	[Fact]
 	public void PvpRound_WonOrLost_ReturnsToTheCastleBuilder()
@@ -446,7 +446,7 @@ public class PvpJobTests : GameTest
 		AttackFromTheCastleBuilder();
 	}
 
-	// J16: the shield bought in the gem store's shield tab is paid in gems and stored on the server; it hides the castle
+	// The shield bought in the gem store's shield tab is paid in gems and stored on the server; it hides the castle
 	// from another player's battle button, which then finds no one.
 	[Fact]
 	public void Shield_BoughtIsPaidStoredAndHidesTheCastleFromAttackers()
@@ -476,7 +476,7 @@ public class PvpJobTests : GameTest
 		Assert.DoesNotContain(GameManager.Instance.OtherPlayerData, p => p.PlayerID == me);
 	}
 
-	// J15: the castle builder's rank button opens the overall leaderboard, the players from the server by rank points.
+	// The castle builder's rank button opens the overall leaderboard, the players from the server by rank points.
 	[Fact]
 	public void Ranks_RankButtonShowsTheLeaderboardByPoints()
 	{
@@ -492,7 +492,7 @@ public class PvpJobTests : GameTest
 		Assert.Equal(Me.MPRanking.ToString(), ServerUser(Me.PlayerID)["mp_ranking"]);
 	}
 
-	// J32: the options' level editor opens a level in the developer castle builder; a cannon placed there and the builder's
+	// The options' level editor opens a level in the developer castle builder; a cannon placed there and the builder's
 	// done button upload the level's layout to the server.
 	[Fact]
 	public void LevelEditor_PlacedCannonIsInTheLayoutUploadedToTheServer()
@@ -522,7 +522,7 @@ public class PvpJobTests : GameTest
 		Assert.Contains("<CurrentTileID>" + cannon.PlaceableObjData.currentTileID + "</CurrentTileID>", heartRoom);
 	}
 
-	// J12: a room held on in the castle builder is selected; its skin button opens the room skin shop, where the priced skin
+	// A room held on in the castle builder is selected; its skin button opens the room skin shop, where the priced skin
 	// is bought in gems (kept by the server among the player's owned items) and equipped on the room (the server's room skin).
 	[Fact]
 	public void RoomSkins_BoughtSkinIsOwnedAndEquippedOnTheServer()
@@ -593,7 +593,7 @@ public class PvpJobTests : GameTest
 		Assert.Equal(40.25f, loaded.healths[3]);
 	}
 
-	// J14: another player (started on a device of its own) with a hero in the party attacks the player's castle from the
+	// Another player (started on a device of its own) with a hero in the party attacks the player's castle from the
 	// map's battle button; the round is ended through the game's own Gameplay.EndGameRound and the attack reaches the
 	// server's battle log. The player, started again on the own device, is shown the battle log by the castle builder:
 	// the attack is listed as new; its review shows the attacker and the castle as left, and a tapped object's window. The

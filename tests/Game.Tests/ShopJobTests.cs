@@ -5,7 +5,7 @@ using ExitGames.Client.Photon.Chat;
 using UnityEngine;
 using Xunit;
 
-// Jobs J19-J22, J24 and J25 (shop and in-app purchase, energy, builders, achievements, spin island, chat) from the program's
+// Shop and in-app purchase, energy, builders, achievements, spin island and chat from the program's
 // start, on the game's own screens pressed from the console; what the server kept read back through the game's own loads. Then the rules they rest on.
 public class ShopJobTests : GameTest
 {
@@ -167,7 +167,7 @@ public class ShopJobTests : GameTest
 		Assert.Equal(slayer.rewardHC, _player.HardCash);
 	}
 
-	// J23: a player who took the first day's bonus yesterday starts at the castle builder, whose start popup is the daily
+	// A player who took the first day's bonus yesterday starts at the castle builder, whose start popup is the daily
 	// bonus window: the second day's cash is paid once the window's stars have run, the rank is kept by the server, and a
 	// start again on the same day shows no window.
 	[Fact]
@@ -206,7 +206,7 @@ public class ShopJobTests : GameTest
 		Assert.Equal(_gm.dailyBonusCashValues.Length, _player.LoginBonusRank);
 	}
 
-	// J24: a new player finds the map's spin island locked: its button does nothing, its lock opens the lock popup. At the
+	// A new player finds the map's spin island locked: its button does nothing, its lock opens the lock popup. At the
 	// casino's level the island opens from the map's button; a spin of the third machine takes its bet in gems, crosses a
 	// token and pays the rolled prize.
 	[Fact]

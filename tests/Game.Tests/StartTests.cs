@@ -5,7 +5,7 @@ using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-// Jobs J1 (boot), J2 (new player, login, account restore), J3 (title screen and launch) and J33 (reconnect, soft restart),
+// Boot, new player, login and account restore, title screen and launch, reconnect and soft restart,
 // from the program's start with the server stand-in; the player's finger is the console.
 public class StartTests : GameTest
 {
@@ -57,7 +57,7 @@ public class StartTests : GameTest
 			&& !Menu.screenSwipper.IsInProgress && !Menu.screenSwipper.isClosed);
 	}
 
-	// J1: with no server the start shows the reconnect window and waits; once the server answers and the window's retry is
+	// With no server the start shows the reconnect window and waits; once the server answers and the window's retry is
 	// pressed, the start downloads the server's CSVs into the device's cache and loads the tables from them.
 	[Fact]
 	public void Boot_NoConnectionShowsTheReconnectWindow_ThenTheServersCSVsFillTheTables()
@@ -88,7 +88,7 @@ public class StartTests : GameTest
 		Assert.InRange(GameManager.Instance.netSyncClock.NowTime, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
 	}
 
-	// J2: a listed swear word and a name the server already holds are refused with the wrong-username window; a free name
+	// A listed swear word and a name the server already holds are refused with the wrong-username window; a free name
 	// creates the player on the server, and the device's next start logs in with it. On that device the options' account
 	// recovery, given another player's name typed with a wrong support key, restores nothing; with the right key it restores
 	// that account and restarts the game, logged in as that player.
@@ -151,7 +151,7 @@ public class StartTests : GameTest
 		Assert.True(Singleton<TutorialManager>.Instance.HasCompletedTutorial(TutorialType.SinglePlayer));
 	}
 
-	// J3: the title screen waits for the game data, then a level-1 player is handed over to the map, the castle builder
+	// The title screen waits for the game data, then a level-1 player is handed over to the map, the castle builder
 	// beneath it; a player at the castle builder's level goes straight to the castle builder.
 	[Fact]
 	public void TitleLaunchesToTheMapOverTheCastleBuilder_OrAtItsLevelToTheCastleBuilder()
@@ -171,7 +171,7 @@ public class StartTests : GameTest
 		Assert.Equal("CastleBuilder", Application.loadedLevelName);
 	}
 
-	// J33: the connection lost in play (as a failed ping ends it) brings up the reconnect window; its retry fails while the
+	// The connection lost in play (as a failed ping ends it) brings up the reconnect window; its retry fails while the
 	// server is down and, the server back, connects and takes the window down. The soft restart then rebuilds the game
 	// from scratch and logs the same player in.
 	[Fact]
