@@ -1,7 +1,7 @@
 using Xunit;
 
 // The name filter the username and chat windows rest on: a listed word, whatever its case, is flagged and starred out.
-public class GapsTests
+public class SwearWordsFilterTests
 {
 	[Fact]
 	public void SwearWordFilterFlagsAndMasksListedWordsInANameWhateverTheirCase()
