@@ -1,6 +1,6 @@
 // The scenes "Main" (the battle, and the stage of the castle viewer and hero screens), "CastleBuilder" (the player's castle)
 // and "DevCastleBuilder" (the level editor's castle) as the game's inspector would have set them up: just the objects the code
-// finds in them, with the values the jobs need (shared/specs/scenes.md). Everything here goes with the next scene load.
+// finds in them, with the values the code needs. Everything here goes with the next scene load.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's prefab assets: builds a prefab template from the plain text file that the game ships
-// for it (see DESIGN.md, "Prefabs"). The first content line lists the root's components; "Path: Components" adds a child
+// for it. The first content line lists the root's components; "Path: Components" adds a child
 // (by name or path) with its components; "field = value" sets a field (or property) of the root's first component that
 // has it, "Path.field = value" one of the child's. Values: "text", numbers, true/false, enum names, (x, y[, z[, w]]),
 // @Path (a child, or a component of it), <Path> (another prefab file), [N] (N wired entries), [v, v, ...], null;
