@@ -40,7 +40,7 @@ public class AchievementManager : Singleton<AchievementManager>
 															thisData.GetPrerequisitePlayerAchievementStatus() == AchievementStatus.ReadyToPassIn;
 
 			//Sets achievements to notComplete (Doesn't unlock timed achievements) (Only sets those that have no prerequisite and those that have a prerequisite that is complete
-			if (thisData.isTimed == false && (int)thisData.GetPlayerAchievementStatus() == (int)AchievementStatus.NotStarted) //Normal achievements that haven't been set on
+			if (thisData.isTimed == false && thisData.GetPlayerAchievementStatus() == AchievementStatus.NotStarted) //Normal achievements that haven't been set on
 			{
 				if (!pHasPrerequisite || (pHasPrerequisite && pMetPrerequisite)) //Change to notComplete if the achievement has no prerequisite or has one that's completed
 				{
@@ -203,7 +203,7 @@ public class AchievementManager : Singleton<AchievementManager>
 							CharacterData tCharData = Singleton<DataManager>.Instance._playerCharDataList.Find(delegate(CharacterData el) { return el.id == thisData.objectID; });
 							if (tCharData != null)
 							{
-								RecruitState pState = (RecruitState)tCharData.charState;
+								RecruitState pState = tCharData.charState;
 								if (pState == RecruitState.Recruited)
 								{
 									pCompleted = true;

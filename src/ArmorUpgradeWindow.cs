@@ -46,7 +46,7 @@ public class ArmorUpgradeWindow : ArmorInfoWindow
 
 	public void Initialize(BaseEquipmentData pCurrentEquipData, SkillData pSkillData, Action<BaseEquipmentData, Action<BaseEquipmentData>> pOnUpgrade)
 	{
-		BaseEquipmentData eqD = (BaseEquipmentData)pCurrentEquipData;
+		BaseEquipmentData eqD = pCurrentEquipData;
 		BaseEquipmentData nextEqD = InventoryManager.Instance.GetNextUpgradeEquipment (pCurrentEquipData);
 		BaseEquipmentData maxEqD = Singleton<DataManager>.Instance.GetMaxedEquipmentData(pCurrentEquipData);
 		// With no next level there is nothing to upgrade, so the window returns to the hero screen
@@ -91,7 +91,7 @@ public class ArmorUpgradeWindow : ArmorInfoWindow
 		// Resources are charged for myArmor, which here is the next level. The effects and the
 		// upgrade handler run only inside the callback passed to SpendResourcesForEquipment, and
 		// only when a handler was set.
-		Singleton<GameManager>.Instance.SpendResourcesForEquipment ((BaseEquipmentData)myArmor, () => 
+		Singleton<GameManager>.Instance.SpendResourcesForEquipment (myArmor, () => 
 			{
 				if (onUpgrade != null)
 				{
@@ -99,7 +99,7 @@ public class ArmorUpgradeWindow : ArmorInfoWindow
 					Vector3 convertedWorldPos = Singleton<ImageEffectManager>.Instance.imageEffectCam.ScreenToWorldPoint(targetPointUIScreenPos);
 					Singleton<ParticleManager>.Instance.StartParticleEffect(ParticleEffectType.StarExplosion_Medium, convertedWorldPos, LayerMask.NameToLayer(GlobalGUIValues.LAYER_IMAGE_EFFECT));
 					Singleton<AudioManager>.Instance.PlaySFXClip(Singleton<GameManager>.Instance.sfxContainer.GetClip("SFX_PositiveFeedbackGeneric"), AudioPriority.Player);
-					onUpgrade((BaseEquipmentData)compareArmor, OnUpgradeComplete);
+					onUpgrade(compareArmor, OnUpgradeComplete);
 				}
 			});
 	}

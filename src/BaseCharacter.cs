@@ -87,7 +87,7 @@ public class BaseCharacter : Actor {
 		_isMenuPaused = false;
 		_isInited = true;
 		
-		myCharacterData = (CharacterData)pCharacterData.ReturnCopy();
+		myCharacterData = pCharacterData.ReturnCopy();
 		myActorData = myCharacterData;
 		
 		navMeshAgent.enabled = true;
@@ -754,7 +754,7 @@ public class BaseCharacter : Actor {
 		
 		if(charData != null)
 		{
-			charData = (CharacterData)charData.ReturnCopy();
+			charData = charData.ReturnCopy();
 			charData.charEquips = pCharModel.myCharacterData.charEquips;
 			
 			if(pForMenu && pCharModel.gameObject.GetComponent<Rigidbody>() != null)
@@ -827,7 +827,7 @@ public class BaseCharacter : Actor {
 			pCharModel.UpdateTotalStats();
 			Health = totalHealth;
 
-			WeaponData weaponData = ((WeaponData)InventoryManager.Instance.GetOwnedWeaponOrLvl1(charData.charEquips[0]).ReturnCopy());
+			WeaponData weaponData = InventoryManager.Instance.GetOwnedWeaponOrLvl1(charData.charEquips[0]).ReturnCopy();
 			weaponData.UpdateStatsWithActor(pCharModel);
 
 			pCharModel.InitWeapon(weaponData);

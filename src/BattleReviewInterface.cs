@@ -131,11 +131,11 @@ public class BattleReviewInterface : CastleViewerInterface
 			RaycastHit hitInfo;
 			if (Physics.Raycast(cameraRay, out hitInfo,500.0f,layerMask))
 			{
-				CastleObject obj = hitInfo.collider.gameObject.GetComponent<CastleObject>() as CastleObject; //get entity
+				CastleObject obj = hitInfo.collider.gameObject.GetComponent<CastleObject>(); //get entity
 				//Load up the item we touched
 				if (obj == null)
 				{
-					obj = hitInfo.collider.transform.parent.gameObject.GetComponent<CastleObject>() as CastleObject; //get entity
+					obj = hitInfo.collider.transform.parent.gameObject.GetComponent<CastleObject>(); //get entity
 				}
 
 				SelectItem(obj);

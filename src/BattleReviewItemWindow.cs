@@ -122,7 +122,7 @@ public class BattleReviewItemWindow : Panel
 				{
 					if (error == null)
 					{
-						itemPrefab = loadedObject as GameObject;
+						itemPrefab = loadedObject;
 					}
 					loadDone = true;
 				});

@@ -90,7 +90,7 @@ public class CastleHeartInfoWindow : Panel
 				{
 					if (error == null)
 					{
-						itemPrefab = loadedObject as GameObject;
+						itemPrefab = loadedObject;
 					}
 					loadDone = true;
 				});
@@ -118,9 +118,9 @@ public class CastleHeartInfoWindow : Panel
 		// Adding the needed script to the castle objects
 		Structure struc = castleHeartGO.AddComponent<Structure>();
 		struc.animControl		= GameManager.FindObjectTypeRecursively<ModelAnimationControl>( castleHeartGO );
-		struc.shadowGO			= GameManager.FindRecursively( castleHeartGO, "Shadow") as GameObject;
-		struc.targetedSprite	= GameManager.FindRecursively( castleHeartGO, "TargetSprite") as GameObject;
-		struc.targetedHighlight	= GameManager.FindRecursively( castleHeartGO, "Highlight" ) as GameObject;
+		struc.shadowGO			= GameManager.FindRecursively( castleHeartGO, "Shadow");
+		struc.targetedSprite	= GameManager.FindRecursively( castleHeartGO, "TargetSprite");
+		struc.targetedHighlight	= GameManager.FindRecursively( castleHeartGO, "Highlight" );
 		
 		struc.placeableObjectID = 0;
 		struc.placeableObjectUpgradeLvl = myActorData.upgradeLvl;

@@ -409,11 +409,11 @@ public class CastleLoader : MonoBehaviour
 		PlaceableObject placeScript;
 		if(pObjectData.actorType == ActorType.RevGen)
 		{
-			placeScript = placeItem.AddComponent<RevGenObject>() as RevGenObject;
+			placeScript = placeItem.AddComponent<RevGenObject>();
 		}
 		else
 		{
-			placeScript = placeItem.AddComponent<PlaceableObject>() as PlaceableObject;
+			placeScript = placeItem.AddComponent<PlaceableObject>();
 		}
 		
 		

@@ -445,7 +445,7 @@ public class GameRoundControl : MonoBehaviour
                 Actor newEnemy = null;
                 BaseCharacter newBaseCharacter = null;
 
-                newObject = GameObject.Instantiate( _enemyPrefabs[i].gameObject, Vector3.zero, Quaternion.identity ) as UnityEngine.Object;
+                newObject = GameObject.Instantiate( _enemyPrefabs[i].gameObject, Vector3.zero, Quaternion.identity );
 
                 newGO = newObject as GameObject;
                 newEnemy = newGO.GetComponent<Actor>();
@@ -1898,7 +1898,7 @@ public class GameRoundControl : MonoBehaviour
                     }
                 );
 
-                UnityEngine.Object newEnemyObj = GameObject.Instantiate( newPrefab.gameObject, offScreenPos, Quaternion.identity ) as UnityEngine.Object;
+                UnityEngine.Object newEnemyObj = GameObject.Instantiate( newPrefab.gameObject, offScreenPos, Quaternion.identity );
                 GameObject enemyGO = newEnemyObj as GameObject;
 
                 Actor newEnemy = enemyGO.GetComponent<Actor>();
@@ -2224,7 +2224,7 @@ public class GameRoundControl : MonoBehaviour
 
         for ( int i = 0; i < _allPlayers.Count; ++i )
         {
-            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_RageEffect, _allPlayers[i].transform, true, UnityEngine.LayerMask.NameToLayer( "Player" ) ) as BaseParticleEffect;
+            particleEffects[i] = Singleton<ParticleManager>.Instance.StartLoopingParticleEffect( ParticleEffectType.Boost_RageEffect, _allPlayers[i].transform, true, UnityEngine.LayerMask.NameToLayer( "Player" ) );
         }
 
         while ( _tmrRageLength >= 0f )

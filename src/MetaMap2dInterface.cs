@@ -174,7 +174,7 @@ public class MetaMap2dInterface : Panel
 				Vector3 worldPos = Utilities.CameraManager.Instance.uiCamera.WorldToScreenPoint(pPosition);
 				Vector3 screenPos = Singleton<ImageEffectManager>.Instance.imageEffectCam.ScreenToWorldPoint(worldPos);
 				BaseParticleEffect particleEffect = Singleton<ParticleManager>.Instance.LoadParticleFromResources("Particles_StarExplosionWhite", 
-					screenPos, LayerMask.NameToLayer(GlobalGUIValues.LAYER_IMAGE_EFFECT), mapTweenTime) as BaseParticleEffect;
+					screenPos, LayerMask.NameToLayer(GlobalGUIValues.LAYER_IMAGE_EFFECT), mapTweenTime);
 			}
 		}
 		else
@@ -211,7 +211,7 @@ public class MetaMap2dInterface : Panel
 				Vector3 worldPos = Utilities.CameraManager.Instance.uiCamera.WorldToScreenPoint(pTransform.position);
 				Vector3 screenPos = Singleton<ImageEffectManager>.Instance.imageEffectCam.ScreenToWorldPoint(worldPos);
 				BaseParticleEffect particleEffect = Singleton<ParticleManager>.Instance.LoadParticleFromResources("Particles_StarExplosionWhite", 
-					screenPos, LayerMask.NameToLayer(GlobalGUIValues.LAYER_IMAGE_EFFECT), mapTweenTime) as BaseParticleEffect;
+					screenPos, LayerMask.NameToLayer(GlobalGUIValues.LAYER_IMAGE_EFFECT), mapTweenTime);
 			}
 		}
 		else

@@ -64,7 +64,7 @@ public class MultiplayerMapInterface : Panel
 
     IEnumerator __Initialize()
     {
-        yield return (int) 0;
+        yield return 0;
 
         Camera cam = CameraManager.Instance.gameCamera;
 

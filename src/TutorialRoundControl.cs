@@ -32,7 +32,7 @@ public class TutorialRoundControl : MonoBehaviour {
 		FlurryManager.Instance.LogEvent( FlurryManager.EVENT_START_ROUND_TUTORIAL, false );
 
 		ActivateCurrentTutorialRoundStep();
-		_gameRoundControl = GameObject.FindObjectOfType<GameRoundControl>() as GameRoundControl;
+		_gameRoundControl = GameObject.FindObjectOfType<GameRoundControl>();
 	}
 
 	public void CleanUp() {
@@ -119,7 +119,7 @@ public class TutorialRoundControl : MonoBehaviour {
 	public void FinalizeTutorial(){
 		FlurryManager.Instance.LogEvent( FlurryManager.EVENT_FINISH_ROUND_TUTORIAL, false );
 
-		GameRoundControl roundControl = GameObject.FindObjectOfType<GameRoundControl>() as GameRoundControl;
+		GameRoundControl roundControl = GameObject.FindObjectOfType<GameRoundControl>();
 		roundControl.StartGameRound( true );
 		Destroy( gameObject );
 		Resources.UnloadUnusedAssets();

@@ -12,12 +12,12 @@ public class UICenterOnScrollObjectEx : MonoBehaviour {
 
 	public void Center()
 	{
-		Vector3 localV3 = ((UIDraggablePanel)uiDragPanel).transform.worldToLocalMatrix.MultiplyPoint3x4( this.transform.position );
+		Vector3 localV3 = uiDragPanel.transform.worldToLocalMatrix.MultiplyPoint3x4( this.transform.position );
 		
-	    if (((UIDraggablePanel)uiDragPanel).scale.x == 0f) {localV3.x = -transform.localPosition.x;}
-		if (((UIDraggablePanel)uiDragPanel).scale.y == 0f) {localV3.y = -transform.localPosition.y;}
-	    if (((UIDraggablePanel)uiDragPanel).scale.z == 0f) {localV3.z = -transform.localPosition.z;}
+	    if (uiDragPanel.scale.x == 0f) {localV3.x = -transform.localPosition.x;}
+		if (uiDragPanel.scale.y == 0f) {localV3.y = -transform.localPosition.y;}
+	    if (uiDragPanel.scale.z == 0f) {localV3.z = -transform.localPosition.z;}
 		
-		SpringPanel.Begin( ((UIDraggablePanel)uiDragPanel).gameObject, -localV3, 10f );
+		SpringPanel.Begin( uiDragPanel.gameObject, -localV3, 10f );
 	}
 }

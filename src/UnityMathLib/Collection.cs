@@ -133,7 +133,7 @@ namespace UnityMathLib
                     }
                 	else
                     {
-                    	t_ReturnObject = (T)FindObjectTypeRecursively<T>(t_ChildTransform.gameObject);
+                    	t_ReturnObject = FindObjectTypeRecursively<T>(t_ChildTransform.gameObject);
                     }
 
 					// End loop if found
