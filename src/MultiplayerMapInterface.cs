@@ -85,8 +85,7 @@ public class MultiplayerMapInterface : Panel
 
     public void OnPlayLevelCallback(int pCityID)
     {
-        int cityId = (int) pCityID;
-        Singleton<GameManager>.Instance.gameRoundData.curLevelDetails = Singleton<GameManager>.Instance.GetLevelDetails(cityId);
+        Singleton<GameManager>.Instance.gameRoundData.curLevelDetails = Singleton<GameManager>.Instance.GetLevelDetails(pCityID);
         LevelDetails curLevel = Singleton<GameManager>.Instance.gameRoundData.curLevelDetails;
 
         Singleton<MenuManager>.Instance.DisplayLevelStartWindow(curLevel);
