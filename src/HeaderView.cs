@@ -118,7 +118,7 @@ public class HeaderView : View
 			ResourceBar[] resources = resourcesParent.GetComponentsInChildren<ResourceBar>();
 			for (int i = 0; i < resources.Length; i++)
 			{
-				if (resources[i].resourceType != ResourceType.Gem && (int)resources[i].resourceType != 0)
+				if (resources[i].resourceType != ResourceType.Gem && resources[i].resourceType != ResourceType.Gold)
 				{
 					resources[i].gameObject.SetActive(false);
 				}
