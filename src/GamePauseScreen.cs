@@ -52,21 +52,21 @@ public class GamePauseScreen : ValidationPauseScreen
 	{
 		this.levelDetails = pLevelDetails;
 		this.deadPlayers = pDeadPlayers;
-		float num = (float)this.levelDetails.softCashReward;
-		float num2 = (float)this.levelDetails.woodReward;
-		float num3 = (float)this.levelDetails.ironReward;
-		float num4 = (float)this.levelDetails.elixirReward;
+		float goldReward = (float)this.levelDetails.softCashReward;
+		float woodReward = (float)this.levelDetails.woodReward;
+		float ironReward = (float)this.levelDetails.ironReward;
+		float elixirReward = (float)this.levelDetails.elixirReward;
 		if (this.levelDetails.IsStoryLevel && this.levelDetails.levelID < Singleton<GameManager>.Instance.playerData._playerLevel)
 		{
-			num *= GameManager.LEVEL_REPLAY_REWARD_MOD;
-			num2 *= GameManager.LEVEL_REPLAY_REWARD_MOD;
-			num3 *= GameManager.LEVEL_REPLAY_REWARD_MOD;
-			num4 *= GameManager.LEVEL_REPLAY_REWARD_MOD;
+			goldReward *= GameManager.LEVEL_REPLAY_REWARD_MOD;
+			woodReward *= GameManager.LEVEL_REPLAY_REWARD_MOD;
+			ironReward *= GameManager.LEVEL_REPLAY_REWARD_MOD;
+			elixirReward *= GameManager.LEVEL_REPLAY_REWARD_MOD;
 		}
-		this.labelTotalRewardGold.text = string.Empty + (int)num;
-		this.labelTotalRewardWood.text = string.Empty + (int)num2;
-		this.labelTotalRewardIron.text = string.Empty + (int)num3;
-		this.labelTotalRewardElixir.text = string.Empty + (int)num4;
+		this.labelTotalRewardGold.text = string.Empty + (int)goldReward;
+		this.labelTotalRewardWood.text = string.Empty + (int)woodReward;
+		this.labelTotalRewardIron.text = string.Empty + (int)ironReward;
+		this.labelTotalRewardElixir.text = string.Empty + (int)elixirReward;
 		if (Singleton<GameManager>.Instance.currentGameplay.IsPVP)
 		{
 			this.battlePointsText.text = string.Empty + Singleton<GameManager>.Instance.CalculatePVPAttackerRankPointAdjustment(true);

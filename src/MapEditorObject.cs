@@ -123,15 +123,15 @@ public class MapEditorObject : MonoBehaviour
 				{
 					component.alpha = 1f;
 				}
-				int num = pMapEditorObjectData.MaxBuildingCountAtLevel(Singleton<GameManager>.Instance.playerData.CastleHeartLevel);
+				int maxCount = pMapEditorObjectData.MaxBuildingCountAtLevel(Singleton<GameManager>.Instance.playerData.CastleHeartLevel);
 				// A negative maximum means no limit, so the count label is blanked and the tile
 				// stays placeable. Otherwise 3 built against a maximum of 3 shows 3/3, greys the
 				// tile and sends clicks to BtnAction_Lock, while 2 of 3 stays placeable.
-				if (num >= 0)
+				if (maxCount >= 0)
 				{
-					int num2 = pInterface.mapEditorInterface.NumberOfObjectsInCastle(pMapEditorObjectData.id, pMapEditorObjectData.actorType);
-					itemLimit.text = num2 + "/" + num;
-					if (num2 >= num)
+					int builtCount = pInterface.mapEditorInterface.NumberOfObjectsInCastle(pMapEditorObjectData.id, pMapEditorObjectData.actorType);
+					itemLimit.text = builtCount + "/" + maxCount;
+					if (builtCount >= maxCount)
 					{
 						maxBuildingCountGO.SetActive(true);
 						itemIconImage.color = lockedColor;
