@@ -111,16 +111,7 @@ public class AssetBundleManager : MonoBehaviour {
 			if (www.error != null) {
 				__LogError("Requested url - " + url);
 	      		__LogError(www.error);
-				List<Action<string, GameObject>> aRequestList;
-				if (__assetBundleRequests.TryGetValue(url, out aRequestList)) {
-					var aWaiting = new List<Action<string, GameObject>>(aRequestList);
-					aRequestList.Clear();
-					for (int i = 0; i < aWaiting.Count; i++) {
-						if (aWaiting[i] != null)
-							aWaiting[i](www.error, null);
-					}
-				} else if (onDone != null)
-					onDone(www.error, null);
+				__ReturnLoadedObject(url, null, www.error);
 	      		yield break;
 	    	}
 	    	Caching.MarkAsUsed(url, version);	
@@ -134,7 +125,7 @@ public class AssetBundleManager : MonoBehaviour {
         }
     }
 
-	private void __ReturnLoadedObject(string url, GameObject loadedObject) {
+	private void __ReturnLoadedObject(string url, GameObject loadedObject, string error = null) {
 		downloadProgress = 1;
 		List<Action<string, GameObject>> aRequestList;
 		if (!__assetBundleRequests.TryGetValue(url, out aRequestList))
@@ -142,7 +133,7 @@ public class AssetBundleManager : MonoBehaviour {
 		for(int i = 0; i < aRequestList.Count; i++) {
 			var completionAction = aRequestList[i];
 			if (completionAction != null) 
-				completionAction(null, loadedObject);
+				completionAction(error, loadedObject);
 		}
 		aRequestList.Clear();
 	}
