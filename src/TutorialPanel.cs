@@ -101,7 +101,6 @@ public abstract class TutorialPanel : Panel
                 deactivatedSelectablesPrevEnabled[i] = deactivatedSelectables[i].enabled;
                 if (deactivatedSelectables[i].interactable)
                 {
-                    deactivatedSelectablesPrevEnabled[i] = deactivatedSelectables[i].enabled;
                     deactivatedSelectables[i].enabled = false;
                 }
             }

@@ -164,8 +164,6 @@ public class UIAchievementButton : MonoBehaviour {
 				btnCollectReward.gameObject.SetActive(false);
 			break;
 		}
-		
-		myAchievementData = pAchievementData;
 	}
 
 	public void StartTimer()
