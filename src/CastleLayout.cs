@@ -110,42 +110,14 @@ public class CastleLayout
 
     public List<PlaceableData> GetObjectsOfTypeAndID(ActorType pType, int pID)
     {
-        PlaceableData returnData = null;
         List<PlaceableData> returnList = new List<PlaceableData>(0);
 
-        returnData = heartRoomLayout.roomObjects.Find(el => el.objectType == pType && el.objectID == pID);
-        if (returnData != null)
+        returnList.AddRange(heartRoomLayout.roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
+        returnList.AddRange(dockRoomLayout.roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
+        for (int i = 0; i < theOtherRooms.Count; i++)
         {
-            if (!returnList.Contains(returnData))
-            {
-                returnList.Add(returnData);
-            } //end if
-        } //end if
-        else
-        {
-            returnData = dockRoomLayout.roomObjects.Find(el => el.objectType == pType && el.objectID == pID);
-            if (returnData != null)
-            {
-                if (!returnList.Contains(returnData))
-                {
-                    returnList.Add(returnData);
-                } //end if
-            } //end if
-            else
-            {
-                for (int i = 0; i < theOtherRooms.Count; i++)
-                {
-                    returnData = theOtherRooms[i].roomObjects.Find(el => el.objectType == pType && el.objectID == pID);
-                    if (returnData != null)
-                    {
-                        if (!returnList.Contains(returnData))
-                        {
-                            returnList.Add(returnData);
-                        } //end if
-                    } //end if
-                } //end for
-            } //end if-elseif-else
-        } //end if-elseif-else
+            returnList.AddRange(theOtherRooms[i].roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
+        } //end for
 
         return returnList;
     } //end GetObjectsOfTypeAndID

@@ -142,6 +142,11 @@ public class PvpJobTests : GameTest
 		Run(() => ServerPlaceables(Me.PlayerID).Count == 0);
 		Assert.Equal(gold + data.sellValue, Me.SoftCash);
 		Assert.Empty(Me.MyCastleLayout.heartRoomLayout.roomObjects);
+
+		// the castle's count of a defence, as the build achievements take it, counts each one
+		BuyAndPlace(builder, "Cannon-01(Clone)", 44);
+		BuyAndPlace(builder, "Cannon-01(Clone)", 40);
+		Assert.Equal(2, Me.MyCastleLayout.GetObjectsOfTypeAndID(ActorType.Defense, data.id).Count);
 	}
 
 	// The castle heart, tapped, is selected; its upgrade window pays the next level, and built at once it
