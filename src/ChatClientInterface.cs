@@ -80,7 +80,7 @@ public class ChatClientInterface : Panel
 		}
 		else
 		{
-			_numberOfNewRegionMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentRegionMessageIndex;
+			_numberOfNewGlobalMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentGlobalMessageIndex;
 		}
 	}
 
@@ -88,7 +88,7 @@ public class ChatClientInterface : Panel
 	{
 		if (ChatClientManager.Instance.CurrentChannelName != ChatClientManager.CHANNEL_REGION)
 		{
-			_numberOfNewRegionMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentRegionMessageIndex;
+			_numberOfNewGlobalMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentGlobalMessageIndex;
 			ChatClientManager.Instance.SwitchToChannel(ChatClientManager.CHANNEL_REGION);
 			lblCurrentChannel.text = ChatClientManager.Instance.CurrentChannelName;
 		}
@@ -122,11 +122,11 @@ public class ChatClientInterface : Panel
 	{
 		if (pChannelName == ChatClientManager.CHANNEL_REGION)
 		{
-			_numberOfNewRegionMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentRegionMessageIndex;
+			_numberOfNewRegionMessages = ChatClientManager.Instance.CurrentChatClient.PublicChannels[pChannelName].MessageCount - _currentRegionMessageIndex;
 		}
 		else if (pChannelName == ChatClientManager.CHANNEL_GLOBAL)
 		{
-			_numberOfNewGlobalMessages = ChatClientManager.Instance.CurrentChannel.MessageCount - _currentGlobalMessageIndex;
+			_numberOfNewGlobalMessages = ChatClientManager.Instance.CurrentChatClient.PublicChannels[pChannelName].MessageCount - _currentGlobalMessageIndex;
 		}
 		else
 		{
@@ -187,14 +187,14 @@ public class ChatClientInterface : Panel
 			_isDragging = false;
 			_numberOfNewRegionMessages = 10;
 			_numberOfNewGlobalMessages = 10;
-			if (ChatClientManager.Instance.CurrentChatClient.PublicChannels.ContainsKey(ChatClientManager.CHANNEL_REGION) && _numberOfNewRegionMessages > ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_REGION].MessageCount)
+			if (ChatClientManager.Instance.CurrentChatClient.PublicChannels.ContainsKey(ChatClientManager.CHANNEL_REGION))
 			{
-				_numberOfNewRegionMessages = ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_REGION].MessageCount;
+				_numberOfNewRegionMessages = Mathf.Min(_numberOfNewRegionMessages, ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_REGION].MessageCount);
 				_currentRegionMessageIndex = ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_REGION].MessageCount - _numberOfNewRegionMessages;
 			}
-			if (ChatClientManager.Instance.CurrentChatClient.PublicChannels.ContainsKey(ChatClientManager.CHANNEL_GLOBAL) && _numberOfNewGlobalMessages > ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_GLOBAL].MessageCount)
+			if (ChatClientManager.Instance.CurrentChatClient.PublicChannels.ContainsKey(ChatClientManager.CHANNEL_GLOBAL))
 			{
-				_numberOfNewGlobalMessages = ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_GLOBAL].MessageCount;
+				_numberOfNewGlobalMessages = Mathf.Min(_numberOfNewGlobalMessages, ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_GLOBAL].MessageCount);
 				_currentGlobalMessageIndex = ChatClientManager.Instance.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_GLOBAL].MessageCount - _numberOfNewGlobalMessages;
 			}
 			if (_currentRegionMessageIndex < 0)
@@ -213,15 +213,15 @@ public class ChatClientInterface : Panel
 			messagesList = new Dictionary<string, List<ChatMessageObject>>();
 			messagesList.Add("Region", new List<ChatMessageObject>());
 			messagesList.Add("Global", new List<ChatMessageObject>());
-			ChatClientManager.e_OnPublicMsgReceived += new Action<string, string[], object[]>(OnReceivePublicMessage);
-			ChatClientManager.e_OnPrivateMsgReceived += new Action<string, object, string>(OnReceivePrivateMessage);
-			ChatClientManager.e_OnJoinChannel += new Action<string[], bool[]>(OnJoinChannel);
-			ChatClientManager.e_OnLeaveChannel += new Action<string[]>(OnLeaveChannel);
-			ChatClientManager.e_OnUpdateChatLog += new Action(UpdateChatLog);
 			ShowMiniChatObject(false);
-			UpdateChatLog();
-			yield return 0;
 		}
+		ChatClientManager.e_OnPublicMsgReceived += new Action<string, string[], object[]>(OnReceivePublicMessage);
+		ChatClientManager.e_OnPrivateMsgReceived += new Action<string, object, string>(OnReceivePrivateMessage);
+		ChatClientManager.e_OnJoinChannel += new Action<string[], bool[]>(OnJoinChannel);
+		ChatClientManager.e_OnLeaveChannel += new Action<string[]>(OnLeaveChannel);
+		ChatClientManager.e_OnUpdateChatLog += new Action(UpdateChatLog);
+		UpdateChatLog();
+		yield return 0;
 	}
 
 	public override IEnumerator ScreenWillDisappear()
@@ -232,6 +232,7 @@ public class ChatClientInterface : Panel
 		ChatClientManager.e_OnJoinChannel -= new Action<string[], bool[]>(OnJoinChannel);
 		ChatClientManager.e_OnLeaveChannel -= new Action<string[]>(OnLeaveChannel);
 		ChatClientManager.e_OnUpdateChatLog -= new Action(UpdateChatLog);
+		_isUpdating = false;	// hiding the screen stops its chat log coroutine; it starts again when the screen appears
 	}
 
 	private void UpdateChatLog()
@@ -296,6 +297,7 @@ public class ChatClientInterface : Panel
 						{
 							if (ChatClientManager.Instance.CurrentChannel.Senders.Count <= _currentGlobalMessageIndex)
 							{
+								_isUpdating = false;
 								yield break;
 							}
 							string sender = ChatClientManager.Instance.CurrentChannel.Senders[_currentGlobalMessageIndex];

@@ -297,6 +297,9 @@ public class ShopJobTests : GameTest
 		ChatClientManager chat = ChatClientManager.Instance;
 		OtherDevice bob = new OtherDevice("Bob");
 		Run(() => { bob.Client.Service(); return chat.CurrentChatClient.CanChat && bob.Client.PublicChannels.Count == 2; });
+		for (int i = 1; i <= 11; i++)	// more than the ten that the window opens with
+			Assert.True(bob.Client.PublishMessage(ChatClientManager.CHANNEL_REGION, "r" + i));
+		Run(() => { bob.Client.Service(); return chat.CurrentChatClient.PublicChannels[ChatClientManager.CHANNEL_REGION].MessageCount == 11; });
 
 		Type("BtnAction_OpenChatWindow");
 		ChatClientInterface window = Top<ChatClientInterface>();
@@ -319,5 +322,12 @@ public class ShopJobTests : GameTest
 		Type("BtnAction_SendMessage");	// sent after whatever the empty one sent
 		Run(() => { bob.Client.Service(); return bobsGlobal.Messages.Contains("Bye"); });
 		Assert.Equal(new object[] { "Hello Bob", "Hi Shopper", "Bye" }, bobsGlobal.Messages);
+
+		// the region page shows the latest ten of the messages that were there when the window opened
+		Type("BtnAction_SwitchToRegion");
+		Func<string[]> shownInRegion = () => window.regionMessagesParent.content.GetComponentsInChildren<ChatMessageObject>()
+			.Select(m => m.lblMessage.text).ToArray();
+		Run(() => shownInRegion().Contains("r11"));
+		Assert.Equal(Enumerable.Range(2, 10).Select(i => "r" + i), shownInRegion());
 	}
 }
