@@ -52,13 +52,17 @@ public class GameEventManager : Singleton<GameEventManager> {
       OnGameEvent onGameEvent = onGameEventLists[(int)gameEventType][i];
 
       // A destroyed Unity object compares equal to null, so listeners on destroyed objects fall
-      // through to the removal branch.
-      if (onGameEvent != null && ((MonoBehaviour)onGameEvent.Target) != null) {
+      // through to the removal branch; other targets (closures, static methods) are always called.
+      if (onGameEvent != null && (!(onGameEvent.Target is UnityEngine.Object) || (UnityEngine.Object)onGameEvent.Target != null)) {
         onGameEvent(gameEventData);
+        // A listener that unsubscribed in its callback shifted the next one into slot i.
+        if (i < onGameEventLists[(int)gameEventType].Count && onGameEventLists[(int)gameEventType][i] != onGameEvent) {
+          i--;
+        }
       }
       else {
         Debug.LogErrorFormat("Destroyed object of type '{0}' did not unsubscribe from the {1} game event",
-          onGameEvent.Target.GetType(), gameEventType);
+          onGameEvent?.Target.GetType(), gameEventType);
         onGameEventLists[(int)gameEventType].RemoveAt(i);
         // Stepping back makes the next listener, shifted into slot i by RemoveAt, still get
         // called.

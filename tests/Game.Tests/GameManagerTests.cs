@@ -56,6 +56,26 @@ public class GameManagerTests : GameTest
 		Assert.InRange(player.PlayerTimeToNextEnergy.TotalSeconds, GameManager.ENERGY_REGEN_DELAY.TotalSeconds / 2 - 5, GameManager.ENERGY_REGEN_DELAY.TotalSeconds / 2);
 	}
 
+	static readonly List<string> s_heard = new List<string>();
+	static void StaticListener(GameEventData pData) { s_heard.Add("static"); }
+
+	// A game event reaches every listener in order: the one after a listener that unsubscribes itself in its callback, a
+	// closure, a static method.
+	[Fact]
+	public void GameEvents_ReachClosuresStaticMethodsAndTheListenerAfterOneThatUnsubscribes()
+	{
+		StartGame("Eve");
+		GameEventManager events = GameEventManager.Instance;
+		GameEventManager.OnGameEvent once = null;
+		once = d => { s_heard.Add("once"); events.Unsubscribe(GameEventType.HeroStateChanged, once); };
+		events.Subscribe(GameEventType.HeroStateChanged, once);
+		events.Subscribe(GameEventType.HeroStateChanged, d => s_heard.Add("closure"));
+		events.Subscribe(GameEventType.HeroStateChanged, StaticListener);
+		events.Broadcast(GameEventType.HeroStateChanged);
+		events.Broadcast(GameEventType.HeroStateChanged);
+		Assert.Equal(new[] { "once", "closure", "static", "closure", "static" }, s_heard);
+	}
+
 	[Fact]
 	public void Dates_ServerAndColonFormatsBothWays()
 	{
