@@ -427,8 +427,8 @@ namespace UnityMathLib
             int t_DelimLoc = 0;
             
             // Each pass takes the text before the first delimiter, converts it with
-            // Convert.ToInt32, then removes that value plus one character, the width of the ':'
-            // used by StringToDateTime. Example: 3:14:9 yields 3 and leaves 14:9, then yields 14
+            // Convert.ToInt32, then removes that value and the delimiter.
+            // Example: 3:14:9 yields 3 and leaves 14:9, then yields 14
             // and leaves 9 for the tail step. An empty field, as in 1::2, throws FormatException,
             // and a null pString throws at Contains.
             while (pString.Contains(pDelimiter))
@@ -446,7 +446,7 @@ namespace UnityMathLib
                 returnList.Add(tempInt);
                 
                 // Pop Value out of string
-                pString = pString.Remove(0, t_DelimLoc + 1);
+                pString = pString.Remove(0, t_DelimLoc + pDelimiter.Length);
             }
 
             // get remaining string
@@ -555,7 +555,7 @@ namespace UnityMathLib
                 returnList.Add(tempInt);
                 
                 // Pop Value out of string
-                pString = pString.Remove(0, t_DelimLoc + 1);
+                pString = pString.Remove(0, t_DelimLoc + pDelimiter.Length);
             }
             
             // get remaining string

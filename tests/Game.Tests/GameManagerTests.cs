@@ -89,6 +89,9 @@ public class GameManagerTests : GameTest
 		TimeSpan span = new TimeSpan(1, 5, 9);
 		Assert.Equal(span, GameManager.StringToTimeSpan(GameManager.TimeSpanToString(span)));
 		Assert.Equal(TimeSpan.FromHours(26), GameManager.StringToTimeSpan("26:00:00"));
+		// the colon format's reader takes any delimiter's whole width
+		Assert.Equal(new[] { 3, 14, 9 }, UnityMathLib.Collection.ExplodeArray("3::14::9", "::"));
+		Assert.Equal(new[] { 3f, 14f }, UnityMathLib.Collection.ExplodeArrayAsFloat("3::14", "::"));
 
 		NetSyncClock clock = new NetSyncClock();
 		clock.OnUTCNowReceive("2025-01-31 12:05:09");
