@@ -70,7 +70,7 @@ public class SpinMachine : MonoBehaviour
                     float value = Random.value;
                     if (value <= slotReward.probability)
                     {
-                        int rewardAmount = Random.Range(slotReward.minWinAmount, slotReward.maxWinAmount);
+                        int rewardAmount = Random.Range(slotReward.minWinAmount, slotReward.maxWinAmount + 1);
                         int goldReward = slotReward.rewardType == CashType.SoftCash ? rewardAmount : 0;
                         int gemReward = slotReward.rewardType == CashType.HardCash ? rewardAmount : 0;
                         rewardAmountLabel.text = string.Format("x {0}", rewardAmount);
