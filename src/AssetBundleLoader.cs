@@ -195,6 +195,7 @@ public class AssetBundleLoader
 
                         _isAssetReady = true;
                         _isAssetLoading = false;
+                        _assetLoadError = false;
                         isDownloaded = true;
 
                         Caching.MarkAsUsed(pFolderURL + pAssetName.ToLower() + version, pVersion);
