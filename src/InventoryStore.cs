@@ -135,7 +135,9 @@ public class InventoryStore : MonoBehaviour
         if (equipmentData.equipType == EquipableItemType.Pet)
         {
             CharacterData ownedCharacterData = Singleton<GameManager>.Instance.GetPlayerCharacterData(storeCharacter.id);
+            ownedCharacterData.PetOwnedEquipID = 0;
             ownedCharacterData.PetOverrideEquipID = 0;
+            storeHero.myCharacterData = ownedCharacterData.ReturnCopy();
             StartCoroutine(storeHero.__ChangeEquips(storeHero, true, true, () =>
             {
                 if (OnItemAction != null)
