@@ -228,7 +228,7 @@ public class InventoryInterface : Panel
         }
         else
         {
-            Singleton<MenuManager>.Instance.heroPreviewStage.Initialize();
+            Singleton<MenuManager>.Instance.LoadHeroPreviewStage();
         }
     }
 
@@ -240,7 +240,7 @@ public class InventoryInterface : Panel
         }
         else
         {
-            Singleton<MenuManager>.Instance.heroPreviewStage.Initialize();
+            Singleton<MenuManager>.Instance.LoadHeroPreviewStage();
         }
         yield return StartCoroutine(base.ScreenDidAppear());
 
