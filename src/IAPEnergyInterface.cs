@@ -19,7 +19,10 @@ public class IAPEnergyInterface : Panel
 	/* Button Functions */
 	public void BtnAction_CloseWindow()
 	{
-		Singleton<AdManager>.Instance.HideBanner();
+		if (_wasIAdsActive)
+		{
+			Singleton<AdManager>.Instance.ShowBanner(true);
+		}
 		PopScreen();
 	}
 
