@@ -178,10 +178,10 @@ public class ChatClientInterface : Panel
 
 	public override IEnumerator ScreenDidAppear()
 	{
+		_wasIAdsActive = Singleton<AdManager>.Instance.IsBannerShowing;
+		Singleton<AdManager>.Instance.HideBanner();
 		if (!_isInited)
 		{
-			_wasIAdsActive = Singleton<AdManager>.Instance.IsBannerShowing;
-			Singleton<AdManager>.Instance.HideBanner();
 			_isMiniatureWindow = true;
 			_isInited = true;
 			_isDragging = false;
@@ -233,6 +233,10 @@ public class ChatClientInterface : Panel
 		ChatClientManager.e_OnLeaveChannel -= new Action<string[]>(OnLeaveChannel);
 		ChatClientManager.e_OnUpdateChatLog -= new Action(UpdateChatLog);
 		_isUpdating = false;	// hiding the screen stops its chat log coroutine; it starts again when the screen appears
+		if (_wasIAdsActive)
+		{
+			Singleton<AdManager>.Instance.ShowBanner(true);
+		}
 	}
 
 	private void UpdateChatLog()
