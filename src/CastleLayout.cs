@@ -111,12 +111,13 @@ public class CastleLayout
     public List<PlaceableData> GetObjectsOfTypeAndID(ActorType pType, int pID)
     {
         List<PlaceableData> returnList = new List<PlaceableData>(0);
+        Predicate<PlaceableData> isTypeAndID = el => el.objectType == pType && el.objectID == pID;
 
-        returnList.AddRange(heartRoomLayout.roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
-        returnList.AddRange(dockRoomLayout.roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
+        returnList.AddRange(heartRoomLayout.roomObjects.FindAll(isTypeAndID));
+        returnList.AddRange(dockRoomLayout.roomObjects.FindAll(isTypeAndID));
         for (int i = 0; i < theOtherRooms.Count; i++)
         {
-            returnList.AddRange(theOtherRooms[i].roomObjects.FindAll(el => el.objectType == pType && el.objectID == pID));
+            returnList.AddRange(theOtherRooms[i].roomObjects.FindAll(isTypeAndID));
         } //end for
 
         return returnList;
