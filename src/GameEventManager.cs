@@ -53,7 +53,7 @@ public class GameEventManager : Singleton<GameEventManager> {
 
       // A destroyed Unity object compares equal to null, so listeners on destroyed objects fall
       // through to the removal branch; other targets (closures, static methods) are always called.
-      if (onGameEvent != null && (!(onGameEvent.Target is UnityEngine.Object) || (UnityEngine.Object)onGameEvent.Target != null)) {
+      if (onGameEvent != null && (!(onGameEvent.Target is UnityEngine.Object target) || target != null)) {
         onGameEvent(gameEventData);
         // A listener that unsubscribed in its callback shifted the next one into slot i.
         if (i < onGameEventLists[(int)gameEventType].Count && onGameEventLists[(int)gameEventType][i] != onGameEvent) {
